@@ -1,0 +1,8 @@
+using Velnoto;
+
+namespace IxleVia {
+    internal class SharedClass {
+        public SharedClass() {
+        }
+    }
+}
