@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Globalization;
 
-namespace InspectVelnoto.json
+namespace Velnoto.json
 {
     public class JsonValue
     {
