@@ -6,7 +6,6 @@ using Tekla.Structures.Model;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Plugins;
 using Velnoto.json;
-using PoseidonLib;
 using c = Velnoto.Constants;
 
 namespace Velnoto {
@@ -16,7 +15,7 @@ namespace Velnoto {
 		public List<Point> lPoints = new List<Point>();
 		public int iId;
 		public double dPlateThickness;
-		public SortedList<int, ContourPoint> lContourPoints;
+		public SortedList<int, JsonContourPoint> lContourPoints;
 		public List<WeldGroup> lWeldGroups;
 		public List<ErectionBolts> erectionBoltsList = new List<ErectionBolts> ();
 		public ContourPlate cPlate;
@@ -40,11 +39,11 @@ namespace Velnoto {
 
 			this.iId = jGussetPlateObj.GetInt("id", 0);
 			this.dPlateThickness = jGussetPlateObj.GetDouble("thickness", 0);
-			this.lContourPoints = new SortedList<int, ContourPoint>();
+			this.lContourPoints = new SortedList<int, JsonContourPoint>();
 			List<JsonNamedValue> jContourPointsList = jGussetPlateObj.GetList("contour", -1);
 			if (jContourPointsList != null && jContourPointsList.Count > 0) {
 				foreach (JsonNamedValue jContourPointObj in jContourPointsList) {
-					ContourPoint conpoint = new ContourPoint(jContourPointObj);
+					JsonContourPoint conpoint = new JsonContourPoint(jContourPointObj);
 					lContourPoints.Add(conpoint.iId - conpoint.iGroupId, conpoint);
 				}
 				double dPointsProcessed = 1 / (double)jContourPointsList.Count;
@@ -266,7 +265,7 @@ namespace Velnoto {
 			}
 			boltarray.Nut1 = true;
 			boltarray.Nut2 = false;
-			boltarray.RotateSlots = BoltGroup.BoltRotateSlotsEnum.BOLT_ROTATE_SLOTS_PARALLEL;
+			boltarray.RotateSlots = BoltGroup.BoltRotateSlotsEnum.ROTATE_SLOTS_PARALLEL;
 			Point p1 = cRefPoint + new Vector(outVector.X, 0, 0).GetNormal()*Math.Abs(erecBolts.dBoltToHorizontalEdge) + new Vector(0, outVector.Y, 0).GetNormal() * Math.Abs(erecBolts.dBoltToVerticalEdge);
 			boltarray.FirstPosition =p1;
 			boltarray.SecondPosition = p1 + outVector.GetNormal() * Math.Max(erecBolts.dVerticalBoltSpacing, 10);

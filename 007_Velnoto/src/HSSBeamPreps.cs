@@ -3,11 +3,9 @@ using Tekla.Structures.Model;
 using Tekla.Structures.Model.UI;
 using T3D = Tekla.Structures.Geometry3d;
 using Velnoto.json;
-using Log = Velnoto.VelnotoLogger;
+using Log = Velnoto.Log;
 using _System = System;
 using System.Linq;
-using qn = Velnoto.QUtilities;
-using smt = Velnoto.ShellModeThreads;
 using System.Globalization;
 
 namespace Velnoto

@@ -231,8 +231,8 @@ namespace Velnoto
                             Tekla.Structures.Model.Connection conn = modObj as Tekla.Structures.Model.Connection;
                             if (conn.Name == "VelnotoConnection") // only search for other velnoto connections
                             {
-                                if (conn.Status == Tekla.Structures.ConnectionStatusEnum.CONNECTION_CREATING_PREVIEW ||
-                                    conn.Status == Tekla.Structures.ConnectionStatusEnum.CONNECTION_MODIFYING_PREVIEW) //only search in preview connections
+                                if (conn.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK ||
+                                    conn.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_WARNING) // only parents that built (004 passes OK/WARNING parents)
                                 {
                                     foreach (ModelObject childObj in conn.GetChildren())
                                     {

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using Point = Tekla.Structures.Geometry3d.Point;
 using Vector = Tekla.Structures.Geometry3d.Vector;
 using Line = Tekla.Structures.Geometry3d.Line;
-using MultiView;
 using Velnoto.json;
 
 namespace Velnoto

@@ -195,7 +195,7 @@ namespace Velnoto
 
                             BoltedPart aPltWasherBoltPart = new BoltedPart(plateWasherMap[partId]);
                             aPltWasherBoltPart.ePartType = Log.PartType.PlateWasher;
-                            this.cBolts.SetBoltedPartHoles(ref aPltWasherBoltPart,aPltWasherBoltPart.eHoleType);
+                            this.cBolts.SetBoltedPartHoles(ref aPltWasherBoltPart,aPltWasherBoltPart.eHoleType, false);
 
                             aPltWasherBoltPart.dHoleWidth = this.cBolts.dWasheHoleWidth;
                             aPltWasherBoltPart.dHoleLength = this.cBolts.dwasherHoleLength;
@@ -209,7 +209,7 @@ namespace Velnoto
                                     BoltedPart aPltWasherBoltPartCustom = new BoltedPart(plateWasherMap[partId]);
                                     aPltWasherBoltPartCustom.ePartType = Log.PartType.PlateWasher;
 
-                                    item.qBolts.SetBoltedPartHoles(ref aPltWasherBoltPartCustom, aPltWasherBoltPartCustom.eHoleType);
+                                    item.qBolts.SetBoltedPartHoles(ref aPltWasherBoltPartCustom, aPltWasherBoltPartCustom.eHoleType, false);
 
                                     aPltWasherBoltPartCustom.dHoleWidth = item.qBolts.dWasheHoleWidth;
                                     aPltWasherBoltPartCustom.dHoleLength = item.qBolts.dwasherHoleLength;
@@ -1041,7 +1041,7 @@ namespace Velnoto
                 if (this.cBolts.insertBoltParameters(tempbolt))
                 {
                     tempbolt.SetUserProperty("BOLT_COMMENT", this.sboltComment);
-                    if (!(this.cBolts.SetBoltArrayHoles(tempbolt, boltedtoBeam: BoltToBeamChk)))
+                    if (!(this.cBolts.SetBoltArrayHoles(tempbolt, boltToBeam: BoltToBeamChk)))
                     {
                         cPrimaryConnection.LogError("Could not insert BoltArray in BeamBolts", Log.ErrLevel.Error, Log.PartType.BoltArrangement, sId);
                         throw new VelnotoException();
@@ -1104,7 +1104,7 @@ namespace Velnoto
 
                         this.CopyPropertiesTo(source, BACopy);
 
-                        BACopy.Identifier = new Identifier();
+                        BACopy.Identifier = new Tekla.Structures.Identifier();
 
                         foreach (var item in tempBoltDict)
                         {
@@ -1179,7 +1179,7 @@ namespace Velnoto
 
                             if (item.qBolts.insertBoltParameters(item.boltArrayList))
                             {
-                                if (!(item.qBolts.SetBoltArrayHoles(item.boltArrayList, boltedtoBeam: BoltToBeamChk)))
+                                if (!(item.qBolts.SetBoltArrayHoles(item.boltArrayList, boltToBeam: BoltToBeamChk)))
                                 {
                                     cPrimaryConnection.LogError("Could not insert BoltArray in BeamBolts", Log.ErrLevel.Error, Log.PartType.BoltArrangement, sId);
                                     throw new VelnotoException();

@@ -11,7 +11,7 @@ using Tekla.Structures.Model.UI;
 using Beam = Tekla.Structures.Model.Beam;
 using CoordinateSystem = Tekla.Structures.Geometry3d.CoordinateSystem;
 using Point = Tekla.Structures.Geometry3d.Point;
-using Polygon = Tekla.Structures.Geometry3d.Polygon;
+using Polygon = Tekla.Structures.Model.Polygon;
 using Tekla.Structures.Model.Operations;
 
 namespace Velnoto
@@ -82,7 +82,7 @@ namespace Velnoto
             if (jBeamPrepsObj == null || jBeamPrepsObj.Type != JValueType.jobject)
             {
                 string strErr = string.Format(CultureInfo.InvariantCulture, "Beam preps object improperly formatted in component.");
-                cConnection.LogError(strErr, Log.ErrLevel.Error, Log.PartType.BeamPrep);
+                cConnection.LogError(strErr, Log.ErrLevel.Error, Log.PartType.BeamPrep, -1);
                 throw new VelnotoException();
             }
 

@@ -11,7 +11,7 @@ namespace Velnoto
         public double dLength;                                          // Length of Plate
         public double dWidth;                                           // Width of Plate
         public double dThickness;                                       // Thickness of Plate
-        public SortedList<int, ContourPoint> lContourPoints;            // Contour Points
+        public SortedList<int, JsonContourPoint> lContourPoints;            // Contour Points
         public ContourPlate cPlate;                                   // Tekla ContourPlate Object
         private int SideNumber;
         public string sPlateName;
@@ -23,14 +23,14 @@ namespace Velnoto
             this.dThickness = jFillerPlateObj.GetDouble("thickness", 0d, 1);
             this.sPlateName = jFillerPlateObj.GetString("plate_name", sPlateName, 1);
 
-            this.lContourPoints = new SortedList<int, ContourPoint>();
+            this.lContourPoints = new SortedList<int, JsonContourPoint>();
             List<json.JsonNamedValue> jCpList = jFillerPlateObj.GetList("contour", -1);
 
             if (jCpList != null && jCpList.Count > 0)
             {
                 foreach (json.JsonNamedValue jContourPointObj in jCpList)
                 {
-                    ContourPoint cp = new ContourPoint(jContourPointObj);
+                    JsonContourPoint cp = new JsonContourPoint(jContourPointObj);
                     this.lContourPoints.Add(cp.iId - cp.iGroupId, cp);
                 }
             }

@@ -15,7 +15,7 @@ namespace Velnoto {
         public double dLength;
         public double dWidth;
         public double dThickness;
-        public SortedList<int, ContourPoint> lContourPoints;
+        public SortedList<int, JsonContourPoint> lContourPoints;
 
         public QWeld cMainFlangeWeld;
         public QWeld cMainWebWeld;
@@ -97,11 +97,11 @@ namespace Velnoto {
                 effectiveMainBeam = cSidePlateGroup.connection.mainBeam;
             }
 
-            lContourPoints = new SortedList<int, ContourPoint>();
+            lContourPoints = new SortedList<int, JsonContourPoint>();
             List<JsonNamedValue> lContourPointsJson = jSidePlateObj.GetList("contour", -1);
             var ContourId = 0;
             foreach (JsonNamedValue namedValue in lContourPointsJson) {
-                var cContourPoint = new ContourPoint(namedValue);
+                var cContourPoint = new JsonContourPoint(namedValue);
                 if (cContourPoint.iId == 0 && cContourPoint.iGroupId == 0) {
                     lContourPoints.Add(ContourId, cContourPoint);
                 }
@@ -258,7 +258,7 @@ namespace Velnoto {
         }
 
         public void GetBoltedParts(ref List<BoltedPart> partsList, QBolts bolts, SidePlatePos platePos, bool isMainPart = true) {
-            BoltedPart boltPart = bolts.GetBoltedPart(cPlate, Log.PartType.SidePlate, bolts.cBoltedPart.eHoleType);
+            BoltedPart boltPart = bolts.GetBoltedPart(cPlate, Log.PartType.SidePlate, bolts.cBoltedPart.eHoleType, false);
             boltPart.dPartThickness = dThickness;
             boltPart.cCenterPoint = cPlate.GetCoordinateSystem().Origin;
             boltPart.bMainPart = isMainPart;
@@ -323,7 +323,7 @@ namespace Velnoto {
                     (this.dThickness * -0.5 * this.cSidePlateGroup.connection.fillerBeam.UpVector));
                 this.cMainFlangeWeld.WeldPlate(this.effectiveMainBeam.Part, this.cPlate, sideWeldLine,
                     this.cSidePlateGroup.connection.IntersectPlane, this.cSidePlateGroup.connection.fillerBeam.UpVector,
-                    this.dThickness);
+                    this.dThickness, 0.0, 0.0);
             }
             else if (this.cMainWebWeld != null && this.cSidePlateGroup.connection.eConnectionType == ConnType.BeamSplice) {
                 LineSegment sideWeldLine = new LineSegment(

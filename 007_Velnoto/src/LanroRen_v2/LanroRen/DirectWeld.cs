@@ -5,7 +5,7 @@ using System.Linq;
 using Tekla.Structures.Model;
 using Tekla.Structures.Geometry3d;
 using Line = Tekla.Structures.Geometry3d.Line;
-using Plane = Tekla.Structures.Geometry3d.Plane;
+using Plane = Tekla.Structures.Model.Plane;
 using Point = Tekla.Structures.Geometry3d.Point;
 using Velnoto.json;
 

@@ -6,7 +6,7 @@ namespace Velnoto
   /// <summary>
   /// Defines a point of a contour object
   /// </summary>
-  public class ContourPoint
+  public class JsonContourPoint
   {
     public int iId;
     public int iGroupId;
@@ -17,7 +17,7 @@ namespace Velnoto
     public double dwidth;
     public double dheight;
 
-    public ContourPoint(JsonNamedValue jCPoint)
+    public JsonContourPoint(JsonNamedValue jCPoint)
     {
       iId = jCPoint.GetInt("id", 0);
       iGroupId = jCPoint.GetInt("group_id", 0);

@@ -25,7 +25,7 @@ namespace Velnoto
 		public string sMaterialGrade;
 		public string sPlateName;
 
-		public SortedList<int, ContourPoint> lContourPoints;
+		public SortedList<int, JsonContourPoint> lContourPoints;
 
 		public Point cRefPoint;
 		public Vector cRefVectorX;
@@ -61,7 +61,7 @@ namespace Velnoto
 		{
 			connection = conn;
 			connection.endPlate = this;
-			isParallelToHeight = jSpObj.GetBool("is_parallel_to_height");
+			isParallelToHeight = jSpObj.GetBool("is_parallel_to_height", false);
 			connection.Part = Part;
 			connection.lGetBoltedParts.Add(GetBoltedParts);
 			// Read Values
@@ -86,13 +86,13 @@ namespace Velnoto
 
 			dPlateThickness = jSpObj.GetDouble("thickness");
 
-			lContourPoints = new SortedList<int, ContourPoint>();
+			lContourPoints = new SortedList<int, JsonContourPoint>();
 			List<JsonNamedValue> lContourPointList = jSpObj.GetList("contour", -1);
 			if (lContourPointList != null && lContourPointList.Count > 0)
 			{
 				foreach (JsonNamedValue jSpPoint in lContourPointList)
 				{
-					ContourPoint p = new ContourPoint(jSpPoint);
+					JsonContourPoint p = new JsonContourPoint(jSpPoint);
 
 					lContourPoints.Add(p.iId - p.iGroupId, p);
 				}

@@ -41,21 +41,21 @@ namespace Velnoto
         {
             sBoltsType = jObj.GetString("bolts_type");
             sMetricUDA = jObj.GetString("metric_uda");
-            bFieldBolt = jObj.GetBool("field_bolt");
+            bFieldBolt = jObj.GetBool("field_bolt", false);
             dBoltDiameter = jObj.GetDouble("bolt_diameter");
             cBoltedPart = new BoltedPart();
             cBoltedBeam = new BoltedPart();
             cBoltedPart.dHoleTolerance = cBoltedBeam.dHoleTolerance = jObj.GetDouble("hole_tolerance");
-            bStaggerColumns = jObj.GetBool("bolt_stagger_columns");
-            bStaggerRows = jObj.GetBool("bolt_stagger_rows");
+            bStaggerColumns = jObj.GetBool("bolt_stagger_columns", false);
+            bStaggerRows = jObj.GetBool("bolt_stagger_rows", false);
             cBoltedPart.eHoleType = ParseHoleType(jObj.GetString("hole_type_in_part"));
             cBoltedPart.dHoleWidth = jObj.GetDouble("hole_width_in_part");
             cBoltedPart.dHoleLength = jObj.GetDouble("hole_length_in_part");
-            cBoltedPart.bSlotWithColumns = jObj.GetBool("slot_with_columns_in_part");
+            cBoltedPart.bSlotWithColumns = jObj.GetBool("slot_with_columns_in_part", false);
             cBoltedBeam.eHoleType = ParseHoleType(jObj.GetString("hole_type_in_beam"));
             cBoltedBeam.dHoleWidth = jObj.GetDouble("hole_width_in_beam");
             cBoltedBeam.dHoleLength = jObj.GetDouble("hole_length_in_beam");
-            cBoltedBeam.bSlotWithColumns = jObj.GetBool("slot_with_columns_in_beam");
+            cBoltedBeam.bSlotWithColumns = jObj.GetBool("slot_with_columns_in_beam", false);
             cwasherHoleType = ParseHoleType(jObj.GetString("hole_type_in_plate_washer"));
             dWasheHoleWidth = jObj.GetDouble("hole_width_in_plate_washer");
             dwasherHoleLength = jObj.GetDouble("hole_length_in_plate_washer");

@@ -55,7 +55,7 @@ namespace Velnoto
 
 		static int angleNumber = 0;
 
-		public List<ContourPoint> lContourPoints;
+		public List<JsonContourPoint> lContourPoints;
 
 		public ClawAngle(ClawAngleGroup group, json.JsonNamedValue jAngleObj, AnglePos position)
 		{
@@ -126,10 +126,10 @@ namespace Velnoto
 			List<json.JsonNamedValue> jListContour = jAngleObj.GetList("contour", -1);
 			if (jListContour != null && jListContour.Count == 2)
 			{
-				lContourPoints = new List<ContourPoint>();
+				lContourPoints = new List<JsonContourPoint>();
 
-				lContourPoints.Add(new ContourPoint(jListContour[0]));
-				lContourPoints.Add(new ContourPoint(jListContour[1]));
+				lContourPoints.Add(new JsonContourPoint(jListContour[0]));
+				lContourPoints.Add(new JsonContourPoint(jListContour[1]));
 			}
 		}
 

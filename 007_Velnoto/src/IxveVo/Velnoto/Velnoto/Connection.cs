@@ -8,13 +8,12 @@ using System.Linq;
 using System.Text;
 using Tekla.Structures.Model;
 using System.Windows.Forms;
-using Velnoto.DesignValidation;
 using System.Globalization;
 using Vector=Tekla.Structures.Geometry3d.Vector;
 
 namespace Velnoto
 {
-    public delegate void GetPart(List<int> list, string designPartType, string name);
+    public delegate ModelObject GetPart();
 
     #region MISC DEFINITIONS
     

@@ -1,0 +1,4 @@
+namespace Velnoto
+{
+    public enum WeldPos { TopFlange, BottomFlange, Web }
+}

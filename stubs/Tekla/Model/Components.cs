@@ -1,0 +1,284 @@
+// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model): components, and the hosting of their plug-ins.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Tekla.Structures.Plugins;
+
+namespace Tekla.Structures.Model
+{
+    /// <summary>A component: a named plug-in with attributes, whose objects are its children.</summary>
+    public abstract class BaseComponent : ModelObject
+    {
+        private Dictionary<string, object> attributes = new Dictionary<string, object>();
+
+        public string Name { get; set; } = string.Empty;
+
+        public int Number { get; set; }
+
+        internal IDictionary<string, object> Attributes => attributes;
+
+        public bool SetAttribute(string name, string value)
+        {
+            attributes[name] = value ?? string.Empty;
+            return true;
+        }
+
+        public bool SetAttribute(string name, int value)
+        {
+            attributes[name] = value;
+            return true;
+        }
+
+        public bool SetAttribute(string name, double value)
+        {
+            attributes[name] = value;
+            return true;
+        }
+
+        private bool GetAttribute<T>(string name, ref T value)
+        {
+            if (!attributes.TryGetValue(name, out var v) || !(v is T t)) return false;
+            value = t;
+            return true;
+        }
+
+        public bool GetAttribute(string name, ref string value) => GetAttribute<string>(name, ref value);
+
+        public bool GetAttribute(string name, ref int value) => GetAttribute<int>(name, ref value);
+
+        public bool GetAttribute(string name, ref double value) => GetAttribute<double>(name, ref value);
+
+        internal override void Save(Bag b, Frame wp)
+        {
+            base.Save(b, wp);
+            var a = b.Sub("Attribute");
+            foreach (var p in attributes)
+                a.Set(p.Key, p.Value is int i ? "i:" + i.ToString(CultureInfo.InvariantCulture) : p.Value is double d ? "d:" + d.ToString("R", CultureInfo.InvariantCulture) : "s:" + p.Value);
+        }
+
+        internal override void Load(Bag b, Frame wp)
+        {
+            base.Load(b, wp);
+            attributes = new Dictionary<string, object>();
+            foreach (var key in b.Keys("Attribute."))
+            {
+                var text = b.Get("Attribute." + key);
+                var v = text.Substring(2);
+                attributes[key] = text[0] == 'i' ? int.Parse(v, CultureInfo.InvariantCulture)
+                    : text[0] == 'd' ? double.Parse(v, CultureInfo.InvariantCulture) : (object)v;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A connection component. Insert and Modify run the plug-in named Name from the folder TEKLA_PLUGIN_PATH:
+    /// objects inserted while it runs become the component's children (removed again before a Modify re-runs it),
+    /// and Status follows Run's result.
+    /// </summary>
+    public class Connection : BaseComponent
+    {
+        private ModelObject primary;
+        private ArrayList secondaries = new ArrayList();
+
+        public int Class { get; set; }
+
+        public ConnectionStatusEnum Status { get; private set; } = ConnectionStatusEnum.STATUS_UNKNOWN;
+
+        public bool SetPrimaryObject(ModelObject part)
+        {
+            primary = part;
+            return part?.Stored != null;
+        }
+
+        public bool SetSecondaryObjects(ArrayList parts)
+        {
+            secondaries = new ArrayList(parts ?? new ArrayList());
+            return secondaries.Cast<ModelObject>().All(p => p?.Stored != null);
+        }
+
+        public ModelObject GetPrimaryObject() => primary?.Stored == null ? null : ModelStore.Instantiate(primary.Stored);
+
+        public ArrayList GetSecondaryObjects() =>
+            new ArrayList(secondaries.Cast<ModelObject>().Where(s => s?.Stored != null).Select(s => ModelStore.Instantiate(s.Stored)).ToList());
+
+        internal override bool CanInsert() => !string.IsNullOrEmpty(Name) && primary?.Stored != null && PluginHost.Find(Name) != null;
+
+        internal override void Save(Bag b, Frame wp)
+        {
+            base.Save(b, wp);
+            b.Set("Status", Status.ToString());
+            b.Set("@Primary", primary?.Stored?.Id ?? 0);
+            b.SetIds("@Secondaries", secondaries.Cast<ModelObject>().Select(s => s?.Stored?.Id ?? 0).Where(id => id != 0));
+        }
+
+        internal override void Load(Bag b, Frame wp)
+        {
+            base.Load(b, wp);
+            Status = b.Has("Status") ? (ConnectionStatusEnum)Enum.Parse(typeof(ConnectionStatusEnum), b.Get("Status")) : ConnectionStatusEnum.STATUS_UNKNOWN;
+            primary = ModelStore.Instantiate(b.Int("@Primary"), wp);
+            secondaries = new ArrayList(b.Ids("@Secondaries").Select(id => ModelStore.Instantiate(id, wp)).Where(o => o != null).ToList());
+        }
+
+        /// <summary>Stores the component (true even when its plug-in fails, as Tekla keeps a failed component) and runs it.</summary>
+        public override bool Insert()
+        {
+            Status = ConnectionStatusEnum.STATUS_UNKNOWN;
+            if (!base.Insert()) return false;
+            PluginHost.Run(this);
+            return true;
+        }
+
+        /// <summary>Stores the changes and runs the plug-in again in place of the old children.</summary>
+        public override bool Modify()
+        {
+            var r = Stored;
+            if (r == null || r.Type != nameof(Connection) || !CanInsert()) return false;
+            Write(r);
+            PluginHost.Run(this);
+            return true;
+        }
+
+        internal void SetStatus(ConnectionStatusEnum status)
+        {
+            Status = status;
+            var r = Stored;
+            if (r == null) return;
+            r.Bag.Set("Status", status.ToString());
+            ModelStore.Touch();
+        }
+
+        internal override object Report(string name)
+        {
+            if (name == "PRIMARY.GUID") return primary?.Stored == null ? null : "ID" + primary.Stored.Guid.ToString().ToUpperInvariant();
+            return base.Report(name);
+        }
+    }
+
+    /// <summary>Finds plug-ins in the folder TEKLA_PLUGIN_PATH and runs them for their components.</summary>
+    internal static class PluginHost
+    {
+        private static readonly Dictionary<string, Assembly> Loaded = new Dictionary<string, Assembly>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Queue<int> Deferred = new Queue<int>();
+        private static readonly HashSet<int> Done = new HashSet<int>();
+
+        static PluginHost()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                var name = new AssemblyName(e.Name).Name;
+                var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
+                if (loaded != null) return loaded;
+                var file = Folder == null ? null : Directory.GetFiles(Folder, name + ".dll", SearchOption.AllDirectories).FirstOrDefault();
+                return file == null ? null : Assembly.LoadFrom(file);
+            };
+        }
+
+        private static string Folder
+        {
+            get
+            {
+                var folder = Environment.GetEnvironmentVariable("TEKLA_PLUGIN_PATH");
+                return string.IsNullOrEmpty(folder) || !Directory.Exists(folder) ? null : folder;
+            }
+        }
+
+        /// <summary>The class marked [Plugin(name)] among the plug-in folder's assemblies, or null.</summary>
+        public static Type Find(string name)
+        {
+            if (Folder == null) return null;
+            foreach (var file in Directory.GetFiles(Folder, "*.dll", SearchOption.AllDirectories))
+            {
+                if (Path.GetFileNameWithoutExtension(file) == typeof(PluginHost).Assembly.GetName().Name) continue;
+                if (!Loaded.TryGetValue(file, out var assembly))
+                {
+                    try { assembly = Assembly.LoadFrom(file); }
+                    catch (BadImageFormatException) { assembly = null; }
+                    Loaded[file] = assembly;
+                }
+                if (assembly == null) continue;
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                var found = types.FirstOrDefault(t => t.GetCustomAttributes(typeof(PluginAttribute), false).Cast<PluginAttribute>().Any(a => a.Name == name));
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Runs the component's plug-in now or, when called from inside a running plug-in, after that one ends;
+        /// a component runs at most once for one outside Insert/Modify (so components modifying each other stop).
+        /// </summary>
+        public static void Run(Connection connection)
+        {
+            var id = connection.Identifier.ID;
+            if (ModelStore.Running.Count > 0)
+            {
+                if (!ModelStore.Running.Contains(id) && !Done.Contains(id) && !Deferred.Contains(id)) Deferred.Enqueue(id);
+                return;
+            }
+            Done.Clear();
+            RunNow(connection);
+            while (Deferred.Count > 0)
+                if (ModelStore.Instantiate(Deferred.Dequeue(), Frame.Global) is Connection next) RunNow(next);
+        }
+
+        /// <summary>Removes the component's old children and runs its plug-in.</summary>
+        private static void RunNow(Connection connection)
+        {
+            Done.Add(connection.Identifier.ID);
+            foreach (var child in ModelStore.All.Where(o => o.Component == connection.Identifier.ID)) ModelStore.Delete(child.Id);
+            var ok = false;
+            var plane = ModelStore.Plane;
+            ModelStore.Plane = Frame.Global;
+            ModelStore.Running.Push(connection.Identifier.ID);
+            try
+            {
+                var type = Find(connection.Name);
+                var ctor = type.GetConstructors().First(c => c.GetParameters().Length == 1);
+                var data = Activator.CreateInstance(ctor.GetParameters()[0].ParameterType);
+                Fill(data, connection.Attributes);
+                var plugin = ctor.Invoke(new[] { data });
+                if (plugin is ConnectionBase cb)
+                {
+                    var stored = (Connection)ModelStore.Instantiate(connection.Stored, Frame.Global);
+                    cb.Identifier = new Identifier(connection.Identifier.ID) { GUID = connection.Identifier.GUID };
+                    cb.Primary = stored.GetPrimaryObject()?.Identifier;
+                    cb.Secondaries = new ArrayList(stored.GetSecondaryObjects().Cast<ModelObject>().Select(o => o.Identifier).ToList());
+                    ok = cb.Run();
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("Component {0} ({1}) failed: {2}", connection.Name, connection.Identifier.ID, (ex as TargetInvocationException)?.InnerException ?? ex);
+            }
+            finally
+            {
+                ModelStore.Running.Pop();
+                ModelStore.Plane = plane;
+            }
+            connection.SetStatus(ok ? ConnectionStatusEnum.STATUS_OK : ConnectionStatusEnum.STATUS_ERROR);
+        }
+
+        /// <summary>Fills each [StructuresField("x")] field from attribute "x"; unset ones get Tekla's empty values ("", int.MinValue).</summary>
+        private static void Fill(object data, IDictionary<string, object> attributes)
+        {
+            foreach (var field in data.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            {
+                var mark = field.GetCustomAttributes(typeof(StructuresFieldAttribute), false).Cast<StructuresFieldAttribute>().FirstOrDefault();
+                if (mark == null) continue;
+                var t = field.FieldType;
+                object value;
+                if (attributes.TryGetValue(mark.AttributeName, out var v) && v != null)
+                    value = t == typeof(string) ? Convert.ToString(v, CultureInfo.InvariantCulture) : Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
+                else
+                    value = t == typeof(string) ? string.Empty : t == typeof(int) ? int.MinValue : t == typeof(double) ? (object)(double)int.MinValue : null;
+                if (value != null) field.SetValue(data, value);
+            }
+        }
+    }
+}
