@@ -1,5 +1,6 @@
 // Stand-in for Tekla Structures' Open API (Tekla.Structures.Model): the model, work planes and the model object base.
 using System;
+using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,15 @@ namespace Tekla.Structures.Model
         }
 
         public string GetGUIDByIdentifier(Identifier id) => ModelStore.Find(id)?.Guid.ToString() ?? string.Empty;
+
+        public ModelInfo GetInfo() => new ModelInfo { ModelPath = ModelStore.ModelPath, ModelName = Path.GetFileName(ModelStore.ModelPath) };
+    }
+
+    public class ModelInfo
+    {
+        public string ModelPath { get; set; }
+
+        public string ModelName { get; set; }
     }
 
     public class WorkPlaneHandler

@@ -300,7 +300,7 @@ namespace Tekla.Structures.Model
         public static ModelObject Instantiate(int id, Frame frame = null) => Instantiate(Get(id), frame);
 
         /// <summary>A data file shipped beside this assembly (profiles, materials).</summary>
-        public static string DataFile(string name) => Path.Combine(Path.GetDirectoryName(typeof(ModelStore).Assembly.Location) ?? ".", name);
+        public static string DataFile(string name) => Path.Combine(Path.GetDirectoryName(new Uri(typeof(ModelStore).Assembly.CodeBase).LocalPath) ?? ".", name);
     }
 
     /// <summary>Dimensions of a profile (mm) from profiles.csv, or parsed from a plate profile string.</summary>
