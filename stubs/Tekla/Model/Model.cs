@@ -295,7 +295,6 @@ namespace Tekla.Structures.Model
             Current = null;
         }
 
-        public int GetSize() => ids.Count;
 
         public IEnumerator GetEnumerator() => this;
     }
