@@ -208,7 +208,7 @@ namespace Velnoto
                 }
 
                 origins.Add(localValue);
-                bool? concToppNullable = beamObj.GetBool("orig_iswithconcretetopping");
+                bool? concToppNullable = beamObj.GetBool("orig_iswithconcretetopping", (bool?)null);
                 int concToppVal = -1;
                 if (concToppNullable == true) concToppVal = 1;
                 else if (concToppNullable == false) concToppVal = 0;
@@ -222,7 +222,7 @@ namespace Velnoto
                     continue;
                 }
 
-                bool? galvNullable = beamObj.GetBool("VelnotoGalvanizedUsed");
+                bool? galvNullable = beamObj.GetBool("VelnotoGalvanizedUsed", (bool?)null);
                 int galvVal = -1;
                 if (galvNullable == true) galvVal = 1;
                 else if (galvNullable == false) galvVal = 0;
@@ -236,7 +236,7 @@ namespace Velnoto
                     continue;
                 }
 
-                bool? existUsedNullable = beamObj.GetBool("IsExistingUsed");
+                bool? existUsedNullable = beamObj.GetBool("IsExistingUsed", (bool?)null);
                 int existUsedVal = -1;
                 if (existUsedNullable == true) existUsedVal = 0;
 

@@ -26,6 +26,8 @@ namespace Tekla.Structures
         }
 
         public override int GetHashCode() => ID;
+
+        public bool IsValid() => ID > 0;
     }
 
     public enum ConnectionStatusEnum

@@ -95,6 +95,8 @@ namespace Tekla.Structures.Model
 
         public BoltRotateSlotsEnum RotateSlots { get; set; }
 
+        public bool ConnectAssemblies { get; set; }
+
         public bool AddOtherPartToBolt(Part part)
         {
             if (part == null) return false;

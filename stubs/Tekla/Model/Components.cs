@@ -52,6 +52,16 @@ namespace Tekla.Structures.Model
 
         public bool GetAttribute(string name, ref double value) => GetAttribute<double>(name, ref value);
 
+        /// <summary>Sets the attributes saved in the file attributes/&lt;file&gt;.&lt;Name&gt; of the model folder (name=value lines); false when there is none.</summary>
+        public bool LoadAttributesFromFile(string file)
+        {
+            var path = ModelStore.Connected ? Path.Combine(ModelStore.ModelPath, "attributes", file + "." + Name) : null;
+            if (path == null || !File.Exists(path)) return false;
+            foreach (var line in File.ReadAllLines(path).Where(l => l.Contains("=")))
+                attributes[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+            return true;
+        }
+
         internal override void Save(Bag b, Frame wp)
         {
             base.Save(b, wp);
@@ -151,6 +161,8 @@ namespace Tekla.Structures.Model
             ModelStore.Touch();
         }
 
+        public bool SetSecondaryObject(ModelObject part) => SetSecondaryObjects(new ArrayList { part });
+
         internal override object Report(string name)
         {
             if (name == "PRIMARY.GUID") return primary?.Stored == null ? null : "ID" + primary.Stored.Guid.ToString().ToUpperInvariant();
@@ -161,7 +173,7 @@ namespace Tekla.Structures.Model
     /// <summary>Finds plug-ins in the folder TEKLA_PLUGIN_PATH and runs them for their components.</summary>
     internal static class PluginHost
     {
-        private static readonly Dictionary<string, Assembly> Loaded = new Dictionary<string, Assembly>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, System.Reflection.Assembly> Loaded = new Dictionary<string, System.Reflection.Assembly>(StringComparer.OrdinalIgnoreCase);
         private static readonly Queue<int> Deferred = new Queue<int>();
         private static readonly HashSet<int> Done = new HashSet<int>();
 
@@ -173,7 +185,7 @@ namespace Tekla.Structures.Model
                 var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
                 if (loaded != null) return loaded;
                 var file = Folder == null ? null : Directory.GetFiles(Folder, name + ".dll", SearchOption.AllDirectories).FirstOrDefault();
-                return file == null ? null : Assembly.LoadFrom(file);
+                return file == null ? null : System.Reflection.Assembly.LoadFrom(file);
             };
         }
 
@@ -195,7 +207,7 @@ namespace Tekla.Structures.Model
                 if (Path.GetFileNameWithoutExtension(file) == typeof(PluginHost).Assembly.GetName().Name) continue;
                 if (!Loaded.TryGetValue(file, out var assembly))
                 {
-                    try { assembly = Assembly.LoadFrom(file); }
+                    try { assembly = System.Reflection.Assembly.LoadFrom(file); }
                     catch (BadImageFormatException) { assembly = null; }
                     Loaded[file] = assembly;
                 }

@@ -34,6 +34,8 @@ namespace Tekla.Structures.Model
         public string GetGUIDByIdentifier(Identifier id) => ModelStore.Find(id)?.Guid.ToString() ?? string.Empty;
 
         public ModelInfo GetInfo() => new ModelInfo { ModelPath = ModelStore.ModelPath, ModelName = Path.GetFileName(ModelStore.ModelPath) };
+
+        public ProjectInfo GetProjectInfo() => new ProjectInfo();
     }
 
     public class ModelInfo
@@ -83,11 +85,9 @@ namespace Tekla.Structures.Model
     }
 
     /// <summary>Base of everything stored in the model. Coordinates are read and written in the current work plane.</summary>
-    public abstract class ModelObject
+    public abstract class ModelObject : Object
     {
         private readonly Rec pending = new Rec();
-
-        public Identifier Identifier { get; set; } = new Identifier();
 
         /// <summary>The stored record of this object, or null when it is not in the model.</summary>
         internal Rec Stored => ModelStore.Find(Identifier);
@@ -297,5 +297,21 @@ namespace Tekla.Structures.Model
 
 
         public IEnumerator GetEnumerator() => this;
+    }
+
+    /// <summary>Base of every Open API object that has an identifier.</summary>
+    public abstract class Object
+    {
+        public Identifier Identifier { get; set; } = new Identifier();
+    }
+
+    /// <summary>The project properties: one record of the model, holding the project's user properties.</summary>
+    public class ProjectInfo : ModelObject
+    {
+        public ProjectInfo()
+        {
+            var r = ModelStore.All.FirstOrDefault(o => o.Type == nameof(ProjectInfo)) ?? ModelStore.Create(nameof(ProjectInfo));
+            Identifier = new Identifier(r.Id) { GUID = r.Guid };
+        }
     }
 }

@@ -19,6 +19,29 @@ namespace Tekla.Structures.Model.Operations
             return true;
         }
 
+        /// <summary>
+        /// Runs a macro file found in a folder of XS_MACRO_DIRECTORY (or its modeling subfolder): the run is recorded in
+        /// macros.log in the model folder, and the Akit callbacks the file calls are done (acmdExplodeSelectedSubassembly:
+        /// the selected sub-assemblies are exploded into their parents).
+        /// </summary>
+        public static bool RunMacro(string fileName)
+        {
+            string dirs = null;
+            if (!TeklaStructuresSettings.GetAdvancedOption("XS_MACRO_DIRECTORY", ref dirs)) return false;
+            var file = dirs.Split(';').Where(d => d.Length > 0)
+                .SelectMany(d => new[] { d + fileName, System.IO.Path.Combine(d, fileName), System.IO.Path.Combine(d, "modeling", fileName), d + "modeling\\" + fileName, System.IO.Path.Combine(d + "modeling\\", fileName) })
+                .FirstOrDefault(System.IO.File.Exists);
+            if (file == null) return false;
+            System.IO.File.AppendAllText(System.IO.Path.Combine(ModelStore.ModelPath, "macros.log"), fileName + System.Environment.NewLine);
+            if (System.IO.File.ReadAllText(file).Contains("\"acmdExplodeSelectedSubassembly\""))
+                foreach (var id in UI.ModelObjectSelector.Selected)
+                    (ModelStore.Instantiate(id) as Assembly)?.Explode();
+            return true;
+        }
+
+        /// <summary>Macros run to the end inside RunMacro.</summary>
+        public static bool IsMacroRunning() => false;
+
         /// <summary>Shifts every stored point of an object (and of a cut's operative part); directions stay.</summary>
         private static void Move(Bag b, V3 delta)
         {

@@ -49,7 +49,7 @@ namespace Tekla.Structures.Model
     /// <summary>The shape of a part: here its bounding box in the current work plane.</summary>
     public class Solid
     {
-        public enum SolidCreationTypeEnum { NORMAL }
+        public enum SolidCreationTypeEnum { NORMAL, HIGH_ACCURACY }
 
         internal Solid(IEnumerable<V3> globalCorners)
         {
@@ -119,6 +119,28 @@ namespace Tekla.Structures.Model
                 return ModelStore.All.Count(r => r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id)));
             }
             return base.Report(name);
+        }
+
+        /// <summary>The components that have this part as primary or secondary.</summary>
+        public ModelObjectEnumerator GetComponents()
+        {
+            var id = StoredId;
+            return new ModelObjectEnumerator(ModelStore.All.Where(r => r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id))));
+        }
+
+        /// <summary>The assembly the part is the main part or a secondary of; a part on its own is the main part of its own assembly.</summary>
+        public Assembly GetAssembly()
+        {
+            var id = StoredId;
+            if (id == 0) return null;
+            var r = ModelStore.All.FirstOrDefault(o => o.Type == nameof(Assembly) && (o.Refs("@Main").Contains(id) || o.Refs("@Secondaries").Contains(id)));
+            if (r == null)
+            {
+                r = ModelStore.Create(nameof(Assembly));
+                r.Component = 0;
+                r.Bag.Set("@Main", id);
+            }
+            return (Assembly)ModelStore.Instantiate(r);
         }
     }
 
@@ -260,6 +282,10 @@ namespace Tekla.Structures.Model
         public double Y { get; set; }
 
         public ChamferTypeEnum Type { get; set; }
+
+        public double DZ1 { get; set; }
+
+        public double DZ2 { get; set; }
     }
 
     public class ContourPoint : Point
@@ -369,6 +395,55 @@ namespace Tekla.Structures.Model
                 return name == "HEIGHT" ? Math.Min(e[0], e[1]) : Math.Max(e[0], e[1]);
             }
             return base.Report(name);
+        }
+    }
+
+    /// <summary>An assembly: a main part, its secondary parts and its sub-assemblies (Add then Modify makes one a sub-assembly).</summary>
+    public class Assembly : ModelObject
+    {
+        private int main;
+        private List<int> secondaries = new List<int>();
+        private List<int> subAssemblies = new List<int>();
+
+        public bool Add(Assembly assembly)
+        {
+            var id = assembly?.StoredId ?? 0;
+            if (id == 0 || id == StoredId) return false;
+            if (!subAssemblies.Contains(id)) subAssemblies.Add(id);
+            return true;
+        }
+
+        public ModelObject GetMainPart() => ModelStore.Instantiate(main);
+
+        public ArrayList GetSecondaries() => new ArrayList(secondaries.Select(id => ModelStore.Instantiate(id)).Where(o => o != null).ToList());
+
+        public ArrayList GetSubAssemblies() => new ArrayList(subAssemblies.Select(id => ModelStore.Instantiate(id)).Where(o => o != null).ToList());
+
+        internal override void Save(Bag b, Frame wp)
+        {
+            b.Set("@Main", main);
+            b.SetIds("@Secondaries", secondaries);
+            b.SetIds("@SubAssemblies", subAssemblies.Where(id => ModelStore.Get(id) != null));
+        }
+
+        internal override void Load(Bag b, Frame wp)
+        {
+            main = b.Int("@Main");
+            secondaries = b.Ids("@Secondaries");
+            subAssemblies = b.Ids("@SubAssemblies");
+        }
+
+        /// <summary>Moves the parts and sub-assemblies of this sub-assembly into its parent assembly and removes it.</summary>
+        internal bool Explode()
+        {
+            var r = Stored;
+            var parent = r == null ? null : ModelStore.All.FirstOrDefault(o => o.Type == nameof(Assembly) && o.Refs("@SubAssemblies").Contains(r.Id));
+            if (parent == null) return false;
+            var p = parent.Bag;
+            p.SetIds("@Secondaries", p.Ids("@Secondaries").Concat(new[] { main }).Concat(secondaries).Distinct());
+            p.SetIds("@SubAssemblies", p.Ids("@SubAssemblies").Where(id => id != r.Id).Concat(subAssemblies).Distinct());
+            ModelStore.Delete(r.Id);
+            return true;
         }
     }
 }

@@ -339,6 +339,10 @@ namespace Tekla.Structures.Model
             return table.TryGetValue(profile, out var p) ? p : null;
         }
 
+        /// <summary>True for a parametric (plate) profile string, which is not in the library table.</summary>
+        public static bool IsParametric(string profile) =>
+            System.Text.RegularExpressions.Regex.IsMatch((profile ?? "").Trim().ToUpperInvariant(), @"^(PL|BL)\s*\d");
+
         /// <summary>The value of a PROFILE.* report property, or null.</summary>
         public object Report(string name)
         {

@@ -106,6 +106,28 @@ namespace Tekla.Structures.Model
             MainObject = ModelStore.Instantiate(b.Int("@Main"), wp);
             SecondaryObject = ModelStore.Instantiate(b.Int("@Secondary"), wp);
         }
+
+        public enum WeldIntermittentTypeEnum { CONTINOUS, CHAIN_INTERMITTENT, STAGGERED_INTERMITTENT }
+
+        public enum WeldPlacementTypeEnum { PLACEMENT_AUTO, PLACEMENT_MANUAL }
+
+        public enum WeldPreparationTypeEnum { PREPARATION_NONE, PREPARATION_AUTO, PREPARATION_MAIN, PREPARATION_SECONDARY }
+
+        public enum WeldProcessTypeEnum { WELD_PROCESS_NONE, WELD_PROCESS_SMAW, WELD_PROCESS_SAW, WELD_PROCESS_GMAW, WELD_PROCESS_FCAW }
+
+        public WeldIntermittentTypeEnum IntermittentType { get; set; }
+
+        public bool ConnectAssemblies { get; set; }
+
+        public WeldPlacementTypeEnum Placement { get; set; }
+
+        public WeldPreparationTypeEnum Preparation { get; set; }
+
+        public WeldProcessTypeEnum ProcessType { get; set; }
+
+        public int IncrementAmountAbove { get; set; }
+
+        public int IncrementAmountBelow { get; set; }
     }
 
     /// <summary>A weld along the joint of its two parts, on the side given by Position.</summary>
