@@ -1226,7 +1226,7 @@ namespace Velnoto
                                             Log.Instance.WriteError(componentId, 0, mainGuid, connSecGuid, Log.PartType.Component, componentId, msg, Log.ErrLevel.Error);
                                             throw new VelnotoException();
                                         }
-                                        double maxOffset = mainBeam.GetDouble("max_offset", -1) + defaultMaxErr;
+                                        double maxOffset = mainBeam.GetNamedValue(connSecGuid, 1).GetDouble("max_offset", -1) + defaultMaxErr;
                                         secondary.SetUserProperty("VelnotoMaxOffset", maxOffset);
                                         secondaryIds.Add(secondaryId);
                                         secondaries.Add(secondary);
@@ -1335,7 +1335,6 @@ namespace Velnoto
                                 velnotoConn.SetSecondaryObjects(secondaries);
                                 velnotoConn.Class = comp.GetInt("class", 0, 1);
 
-                                AssemblyLists compAssemblyLists = memMappedFile.ReadAssemblyLists();
                                 if (velnotoConn.Identifier.ID == 0)
                                 {
                                     if (!velnotoConn.Insert())
@@ -1386,6 +1385,7 @@ namespace Velnoto
                                         VelnotoConnMod.Add(velnotoConn.Identifier.GUID.ToString().ToUpper());
                                     }
                                 }
+                                AssemblyLists compAssemblyLists = memMappedFile.ReadAssemblyLists();
                                 connParents.Clear();
 
                                 // Mark the parts created by the component

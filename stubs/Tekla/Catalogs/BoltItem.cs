@@ -53,7 +53,10 @@ namespace Tekla.Structures.Catalogs
         public bool ImportBoltItems(string directory)
         {
             if (ModelCatalog == null || !Directory.Exists(directory)) return false;
-            var lines = Directory.GetFiles(directory, "*.bass").SelectMany(f => Read(f))
+            // a Windows path "<directory>\x.bass" names a file beside the folder here
+            var parent = Path.GetDirectoryName(Path.GetFullPath(directory).TrimEnd('/'));
+            var windowsNamed = Directory.GetFiles(parent).Where(f => Path.GetFileName(f).StartsWith(Path.GetFileName(directory.TrimEnd('/')) + "\\") && f.EndsWith(".bass"));
+            var lines = Directory.GetFiles(directory, "*.bass").Concat(windowsNamed).SelectMany(f => Read(f))
                 .Select(b => b.Standard + ";" + b.Size.ToString(CultureInfo.InvariantCulture)).ToList();
             if (lines.Count == 0) return false;
             File.AppendAllLines(ModelCatalog, lines);

@@ -184,25 +184,20 @@ namespace Tekla.Structures.Model
                 var name = new AssemblyName(e.Name).Name;
                 var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
                 if (loaded != null) return loaded;
-                var file = Folder == null ? null : Directory.GetFiles(Folder, name + ".dll", SearchOption.AllDirectories).FirstOrDefault();
+                var file = Files(name + ".dll").FirstOrDefault();
                 return file == null ? null : System.Reflection.Assembly.LoadFrom(file);
             };
         }
 
-        private static string Folder
-        {
-            get
-            {
-                var folder = Environment.GetEnvironmentVariable("TEKLA_PLUGIN_PATH");
-                return string.IsNullOrEmpty(folder) || !Directory.Exists(folder) ? null : folder;
-            }
-        }
+        /// <summary>The files of the plug-in folders (TEKLA_PLUGIN_PATH, folders separated by the path separator) and their subfolders.</summary>
+        private static IEnumerable<string> Files(string pattern) =>
+            (Environment.GetEnvironmentVariable("TEKLA_PLUGIN_PATH") ?? "").Split(Path.PathSeparator).Where(f => f.Length > 0 && Directory.Exists(f))
+                .SelectMany(f => Directory.GetFiles(f, pattern, SearchOption.AllDirectories));
 
         /// <summary>The class marked [Plugin(name)] among the plug-in folder's assemblies, or null.</summary>
         public static Type Find(string name)
         {
-            if (Folder == null) return null;
-            foreach (var file in Directory.GetFiles(Folder, "*.dll", SearchOption.AllDirectories))
+            foreach (var file in Files("*.dll"))
             {
                 if (Path.GetFileNameWithoutExtension(file) == typeof(PluginHost).Assembly.GetName().Name) continue;
                 if (!Loaded.TryGetValue(file, out var assembly))

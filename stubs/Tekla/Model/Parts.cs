@@ -118,7 +118,32 @@ namespace Tekla.Structures.Model
                 var id = StoredId;
                 return ModelStore.All.Count(r => r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id)));
             }
+            if (name == "END1_CODE" || name == "END2_CODE") return EndCode(name == "END1_CODE");
             return base.Report(name);
+        }
+
+        /// <summary>
+        /// END1_CODE/END2_CODE: the number of components that have this part as a secondary at that end (the end
+        /// nearer to the component's primary part).
+        /// </summary>
+        private int EndCode(bool start)
+        {
+            var id = StoredId;
+            var line = ((Part)InFrame(Frame.Global)).CenterLine(false);
+            if (id == 0 || line.Count < 2) return 0;
+            V3 end = start ? line[0] : line[line.Count - 1], other = start ? line[line.Count - 1] : line[0];
+            double Dist(V3 p, List<V3> seg)
+            {
+                var d = seg[seg.Count - 1] - seg[0];
+                var t = d.Dot(d) < 1e-12 ? 0 : Math.Max(0, Math.Min(1, (p - seg[0]).Dot(d) / d.Dot(d)));
+                return (p - (seg[0] + d * t)).Length;
+            }
+            return ModelStore.All.Where(r => r.Type == nameof(Connection) && r.Refs("@Secondaries").Contains(id)).Count(r =>
+            {
+                var main = ModelStore.Instantiate(r.Bag.Int("@Primary"), Frame.Global) as Part;
+                var mainLine = main?.CenterLine(false);
+                return mainLine != null && mainLine.Count >= 2 && Dist(end, mainLine) <= Dist(other, mainLine);
+            });
         }
 
         /// <summary>The components that have this part as primary or secondary.</summary>
