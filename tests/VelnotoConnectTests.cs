@@ -342,5 +342,108 @@ namespace Velnoto.Tests
                 Assert.Equal(new[] { 0, 50, 100, 100 }, progress);
             }
         }
+    
+        // Secondaries must reach the main part: the nearer end of each within the main part's length.
+        [Fact]
+        public void SecondariesMustReachTheMainPart()
+        {
+            Beam above = Insert("BEAM", "W18X35", new Point(0, 0, 4500), new Point(6000, 0, 4500), Position.DepthEnum.BEHIND);
+            Beam reversed = Insert("BEAM", "W18X35", new Point(-6000, 0, 2000), new Point(0, 0, 2000), Position.DepthEnum.BEHIND);
+            ContourPlate plate = new ContourPlate();
+            foreach (Point p in new[] { new Point(0, 0, 0), new Point(500, 0, 0), new Point(500, 500, 0) })
+                plate.AddContourPoint(new ContourPoint(p, null));
+            plate.Profile.ProfileString = "PL20";
+            plate.Material.MaterialString = "A36";
+            Assert.True(plate.Insert());
+
+            Assert.Equal(string.Empty, Velnoto.CheckBeamsCollide(Velnoto.model, column, new ArrayList { beam1, beam2, reversed }));
+            Assert.Equal(GuidOf(above), Velnoto.CheckBeamsCollide(Velnoto.model, column, new ArrayList { beam1, above }));
+            Assert.Equal(string.Empty, Velnoto.CheckBeamsCollide(Velnoto.model, plate, new ArrayList { above }));
+            TSM.Beam flat = Insert("PLATE", "PL20*300", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+            Assert.Equal(string.Empty, Velnoto.CheckBeamsCollide(Velnoto.model, flat, new ArrayList { above }));
+        }
+
+        static json.JsonNamedValue NoConnect(string text)
+        {
+            TextReader reader = new StringReader(text);
+            return json.JsonObject.ReadObject(ref reader).lItems[0];
+        }
+
+        // A no-connection on a beam end: an existing Velnoto component there is deleted when it was revised or the reason
+        // is 440 and kept otherwise; the old forces are kept aside and the reported ones written; unknown beams are skipped.
+        [Fact]
+        public void ANoConnectionReplacesOnlyARevisedComponent()
+        {
+            Velnoto.Filename = Session();
+            Velnoto.Connect();
+            TSM.Connection comp7 = Component(column, "VelnotoConnection", "7");
+            TSM.Connection comp8 = Component(column, "VelnotoConnection", "8");
+            // the links the listener keeps on the beams
+            beam1.SetUserProperty("Velnoto1CompGUID", GuidOf(comp7));
+            beam1.SetUserProperty("shear1", 120.0);
+            beam2.SetUserProperty("Velnoto1CompGUID", GuidOf(comp8));
+            string entry = "{\"90\": {\"main_guid\": \"" + GuidOf(column) + "\", \"secondary_guid\": \"@S@\", \"connection_end\": \"CONN_CODE_END1\", " +
+                "\"noconnect_reason_id\": @R@, \"sub_group_type\": \"BEAM_TO_COLUMN\", \"connecting_area\": \"WEB\", \"noconnect_category\": \"Design\", " +
+                "\"noconnect_reason\": \"No design found.\", \"vertical_shear\": 75.0, \"horizontal_shear\": 5.0}}";
+            Velnoto.VelnotoNoCon.Clear();
+
+            Velnoto.SetNoConn(Velnoto.model, NoConnect(entry.Replace("@S@", GuidOf(beam2)).Replace("@R@", "12")), 56, "Next", 9, "t");
+            Assert.NotNull(Component(column, "VelnotoConnection", "8"));
+            Assert.Equal(GuidOf(Component(beam2, "GarleRix", null)), Str(beam2, "Velnoto1NoCompGUID"));
+
+            Velnoto.SetNoConn(Velnoto.model, NoConnect(entry.Replace("@S@", GuidOf(beam1)).Replace("@R@", "440")), 56, "Next", 9, "t");
+            Assert.Null(Component(column, "VelnotoConnection", "7"));
+            Assert.Empty(comp7.GetChildren().Cast<ModelObject>());
+            TSM.Connection marker = Component(beam1, "GarleRix", null);
+            Assert.Equal("90", Attr(marker, "ConnId"));
+            Assert.Equal("Beam to Column Web", Str(beam1, "VelnotoFraming1"));
+            Assert.Equal(440, Int(beam1, "VelnotoNoConnectId1"));
+            Assert.Equal("Next", Str(beam1, "VelnotoSessionName1"));
+            Assert.Equal(120.0, Dbl(beam1, "VelnotoNCshear1"));
+            Assert.Equal(75.0, Dbl(beam1, "shear1"));
+            Assert.Equal(5.0, Dbl(beam1, "shearZ1"));
+            Assert.Equal(int.MinValue, Dbl(beam1, "axial1"));
+            Assert.Equal(2, Velnoto.VelnotoNoCon.Count);
+
+            Velnoto.SetNoConn(Velnoto.model, NoConnect(entry.Replace("@S@", System.Guid.NewGuid().ToString()).Replace("@R@", "12")), 56, "Next", 9, "t");
+            Assert.Equal(2, Velnoto.VelnotoNoCon.Count);
+        }
+
+        // Deleting a component reverts it: the secondary's engineered forces go back to the originals (unless they are
+        // to be left), its Velnoto stamps are cleared, and the main beam keeps its stamps while it has components it does
+        // not refer to.
+        [Fact]
+        public void DeletingAComponentRevertsItsBeams()
+        {
+            Velnoto.Filename = Session();
+            Velnoto.Connect();
+            TSM.Connection comp7 = Component(column, "VelnotoConnection", "7");
+            TSM.Connection comp8 = Component(column, "VelnotoConnection", "8");
+            beam1.SetUserProperty("Velnoto1CompGUID", GuidOf(comp7));
+            beam1.SetUserProperty("VelnotoConnectionId1", "12");
+            beam1.SetUserProperty("Velnoto1origVShear", 80.0);
+            beam1.SetUserProperty("shear1", 120.0);
+            beam2.SetUserProperty("Velnoto1CompGUID", GuidOf(comp8));
+            beam2.SetUserProperty("Velnoto1origVShear", 50.0);
+            beam2.SetUserProperty("shear1", 90.0);
+            column.SetUserProperty("VelnotoGalvanizedUsed", 1);
+
+            Velnoto.DeleteComponent(comp7);
+            Assert.Null(Component(column, "VelnotoConnection", "7"));
+            Assert.Equal(80.0, Dbl(beam1, "shear1"));
+            Assert.Null(Str(beam1, "Velnoto1CompGUID"));
+            Assert.Null(Str(beam1, "VelnotoConnectionId1"));
+            Assert.Equal(int.MinValue, Dbl(beam1, "Velnoto1origVShear"));
+            Assert.Equal(int.MinValue, Dbl(beam1, "VelnotoMaxOffset"));
+            Assert.Equal(int.MinValue, Dbl(beam1, "VelnotoOrigin_Z"));
+            Assert.Equal(0, Int(beam1, "VelnotoReengineer1"));
+            Assert.Equal(1, Int(column, "VelnotoGalvanizedUsed"));
+
+            column.SetUserProperty("Velnoto1CompGUID", GuidOf(comp8));
+            Velnoto.DeleteComponent(comp8, true);
+            Assert.Equal(90.0, Dbl(beam2, "shear1"));
+            Assert.Null(Str(beam2, "Velnoto1CompGUID"));
+            Assert.Equal(int.MinValue, Int(column, "VelnotoGalvanizedUsed"));
+        }
     }
 }
