@@ -199,6 +199,11 @@ namespace Velnoto
             {
                 conn.cBeamPreps?.CutOffIBeam();
             }
+            // No part of the connection prepared the secondary member's end (e.g. flange plates, direct welds).
+            if (conn.cBeamPreps != null && !conn.cBeamPreps.bBeamPrepsDone)
+            {
+                conn.cBeamPreps.DoBeamPreps(conn);
+            }
         }
 
         // The object under the key; a key that Velnoto Connect did not resolve to an object holds no part.

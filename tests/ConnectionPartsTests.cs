@@ -1,0 +1,149 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Tekla.Structures.Geometry3d;
+using Tekla.Structures.Model;
+using Xunit;
+using TSM = Tekla.Structures.Model;
+
+namespace Velnoto.Tests
+{
+    // The parts of each connection kind, built by the VelnotoConnection plug-in that the Tekla stand-in runs when
+    // Velnoto Connect inserts the component. Main members: a W24X55 girder along Y (top at 3000) or a W14X90 column
+    // (flange faces at X = +-177.8); the W18X35 beam runs along +X with its top at 3000 (web centred on Y = 0).
+    public class ConnectionPartsTests
+    {
+        const double BeamTop = 3000, BeamBottom = 3000 - 449.58, BeamCentre = 3000 - 449.58 / 2, BeamWeb = 7.62;
+        readonly string modelDir = Path.Combine(Path.GetTempPath(), "velnoto-parts-" + Guid.NewGuid().ToString("N"));
+        readonly Model model;
+
+        public ConnectionPartsTests()
+        {
+            Directory.CreateDirectory(modelDir);
+            Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
+            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../007_Velnoto/bin/Debug")));
+            model = new Model();
+            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+        }
+
+        static Beam Member(string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.BEHIND)
+        {
+            Beam part = new Beam { Name = "BEAM", StartPoint = start, EndPoint = end };
+            part.Profile.ProfileString = profile;
+            part.Material.MaterialString = "A992";
+            part.Position.Depth = depth;
+            Assert.True(part.Insert());
+            return part;
+        }
+
+        static Beam Girder() => Member("W24X55", new Point(0, -3000, 3000), new Point(0, 3000, 3000));
+
+        static Beam Column() => Member("W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+
+        static Beam Secondary(double y = 0) => Member("W18X35", new Point(0, y, 3000), new Point(6000, y, 3000));
+
+        // Serves the design on the pipe as Velnoto Connect does, inserts the component and saves the model.
+        ModelObject[] Build(string design, Part main, Part secondary, Func<string, string> edit = null)
+        {
+            string text = (edit ?? (s => s))(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/parts", design)))
+                .Replace("@MAIN@", main.Identifier.GUID.ToString()).Replace("@SECONDARY@", secondary.Identifier.GUID.ToString())
+                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
+            new VelnotoPipe("VelnotoPipe_7", text).WaitForConnection();
+            TSM.Connection component = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
+            component.SetAttribute("Name", "7");
+            component.SetAttribute("SessionId", "55");
+            component.SetPrimaryObject(main);
+            component.SetSecondaryObjects(new ArrayList { secondary });
+            Assert.True(component.Insert());
+            Assert.True(model.CommitChanges("Velnoto"));
+            Assert.Equal(Tekla.Structures.ConnectionStatusEnum.STATUS_OK, component.Status);
+            Assert.True(File.Exists(Path.Combine(modelDir, "model.xml")));
+            return component.GetChildren().Cast<ModelObject>().ToArray();
+        }
+
+        static Point[] Corners(ContourPlate plate) => plate.Contour.ContourPoints.Cast<Point>().ToArray();
+
+        // The extent of the points: "minX maxX minY maxY minZ maxZ", to 0.1 mm.
+        static string Box(IEnumerable<Point> points) =>
+            string.Join(" ", new Func<Point, double>[] { p => p.X, p => p.Y, p => p.Z }
+                .SelectMany(c => new[] { points.Min(c), points.Max(c) })
+                .Select(d => Math.Round(d, 1).ToString("0.0", CultureInfo.InvariantCulture)));
+
+        static string Box(params double[] extent) => string.Join(" ", extent.Select(d => Math.Round(d, 1).ToString("0.0", CultureInfo.InvariantCulture)));
+
+        // The cutting bodies of the boolean cuts made in the part.
+        static Point[][] Cuts(ModelObject[] children, Part part) =>
+            children.OfType<BooleanPart>().Where(b => b.Father.Identifier.ID == part.Identifier.ID)
+                .Select(b => Corners((ContourPlate)b.OperativePart)).ToArray();
+
+        static ContourPlate Plate(ModelObject[] children, string name) => children.OfType<ContourPlate>().Single(p => p.Name == name);
+
+        static void AssertWelded(ModelObject[] children, Part main, Part secondary, int count = 1) =>
+            Assert.Equal(count, children.OfType<BaseWeld>().Count(w => w.MainObject.Identifier.ID == main.Identifier.ID && w.SecondaryObject.Identifier.ID == secondary.Identifier.ID));
+
+        [Fact]
+        public void TopAndBottomCopesAreCutFromTheBeamEnd()
+        {
+            Beam girder = Girder();
+            // square: web face of the girder at 10.033 / 2, set back 12.7; cuts reach 1 mm past the beam's edges
+            Beam square = Secondary();
+            ModelObject[] children = Build("copes.json", girder, square);
+            double setback = 10.033 / 2 + 12.7;
+            Assert.Equal(setback, children.OfType<Fitting>().Single().Plane.Origin.X, 1);
+            string[] cuts = Cuts(children, square).Select(c => Box(c)).ToArray();
+            Assert.Equal(2, cuts.Length);
+            Assert.Contains(Box(setback - 1, setback + 101.6, 0, 0, BeamTop - 38.1, BeamTop + 1), cuts);
+            Assert.Contains(Box(setback - 1, setback + 76.2, 0, 0, BeamBottom - 1, BeamBottom + 50.8), cuts);
+
+            // sloped 1 in 10, top cope square to the main member: its edges upright and level, 38.1 below the top at its end
+            Beam sloped = Member("W18X35", new Point(0, -1500, 3000), new Point(6000, -1500, 3600));
+            children = Build("copes.json", girder, sloped, s => s.Replace("\"top_cope_sloped\": \"SquareToFiller\"", "\"top_cope_sloped\": \"SquareToMain\""));
+            Point[] top = Cuts(children, sloped).Single(c => c.Max(p => p.Z) > BeamTop);
+            double end = setback + 101.6;
+            Assert.Equal(end, top.Max(p => p.X), 1);
+            Assert.Equal(BeamTop + 0.1 * end - 38.1, top.Min(p => p.Z), 1);
+            Assert.All(top, p => Assert.True(Math.Abs(p.X - end) < 0.01 || p.X < setback, "edge not upright"));
+
+            // skewed 30 degrees in plan, cut-off and top cope following the main member: the setback and the cope
+            // length measured along the beam, the cope's end parallel to the girder's web
+            Beam skewed = Member("W18X35", new Point(0, 1500, 3000), new Point(6000 * Math.Cos(Math.PI / 6), 1500 + 6000 * Math.Sin(Math.PI / 6), 3000));
+            children = Build("copes.json", girder, skewed, s => s.Replace("\"top_cope_skewed\": \"SquareToFiller\"", "\"top_cope_skewed\": \"FollowMain\"")
+                .Replace("\"skew_cut\": \"SquareToFiller\"", "\"skew_cut\": \"FollowMain\""));
+            Fitting fitting = children.OfType<Fitting>().Single();
+            double cos = Math.Cos(Math.PI / 6);
+            Assert.Equal(10.033 / 2 + 12.7 * cos, fitting.Plane.Origin.X, 1);
+            Assert.Equal(0.0, fitting.Plane.AxisX.X, 3);
+            Assert.Equal(0.0, fitting.Plane.AxisY.X, 3);
+            top = Cuts(children, skewed).Single(c => c.Max(p => p.Z) > BeamTop);
+            Assert.Equal(10.033 / 2 + (12.7 + 101.6) * cos, top.Max(p => p.X), 1);
+            Assert.All(top, p => Assert.Equal(top[0].Y, p.Y, 3));
+        }
+
+        [Fact]
+        public void FlangesAreBurnedFlushCopedAndClippedAndTheWebSlotted()
+        {
+            Beam column = Column(), beam = Secondary();
+            ModelObject[] children = Build("preps.json", column, beam);
+
+            // set back 12.7 from the column flange; the flange cuts reach 1 mm behind the setback and past the flange
+            // edge (152.4 / 2 + 1), the right side of the beam is -Y
+            double setback = 177.8 + 12.7, edge = 152.4 / 2 + 1, web = BeamWeb / 2;
+            Assert.Equal(setback, children.OfType<Fitting>().Single().Plane.Origin.X, 1);
+            Point[][] cuts = Cuts(children, beam);
+            string[] flangeCuts = cuts.Where(c => c.Min(p => p.X) < setback).Select(c => Box(c.Select(p => new Point(p.X, p.Y, 0)))).ToArray();
+            Assert.Equal(4, flangeCuts.Length);
+            Assert.Contains(Box(setback - 1, setback + 25.4, -edge, -web, 0, 0), flangeCuts);           // burned flush top right
+            Assert.Contains(Box(setback - 1, setback + 19.05, web, edge, 0, 0), flangeCuts);            // burned flush bottom left
+            Assert.Contains(Box(setback - 1, setback + 63.5, 76.2 - 44.45, edge, 0, 0), flangeCuts);    // flange cope top left
+            Assert.Contains(Box(setback - 1, setback + 22.225, -edge, -76.2 + 31.75, 0, 0), flangeCuts); // square clip top right
+
+            // the lifting-hole slot, 76.2 long, centred 150 from the column flange
+            Point[] slot = cuts.Single(c => c.Min(p => p.X) > setback + 50);
+            Assert.Equal(177.8 + 150 - 38.1, slot.Min(p => p.X), 1);
+            Assert.Equal(177.8 + 150 + 38.1, slot.Max(p => p.X), 1);
+        }
+    }
+}
