@@ -145,5 +145,53 @@ namespace Velnoto.Tests
             Assert.Equal(177.8 + 150 - 38.1, slot.Min(p => p.X), 1);
             Assert.Equal(177.8 + 150 + 38.1, slot.Max(p => p.X), 1);
         }
+
+        [Fact]
+        public void StiffenersAreWeldedBetweenTheMainMembersFlanges()
+        {
+            // a stiffener group in the column at the beam's flanges: 12.7 thick, 165.1 wide from the web (11.176 / 2),
+            // between the inner flange faces (177.8 - 18.034) less the fitting gap 1.5875, flush with the beam top / bottom
+            Beam column = Column(), beam = Secondary();
+            ModelObject[] children = Build("stiff.json", column, beam);
+            ContourPlate[] stiffeners = children.OfType<ContourPlate>().Where(p => p.Name == "STIFF").OrderByDescending(p => Corners(p)[0].Z).ToArray();
+            Assert.Equal(2, stiffeners.Length);
+            double inner = 177.8 - 18.034 - 1.5875;
+            Assert.Equal(Box(-inner, inner, -11.176 / 2 - 165.1, -11.176 / 2, BeamTop - 6.35, BeamTop - 6.35), Box(Corners(stiffeners[0])));
+            Assert.Equal(Box(-inner, inner, -11.176 / 2 - 165.1, -11.176 / 2, BeamBottom + 6.35, BeamBottom + 6.35), Box(Corners(stiffeners[1])));
+            Assert.All(stiffeners, p => Assert.Equal("PL12.7", p.Profile.ProfileString));
+            Assert.All(stiffeners, p => AssertWelded(children, column, p, 3));
+
+            // beam to girder: the group's first stiffener stands opposite the shear plate, across the girder's web
+            // (10.033 / 2), 317.5 long centred between the girder's flanges
+            Beam girder = Girder(), second = Secondary(1500);
+            children = Build("stiff.json", girder, second, s => s.Replace("Beam to Column Flange", "Beam to Beam").Replace("\"fitting_gap\": 1.5875", "\"fitting_gap\": 1.5875, \"stiffeners_at_spandrel_position\": \"SquareToMain\"")
+                .Replace("\"offset\": 0.0, \"placement\": \"FlushWithTop\"", "\"offset\": 0.0, \"placement\": \"Centered\""));
+            ContourPlate opposite = Plate(children, "STIFF");
+            Assert.Equal(Box(-10.033 / 2 - 165.1, -10.033 / 2, 1500, 1500, 2700.28 - 317.5 / 2, 2700.28 + 317.5 / 2), Box(Corners(opposite)));
+            AssertWelded(children, girder, opposite, 3);
+            Assert.True(Plate(children, "SHEAR PLATE").Contour.ContourPoints.Cast<Point>().All(p => p.X > 0));
+        }
+
+        [Fact]
+        public void DoublersAreWeldedToTheColumnWebAndTheBeamWeb()
+        {
+            Beam column = Column(), beam = Secondary();
+            ModelObject[] children = Build("doubler.json", column, beam);
+
+            // on the column web's right (-Y) side, 0.75 clear, from the beam top 609.6 down, 304.8 wide; welded all round
+            ContourPlate main = Plate(children, "DOUBLER");
+            Assert.Equal("PL9.525", main.Profile.ProfileString);
+            double y = -(11.176 + 9.525 + 1.5) / 2;
+            Assert.Equal(Box(-152.4, 152.4, y, y, BeamTop - 609.6, BeamTop), Box(Corners(main)));
+            AssertWelded(children, column, main, 4);
+
+            // on the beam web, opposite the shear plate, from the setback 152.4 long and 203.2 high about the beam's centre
+            ContourPlate second = Plate(children, "BEAM DOUBLER");
+            Assert.Equal("PL6.35", second.Profile.ProfileString);
+            y = (BeamWeb + 6.35 + 1.5) / 2;
+            Assert.Equal(Box(190.5, 190.5 + 152.4, y, y, BeamCentre - 101.6, BeamCentre + 101.6), Box(Corners(second)));
+            AssertWelded(children, beam, second);
+            Assert.True(Corners(Plate(children, "SHEAR PLATE")).All(p => p.Y < 0));
+        }
     }
 }
