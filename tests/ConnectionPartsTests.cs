@@ -193,5 +193,35 @@ namespace Velnoto.Tests
             AssertWelded(children, beam, second);
             Assert.True(Corners(Plate(children, "SHEAR PLATE")).All(p => p.Y < 0));
         }
+
+        [Fact]
+        public void SideFillerAndDeckSupportPlatesAreBuiltFromTheirContours()
+        {
+            // contour points are given from the beam top at the column flange (177.8, 0, 3000): x to the beam's
+            // right (-Y), y out from the column (+X), z up
+            Beam column = Column(), beam = Secondary();
+            ModelObject[] children = Build("sideplates.json", column, beam);
+
+            ContourPlate flange = Plate(children, "FLANGE PLATE");
+            Assert.Equal("PL19.05", flange.Profile.ProfileString);
+            Assert.Equal("A572-50", flange.Material.MaterialString);
+            Assert.Equal(Box(177.8, 177.8 + 304.8, -88.9, 88.9, BeamTop + 9.525, BeamTop + 9.525), Box(Corners(flange)));
+            AssertWelded(children, column, flange);
+
+            ContourPlate web = Plate(children, "WEB PLATE");
+            Assert.Equal(Box(177.8 + 12.7, 177.8 + 152.4, 8.573, 8.573, BeamTop - 381, BeamTop - 76.2), Box(Corners(web)));
+
+            ContourPlate filler = Plate(children, "FILLER");
+            Assert.Equal("A36", filler.Material.MaterialString);
+            Assert.Equal(Box(177.8 + 50.8, 177.8 + 254, -76.2, 76.2, BeamTop + 3.175, BeamTop + 3.175), Box(Corners(filler)));
+
+            // the deck support on the beam top beyond the flange plate, tack welded to the beam
+            ContourPlate deck = Plate(children, "DECK SUPPORT");
+            Assert.Equal(Box(177.8 + 330.2, 177.8 + 431.8, -88.9, 88.9, BeamTop + 3.175, BeamTop + 3.175), Box(Corners(deck)));
+            AssertWelded(children, beam, deck);
+
+            // no shear plate or end plate prepares the beam: the beam preps cut it off at the setback
+            Assert.Equal(177.8 + 12.7, children.OfType<Fitting>().Single(f => f.Father.Identifier.ID == beam.Identifier.ID).Plane.Origin.X, 1);
+        }
     }
 }
