@@ -223,5 +223,29 @@ namespace Velnoto.Tests
             // no shear plate or end plate prepares the beam: the beam preps cut it off at the setback
             Assert.Equal(177.8 + 12.7, children.OfType<Fitting>().Single(f => f.Father.Identifier.ID == beam.Identifier.ID).Plane.Origin.X, 1);
         }
+
+        [Fact]
+        public void DirectlyWeldedFlangesGetWeldAccessHoles()
+        {
+            // beam flanges CJP welded to the column flange: the beam reaches the flange face, its web is cut back by the
+            // setback 12.7, and each flange gets a weld-access hole 19.05 high under it
+            Beam column = Column(), beam = Secondary();
+            ModelObject[] children = Build("directweld.json", column, beam);
+
+            AssertWelded(children, column, beam, 2);
+            Assert.All(children.OfType<Fitting>(), f => Assert.Equal(177.8, f.Plane.Origin.X, 1));
+            Point[][] cuts = Cuts(children, beam);
+            Point[] webCut = cuts.Single(c => c.All(p => Math.Abs(p.Z - BeamCentre) < 0.1));
+            Assert.Equal(Box(177.8, 177.8 + 12.7, -6.35, 6.35, BeamCentre, BeamCentre), Box(webCut));
+
+            ContourPlate[] holes = children.OfType<BooleanPart>().Where(b => b.OperativePart.Profile.ProfileString.StartsWith("BL"))
+                .Select(b => (ContourPlate)b.OperativePart).ToArray();
+            Assert.Equal(2, holes.Length);
+            double top = BeamTop - 10.795, bottom = BeamBottom + 10.795;
+            Assert.Contains(holes, h => HasPoint(h, 177.8, top) && HasPoint(h, 177.8 + 12.7, top - 19.05));
+            Assert.Contains(holes, h => HasPoint(h, 177.8, bottom) && HasPoint(h, 177.8 + 12.7, bottom + 19.05));
+        }
+
+        static bool HasPoint(ContourPlate plate, double x, double z) => Corners(plate).Any(p => Math.Abs(p.X - x) < 0.1 && Math.Abs(p.Y) < 0.1 && Math.Abs(p.Z - z) < 0.1);
     }
 }
