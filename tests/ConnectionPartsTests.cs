@@ -246,6 +246,41 @@ namespace Velnoto.Tests
             Assert.Contains(holes, h => HasPoint(h, 177.8, bottom) && HasPoint(h, 177.8 + 12.7, bottom + 19.05));
         }
 
+        [Fact]
+        public void AnHssBraceIsCutOffAndSlottedOverItsGusset()
+        {
+            // an HSS6X6X3/8 brace rising at 45 degrees in the column's web plane (X = 0) from the column axis at 2000
+            Beam column = Column();
+            Beam brace = Member("HSS6X6X3/8", new Point(0, 0, 2000), new Point(0, 3000, 5000), Position.DepthEnum.MIDDLE);
+            ModelObject[] children = Build("hssbrace.json", column, brace);
+
+            // the gusset, from the point where the brace's axis meets the web face (11.176 / 2): along the brace's
+            // plan direction 0..450, up -150..450, 12.7 thick about X = 0
+            double face = 11.176 / 2, r = Math.Sqrt(0.5);
+            ContourPlate gusset = Plate(children, "GUSSET");
+            Assert.Equal(Box(0, 0, face, face + 450, 2000 + face - 150, 2000 + face + 450), Box(Corners(gusset)));
+
+            // cut off square to the brace 254 along it from the web face
+            Fitting fitting = children.OfType<Fitting>().Single();
+            Assert.Equal(face + 254 * r, fitting.Plane.Origin.Y, 1);
+            Assert.Equal(2000 + face + 254 * r, fitting.Plane.Origin.Z, 1);
+            Assert.Equal(0.0, new Vector(fitting.Plane.AxisX).Cross(fitting.Plane.AxisY).GetNormal().Dot(new Vector(1, 0, 0)), 3);
+
+            // a slot 228.6 long from the cut-off and 15.875 wide across the gusset in each wall the gusset passes,
+            // in the wall's middle (76.2 - 8.865 / 2 from the axis); each slot's edges welded to the gusset
+            Point[][] slots = Cuts(children, brace);
+            Assert.Equal(2, slots.Length);
+            foreach (Point[] slot in slots)
+            {
+                Assert.Equal(15.875, slot.Max(p => p.X) - slot.Min(p => p.X), 1);
+                double[] along = slot.Select(p => (p.Y - face + p.Z - 2000 - face) * r).ToArray();
+                Assert.Equal(254, along.Min(), 1);
+                Assert.Equal(254 + 228.6, along.Max(), 1);
+                Assert.All(slot, p => Assert.Equal(76.2 - 8.865 / 2, Math.Abs(p.Z - 2000 - p.Y) * r, 1));
+            }
+            AssertWelded(children, brace, gusset, 4);
+        }
+
         static bool HasPoint(ContourPlate plate, double x, double z) => Corners(plate).Any(p => Math.Abs(p.X - x) < 0.1 && Math.Abs(p.Y) < 0.1 && Math.Abs(p.Z - z) < 0.1);
     }
 }
