@@ -264,7 +264,7 @@ namespace Velnoto.Tests
             Fitting fitting = children.OfType<Fitting>().Single();
             Assert.Equal(face + 254 * r, fitting.Plane.Origin.Y, 1);
             Assert.Equal(2000 + face + 254 * r, fitting.Plane.Origin.Z, 1);
-            Assert.Equal(0.0, new Vector(fitting.Plane.AxisX).Cross(fitting.Plane.AxisY).GetNormal().Dot(new Vector(1, 0, 0)), 3);
+            Assert.Equal(1.0, Math.Abs(new Vector(fitting.Plane.AxisX).Cross(fitting.Plane.AxisY).GetNormal().Dot(new Vector(0, r, r))), 3);
 
             // a slot 228.6 long from the cut-off and 15.875 wide across the gusset in each wall the gusset passes,
             // in the wall's middle (76.2 - 8.865 / 2 from the axis); each slot's edges welded to the gusset
