@@ -133,12 +133,12 @@ namespace Velnoto.Tests
             double setback = 177.8 + 12.7, edge = 152.4 / 2 + 1, web = BeamWeb / 2;
             Assert.Equal(setback, children.OfType<Fitting>().Single().Plane.Origin.X, 1);
             Point[][] cuts = Cuts(children, beam);
-            string[] flangeCuts = cuts.Where(c => c.Min(p => p.X) < setback).Select(c => Box(c.Select(p => new Point(p.X, p.Y, 0)))).ToArray();
+            string[] flangeCuts = cuts.Where(c => c.Min(p => p.X) < setback).Select(c => Box(c.Select(p => new Point(p.X, p.Y, 0))) + (c.Average(p => p.Z) > BeamCentre ? " top" : " bottom")).ToArray();
             Assert.Equal(4, flangeCuts.Length);
-            Assert.Contains(Box(setback - 1, setback + 25.4, -edge, -web, 0, 0), flangeCuts);           // burned flush top right
-            Assert.Contains(Box(setback - 1, setback + 19.05, web, edge, 0, 0), flangeCuts);            // burned flush bottom left
-            Assert.Contains(Box(setback - 1, setback + 63.5, 76.2 - 44.45, edge, 0, 0), flangeCuts);    // flange cope top left
-            Assert.Contains(Box(setback - 1, setback + 22.225, -edge, -76.2 + 31.75, 0, 0), flangeCuts); // square clip top right
+            Assert.Contains(Box(setback - 1, setback + 25.4, -edge, -web, 0, 0) + " top", flangeCuts);            // burned flush top right
+            Assert.Contains(Box(setback - 1, setback + 19.05, web, edge, 0, 0) + " bottom", flangeCuts);            // burned flush bottom left
+            Assert.Contains(Box(setback - 1, setback + 63.5, 76.2 - 44.45, edge, 0, 0) + " top", flangeCuts);    // flange cope top left
+            Assert.Contains(Box(setback - 1, setback + 22.225, -edge, -76.2 + 31.75, 0, 0) + " top", flangeCuts); // square clip top right
 
             // the lifting-hole slot, 76.2 long, centred 150 from the column flange
             Point[] slot = cuts.Single(c => c.Min(p => p.X) > setback + 50);
