@@ -174,13 +174,13 @@ namespace Velnoto {
 				Tekla.Structures.Model.ContourPoint currentContourPoint = knifePlate.lContourPoints.Values[i].GetTeklaContourPoint(cRefPoint, cRefVectorX, cRefVectorY, cRefVectorZ, knifePlate.lContourPoints.Values[i].oChamfer);
 				knifePlate.cContourPlate.AddContourPoint(currentContourPoint);
 			}
-			knifePlate.cContourPlate.Profile.ProfileString = "PL" + Math.Round(this.dPlateThickness, 3).ToString();
+			knifePlate.cContourPlate.Profile.ProfileString = "PL" + Math.Round(knifePlate.dPlateThickness, 3).ToString();
 			knifePlate.cContourPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
 			knifePlate.cContourPlate.Position.Rotation = Position.RotationEnum.FRONT;
 			knifePlate.cContourPlate.Position.Depth = Position.DepthEnum.MIDDLE;
-			knifePlate.cContourPlate.Material.MaterialString = sMaterialGrade;
-			if (!string.IsNullOrEmpty(sPlateName)) {
-				knifePlate.cContourPlate.Name = sPlateName;
+			knifePlate.cContourPlate.Material.MaterialString = knifePlate.sMaterialGrade;
+			if (!string.IsNullOrEmpty(knifePlate.sPlateName)) {
+				knifePlate.cContourPlate.Name = knifePlate.sPlateName;
 			}
 			knifePlate.cContourPlate.PartNumber.Prefix = conn.cInputVars.GetPartPrefix(iPhaseNumber);
 			knifePlate.cContourPlate.PartNumber.StartNumber = conn.cInputVars.GetPartStartNumber(iPhaseNumber);
