@@ -208,5 +208,51 @@ namespace Velnoto.Tests
             Assert.Equal(2, children.OfType<BooleanPart>().Count(b => b.Father.Identifier.ID == brace.Identifier.ID));
             Assert.Equal(4, children.OfType<PolygonWeld>().Count(w => w.SecondaryObject.Identifier.ID == plate.Identifier.ID && w.MainObject.Identifier.ID == brace.Identifier.ID));
         }
+
+        [Fact]
+        public void ClawAnglesWithFillerPlatesHoldTheBraceFlangesToTheGusset()
+        {
+            // a W8X31 brace at 45 degrees in the X-Y plane, its web in the gusset's plane, meeting the column flange at (177.8, 1777.8)
+            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 4000, 0));
+            Beam brace = Member("BRACE", "W8X31", new Point(400, 2000, 0), new Point(3400, 5000, 0));
+            foreach (Beam member in new[] { column, brace })
+            {
+                member.Position.Rotation = Position.RotationEnum.TOP;
+                member.Modify();
+            }
+            ModelObject[] children = Run("claw_angles.json", column, brace);
+            Assert.Single(children.OfType<ContourPlate>(), p => p.Name == "GUSSET");
+            Assert.Equal(350, new Vector(children.OfType<Fitting>().Single().Plane.Origin - new Point(177.8, 1777.8, 0)).Dot(new Vector(1, 1, 0).GetNormal()), 2);
+
+            // read in the brace's frame: x along the brace from the flange face, y up its web, z across (the gusset's faces at +-6.35)
+            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane(new Point(177.8, 1777.8, 0), new Vector(1, 1, 0), new Vector(-1, 1, 0)));
+            Beam[] angles = children.OfType<Beam>().ToArray();
+            ContourPlate[] fillers = children.OfType<ContourPlate>().Where(p => p.Name == "FILLER").ToArray();
+            string[] boxes = angles.Cast<Part>().Concat(fillers).Select(part =>
+            {
+                part.Select();
+                Solid solid = part.GetSolid();
+                return string.Join(" ", new[] { solid.MinimumPoint.X, solid.MaximumPoint.X, solid.MinimumPoint.Y, solid.MaximumPoint.Y, solid.MinimumPoint.Z, solid.MaximumPoint.Z }.Select(v => Math.Round(v, 2)));
+            }).ToArray();
+            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+
+            // four 300 long L3-1/2X3-1/2X3/8 angles, 400 to 700 along, on the 6.35 fillers outside the flanges (101.6 from the
+            // brace axis), each with a leg against a face of the gusset; fillers of the column-flange material
+            Assert.All(angles, a => Assert.Equal("ANGLE L3-1/2X3-1/2X3/8 A36", a.Name + " " + a.Profile.ProfileString + " " + a.Material.MaterialString));
+            Assert.Equal(new[]
+            {
+                "400 700 107.95 196.85 6.35 95.25", "400 700 107.95 196.85 -95.25 -6.35", "400 700 -196.85 -107.95 6.35 95.25", "400 700 -196.85 -107.95 -95.25 -6.35",
+                "400 700 101.6 107.95 -90 90", "400 700 -107.95 -101.6 -90 90"
+            }, boxes);
+            Assert.All(fillers, f => Assert.Equal("PL6.35 A572-50", f.Profile.ProfileString + " " + f.Material.MaterialString));
+
+            // 2 x 2 bolts through the top angles, the top filler and the top flange, the first 500 along the brace
+            BoltArray bolts = children.OfType<BoltArray>().Single();
+            int[] bolted = angles.Take(2).Select(a => a.Identifier.ID).Concat(new[] { fillers[0].Identifier.ID, brace.Identifier.ID }).ToArray();
+            Assert.Contains(bolts.PartToBoltTo.Identifier.ID, bolted);
+            Assert.Contains(bolts.PartToBeBolted.Identifier.ID, bolted);
+            Point[] positions = bolts.BoltPositions.Cast<Point>().ToArray();
+            Assert.Equal(new[] { "459.51 2203.2 -63.5", "513.39 2257.08 -63.5", "459.51 2203.2 63.5", "513.39 2257.08 63.5" }, positions.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(v => Math.Round(v, 2)))));
+        }
     }
 }
