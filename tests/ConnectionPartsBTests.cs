@@ -254,5 +254,46 @@ namespace Velnoto.Tests
             Point[] positions = bolts.BoltPositions.Cast<Point>().ToArray();
             Assert.Equal(new[] { "459.51 2203.2 -63.5", "513.39 2257.08 -63.5", "459.51 2203.2 63.5", "513.39 2257.08 63.5" }, positions.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(v => Math.Round(v, 2)))));
         }
+
+        [Fact]
+        public void ClipAngleGroupsAreWeldedToTheBeamWebAndBoltedToTheColumn()
+        {
+            // two L4X4X3/8 angles 228.6 long about the W18X35's centre, heels at the column face (x = 177.8) and the web faces
+            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000));
+            Beam beam = Member("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
+            ModelObject[] children = Run("clip_angles.json", column, beam);
+            double centre = 3000 - 449.58 / 2;
+            Beam[] angles = children.OfType<Beam>().ToArray();
+            Assert.Equal(2, angles.Length);
+            Assert.All(angles, a => Assert.Equal("ANGLE L4X4X3/8 A36", a.Name + " " + a.Profile.ProfileString + " " + a.Material.MaterialString));
+            string[] boxes = angles.Select(a =>
+            {
+                Solid solid = a.GetSolid();
+                return string.Join(" ", new[] { solid.MinimumPoint.X, solid.MaximumPoint.X, solid.MinimumPoint.Y, solid.MaximumPoint.Y, solid.MinimumPoint.Z - centre, solid.MaximumPoint.Z - centre }.Select(v => Math.Round(v, 2)));
+            }).ToArray();
+            Assert.Equal(new[] { "177.8 279.4 -105.41 -3.81 -114.3 114.3", "177.8 279.4 3.81 105.41 -114.3 114.3" }, boxes);
+
+            // each welded in the shop to the web along its toe (101.6 out from the column face) and across its top end
+            foreach (Beam angle in angles)
+            {
+                PolygonWeld[] welds = children.OfType<PolygonWeld>().Where(w => w.SecondaryObject.Identifier.ID == angle.Identifier.ID).ToArray();
+                Assert.Equal(2, welds.Length);
+                Assert.All(welds, w => Assert.True(w.MainObject.Identifier.ID == beam.Identifier.ID && w.ShopWeld && w.SizeBelow == 6.35));
+                Point[] toe = welds[0].Polygon.Points.Cast<Point>().ToArray();
+                Assert.All(toe, p => Assert.Equal(new[] { 279.4, 3.81 }, new[] { Math.Round(p.X, 2), Math.Round(Math.Abs(p.Y), 2) }));
+                Assert.Equal(new[] { -114.3, 114.3 }, toe.Select(p => Math.Round(p.Z - centre, 2)).OrderBy(z => z));
+                Assert.All(welds[1].Polygon.Points.Cast<Point>(), p => Assert.Equal(114.3, p.Z - centre, 2));
+            }
+
+            // three bolts through each angle's outstanding leg and the column flange, 69.85 to either side of the web
+            foreach (BoltArray bolts in children.OfType<BoltArray>())
+            {
+                Beam angle = angles.Single(a => a.Identifier.ID == bolts.PartToBeBolted.Identifier.ID);
+                Assert.Equal(column.Identifier.ID, bolts.PartToBoltTo.Identifier.ID);
+                Point[] positions = bolts.BoltPositions.Cast<Point>().ToArray();
+                Assert.All(positions, p => Assert.Equal(new[] { 177.8, 69.85 * Math.Sign(angle.StartPoint.Y) }, new[] { Math.Round(p.X, 2), Math.Round(p.Y, 2) }));
+                Assert.Equal(new[] { -76.2, 0, 76.2 }, positions.Select(p => Math.Round(p.Z - centre, 2)));
+            }
+        }
     }
 }
