@@ -295,5 +295,26 @@ namespace Velnoto.Tests
                 Assert.Equal(new[] { -76.2, 0, 76.2 }, positions.Select(p => Math.Round(p.Z - centre, 2)));
             }
         }
+
+        [Fact]
+        public void PlateWashersAreBoltedWithTheRest()
+        {
+            // the clip angles of the test above with a 76.2 square plate washer on the right angle's outstanding leg
+            // (x = 177.8 + 9.525, and the 0.75 plate offset), centred 69.85 right of the beam's centre, where the right angle's bolts are
+            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000));
+            Beam beam = Member("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
+            ModelObject[] children = Run("plate_washer.json", column, beam);
+            double centre = 3000 - 449.58 / 2;
+            Beam washer = children.OfType<Beam>().Single(b => b.Name == "PLATE WASHER");
+            Assert.Equal("PL7.938X76.2 A36", washer.Profile.ProfileString + " " + washer.Material.MaterialString);
+            Solid solid = washer.GetSolid();
+            Assert.Equal(177.8 + 9.525 + 0.75, solid.MinimumPoint.X, 1);
+            Assert.Equal(7.9375, solid.MaximumPoint.X - solid.MinimumPoint.X, 1);
+            Assert.Equal(new[] { -107.95, -31.75, -38.1, 38.1 }, new[] { solid.MinimumPoint.Y, solid.MaximumPoint.Y, solid.MinimumPoint.Z - centre, solid.MaximumPoint.Z - centre }.Select(v => Math.Round(v, 2)));
+
+            // the right angle's bolts take the washer with the column
+            BoltArray bolts = children.OfType<BoltArray>().Single(b => b.BoltPositions.Cast<Point>().All(p => p.Y < 0));
+            Assert.Equal(new[] { column.Identifier.ID, washer.Identifier.ID }, new[] { bolts.PartToBoltTo.Identifier.ID, bolts.PartToBeBolted.Identifier.ID });
+        }
     }
 }

@@ -34,6 +34,8 @@ namespace Velnoto
         private Vector cAlong;
         private Vector cSecondaryLeg;
         private Vector cMainLeg;
+        // The heel and the leg ends in the angle's own coordinate system, to read them in any work plane later.
+        private Point cHeelLocal, cSecondaryLegLocal, cMainLegLocal;
 
         static int angleNumber = 0;
 
@@ -122,6 +124,20 @@ namespace Velnoto
             cBeam.PartNumber.Prefix = cAngleGroup.connection.cInputVars.GetAnglePrefix(phaseNumber);
             cBeam.PartNumber.StartNumber = cAngleGroup.connection.cInputVars.GetAngleStartNumber(phaseNumber);
             cBeam.Modify();
+            Matrix toAngle = MatrixFactory.ToCoordinateSystem(cBeam.GetCoordinateSystem());
+            cHeelLocal = toAngle.Transform(cHeel);
+            cSecondaryLegLocal = toAngle.Transform(cHeel + cSecondaryLeg);
+            cMainLegLocal = toAngle.Transform(cHeel + cMainLeg);
+        }
+
+        // The heel and the legs' directions in the current work plane.
+        private Point Heel(out Vector secondaryLeg, out Vector mainLeg)
+        {
+            Matrix fromAngle = MatrixFactory.FromCoordinateSystem(cBeam.GetCoordinateSystem());
+            Point heel = fromAngle.Transform(cHeelLocal);
+            secondaryLeg = new Vector(fromAngle.Transform(cSecondaryLegLocal) - heel);
+            mainLeg = new Vector(fromAngle.Transform(cMainLegLocal) - heel);
+            return heel;
         }
 
         // Welds the main leg to the main member and the secondary leg to the secondary part, along the toes
@@ -149,13 +165,15 @@ namespace Velnoto
         // The middle of the square where the legs meet, inside both legs.
         public Point GetCenterPoint()
         {
-            return cHeel + (0.5 * GetThickness(false)) * cSecondaryLeg + (0.5 * GetThickness(true)) * cMainLeg;
+            Point heel = Heel(out Vector secondaryLeg, out Vector mainLeg);
+            return heel + (0.5 * GetThickness(false)) * secondaryLeg + (0.5 * GetThickness(true)) * mainLeg;
         }
 
         // The inner corner of the legs.
         public Point GetInnerCornerPoint()
         {
-            return cHeel + GetThickness(false) * cSecondaryLeg + GetThickness(true) * cMainLeg;
+            Point heel = Heel(out Vector secondaryLeg, out Vector mainLeg);
+            return heel + GetThickness(false) * secondaryLeg + GetThickness(true) * mainLeg;
         }
 
         private double GetLegLength(bool secondary)
