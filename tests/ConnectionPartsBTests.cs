@@ -316,5 +316,73 @@ namespace Velnoto.Tests
             BoltArray bolts = children.OfType<BoltArray>().Single(b => b.BoltPositions.Cast<Point>().All(p => p.Y < 0));
             Assert.Equal(new[] { column.Identifier.ID, washer.Identifier.ID }, new[] { bolts.PartToBoltTo.Identifier.ID, bolts.PartToBeBolted.Identifier.ID });
         }
+
+        // True when the point lies on a side of the polygon.
+        static bool OnSide(Point[] polygon, Point point) =>
+            polygon.Where((p, i) => Distance.PointToLineSegment(point, new LineSegment(p, polygon[(i + 1) % polygon.Length])) < 0.01).Any();
+
+        [Fact]
+        public void WeldKindsAndTheirPreparations()
+        {
+            // the gusset's weld group welds its 19.05 thick edge to the column flange (x = 177.8) with each kind of weld;
+            // the edge is given on the gusset's face z = -9.525, the preparations are cut from the gusset
+            const double t = 19.05, face = 177.8;
+            var cases = new[]
+            {
+                // double fillet, shop welded: no preparation cuts into the plate
+                new { Weld = "\"weld_type_1\": \"FILLET\", \"weld_type_2\": \"FILLET\", \"size_1\": 7.9375, \"size_2\": 6.35, \"suppl_weld_symbol_1\": \"SHOP_WELD\", \"root_face_cutoff\": \"square\"",
+                      Types = "WELD_TYPE_FILLET 6.35 0 WELD_TYPE_FILLET 7.9375 0 0 True", Line = new Point(face, 0, -t / 2), Sides = new Point[0][] },
+                // CJP both sides: the 3.175 root face set back by the 3.175 root opening, 45 degree bevels to both faces
+                new { Weld = "\"weld_type_1\": \"CJP\", \"weld_type_2\": \"CJP\", \"groove_angle_1\": 45.0, \"root_opening\": 3.175, \"root_face\": 3.175",
+                      Types = "WELD_TYPE_BEVEL_GROOVE_SINGLE_BEVEL_BUTT 0 45 WELD_TYPE_BEVEL_GROOVE_SINGLE_BEVEL_BUTT 0 45 3.175 False", Line = new Point(face + 3.175 + (t - 3.175) / 2, 0, -t / 2),
+                      Sides = new[] { new[] { new Point(face, 0, -1.5875), new Point(face + 3.175, 0, 1.5875) }, new[] { new Point(face + 3.175, 0, -1.5875), new Point(face + 3.175 + (t - 3.175) / 2, 0, -t / 2) }, new[] { new Point(face + 3.175, 0, 1.5875), new Point(face + 3.175 + (t - 3.175) / 2, 0, t / 2) } } },
+                // CJP with a fillet behind: the edge set back by the 6.35 root opening, one 45 degree bevel through the thickness
+                new { Weld = "\"weld_type_1\": \"CJP\", \"weld_type_2\": \"FILLET\", \"size_2\": 6.35, \"groove_angle_1\": 45.0, \"root_opening\": 6.35, \"root_face\": 0.0, \"root_face_cutoff\": \"square\"",
+                      Types = "WELD_TYPE_FILLET 6.35 0 WELD_TYPE_BEVEL_GROOVE_SINGLE_BEVEL_BUTT 0 45 6.35 False", Line = new Point(face + 6.35 + t, 0, t / 2),
+                      Sides = new[] { new[] { new Point(face + 6.35, 0, -t / 2), new Point(face + 6.35, 0, t / 2) }, new[] { new Point(face + 6.35, 0, -t / 2), new Point(face + 6.35 + t, 0, t / 2) } } },
+                // PJP with a fillet behind, beveled: a 45 degree bevel from the 3.175 root face to the other face
+                new { Weld = "\"weld_type_1\": \"PJP\", \"weld_type_2\": \"FILLET\", \"size_1\": 9.525, \"size_2\": 6.35, \"effective_size_1\": 6.35, \"groove_angle_1\": 45.0, \"root_opening\": 0.0, \"root_face\": 3.175, \"root_face_cutoff\": \"beveled\"",
+                      Types = "WELD_TYPE_FILLET 6.35 0 WELD_TYPE_BEVEL_GROOVE_SINGLE_BEVEL_BUTT 9.525 45 0 False", Line = new Point(face + t - 3.175, 0, t / 2),
+                      Sides = new[] { new[] { new Point(face, 0, -t / 2 + 3.175), new Point(face + t - 3.175, 0, t / 2) } } },
+                // a single fillet with a convex contour shown on the other side
+                new { Weld = "\"weld_type_1\": \"FILLET\", \"weld_type_2\": \"\", \"size_1\": 7.9375, \"suppl_weld_symbol_2\": \"CONTOUR_CONVEX\", \"root_face_cutoff\": \"square\"",
+                      Types = "WELD_TYPE_BEVEL_BACKING 0 0 WELD_TYPE_FILLET 7.9375 0 0 False", Line = new Point(face, 0, -t / 2), Sides = new Point[0][] },
+            };
+            int n = 0;
+            foreach (var c in cases)
+            {
+                double z = 10000 * n++;
+                Beam column = Member("COLUMN", "W14X90", new Point(0, 0, z), new Point(0, 4000, z));
+                Beam brace = Member("BRACE", "HSS6X6X3/8", new Point(400, 2000, z), new Point(3400, 5000, z));
+                foreach (Beam member in new[] { column, brace })
+                {
+                    member.Position.Rotation = Position.RotationEnum.TOP;
+                    member.Modify();
+                }
+                ModelObject[] children = Run("weld_kinds.json", column, brace, s => s.Replace("@WELD@", "{\"id\": 9, " + c.Weld + ", \"electrode_class\": \"E70XX\"}"));
+                ContourPlate gusset = children.OfType<ContourPlate>().Single();
+                PolygonWeld weld = children.OfType<PolygonWeld>().Single();
+                Assert.Equal(new[] { column.Identifier.ID, gusset.Identifier.ID }, new[] { weld.MainObject.Identifier.ID, weld.SecondaryObject.Identifier.ID });
+                Assert.Equal(c.Types, string.Join(" ", weld.TypeAbove, weld.SizeAbove, weld.AngleAbove, weld.TypeBelow, weld.SizeBelow, weld.AngleBelow, weld.RootOpeningBelow, weld.ShopWeld));
+                Assert.Equal(BaseWeld.WeldElectrodeClassificationEnum.WELD_ELECTRODE_CLASSIFICATION_E70XX, weld.ElectrodeClassification);
+                // along the whole 800 edge, where the design puts the weld
+                Assert.All(weld.Polygon.Points.Cast<Point>(), p => Assert.Equal(new[] { c.Line.X, c.Line.Z }, new[] { Math.Round(p.X, 2), Math.Round(p.Z - z, 2) }.Select(v => v).ToArray(), new RoundedComparer()));
+                Assert.Equal(800, Distance.PointToPoint((Point)weld.Polygon.Points[0], (Point)weld.Polygon.Points[1]), 2);
+                // each side of the preparation is a side of a cut from the gusset (the middle of the edge is at y = 1977.8)
+                Point[][] cuts = children.OfType<BooleanPart>().Where(b => b.Father.Identifier.ID == gusset.Identifier.ID).Select(b => Contour((ContourPlate)b.OperativePart)).ToArray();
+                foreach (Point[] side in c.Sides)
+                {
+                    Assert.Contains(cuts, cut => side.All(p => OnSide(cut, new Point(p.X, 1977.8, z + p.Z))));
+                }
+                // and nothing else is cut from the plate
+                Assert.All(cuts, cut => Assert.True(cut.All(p => p.X <= face + 1e-6) || c.Sides.Length > 0));
+            }
+        }
+
+        class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) => Math.Abs(a - b) < 0.01;
+            public int GetHashCode(double a) => 0;
+        }
     }
 }

@@ -38,13 +38,16 @@ namespace Velnoto
             {
                 points.Add(new Point(point.X, point.Y, point.Z));
             }
+            // QWeld takes the edge on the plate's face, with the normal pointing through the plate (as ShearPlate gives it)
+            Vector normal = iSign * conn.RightOnMain;
+            Point toFace = new Point(-0.5 * plateThickness * normal);
             for (int i = 0; i < points.Count; i++)
             {
                 Point a = points[i];
                 Point b = points[(i + 1) % points.Count];
                 if (Distance.PointToPlane(a, face) <= Constants.PLATE_OFFSET_TOLERANCE && Distance.PointToPlane(b, face) <= Constants.PLATE_OFFSET_TOLERANCE)
                 {
-                    cWeld.WeldPlate(conn.mainBeam.Part, plate, new LineSegment(a, b), face, iSign * conn.RightOnMain, plateThickness, 0.0, 0.0, null);
+                    cWeld.WeldPlate(conn.mainBeam.Part, plate, new LineSegment(a + toFace, b + toFace), face, normal, plateThickness, 0.0, 0.0, null);
                 }
             }
         }
