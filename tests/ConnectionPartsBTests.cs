@@ -55,25 +55,6 @@ namespace Velnoto.Tests
             return component.GetChildren().Cast<ModelObject>().ToArray();
         }
 
-        static string P(Point p) => p == null ? "null" : string.Format("({0:0.##},{1:0.##},{2:0.##})", p.X, p.Y, p.Z);
-        static void Dump(ModelObject[] children)
-        {
-            foreach (ModelObject c in children)
-            {
-                string s = c.GetType().Name + " " + c.Identifier.ID;
-                if (c is ContourPlate cp) s += " " + cp.Name + " " + cp.Profile.ProfileString + " " + cp.Material.MaterialString + " " + string.Join(" ", Contour(cp).Select(P));
-                if (c is Beam b) s += " " + b.Name + " " + b.Profile.ProfileString + " " + P(b.StartPoint) + P(b.EndPoint) + " " + b.Position.Plane + "/" + b.Position.Rotation + "/" + b.Position.Depth + " " + b.Class;
-                if (c is Fitting f) s += " father " + f.Father.Identifier.ID + " " + P(f.Plane.Origin) + " x" + P(new Point(f.Plane.AxisX)) + " y" + P(new Point(f.Plane.AxisY));
-                if (c is BooleanPart bp) { s += " father " + bp.Father.Identifier.ID; if (bp.OperativePart is ContourPlate op) s += " op " + op.Profile.ProfileString + " " + string.Join(" ", Contour(op).Select(P)); else if (bp.OperativePart is Beam ob) s += " opbeam " + ob.Profile.ProfileString + P(ob.StartPoint) + P(ob.EndPoint); }
-                if (c is CutPlane cpl) s += " father " + cpl.Father.Identifier.ID + " " + P(cpl.Plane.Origin);
-                if (c is BaseWeld w) s += " " + w.MainObject?.Identifier.ID + "->" + w.SecondaryObject?.Identifier.ID + " " + w.TypeAbove + "/" + w.SizeAbove + " " + w.TypeBelow + "/" + w.SizeBelow + " ang " + w.AngleAbove + "/" + w.AngleBelow + " root " + w.RootOpeningBelow + " shop " + w.ShopWeld;
-                if (c is PolygonWeld pw) s += " " + string.Join(" ", pw.Polygon.Points.Cast<Point>().Select(P));
-                if (c is Weld wd) s += " pos " + wd.Position;
-                if (c is BoltGroup bg) s += " " + bg.BoltStandard + " " + bg.BoltSize + " " + bg.PartToBoltTo?.Identifier.ID + "/" + bg.PartToBeBolted?.Identifier.ID + " holetype " + bg.HoleType + " slx " + bg.SlottedHoleX + " sly " + bg.SlottedHoleY + " tol " + bg.Tolerance + " h " + string.Join(",", new[] { bg.Hole1, bg.Hole2, bg.Hole3, bg.Hole4, bg.Hole5 }) + " pos " + string.Join(" ", bg.BoltPositions.Cast<Point>().Select(P));
-                Console.WriteLine(s);
-            }
-        }
-
         static Point[] Contour(ContourPlate plate) => plate.Contour.ContourPoints.Cast<Point>().ToArray();
 
         [Fact]
@@ -383,6 +364,46 @@ namespace Velnoto.Tests
         {
             public bool Equals(double a, double b) => Math.Abs(a - b) < 0.01;
             public int GetHashCode(double a) => 0;
+        }
+
+        [Fact]
+        public void HoleKindsInThePartAndTheBeam()
+        {
+            // the end plate's 8 bolts (M19.05) through the column flange (the first part on the bolt, Hole1) and the
+            // end plate (the second, Hole2): hole type, tolerance, slot sizes and which parts get them
+            const string std = "\"hole_type_in_beam\": \"STD\", \"hole_width_in_beam\": 20.6375, \"hole_length_in_beam\": 20.6375";
+            var cases = new[]
+            {
+                // standard holes in both: round, 1.5875 over the bolt
+                new { Holes = "\"hole_type_in_part\": \"STD\", \"hole_width_in_part\": 20.6375, \"hole_length_in_part\": 20.6375, " + std,
+                      Result = "HOLE_TYPE_OVERSIZED 1.5875 0 0 False False" },
+                // an oversized 23.8125 hole in the plate: round, 3.175 more in the plate only
+                new { Holes = "\"hole_type_in_part\": \"OVS\", \"hole_width_in_part\": 23.8125, \"hole_length_in_part\": 23.8125, " + std,
+                      Result = "HOLE_TYPE_OVERSIZED 1.5875 3.175 0 False True" },
+                // a short slot 25.4 long in the plate, along the rows (Y)
+                new { Holes = "\"hole_type_in_part\": \"SSL\", \"hole_width_in_part\": 20.6375, \"hole_length_in_part\": 25.4, " + std,
+                      Result = "HOLE_TYPE_SLOTTED 1.5875 0 4.7625 False True" },
+                // a long slot 47.625 long in the plate, along the columns (X)
+                new { Holes = "\"hole_type_in_part\": \"LSL\", \"hole_width_in_part\": 20.6375, \"hole_length_in_part\": 47.625, \"slot_with_columns_in_part\": true, " + std,
+                      Result = "HOLE_TYPE_SLOTTED 1.5875 26.9875 0 False True" },
+                // the same short slots in both parts
+                new { Holes = "\"hole_type_in_part\": \"SSL\", \"hole_width_in_part\": 20.6375, \"hole_length_in_part\": 25.4, \"hole_type_in_beam\": \"SSL\", \"hole_width_in_beam\": 20.6375, \"hole_length_in_beam\": 25.4",
+                      Result = "HOLE_TYPE_SLOTTED 0 1.5875 6.35 True True" },
+            };
+            int n = 0;
+            foreach (var c in cases)
+            {
+                double y = 10000 * n++;
+                Beam column = Member("COLUMN", "W14X90", new Point(0, y, 0), new Point(0, y, 4000));
+                Beam beam = Member("BEAM", "W18X35", new Point(0, y, 3000), new Point(6000, y, 3000), Position.DepthEnum.BEHIND);
+                ModelObject[] children = Run("hole_kinds.json", column, beam, s => s.Replace("@HOLES@", c.Holes));
+                BoltArray bolts = children.OfType<BoltArray>().Single();
+                Assert.Equal(new[] { column.Identifier.ID, children.OfType<ContourPlate>().Single().Identifier.ID }, new[] { bolts.PartToBoltTo.Identifier.ID, bolts.PartToBeBolted.Identifier.ID });
+                Assert.Equal(c.Result, string.Join(" ", bolts.HoleType, Math.Round(bolts.Tolerance, 4), Math.Round(bolts.SlottedHoleX, 4), Math.Round(bolts.SlottedHoleY, 4), bolts.Hole1, bolts.Hole2));
+                Assert.False(bolts.Hole3 || bolts.Hole4 || bolts.Hole5);
+                Assert.Equal(BoltGroup.BoltRotateSlotsEnum.ROTATE_SLOTS_PARALLEL, bolts.RotateSlots);
+                Assert.Equal(8, bolts.BoltPositions.Count);
+            }
         }
     }
 }
