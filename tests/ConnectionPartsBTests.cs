@@ -11,7 +11,7 @@ namespace Velnoto.Tests
 {
     // End plates, knife and gusset plates, claw and clip angles, plate washers, weld and hole kinds, each built
     // from its design by the VelnotoConnection plug-in as the Tekla stand-in runs it when Velnoto Connect inserts it.
-    public class ConnectionPartsBTests
+    public class ConnectionPartsBTests : IDisposable
     {
         readonly string modelDir = Path.Combine(Path.GetTempPath(), "velnoto-partsb-" + Guid.NewGuid().ToString("N"));
         readonly Model model;
@@ -24,6 +24,8 @@ namespace Velnoto.Tests
             model = new Model();
             model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
         }
+
+        public void Dispose() => Directory.Delete(modelDir, true);
 
         static Beam Member(string name, string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.MIDDLE)
         {
@@ -51,8 +53,11 @@ namespace Velnoto.Tests
             Assert.True(model.CommitChanges("Velnoto"));
             string log = Path.Combine(modelDir, "errors.log");
             Assert.True(component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK, File.Exists(log) ? File.ReadAllText(log) : "no error log");
-            Assert.True(File.Exists(Path.Combine(modelDir, "model.xml")));
-            return component.GetChildren().Cast<ModelObject>().ToArray();
+            // the parts the run made are the component's children in the saved model
+            ModelObject[] children = component.GetChildren().Cast<ModelObject>().ToArray();
+            string saved = File.ReadAllText(Path.Combine(modelDir, "model.xml"));
+            Assert.All(children, c => Assert.Contains("<Guid>" + c.Identifier.GUID + "</Guid>", saved));
+            return children;
         }
 
         static Point[] Contour(ContourPlate plate) => plate.Contour.ContourPoints.Cast<Point>().ToArray();
