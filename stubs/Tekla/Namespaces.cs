@@ -11,7 +11,19 @@ namespace Tekla.Structures.ModelInternal
 
 namespace Tekla.Structures.Solid
 {
-    internal static class NamespacePlaceholder { }
+    /// <summary>An edge of a solid, in the work plane current when the solid was made.</summary>
+    public class Edge
+    {
+        public Edge(Tekla.Structures.Geometry3d.Point start, Tekla.Structures.Geometry3d.Point end)
+        {
+            StartPoint = start;
+            EndPoint = end;
+        }
+
+        public Tekla.Structures.Geometry3d.Point StartPoint { get; }
+
+        public Tekla.Structures.Geometry3d.Point EndPoint { get; }
+    }
 }
 
 namespace Tekla.Structures.Filtering.Categories

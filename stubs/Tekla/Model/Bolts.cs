@@ -174,6 +174,8 @@ namespace Tekla.Structures.Model
 
         internal static List<double> Split(string text) =>
             (text ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToList();
+
+        public bool ConnectAssemblies { get; set; }
     }
 
     /// <summary>Bolts in rows and columns: each X distance adds a bolt further along the group (0 = a single bolt); Y distances likewise across it, centred on the line.</summary>

@@ -34,6 +34,18 @@ namespace Tekla.Structures.Model
         public string GetGUIDByIdentifier(Identifier id) => ModelStore.Find(id)?.Guid.ToString() ?? string.Empty;
 
         public ModelInfo GetInfo() => new ModelInfo { ModelPath = ModelStore.ModelPath, ModelName = Path.GetFileName(ModelStore.ModelPath) };
+
+        /// <summary>The project information object of the model (stored once, made on first use).</summary>
+        public ProjectInfo GetProjectInfo()
+        {
+            var r = ModelStore.All.FirstOrDefault(o => o.Type == nameof(ProjectInfo)) ?? ModelStore.Create(nameof(ProjectInfo));
+            return (ProjectInfo)ModelStore.Instantiate(r);
+        }
+    }
+
+    /// <summary>The model's project information; it carries user properties.</summary>
+    public class ProjectInfo : ModelObject
+    {
     }
 
     public class ModelInfo
@@ -82,12 +94,16 @@ namespace Tekla.Structures.Model
         public Phase(int phaseNumber) { PhaseNumber = phaseNumber; }
     }
 
+    /// <summary>Base of the model's objects: what identifies them.</summary>
+    public abstract class Object
+    {
+        public Identifier Identifier { get; set; } = new Identifier();
+    }
+
     /// <summary>Base of everything stored in the model. Coordinates are read and written in the current work plane.</summary>
-    public abstract class ModelObject
+    public abstract class ModelObject : Object
     {
         private readonly Rec pending = new Rec();
-
-        public Identifier Identifier { get; set; } = new Identifier();
 
         /// <summary>The stored record of this object, or null when it is not in the model.</summary>
         internal Rec Stored => ModelStore.Find(Identifier);
@@ -214,7 +230,7 @@ namespace Tekla.Structures.Model
             r.IntProperties.Remove(name);
             r.DoubleProperties.Remove(name);
             r.StringProperties.Remove(name);
-            if (!(value is string s && s.Length == 0)) pick(r)[name] = value;
+            if (!(value is string s && s.Length == 0) && !(value is int i && i == int.MinValue) && !(value is double d && d == int.MinValue)) pick(r)[name] = value;
             ModelStore.Touch();
             return true;
         }
@@ -264,6 +280,26 @@ namespace Tekla.Structures.Model
             value = v;
             return true;
         }
+
+        /// <summary>0 when the other is the same model object, else the order of their IDs.</summary>
+        public int CompareTo(object obj) => obj is ModelObject other ? Identifier.ID.CompareTo(other.Identifier.ID) : 1;
+
+        public bool GetStringUserProperties(ref Hashtable values) => Fill(Target.StringProperties, values);
+
+        public bool GetIntegerUserProperties(ref Hashtable values) => Fill(Target.IntProperties, values);
+
+        public bool GetDoubleUserProperties(ref Hashtable values) => Fill(Target.DoubleProperties, values);
+
+        private static bool Fill<T>(Dictionary<string, T> from, Hashtable values)
+        {
+            foreach (var p in from) values[p.Key] = p.Value;
+            return true;
+        }
+    }
+
+    /// <summary>A control point of the model.</summary>
+    public class ControlPoint : ModelObject
+    {
     }
 
     /// <summary>Enumerates model objects, each read in the work plane current when it is reached.</summary>

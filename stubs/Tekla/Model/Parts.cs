@@ -49,7 +49,7 @@ namespace Tekla.Structures.Model
     /// <summary>The shape of a part: here its bounding box in the current work plane.</summary>
     public class Solid
     {
-        public enum SolidCreationTypeEnum { NORMAL }
+        public enum SolidCreationTypeEnum { NORMAL, HIGH_ACCURACY }
 
         internal Solid(IEnumerable<V3> globalCorners)
         {
@@ -61,6 +61,18 @@ namespace Tekla.Structures.Model
         public Point MinimumPoint { get; }
 
         public Point MaximumPoint { get; }
+
+        /// <summary>The twelve edges of the solid's box in the current work plane.</summary>
+        public IEnumerator GetEdgeEnumerator()
+        {
+            Point a = MinimumPoint, b = MaximumPoint;
+            var corners = Enumerable.Range(0, 8).Select(i => new Point((i & 1) == 0 ? a.X : b.X, (i & 2) == 0 ? a.Y : b.Y, (i & 4) == 0 ? a.Z : b.Z)).ToList();
+            var edges = new List<Tekla.Structures.Solid.Edge>();
+            for (int i = 0; i < 8; i++)
+                foreach (var bit in new[] { 1, 2, 4 })
+                    if ((i & bit) == 0) edges.Add(new Tekla.Structures.Solid.Edge(corners[i], corners[i | bit]));
+            return edges.GetEnumerator();
+        }
     }
 
     public abstract class Part : ModelObject
@@ -119,6 +131,13 @@ namespace Tekla.Structures.Model
                 return ModelStore.All.Count(r => r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id)));
             }
             return base.Report(name);
+        }
+
+        /// <summary>The components that have this part as primary or secondary.</summary>
+        public ModelObjectEnumerator GetComponents()
+        {
+            var id = StoredId;
+            return new ModelObjectEnumerator(ModelStore.All.Where(r => r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id))));
         }
     }
 
@@ -260,6 +279,10 @@ namespace Tekla.Structures.Model
         public double Y { get; set; }
 
         public ChamferTypeEnum Type { get; set; }
+
+        public double DZ1 { get; set; }
+
+        public double DZ2 { get; set; }
     }
 
     public class ContourPoint : Point

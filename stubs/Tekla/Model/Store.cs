@@ -155,6 +155,7 @@ namespace Tekla.Structures.Model
         [DataMember(Order = 9)] public Dictionary<string, double> DoubleProperties;
         [DataMember(Order = 10)] public Dictionary<string, string> StringProperties;
         [DataMember(Order = 11)] public Dictionary<string, string> DynamicProperties;
+        [DataMember(Order = 12)] public int Modified;
 
         public Rec() { Init(default); }
 
@@ -177,6 +178,7 @@ namespace Tekla.Structures.Model
     {
         [DataMember(Order = 1)] public int NextId;
         [DataMember(Order = 2)] public List<Rec> Objects;
+        [DataMember(Order = 3)] public int Stamp;
     }
 
     /// <summary>The one model of the process: all Model instances share it, as in Tekla.</summary>
@@ -189,6 +191,10 @@ namespace Tekla.Structures.Model
         private static string loadedPath;
         private static DateTime loadedStamp;
         private static bool dirty;
+
+        /// <summary>The model's modification stamp: raised by each commit that changes something (ModelHistory).</summary>
+        public static int Stamp;
+        private static Dictionary<int, string> saved = new Dictionary<int, string>();
 
         /// <summary>The current work plane.</summary>
         public static Frame Plane = Frame.Global;
@@ -216,9 +222,12 @@ namespace Tekla.Structures.Model
                 {
                     var file = (StoreFile)new DataContractSerializer(typeof(StoreFile)).ReadObject(reader);
                     nextId = file.NextId;
+                    Stamp = file.Stamp;
                     foreach (var r in file.Objects ?? new List<Rec>()) Index(r);
                 }
             }
+            else Stamp = 0;
+            saved = Objects.Values.ToDictionary(r => r.Id, Text);
             loadedPath = full;
             loadedStamp = stamp;
             dirty = false;
@@ -227,7 +236,11 @@ namespace Tekla.Structures.Model
         public static bool Commit()
         {
             if (!Connected) return false;
-            var file = new StoreFile { NextId = nextId, Objects = Objects.Values.OrderBy(r => r.Id).ToList() };
+            var changed = Objects.Values.Where(r => !saved.TryGetValue(r.Id, out var t) || t != Text(r)).ToList();
+            if (changed.Count > 0 || saved.Keys.Any(id => !Objects.ContainsKey(id))) Stamp++;
+            foreach (var r in changed) r.Modified = Stamp;
+            saved = Objects.Values.ToDictionary(r => r.Id, Text);
+            var file = new StoreFile { NextId = nextId, Objects = Objects.Values.OrderBy(r => r.Id).ToList(), Stamp = Stamp };
             var temp = FilePath + ".tmp";
             using (var writer = XmlWriter.Create(temp, new XmlWriterSettings { Indent = true }))
                 new DataContractSerializer(typeof(StoreFile)).WriteObject(writer, file);
@@ -237,6 +250,14 @@ namespace Tekla.Structures.Model
             loadedStamp = File.GetLastWriteTimeUtc(FilePath);
             dirty = false;
             return true;
+        }
+
+        /// <summary>A record as saved, to see at commit which records changed.</summary>
+        private static string Text(Rec r)
+        {
+            var text = new System.Text.StringBuilder();
+            using (var writer = XmlWriter.Create(text)) new DataContractSerializer(typeof(Rec)).WriteObject(writer, r);
+            return text.ToString();
         }
 
         private static void Index(Rec r)

@@ -106,6 +106,37 @@ namespace Tekla.Structures.Model
             MainObject = ModelStore.Instantiate(b.Int("@Main"), wp);
             SecondaryObject = ModelStore.Instantiate(b.Int("@Secondary"), wp);
         }
+
+        public enum WeldIntermittentTypeEnum { CONTINOUS, CHAIN_INTERMITTENT, STAGGERED_INTERMITTENT }
+
+        public enum WeldPlacementTypeEnum { PLACEMENT_AUTO, PLACEMENT_MANUAL }
+
+        public enum WeldPreparationTypeEnum { PREPARATION_NONE, PREPARATION_MAIN, PREPARATION_SECONDARY }
+
+        public enum WeldProcessTypeEnum { WELD_PROCESS_NONE, WELD_PROCESS_SMAW, WELD_PROCESS_FCAW, WELD_PROCESS_GMAW, WELD_PROCESS_SAW }
+
+        public WeldIntermittentTypeEnum IntermittentType { get; set; }
+
+        public bool ConnectAssemblies { get; set; }
+
+        public WeldPlacementTypeEnum Placement { get; set; }
+
+        public WeldPreparationTypeEnum Preparation { get; set; }
+
+        public WeldProcessTypeEnum ProcessType { get; set; }
+
+        public int IncrementAmountAbove { get; set; }
+
+        public int IncrementAmountBelow { get; set; }
+
+        /// <summary>The weld's geometries in the current work plane: a polygon weld's polyline (a weld between parts has none here).</summary>
+        public ArrayList GetWeldGeometries()
+        {
+            var result = new ArrayList();
+            if (InFrame(ModelStore.Plane) is PolygonWeld pw)
+                result.Add(new Welding.WeldGeometry { Polygons = new ArrayList { pw.Polygon } });
+            return result;
+        }
     }
 
     /// <summary>A weld along the joint of its two parts, on the side given by Position.</summary>
@@ -147,5 +178,14 @@ namespace Tekla.Structures.Model
             foreach (var p in (b.Get("Polygon") ?? "").Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
                 Polygon.Points.Add(wp.ToLocal(V3.Parse(p)));
         }
+    }
+}
+
+namespace Tekla.Structures.Model.Welding
+{
+    /// <summary>The geometry of a weld: its polygons.</summary>
+    public class WeldGeometry
+    {
+        public ArrayList Polygons { get; set; } = new ArrayList();
     }
 }
