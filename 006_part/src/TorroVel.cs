@@ -308,6 +308,9 @@ namespace TorroVel {
                             writer.WriteLine(Answer(line));
                     }
                 }
+                catch (ThreadAbortException) {
+                    return;
+                }
                 catch (Exception ex) {
                     ListenerLog.WriteData("Pipe: " + ex.Message);
                 }
