@@ -82,8 +82,8 @@ namespace TorroVel {
                 }
                 ModelHandler.model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
                 stamp = ModelHistory.GetCurrentModificationStamp();
-                handler.WriteStamps("Listening");
                 StartPipe();
+                handler.WriteStamps("Listening");
 
                 while (TeklaRunning()) {
                     Thread.Sleep(PollTime);
@@ -177,7 +177,13 @@ namespace TorroVel {
             if (reengineer.Count > 0) {
                 ListenerLog.WriteData("Components to re-engineer: " + String.Join(";", reengineer));
                 exportedReeng.UnionWith(reengineer);
-                if (!ModelHandler.DoImportExportMacro("listener_export"))
+                bool started = false;
+                try {
+                    started = ModelHandler.DoImportExportMacro("listener_export");
+                }
+                catch (Exception) {
+                }
+                if (!started)
                     ListenerLog.WriteData("Couldn't start IxleVia listener_export.");
             }
         }
@@ -293,13 +299,16 @@ namespace TorroVel {
         // "CONTINUE <modNum> <guid>;<guid>;...", each answered with one line.
         public static void StartPipe() {
             var thread = new Thread(ServePipe) { IsBackground = true };
-            thread.Start();
+            thread.Start(new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1));
         }
 
-        public static void ServePipe() {
+        public static void ServePipe(object first) {
+            var pipe = (NamedPipeServerStream)first;
             while (true) {
                 try {
-                    using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1)) {
+                    if (pipe == null)
+                        pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1);
+                    using (pipe) {
                         pipe.WaitForConnection();
                         var reader = new StreamReader(pipe, new UTF8Encoding(false));
                         var writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true };
@@ -313,7 +322,9 @@ namespace TorroVel {
                 }
                 catch (Exception ex) {
                     ListenerLog.WriteData("Pipe: " + ex.Message);
+                    Thread.Sleep(PollTime);
                 }
+                pipe = null;
             }
         }
 

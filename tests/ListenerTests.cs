@@ -1,0 +1,218 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Tekla.Structures.Geometry3d;
+using Tekla.Structures.Model;
+using Tekla.Structures.Model.History;
+using Velnoto.json;
+using Xunit;
+using TSM = Tekla.Structures.Model;
+using Listener = TorroVel.TorroVel;
+
+namespace Velnoto.Tests
+{
+    // The listener TorroVel (006) and its launcher WelviRix (008), on a model stamped as Velnoto Connect stamps an import.
+    public class ListenerTests : IDisposable
+    {
+        static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "velnoto-listener-" + Guid.NewGuid().ToString("N"));
+        readonly string modelDir, logFile;
+        readonly List<Process> started = new List<Process>();
+        Beam column, beam;
+        ContourPlate plate;
+        TSM.Connection component;
+
+        public ListenerTests()
+        {
+            modelDir = Path.Combine(dir, "model");
+            logFile = Path.Combine(dir, "cfg", "TorroVel", "TorroVel.log");
+            Directory.CreateDirectory(modelDir);
+            Directory.CreateDirectory(Path.Combine(dir, "tmp"));
+            File.WriteAllText(Path.Combine(modelDir, "options.ini"), "XS_SYSTEM=" + Path.Combine(modelDir, "system") + "\n");
+            Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
+            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.Combine(Root, "007_Velnoto/bin/Debug"));
+        }
+
+        public void Dispose()
+        {
+            foreach (var p in started.Where(p => !p.HasExited))
+                p.Kill();
+        }
+
+        // A column and a beam joined by a VelnotoConnection the plug-in built, stamped as Velnoto Connect does after an import.
+        void MakeStampedModel()
+        {
+            var model = new Model();
+            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+            column = Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+            beam = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
+            string design = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/shear_plate_design.json"))
+                .Replace("@MAIN@", column.Identifier.GUID.ToString()).Replace("@SECONDARY@", beam.Identifier.GUID.ToString())
+                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
+            new VelnotoPipe("VelnotoPipe_7", design).WaitForConnection();
+            component = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
+            component.SetAttribute("Name", "7");
+            component.SetAttribute("SessionId", "55");
+            component.SetPrimaryObject(column);
+            component.SetSecondaryObjects(new ArrayList { beam });
+            Assert.True(component.Insert());
+
+            string compGuid = component.Identifier.GUID.ToString().ToUpperInvariant();
+            int index = 0;
+            foreach (ModelObject child in component.GetChildren().Cast<ModelObject>().ToList())
+            {
+                child.SetUserProperty("VelnotoComponent", compGuid);
+                StampPosition(child);
+                if (child is ContourPlate cp)
+                {
+                    cp.SetUserProperty("VelnotoVer", 1);
+                    cp.SetUserProperty("VelnotoProfile", cp.Profile.ProfileString);
+                    cp.SetUserProperty("VelnotoMaterial", cp.Material.MaterialString);
+                    for (int i = 0; i < cp.Contour.ContourPoints.Count; ++i)
+                    {
+                        var point = (TSM.ContourPoint)cp.Contour.ContourPoints[i];
+                        cp.SetUserProperty("VelnotoCPoint" + i + "X", point.X);
+                        cp.SetUserProperty("VelnotoCPoint" + i + "Y", point.Y);
+                        cp.SetUserProperty("VelnotoCPoint" + i + "Z", point.Z);
+                        cp.SetUserProperty("VelnotoCPoint" + i + "CT", point.Chamfer.Type.ToString());
+                        cp.SetUserProperty("VelnotoCPoint" + i + "CX", point.Chamfer.X);
+                        cp.SetUserProperty("VelnotoCPoint" + i + "CY", point.Chamfer.Y);
+                        cp.SetUserProperty("VelnotoCPoint" + i + "CZ1", point.Chamfer.DZ1);
+                        cp.SetUserProperty("VelnotoCPoint" + i + "CZ2", point.Chamfer.DZ2);
+                    }
+                    plate = cp;
+                }
+                component.SetUserProperty("VelnotoPart" + index++, child.Identifier.GUID.ToString().ToUpperInvariant());
+            }
+            StampPosition(beam);
+            beam.SetUserProperty("Velnoto1CompGUID", compGuid);
+            beam.SetUserProperty("Velnoto1SessionId", 55);
+            beam.SetUserProperty("shear1", 50.0);
+            beam.SetUserProperty("Velnoto1shear", 50.0);
+            beam.SetUserProperty("Velnoto1decksupport", "None");
+            beam.SetUserProperty("Velnoto1topofcolumn", "No");
+            Assert.True(model.CommitChanges("Velnoto import"));
+        }
+
+        static Beam Insert(string name, string profile, Point start, Point end, Position.DepthEnum depth)
+        {
+            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
+            part.Profile.ProfileString = profile;
+            part.Material.MaterialString = "A992";
+            part.Position.Depth = depth;
+            Assert.True(part.Insert());
+            return part;
+        }
+
+        static void StampPosition(ModelObject mo)
+        {
+            CoordinateSystem cs = mo.GetCoordinateSystem();
+            mo.SetUserProperty("VelnotoAxisX_X", cs.AxisX.X);
+            mo.SetUserProperty("VelnotoAxisX_Y", cs.AxisX.Y);
+            mo.SetUserProperty("VelnotoAxisX_Z", cs.AxisX.Z);
+            mo.SetUserProperty("VelnotoAxisY_X", cs.AxisY.X);
+            mo.SetUserProperty("VelnotoAxisY_Y", cs.AxisY.Y);
+            mo.SetUserProperty("VelnotoAxisY_Z", cs.AxisY.Z);
+            mo.SetUserProperty("VelnotoOrigin_X", cs.Origin.X);
+            mo.SetUserProperty("VelnotoOrigin_Y", cs.Origin.Y);
+            mo.SetUserProperty("VelnotoOrigin_Z", cs.Origin.Z);
+        }
+
+        // Edits in Tekla: the plate moved 50 sideways, the beam's end shear set; saved.
+        void MovePlateAndChangeForce(double shear)
+        {
+            var model = new Model();
+            Assert.True(plate.Select());
+            foreach (TSM.ContourPoint p in plate.Contour.ContourPoints)
+                p.Y += 50;
+            Assert.True(plate.Modify());
+            Assert.True(beam.Select());
+            beam.SetUserProperty("shear1", shear);
+            Assert.True(model.CommitChanges("user"));
+        }
+
+        static T Get<T>(ModelObject mo, string name, T none)
+        {
+            new Model();
+            Assert.True(mo.Select());
+            if (typeof(T) == typeof(int)) { int v = 0; return mo.GetUserProperty(name, ref v) ? (T)(object)v : none; }
+            if (typeof(T) == typeof(double)) { double v = 0; return mo.GetUserProperty(name, ref v) ? (T)(object)v : none; }
+            string s = string.Empty;
+            return mo.GetUserProperty(name, ref s) ? (T)(object)s : none;
+        }
+
+        // TMPDIR (where IxleVia.txt is, and Mono keeps the pipe) of the test's own, unless the test talks on the pipe.
+        Process Start(string program, string args, bool ownTemp = true)
+        {
+            var info = new ProcessStartInfo(program, args) { UseShellExecute = false, RedirectStandardInput = true, WorkingDirectory = dir };
+            info.EnvironmentVariables["TEKLA_MODEL_PATH"] = modelDir;
+            info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(dir, "cfg");
+            info.EnvironmentVariables["TMPDIR"] = ownTemp ? Path.Combine(dir, "tmp") : Path.GetTempPath();
+            var p = Process.Start(info);
+            started.Add(p);
+            return p;
+        }
+
+        static void WaitFor(Func<bool> condition, string what)
+        {
+            var end = DateTime.Now.AddSeconds(30);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting for: " + what);
+                Thread.Sleep(200);
+            }
+        }
+
+        string Log() => File.Exists(logFile) ? File.ReadAllText(logFile) : string.Empty;
+
+        // As 004's ListenerHandler: one line per message on the pipe "TorroVel", one line back.
+        string Send(string message)
+        {
+            using (var pipe = new NamedPipeClientStream(".", "TorroVel", PipeDirection.InOut))
+            {
+                pipe.Connect(1000);
+                var writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true };
+                writer.WriteLine(message);
+                return new StreamReader(pipe, new UTF8Encoding(false)).ReadLine();
+            }
+        }
+
+        [Fact]
+        public void TorroVelHandlesEditsOfStampedObjectsAndEndsWithTekla()
+        {
+            MakeStampedModel();
+            Process tekla = Start("sleep", "120", false);
+            Process listener = Start("mono", Path.Combine(Root, "006_part/bin/Debug/TorroVel.exe") + " " + tekla.Id, false);
+            WaitFor(() => Log().Contains("Listening"), "the listener to start");
+            Assert.True(File.Exists(Path.Combine(modelDir, "system\\VelnotoComponents.SObjGrp")));
+
+            // paused while an import runs: what changes meanwhile is the import's, not looked at
+            Assert.Equal("OK", Send("PAUSE 0 1 0"));
+            MovePlateAndChangeForce(80);
+            Thread.Sleep(1500);
+            Assert.Equal("OK", Send("CONTINUE 3 " + component.Identifier.GUID.ToString().ToUpperInvariant()));
+            Thread.Sleep(1500);
+            Assert.True(Get(component, "VelnotoRevised", string.Empty) == "", Log());
+
+            // the user's edits: the component and the beam's end are marked revised, the end to re-engineer
+            MovePlateAndChangeForce(100);
+            WaitFor(() => Log().Contains("Changes committed"), "the listener to commit");
+            Assert.Equal("True", Get(component, "VelnotoRevised", string.Empty));
+            Assert.Equal("True", Get(beam, "Velnoto1Revised", string.Empty));
+            Assert.Equal(1, Get(beam, "VelnotoReengineer1", 0));
+            Assert.Contains("ContourPlate moved: GUID: " + plate.Identifier.GUID.ToString().ToUpperInvariant(), Log());
+            Assert.Contains("Value: shear1, old value: 50, new value: 100", Log());
+            Assert.Contains("Components to re-engineer: " + component.Identifier.GUID.ToString().ToUpperInvariant(), Log());
+
+            tekla.Kill();
+            Assert.True(listener.WaitForExit(10000));
+            Assert.Equal(0, listener.ExitCode);
+        }
+    }
+}
