@@ -214,5 +214,35 @@ namespace Velnoto.Tests
             Assert.True(listener.WaitForExit(10000));
             Assert.Equal(0, listener.ExitCode);
         }
+
+        [Fact]
+        public void WelviRixStartedByTeklaStartsTorroVelAndRestartsIt()
+        {
+            string ixleVia = Path.Combine(dir, "tmp", "IxleVia.txt");
+            File.WriteAllText(ixleVia, "login");
+            string hostDir = Path.Combine(Root, "stubs/TeklaStructures/bin/Debug");
+            string welviRixLog = Path.Combine(dir, "cfg") + "\\QnectRunner\\QnectRunner.log";
+            Func<string> launcherLog = () => File.Exists(welviRixLog) ? File.ReadAllText(welviRixLog) : string.Empty;
+
+            Process tekla = Start(Path.Combine(hostDir, "TeklaStructures"), Path.Combine(hostDir, "TeklaStructures.exe") + " " + modelDir);
+            string started = "TorroVel started, Tekla PID: " + tekla.Id;
+            WaitFor(() => Log().Contains(started), "WelviRix to start the listener");
+            Assert.Contains("Got Tekla PID: " + tekla.Id + ", Starting Listener.", launcherLog());
+            Assert.False(File.Exists(ixleVia));
+
+            // a listener that ends badly is started again while Tekla runs
+            int first = int.Parse(Log().Split('\n').First(l => l.Contains(started)).Split(',')[0].Substring(5));
+            Process.GetProcessById(first).Kill();
+            WaitFor(() => Log().Split('\n').Count(l => l.Contains(started)) == 2, "the listener to start again");
+            Assert.Contains("Starting Listener. Try #2.", launcherLog());
+
+            // Tekla ends: the listener ends with 0, and WelviRix after it
+            tekla.StandardInput.WriteLine("exit");
+            Assert.True(tekla.WaitForExit(10000));
+            WaitFor(() => launcherLog().Contains("Listener exited okay. Not restarting. Quitting"), "WelviRix to end");
+            Assert.Contains("Tekla no longer running. Quitting.", Log());
+            int launcher = int.Parse(launcherLog().Split(',')[0].Substring(5));
+            WaitFor(() => Process.GetProcesses().All(p => p.Id != launcher), "the WelviRix process to end");
+        }
     }
 }
