@@ -97,6 +97,13 @@ namespace Velnoto.Tests
             beam.SetUserProperty("Velnoto1shear", 50.0);
             beam.SetUserProperty("Velnoto1decksupport", "None");
             beam.SetUserProperty("Velnoto1topofcolumn", "No");
+            beam.SetUserProperty("VelnotoReengineer1", 1);
+            beam.SetUserProperty("CONN_CODE_END1", "SP");
+            beam.SetUserProperty("Velnoto1ConnTypeId", "SP");
+            beam.SetUserProperty("CONN_CAP_END1", 120.0);
+            beam.SetUserProperty("Velnoto1CONN_CAP_END", 120.0);
+            beam.SetUserProperty("ADUtilityRatio1", 0.42);
+            beam.SetUserProperty("Velnoto1ADUtilityRati", 0.42);
             Assert.True(model.CommitChanges("Velnoto import"));
         }
 
@@ -196,16 +203,17 @@ namespace Velnoto.Tests
             Assert.Equal("OK", Send("PAUSE 0 1 0"));
             MovePlateAndChangeForce(80);
             Thread.Sleep(1500);
+            Assert.Equal("NO", Send("HELLO"));
             Assert.Equal("OK", Send("CONTINUE 3 " + component.Identifier.GUID.ToString().ToUpperInvariant()));
             Thread.Sleep(1500);
             Assert.True(Get(component, "VelnotoRevised", string.Empty) == "", Log());
 
-            // the user's edits: the component and the beam's end are marked revised, the end to re-engineer
+            // the user's edits: the component and the beam's end are marked revised, the end's design results go
             MovePlateAndChangeForce(100);
             WaitFor(() => Log().Contains("Changes committed"), "the listener to commit");
             Assert.Equal("True", Get(component, "VelnotoRevised", string.Empty));
             Assert.Equal("True", Get(beam, "Velnoto1Revised", string.Empty));
-            Assert.Equal(1, Get(beam, "VelnotoReengineer1", 0));
+            Assert.Equal(-1.0, Get(beam, "CONN_CAP_END1", -1.0));
             Assert.Contains("ContourPlate moved: GUID: " + plate.Identifier.GUID.ToString().ToUpperInvariant(), Log());
             Assert.Contains("Value: shear1, old value: 50, new value: 100", Log());
             Assert.Contains("Components to re-engineer: " + component.Identifier.GUID.ToString().ToUpperInvariant(), Log());
@@ -243,6 +251,93 @@ namespace Velnoto.Tests
             Assert.Contains("Tekla no longer running. Quitting.", Log());
             int launcher = int.Parse(launcherLog().Split(',')[0].Substring(5));
             WaitFor(() => Process.GetProcesses().All(p => p.Id != launcher), "the WelviRix process to end");
+        }
+
+        // The listener in this process, watching the stamped model from now on.
+        void Listen()
+        {
+            MakeStampedModel();
+            TorroVel.ListenerLog.LogFile = logFile;
+            Listener.handler = new TorroVel.ModelHandler((uint)Process.GetCurrentProcess().Id);
+            Listener.stamp = ModelHistory.GetCurrentModificationStamp();
+            Listener.dReengComponentsY.Clear();
+            Listener.dReengComponentsN.Clear();
+        }
+
+        void Commit()
+        {
+            Assert.True(new Model().CommitChanges("user"));
+            Listener.CheckModel();
+        }
+
+        [Fact]
+        public void EditedVelnotoPartsMarkTheirComponentRevised()
+        {
+            Listen();
+            plate.SetUserProperty("USER_FIELD_1", "checked");
+            Commit();
+            Assert.Equal(string.Empty, Get(component, "VelnotoRevised", string.Empty));
+
+            MovePlateAndChangeForce(50);
+            Listener.CheckModel();
+            Assert.Equal("True", Get(component, "VelnotoRevised", string.Empty));
+            Assert.Equal("True", Get(beam, "Velnoto1Revised", string.Empty));
+            Assert.Equal(120.0, Get(beam, "CONN_CAP_END1", -1.0));
+            Assert.Contains("Component revised by hand: " + component.Identifier.GUID.ToString().ToUpperInvariant(), Log());
+        }
+
+        [Fact]
+        public void ChangedForcesFlagTheEndAndAMovedMemberLosesItsConnection()
+        {
+            Listen();
+            string compGuid = component.Identifier.GUID.ToString().ToUpperInvariant();
+            beam.SetUserProperty("shear1", 70.0);
+            Commit();
+            Assert.Equal(string.Empty, Get(beam, "CONN_CODE_END1", string.Empty));
+            Assert.Equal(-1.0, Get(beam, "ADUtilityRatio1", -1.0));
+            Assert.Equal(-1.0, Get(beam, "Velnoto1CONN_CAP_END", -1.0));
+            Assert.Equal(50.0, Get(beam, "Velnoto1shear", 0.0));
+            Assert.True(Listener.dReengComponentsY.ContainsKey(compGuid));
+            Assert.Equal(string.Empty, Get(component, "VelnotoRevised", string.Empty));
+
+            Assert.True(beam.Select());
+            beam.StartPoint = new Point(0, 300, 3000);
+            beam.EndPoint = new Point(6000, 300, 3000);
+            Assert.True(beam.Modify());
+            Commit();
+            Assert.False(new TSM.Connection { Identifier = component.Identifier }.Select());
+            Assert.Equal(string.Empty, Get(beam, "Velnoto1CompGUID", string.Empty));
+            Assert.Equal(-1.0, Get(beam, "VelnotoOrigin_Y", -1.0));
+            Assert.Equal(0, Get(beam, "VelnotoReengineer1", -1));
+            Assert.Equal(70.0, Get(beam, "shear1", 0.0));
+            Assert.Contains("Beam moved", Log());
+            Assert.Contains("Deleting component: " + compGuid, Log());
+        }
+
+        [Fact]
+        public void ComponentsAndNoConnectionMarkersThatAreGoneRevertTheirEnds()
+        {
+            Listen();
+            // end 2 without a connection, as Velnoto Connect marks it (SetNoConn); its GarleRix marker is gone
+            beam.SetUserProperty("VelnotoNoConnect2", "NoConn");
+            beam.SetUserProperty("VelnotoNoConnectId2", 4);
+            beam.SetUserProperty("VelnotoNCshear2", 35.0);
+            beam.SetUserProperty("shear2", 60.0);
+            beam.SetUserProperty("Velnoto2NoCompGUID", Guid.NewGuid().ToString().ToUpperInvariant());
+            Commit();
+            Assert.Equal(string.Empty, Get(beam, "VelnotoNoConnect2", string.Empty));
+            Assert.Equal(0, Get(beam, "VelnotoNoConnectId2", 0));
+            Assert.Equal(35.0, Get(beam, "shear2", 0.0));
+            Assert.Equal(-1.0, Get(beam, "VelnotoNCshear2", -1.0));
+
+            // a part of the component deleted by hand: the component goes, the beam's end loses its stamps
+            new Model();
+            component.GetChildren().Cast<ModelObject>().OfType<BoltArray>().Single().Delete();
+            component.SetUserProperty("USER_FIELD_1", "edited");
+            Commit();
+            Assert.False(new TSM.Connection { Identifier = component.Identifier }.Select());
+            Assert.Equal(string.Empty, Get(beam, "Velnoto1CompGUID", string.Empty));
+            Assert.Contains("Component changed: couldn't find child part", Log());
         }
     }
 }

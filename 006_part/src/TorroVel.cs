@@ -264,10 +264,11 @@ namespace TorroVel {
                 bool isJobID = false;
                 var forces = handler.ForcesChanged(part, ref isJobID, end == 1, logchanges);
                 if (!String.IsNullOrEmpty(forces[0])) {
+                    // the end's design results no longer hold: they go, and the component is to be re-engineered
                     localString += forces[1];
-                    ModelHandler.SetUDA(part, "VelnotoReengineer" + side, 1);
-                    dReengComponentsY[compGuid] = comp;
-                    dReengComponentsN.Remove(compGuid);
+                    handler.RevertForces(part, end == 1, true);
+                    if (!dReengComponentsN.ContainsKey(compGuid))
+                        dReengComponentsY[compGuid] = comp;
                     changed = true;
                 }
             }
@@ -302,29 +303,29 @@ namespace TorroVel {
             thread.Start(new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1));
         }
 
-        public static void ServePipe(object first) {
-            var pipe = (NamedPipeServerStream)first;
+        // One server end serves the clients one after another.
+        public static void ServePipe(object server) {
+            var pipe = (NamedPipeServerStream)server;
             while (true) {
                 try {
-                    if (pipe == null)
-                        pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1);
-                    using (pipe) {
-                        pipe.WaitForConnection();
-                        var reader = new StreamReader(pipe, new UTF8Encoding(false));
-                        var writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true };
-                        string line;
-                        while ((line = reader.ReadLine()) != null)
-                            writer.WriteLine(Answer(line));
-                    }
+                    pipe.WaitForConnection();
+                    var reader = new StreamReader(pipe, new UTF8Encoding(false));
+                    var writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true };
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                        writer.WriteLine(Answer(line));
                 }
                 catch (ThreadAbortException) {
                     return;
                 }
                 catch (Exception ex) {
                     ListenerLog.WriteData("Pipe: " + ex.Message);
-                    Thread.Sleep(PollTime);
                 }
-                pipe = null;
+                try {
+                    pipe.Disconnect();
+                }
+                catch (Exception) {
+                }
             }
         }
 
