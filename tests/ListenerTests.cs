@@ -3,7 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Pipes;
+using System.Net;
+using System.Net.Sockets;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -154,13 +155,13 @@ namespace Velnoto.Tests
             return mo.GetUserProperty(name, ref s) ? (T)(object)s : none;
         }
 
-        // TMPDIR (where IxleVia.txt is, and Mono keeps the pipe) of the test's own, unless the test talks on the pipe.
-        Process Start(string program, string args, bool ownTemp = true)
+        // TMPDIR (where IxleVia.txt is, and Mono keeps the pipe) of the test's own.
+        Process Start(string program, string args)
         {
             var info = new ProcessStartInfo(program, args) { UseShellExecute = false, RedirectStandardInput = true, WorkingDirectory = dir };
             info.EnvironmentVariables["TEKLA_MODEL_PATH"] = modelDir;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(dir, "cfg");
-            info.EnvironmentVariables["TMPDIR"] = ownTemp ? Path.Combine(dir, "tmp") : Path.GetTempPath();
+            info.EnvironmentVariables["TMPDIR"] = Path.Combine(dir, "tmp");
             var p = Process.Start(info);
             started.Add(p);
             return p;
@@ -178,24 +179,48 @@ namespace Velnoto.Tests
 
         string Log() => File.Exists(logFile) ? File.ReadAllText(logFile) : string.Empty;
 
-        // As 004's ListenerHandler: one line per message on the pipe "TorroVel", one line back.
+        // As 004's ListenerHandler: one line per message on the pipe "TorroVel", one line back. Under Mono the pipe is the
+        // Unix socket CoreFxPipe_TorroVel in the listener's TMPDIR, here the test's own folder.
         string Send(string message)
         {
-            using (var pipe = new NamedPipeClientStream(".", "TorroVel", PipeDirection.InOut))
+            using (var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified))
             {
-                pipe.Connect(1000);
-                var writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true };
-                writer.WriteLine(message);
-                return new StreamReader(pipe, new UTF8Encoding(false)).ReadLine();
+                socket.Connect(new UnixEndPoint(Path.Combine(dir, "tmp", "CoreFxPipe_TorroVel")));
+                using (var stream = new NetworkStream(socket))
+                {
+                    var writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
+                    writer.WriteLine(message);
+                    return new StreamReader(stream, new UTF8Encoding(false)).ReadLine();
+                }
             }
+        }
+
+        class UnixEndPoint : EndPoint
+        {
+            readonly string path;
+
+            public UnixEndPoint(string path) { this.path = path; }
+
+            public override AddressFamily AddressFamily => AddressFamily.Unix;
+
+            public override SocketAddress Serialize()
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(path);
+                var address = new SocketAddress(AddressFamily.Unix, 2 + bytes.Length + 1);
+                for (int i = 0; i < bytes.Length; i++)
+                    address[2 + i] = bytes[i];
+                return address;
+            }
+
+            public override EndPoint Create(SocketAddress address) => this;
         }
 
         [Fact]
         public void TorroVelHandlesEditsOfStampedObjectsAndEndsWithTekla()
         {
             MakeStampedModel();
-            Process tekla = Start("sleep", "120", false);
-            Process listener = Start("mono", Path.Combine(Root, "006_part/bin/Debug/TorroVel.exe") + " " + tekla.Id, false);
+            Process tekla = Start("sleep", "120");
+            Process listener = Start("mono", Path.Combine(Root, "006_part/bin/Debug/TorroVel.exe") + " " + tekla.Id);
             WaitFor(() => Log().Contains("Listening"), "the listener to start");
             Assert.True(File.Exists(Path.Combine(modelDir, "system\\VelnotoComponents.SObjGrp")));
 
@@ -213,7 +238,7 @@ namespace Velnoto.Tests
             WaitFor(() => Log().Contains("Changes committed"), "the listener to commit");
             Assert.Equal("True", Get(component, "VelnotoRevised", string.Empty));
             Assert.Equal("True", Get(beam, "Velnoto1Revised", string.Empty));
-            Assert.Equal(-1.0, Get(beam, "CONN_CAP_END1", -1.0));
+            Assert.Equal(int.MinValue, Get(beam, "CONN_CAP_END1", -1.0));
             Assert.Contains("ContourPlate moved: GUID: " + plate.Identifier.GUID.ToString().ToUpperInvariant(), Log());
             Assert.Contains("Value: shear1, old value: 50, new value: 100", Log());
             Assert.Contains("Components to re-engineer: " + component.Identifier.GUID.ToString().ToUpperInvariant(), Log());
@@ -294,8 +319,8 @@ namespace Velnoto.Tests
             beam.SetUserProperty("shear1", 70.0);
             Commit();
             Assert.Equal(string.Empty, Get(beam, "CONN_CODE_END1", string.Empty));
-            Assert.Equal(-1.0, Get(beam, "ADUtilityRatio1", -1.0));
-            Assert.Equal(-1.0, Get(beam, "Velnoto1CONN_CAP_END", -1.0));
+            Assert.Equal(int.MinValue, Get(beam, "ADUtilityRatio1", -1.0));
+            Assert.Equal(int.MinValue, Get(beam, "Velnoto1CONN_CAP_END", -1.0));
             Assert.Equal(50.0, Get(beam, "Velnoto1shear", 0.0));
             Assert.True(Listener.dReengComponentsY.ContainsKey(compGuid));
             Assert.Equal(string.Empty, Get(component, "VelnotoRevised", string.Empty));
@@ -307,7 +332,7 @@ namespace Velnoto.Tests
             Commit();
             Assert.False(new TSM.Connection { Identifier = component.Identifier }.Select());
             Assert.Equal(string.Empty, Get(beam, "Velnoto1CompGUID", string.Empty));
-            Assert.Equal(-1.0, Get(beam, "VelnotoOrigin_Y", -1.0));
+            Assert.Equal(int.MinValue, Get(beam, "VelnotoOrigin_Y", -1.0));
             Assert.Equal(0, Get(beam, "VelnotoReengineer1", -1));
             Assert.Equal(70.0, Get(beam, "shear1", 0.0));
             Assert.Contains("Beam moved", Log());
@@ -326,9 +351,9 @@ namespace Velnoto.Tests
             beam.SetUserProperty("Velnoto2NoCompGUID", Guid.NewGuid().ToString().ToUpperInvariant());
             Commit();
             Assert.Equal(string.Empty, Get(beam, "VelnotoNoConnect2", string.Empty));
-            Assert.Equal(0, Get(beam, "VelnotoNoConnectId2", 0));
+            Assert.Equal(int.MinValue, Get(beam, "VelnotoNoConnectId2", 0));
             Assert.Equal(35.0, Get(beam, "shear2", 0.0));
-            Assert.Equal(-1.0, Get(beam, "VelnotoNCshear2", -1.0));
+            Assert.Equal(int.MinValue, Get(beam, "VelnotoNCshear2", -1.0));
 
             // a part of the component deleted by hand: the component goes, the beam's end loses its stamps
             new Model();

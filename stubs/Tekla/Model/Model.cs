@@ -35,17 +35,7 @@ namespace Tekla.Structures.Model
 
         public ModelInfo GetInfo() => new ModelInfo { ModelPath = ModelStore.ModelPath, ModelName = Path.GetFileName(ModelStore.ModelPath) };
 
-        /// <summary>The project information object of the model (stored once, made on first use).</summary>
-        public ProjectInfo GetProjectInfo()
-        {
-            var r = ModelStore.All.FirstOrDefault(o => o.Type == nameof(ProjectInfo)) ?? ModelStore.Create(nameof(ProjectInfo));
-            return (ProjectInfo)ModelStore.Instantiate(r);
-        }
-    }
-
-    /// <summary>The model's project information; it carries user properties.</summary>
-    public class ProjectInfo : ModelObject
-    {
+        public ProjectInfo GetProjectInfo() => new ProjectInfo();
     }
 
     public class ModelInfo
@@ -92,12 +82,6 @@ namespace Tekla.Structures.Model
         public Phase() { }
 
         public Phase(int phaseNumber) { PhaseNumber = phaseNumber; }
-    }
-
-    /// <summary>Base of the model's objects: what identifies them.</summary>
-    public abstract class Object
-    {
-        public Identifier Identifier { get; set; } = new Identifier();
     }
 
     /// <summary>Base of everything stored in the model. Coordinates are read and written in the current work plane.</summary>
@@ -230,7 +214,7 @@ namespace Tekla.Structures.Model
             r.IntProperties.Remove(name);
             r.DoubleProperties.Remove(name);
             r.StringProperties.Remove(name);
-            if (!(value is string s && s.Length == 0) && !(value is int i && i == int.MinValue) && !(value is double d && d == int.MinValue)) pick(r)[name] = value;
+            if (!(value is string s && s.Length == 0)) pick(r)[name] = value;
             ModelStore.Touch();
             return true;
         }
@@ -333,5 +317,21 @@ namespace Tekla.Structures.Model
 
 
         public IEnumerator GetEnumerator() => this;
+    }
+
+    /// <summary>Base of every Open API object that has an identifier.</summary>
+    public abstract class Object
+    {
+        public Identifier Identifier { get; set; } = new Identifier();
+    }
+
+    /// <summary>The project properties: one record of the model, holding the project's user properties.</summary>
+    public class ProjectInfo : ModelObject
+    {
+        public ProjectInfo()
+        {
+            var r = ModelStore.All.FirstOrDefault(o => o.Type == nameof(ProjectInfo)) ?? ModelStore.Create(nameof(ProjectInfo));
+            Identifier = new Identifier(r.Id) { GUID = r.Guid };
+        }
     }
 }

@@ -111,9 +111,9 @@ namespace Tekla.Structures.Model
 
         public enum WeldPlacementTypeEnum { PLACEMENT_AUTO, PLACEMENT_MANUAL }
 
-        public enum WeldPreparationTypeEnum { PREPARATION_NONE, PREPARATION_MAIN, PREPARATION_SECONDARY }
+        public enum WeldPreparationTypeEnum { PREPARATION_NONE, PREPARATION_AUTO, PREPARATION_MAIN, PREPARATION_SECONDARY }
 
-        public enum WeldProcessTypeEnum { WELD_PROCESS_NONE, WELD_PROCESS_SMAW, WELD_PROCESS_FCAW, WELD_PROCESS_GMAW, WELD_PROCESS_SAW }
+        public enum WeldProcessTypeEnum { WELD_PROCESS_NONE, WELD_PROCESS_SMAW, WELD_PROCESS_SAW, WELD_PROCESS_GMAW, WELD_PROCESS_FCAW }
 
         public WeldIntermittentTypeEnum IntermittentType { get; set; }
 
