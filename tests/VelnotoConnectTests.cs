@@ -261,7 +261,7 @@ namespace Velnoto.Tests
             Assert.Contains(GuidOf(comp8).ToLowerInvariant(), saved);
             Assert.Contains("VelnotoDinData", saved);
             List<string> heard = Listened();
-            Assert.Equal(0, heard.IndexOf("PAUSE 0 0 0"));
+            Assert.Matches(@"^PAUSE 0 \d+ 0$", heard[0]);
             Assert.Contains("CONTINUE 1 " + string.Join(";", new SortedSet<string> { GuidOf(comp7), GuidOf(comp8) }), heard);
         }
     

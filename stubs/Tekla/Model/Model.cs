@@ -264,6 +264,26 @@ namespace Tekla.Structures.Model
             value = v;
             return true;
         }
+
+        /// <summary>0 when the other is the same model object, else the order of their IDs.</summary>
+        public int CompareTo(object obj) => obj is ModelObject other ? Identifier.ID.CompareTo(other.Identifier.ID) : 1;
+
+        public bool GetStringUserProperties(ref Hashtable values) => Fill(Target.StringProperties, values);
+
+        public bool GetIntegerUserProperties(ref Hashtable values) => Fill(Target.IntProperties, values);
+
+        public bool GetDoubleUserProperties(ref Hashtable values) => Fill(Target.DoubleProperties, values);
+
+        private static bool Fill<T>(Dictionary<string, T> from, Hashtable values)
+        {
+            foreach (var p in from) values[p.Key] = p.Value;
+            return true;
+        }
+    }
+
+    /// <summary>A control point of the model.</summary>
+    public class ControlPoint : ModelObject
+    {
     }
 
     /// <summary>Enumerates model objects, each read in the work plane current when it is reached.</summary>

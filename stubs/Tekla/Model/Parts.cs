@@ -61,6 +61,18 @@ namespace Tekla.Structures.Model
         public Point MinimumPoint { get; }
 
         public Point MaximumPoint { get; }
+
+        /// <summary>The twelve edges of the solid's box in the current work plane.</summary>
+        public IEnumerator GetEdgeEnumerator()
+        {
+            Point a = MinimumPoint, b = MaximumPoint;
+            var corners = Enumerable.Range(0, 8).Select(i => new Point((i & 1) == 0 ? a.X : b.X, (i & 2) == 0 ? a.Y : b.Y, (i & 4) == 0 ? a.Z : b.Z)).ToList();
+            var edges = new List<Tekla.Structures.Solid.Edge>();
+            for (int i = 0; i < 8; i++)
+                foreach (var bit in new[] { 1, 2, 4 })
+                    if ((i & bit) == 0) edges.Add(new Tekla.Structures.Solid.Edge(corners[i], corners[i | bit]));
+            return edges.GetEnumerator();
+        }
     }
 
     public abstract class Part : ModelObject

@@ -128,6 +128,15 @@ namespace Tekla.Structures.Model
         public int IncrementAmountAbove { get; set; }
 
         public int IncrementAmountBelow { get; set; }
+
+        /// <summary>The weld's geometries in the current work plane: a polygon weld's polyline (a weld between parts has none here).</summary>
+        public ArrayList GetWeldGeometries()
+        {
+            var result = new ArrayList();
+            if (InFrame(ModelStore.Plane) is PolygonWeld pw)
+                result.Add(new Welding.WeldGeometry { Polygons = new ArrayList { pw.Polygon } });
+            return result;
+        }
     }
 
     /// <summary>A weld along the joint of its two parts, on the side given by Position.</summary>
@@ -169,5 +178,14 @@ namespace Tekla.Structures.Model
             foreach (var p in (b.Get("Polygon") ?? "").Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
                 Polygon.Points.Add(wp.ToLocal(V3.Parse(p)));
         }
+    }
+}
+
+namespace Tekla.Structures.Model.Welding
+{
+    /// <summary>The geometry of a weld: its polygons.</summary>
+    public class WeldGeometry
+    {
+        public ArrayList Polygons { get; set; } = new ArrayList();
     }
 }
