@@ -220,6 +220,24 @@ namespace Velnoto
             weld.SetUserProperty("VelnotoElectCoef", weld.ElectrodeCoefficient);
             weld.SetUserProperty("VelnotoElectProc", weld.ProcessType.ToString());
             weld.SetUserProperty("VelnotoElectRefT", weld.ReferenceText);
+            // The geometry baseline, built as ModelHandler.WeldChanged builds the string it compares.
+            string geom = string.Empty;
+            int points = 0;
+            foreach (Tekla.Structures.Model.Welding.WeldGeometry weldGeometry in weld.GetWeldGeometries())
+            {
+                int index = 1;
+                foreach (Polygon polygon in weldGeometry.Polygons)
+                {
+                    if (polygon != null && polygon.Points != null && polygon.Points.Count > 1)
+                    {
+                        geom += index + polygon.Points[0].ToString() + polygon.Points[polygon.Points.Count - 1].ToString() + polygon.Points[polygon.Points.Count - 2].ToString();
+                        points += polygon.Points.Count;
+                        index++;
+                    }
+                }
+            }
+            weld.SetUserProperty("VelnotoGeom", geom);
+            weld.SetUserProperty("VelnotoGeomTotal", points);
         }
 
         // Baselines of a cut that the listener compares (TorroVel ModelHandler.BooleanPartChanged).
