@@ -48,7 +48,7 @@ namespace Mono.WebKit
                 control.Controls.Add(page);
             }
             string text = Regex.Replace(html, @"<(head|script|style)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, @"<(br|/?p|/?div|/?h[1-6]|/?li|/?tr|/?table)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<(br|/?p|/?div|/?h[1-6]|/?li|/?tr|/?table)\b[^>]*>", "\n", RegexOptions.IgnoreCase).Replace("</td>", " ");
             text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(text, "<[^>]*>", ""), @"[ \t\r]+", " "));
             page.Text = string.Join(Environment.NewLine, text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
         }
