@@ -18,3 +18,18 @@ namespace Tekla.Structures.Filtering.Categories
 {
     internal static class NamespacePlaceholder { }
 }
+
+namespace Tekla.Structures.Drawing
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Tekla.Structures.Datatype
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Tekla.Structures.Dialog.UIControls
+{
+    internal static class NamespacePlaceholder { }
+}

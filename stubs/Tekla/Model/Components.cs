@@ -105,7 +105,8 @@ namespace Tekla.Structures.Model
         public ArrayList GetSecondaryObjects() =>
             new ArrayList(secondaries.Cast<ModelObject>().Where(s => s?.Stored != null).Select(s => ModelStore.Instantiate(s.Stored)).ToList());
 
-        internal override bool CanInsert() => !string.IsNullOrEmpty(Name) && primary?.Stored != null && PluginHost.Find(Name) != null;
+        /// <summary>A plug-in from the plug-in folder, or a system component (a positive Number), which Tekla itself runs.</summary>
+        internal override bool CanInsert() => !string.IsNullOrEmpty(Name) && primary?.Stored != null && (Number > 0 || PluginHost.Find(Name) != null);
 
         internal override void Save(Bag b, Frame wp)
         {
@@ -128,7 +129,8 @@ namespace Tekla.Structures.Model
         {
             Status = ConnectionStatusEnum.STATUS_UNKNOWN;
             if (!base.Insert()) return false;
-            PluginHost.Run(this);
+            if (Number > 0) SetStatus(ConnectionStatusEnum.STATUS_OK);
+            else PluginHost.Run(this);
             return true;
         }
 
@@ -138,7 +140,7 @@ namespace Tekla.Structures.Model
             var r = Stored;
             if (r == null || r.Type != nameof(Connection) || !CanInsert()) return false;
             Write(r);
-            PluginHost.Run(this);
+            if (Number <= 0) PluginHost.Run(this);
             return true;
         }
 
@@ -155,6 +157,26 @@ namespace Tekla.Structures.Model
         {
             if (name == "PRIMARY.GUID") return primary?.Stored == null ? null : "ID" + primary.Stored.Guid.ToString().ToUpperInvariant();
             return base.Report(name);
+        }
+
+        /// <summary>
+        /// At the connecting point: the end of the first secondary part nearer the main part's centre line, with the
+        /// secondary's axes (the main part's coordinate system when there is no secondary).
+        /// </summary>
+        public override Geometry3d.CoordinateSystem GetCoordinateSystem()
+        {
+            var main = GetPrimaryObject() as Part;
+            var secondary = GetSecondaryObjects().Cast<ModelObject>().FirstOrDefault() as Part;
+            if (secondary == null) return main?.GetCoordinateSystem() ?? new Geometry3d.CoordinateSystem();
+            var cs = secondary.GetCoordinateSystem();
+            var ends = secondary.GetCenterLine(false).Cast<Geometry3d.Point>().ToList();
+            if (main != null)
+            {
+                var axis = main.GetCenterLine(false).Cast<Geometry3d.Point>().ToList();
+                var line = new Geometry3d.Line(axis[0], axis[axis.Count - 1]);
+                ends = ends.OrderBy(p => Geometry3d.Distance.PointToLine(p, line)).ToList();
+            }
+            return new Geometry3d.CoordinateSystem(ends[0], cs.AxisX, cs.AxisY);
         }
     }
 

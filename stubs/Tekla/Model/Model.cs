@@ -34,6 +34,8 @@ namespace Tekla.Structures.Model
         public string GetGUIDByIdentifier(Identifier id) => ModelStore.Find(id)?.Guid.ToString() ?? string.Empty;
 
         public ModelInfo GetInfo() => new ModelInfo { ModelPath = ModelStore.ModelPath, ModelName = Path.GetFileName(ModelStore.ModelPath) };
+
+        public ModelObjectSelector GetModelObjectSelector() => new ModelObjectSelector();
     }
 
     public class ModelInfo
@@ -223,7 +225,9 @@ namespace Tekla.Structures.Model
 
         public bool GetUserProperty(string name, ref double value) => Get(Target.DoubleProperties, name, ref value);
 
-        public bool GetUserProperty(string name, ref string value) => Get(Target.StringProperties, name, ref value);
+        /// <summary>A text user property; on a component, its attribute of that name when it has no such property.</summary>
+        public bool GetUserProperty(string name, ref string value) =>
+            Get(Target.StringProperties, name, ref value) || this is BaseComponent component && component.GetAttribute(name, ref value);
 
         public bool SetUserProperty(string name, int value) => Set(r => r.IntProperties, name, value);
 
@@ -297,5 +301,43 @@ namespace Tekla.Structures.Model
 
 
         public IEnumerator GetEnumerator() => this;
+    }
+
+    /// <summary>Selects model objects from the whole model.</summary>
+    public class ModelObjectSelector
+    {
+        /// <summary>Every object of the given types (a type also takes its subclasses), in ID order.</summary>
+        public ModelObjectEnumerator GetAllObjectsWithType(Type[] types) =>
+            new ModelObjectEnumerator(ModelStore.All.Where(r =>
+            {
+                var t = typeof(ModelObject).Assembly.GetType("Tekla.Structures.Model." + r.Type);
+                return t != null && types.Any(wanted => wanted.IsAssignableFrom(t));
+            }));
+    }
+
+    /// <summary>Model events. Tekla Structures' exit is seen here as the model folder going away.</summary>
+    public class Events
+    {
+        public delegate void TeklaStructuresExitDelegate();
+
+        public event TeklaStructuresExitDelegate TeklaStructuresExit;
+
+        private System.Threading.Timer timer;
+
+        public void Register()
+        {
+            timer = new System.Threading.Timer(_ =>
+            {
+                if (ModelStore.Connected) return;
+                UnRegister();
+                TeklaStructuresExit?.Invoke();
+            }, null, 1000, 1000);
+        }
+
+        public void UnRegister()
+        {
+            timer?.Dispose();
+            timer = null;
+        }
     }
 }

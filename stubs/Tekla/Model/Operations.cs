@@ -1,4 +1,6 @@
-// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model.Operations): moving model objects.
+// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model.Operations): moving model objects, running macros.
+using System;
+using System.IO;
 using System.Linq;
 using Tekla.Structures.Geometry3d;
 
@@ -31,5 +33,22 @@ namespace Tekla.Structures.Model.Operations
                     b.Set(key, string.Join(";", b.Get(key).Split(';').Where(p => p.Length > 0).Select(p => (V3.Parse(p) + delta).ToString())));
             }
         }
+
+        /// <summary>
+        /// Runs a macro: the file, relative to the "modeling" folder of the first XS_MACRO_DIRECTORY entry, must be
+        /// there. The stand-in cannot run Tekla's Akit scripts; it records the run in macros.log of the model folder.
+        /// </summary>
+        public static bool RunMacro(string fileName)
+        {
+            string dirs = null;
+            if (!ModelStore.Connected || !TeklaStructuresSettings.GetAdvancedOption("XS_MACRO_DIRECTORY", ref dirs)) return false;
+            var folder = dirs.Split(';')[0] + "modeling\\";
+            var file = new[] { Path.Combine(folder, fileName), Path.Combine(folder.Replace('\\', '/'), fileName.Replace('\\', '/')) }.FirstOrDefault(File.Exists);
+            if (file == null) return false;
+            File.AppendAllText(Path.Combine(ModelStore.ModelPath, "macros.log"), DateTime.Now.ToString("s") + "\t" + Path.GetFullPath(file) + "\n");
+            return true;
+        }
+
+        public static bool IsMacroRunning() => false;
     }
 }

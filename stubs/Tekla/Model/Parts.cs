@@ -120,6 +120,14 @@ namespace Tekla.Structures.Model
             }
             return base.Report(name);
         }
+
+        /// <summary>The components this part is the main part or a secondary part of.</summary>
+        public ModelObjectEnumerator GetComponents()
+        {
+            var id = StoredId;
+            return new ModelObjectEnumerator(ModelStore.All.Where(r =>
+                r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id))));
+        }
     }
 
     public class Beam : Part
@@ -238,7 +246,28 @@ namespace Tekla.Structures.Model
                 g.Axes(out var x, out _, out _, out _, out _);
                 return Extents(g.Corners(), x)[0];
             }
+            if (name == "END1_CODE" || name == "END2_CODE") return EndCode(name == "END1_CODE");
             return base.Report(name);
+        }
+
+        /// <summary>
+        /// END1_CODE/END2_CODE: the number of components joining this beam, as a secondary part, at that end (the end
+        /// nearer the component's origin). A component that failed and built nothing (a marker) connects nothing.
+        /// </summary>
+        private int EndCode(bool end1)
+        {
+            var line = GetCenterLine(false);
+            Point start = (Point)line[0], end = (Point)line[1];
+            var count = 0;
+            foreach (ModelObject mo in GetComponents())
+            {
+                var c = mo as Connection;
+                if (c == null || !c.GetSecondaryObjects().Cast<ModelObject>().Any(p => p.Identifier.ID == Identifier.ID)) continue;
+                if (c.Status == ConnectionStatusEnum.STATUS_ERROR && !c.GetChildren().MoveNext()) continue;
+                var origin = c.GetCoordinateSystem().Origin;
+                if ((Distance.PointToPoint(start, origin) <= Distance.PointToPoint(end, origin)) == end1) count++;
+            }
+            return count;
         }
     }
 

@@ -6,7 +6,6 @@ using Tekla.Structures.Model;
 using Tekla.Structures.Model.UI;
 using System.Globalization;
 using Tekla.Structures.ModelInternal;
-using Tekla.Structures.Model.Catalog;
 using Tekla.Structures.Geometry3d;
 
 namespace InspectVelnoto
