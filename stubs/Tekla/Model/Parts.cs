@@ -232,7 +232,9 @@ namespace Tekla.Structures.Model
             var g = (Beam)InFrame(Frame.Global);
             g.Axes(out var x, out _, out _, out var yr, out _);
             var wp = ModelStore.Plane;
-            return new CoordinateSystem(wp.ToLocal(V3.Of(g.StartPoint)), wp.DirToLocal(x), wp.DirToLocal(yr));
+            // as in Tekla, AxisX runs from the start point to the end point (Origin + AxisX is the end)
+            var length = (V3.Of(g.EndPoint) - V3.Of(g.StartPoint)).Length;
+            return new CoordinateSystem(wp.ToLocal(V3.Of(g.StartPoint)), wp.DirToLocal(x * length), wp.DirToLocal(yr));
         }
 
         internal override object Report(string name)

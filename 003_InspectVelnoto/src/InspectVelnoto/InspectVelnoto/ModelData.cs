@@ -42,6 +42,7 @@ namespace InspectVelnoto
                 return true;
 
             connData.Clear();
+            greendata = new ConnDataClass(); reddata = new ConnDataClass(); noConndata = new ConnDataClass();
             greendata.connData.Clear();
             reddata.connData.Clear();
             noConndata.connData.Clear();
@@ -1120,7 +1121,7 @@ namespace InspectVelnoto
                 qFatigueLoc = true;
             connData.sFatigueLoad = UnitFormater.Format(tmp, UnitFormater.UnitType.Force, false, true);
 
-
+            tmp = -1;
             part.GetUserProperty(string.Format(CultureInfo.InvariantCulture, "torsion{0}", iLoc), ref tmp);
             connData.dTorsion = tmp;
             if (tmp > 0)
