@@ -205,7 +205,7 @@ namespace Velnoto.Tests
         {
             port = FreePort();
             string data = Path.Combine(modelDir, "server-data");
-            server = Process.Start(new ProcessStartInfo("mono", string.Format("VelnotoServer.exe {0} \"{1}\"", port, data)) { WorkingDirectory = bin, UseShellExecute = false, RedirectStandardOutput = true });
+            server = Process.Start(new ProcessStartInfo("mono", string.Format("VelnotoServer.exe {0} \"{1}\"", port, data)) { WorkingDirectory = Path.Combine(bin, "../../../stubs/VelnotoServer/bin/Debug"), UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine();
             return data;
         }

@@ -36,6 +36,8 @@ namespace Tekla.Structures.Model
         public ModelInfo GetInfo() => new ModelInfo { ModelPath = ModelStore.ModelPath, ModelName = Path.GetFileName(ModelStore.ModelPath) };
 
         public ModelObjectSelector GetModelObjectSelector() => new ModelObjectSelector();
+
+        public ProjectInfo GetProjectInfo() => new ProjectInfo();
     }
 
     public class ModelInfo
@@ -85,11 +87,9 @@ namespace Tekla.Structures.Model
     }
 
     /// <summary>Base of everything stored in the model. Coordinates are read and written in the current work plane.</summary>
-    public abstract class ModelObject
+    public abstract class ModelObject : Object
     {
         private readonly Rec pending = new Rec();
-
-        public Identifier Identifier { get; set; } = new Identifier();
 
         /// <summary>The stored record of this object, or null when it is not in the model.</summary>
         internal Rec Stored => ModelStore.Find(Identifier);
@@ -338,6 +338,22 @@ namespace Tekla.Structures.Model
         {
             timer?.Dispose();
             timer = null;
+        }
+    }
+
+    /// <summary>Base of every Open API object that has an identifier.</summary>
+    public abstract class Object
+    {
+        public Identifier Identifier { get; set; } = new Identifier();
+    }
+
+    /// <summary>The project properties: one record of the model, holding the project's user properties.</summary>
+    public class ProjectInfo : ModelObject
+    {
+        public ProjectInfo()
+        {
+            var r = ModelStore.All.FirstOrDefault(o => o.Type == nameof(ProjectInfo)) ?? ModelStore.Create(nameof(ProjectInfo));
+            Identifier = new Identifier(r.Id) { GUID = r.Guid };
         }
     }
 }

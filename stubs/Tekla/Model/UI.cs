@@ -1,6 +1,5 @@
-// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model.UI): the user's selection and the model views.
-// Both are files of the model folder: selection.txt (IDs or GUIDs of the selected objects, one a line) and
-// views.xml (<Views><View Name="..."/></Views>; Modify writes a view's placement and camera back).
+// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model.UI): the model views, kept in views.xml of the
+// model folder (<Views><View Name="..."/></Views>; Modify writes a view's placement and camera back).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,18 +10,6 @@ using Tekla.Structures.Geometry3d;
 
 namespace Tekla.Structures.Model.UI
 {
-    /// <summary>The objects the user has selected in the model.</summary>
-    public class ModelObjectSelector
-    {
-        public ModelObjectEnumerator GetSelectedObjects()
-        {
-            var file = ModelStore.Connected ? Path.Combine(ModelStore.ModelPath, "selection.txt") : null;
-            var lines = file != null && File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0) : new string[0];
-            var records = lines.Select(l => int.TryParse(l, out var id) ? ModelStore.Get(id) : Guid.TryParse(l, out var g) ? ModelStore.Find(g) : null);
-            return new ModelObjectEnumerator(records.Where(r => r != null));
-        }
-    }
-
     public static class ViewHandler
     {
         /// <summary>The views of the model (views.xml of the model folder).</summary>
