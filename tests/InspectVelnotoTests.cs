@@ -30,7 +30,7 @@ namespace Velnoto.Tests
         {
             Directory.CreateDirectory(modelDir);
             Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(bin, "../../../007_Velnoto/bin/Debug")));
+            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(bin, "../../../007_Velnoto/bin/Debug")) + Path.PathSeparator + Path.GetFullPath(Path.Combine(bin, "../../../001_VelnotoPlugin/bin/Debug")));
             model = new Model();
             model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
             ModelData.UseSelectedBeams = false;
@@ -100,21 +100,26 @@ namespace Velnoto.Tests
             other.SetSecondaryObjects(new ArrayList { beam1 });
             Assert.True(other.Insert());
 
-            NoConnection(beam3, 1, "21", 5, "Not supported", "Moment connections to a girder web are not designed.");
+            NoConnection(girder, beam3, 1, "21", 5, "Not supported", "Moment connections to a girder web are not designed.");
             beam3.SetUserProperty("shear1", 50000.0);
             beam3.SetUserProperty("VelnotoFatigueL1", 10000.0);
             Assert.True(model.CommitChanges("Velnoto"));
         }
 
-        // The no-connection UDAs Velnoto Connect's SetNoConn writes on the secondary beam (its GarleRix marker is not in this build).
-        static void NoConnection(Beam beam, int end, string connectionId, int reasonId, string category, string reason)
+        // A no-connection as Velnoto Connect's SetNoConn makes it: a GarleRix marker and the UDAs on the secondary beam.
+        static void NoConnection(Beam main, Beam beam, int end, string connectionId, int reasonId, string category, string reason)
         {
+            TSM.Connection marker = new TSM.Connection { Name = "GarleRix", Number = -200000 };
+            marker.SetPrimaryObject(main);
+            marker.SetSecondaryObjects(new ArrayList { beam });
+            marker.SetAttribute("ConnId", connectionId);
+            Assert.True(marker.Insert());
             beam.SetUserProperty("VelnotoNoConnect" + end, connectionId);
             beam.SetUserProperty("VelnotoNoConnectId" + end, reasonId);
             beam.SetUserProperty("VelnotoNoConnect" + end + "Txt", reason);
             beam.SetUserProperty("VelnotoNoConnCat" + end, category);
             beam.SetUserProperty("VelnotoSessionName" + end, "Session 55");
-            beam.SetUserProperty("Velnoto" + end + "NoCompGUID", Guid.NewGuid().ToString().ToUpperInvariant());
+            beam.SetUserProperty("Velnoto" + end + "NoCompGUID", G(marker));
         }
 
         // Program.Main on its own UI thread; the test works the form on that thread and closes it.
@@ -293,7 +298,7 @@ namespace Velnoto.Tests
 
             MakeModel();
             // a second end with the same reason adds to its count; the category is taken from the first end that has one
-            NoConnection(beam3, 2, "22", 5, "", "");
+            NoConnection(girder, beam3, 2, "22", 5, "", "");
             Assert.True(ModelData.GetConnectionData(CancellationToken.None));
             Assert.Equal(new[] { G(beam1) + "_1" }, ModelData.greendata.connData.Keys.Select(k => k.ToUpperInvariant()));
             Assert.Equal(12, ModelData.greendata.connData.Values.Single().iConnectionId);
