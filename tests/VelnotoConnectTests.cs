@@ -304,7 +304,7 @@ namespace Velnoto.Tests
             Velnoto.CheckAllBeamChanged(beams, 55);
             Velnoto.SetOriginalPlane(Velnoto.model);
             Assert.Equal(new[] { beam1, beam2, beam3 }.Select(GuidOf).OrderBy(g => g), Velnoto.ModifiedBeams.OrderBy(g => g));
-            Assert.Equal(new[] { 0.0, 0, 0, 0, 0, 1, -1, 0, 0 }, Velnoto.initialOrigins[GuidOf(column)].Select(d => Math.Round(d, 6)));
+            Assert.Equal(new[] { 0.0, 0, 0, 0, 0, 4000, -1, 0, 0 }, Velnoto.initialOrigins[GuidOf(column)].Select(d => Math.Round(d, 6)));
         }
 
         // A component whose design holds an error is reported from the error log and removed; ConnectAsync reports

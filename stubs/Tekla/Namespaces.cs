@@ -13,7 +13,18 @@ namespace Tekla.Structures.Model.UI
             Selected = new System.Collections.Generic.List<int>();
             foreach (var o in objects ?? new System.Collections.ArrayList())
                 if (o is ModelObject mo && mo.Stored != null) Selected.Add(mo.Stored.Id);
+            if (ModelStore.Connected) System.IO.File.WriteAllLines(SelectionFile, Selected.ConvertAll(id => id.ToString()));
             return true;
+        }
+
+        /// <summary>The selection is also selection.txt of the model folder (IDs or GUIDs, one a line), as other programs see it.</summary>
+        private static string SelectionFile => System.IO.Path.Combine(ModelStore.ModelPath, "selection.txt");
+
+        public ModelObjectEnumerator GetSelectedObjects()
+        {
+            var lines = ModelStore.Connected && System.IO.File.Exists(SelectionFile) ? System.IO.File.ReadAllLines(SelectionFile) : new string[0];
+            var records = System.Linq.Enumerable.Select(lines, l => int.TryParse(l.Trim(), out var id) ? ModelStore.Get(id) : System.Guid.TryParse(l.Trim(), out var g) ? ModelStore.Find(g) : null);
+            return new ModelObjectEnumerator(System.Linq.Enumerable.Where(records, r => r != null));
         }
     }
 }
@@ -41,6 +52,21 @@ namespace Tekla.Structures.Solid
 }
 
 namespace Tekla.Structures.Filtering.Categories
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Tekla.Structures.Drawing
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Tekla.Structures.Datatype
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Tekla.Structures.Dialog.UIControls
 {
     internal static class NamespacePlaceholder { }
 }

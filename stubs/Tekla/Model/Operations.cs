@@ -1,4 +1,4 @@
-// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model.Operations): moving model objects.
+// Stand-in for Tekla Structures' Open API (Tekla.Structures.Model.Operations): moving model objects, running macros.
 using System.Linq;
 using Tekla.Structures.Geometry3d;
 

@@ -136,7 +136,7 @@ namespace Tekla.Structures.Model
 
         /// <summary>
         /// END1_CODE/END2_CODE: the number of components that have this part as a secondary at that end (the end
-        /// nearer to the component's primary part).
+        /// nearer to the component's primary part); a component that failed and built nothing is not counted.
         /// </summary>
         private int EndCode(bool start)
         {
@@ -152,6 +152,8 @@ namespace Tekla.Structures.Model
             }
             return ModelStore.All.Where(r => r.Type == nameof(Connection) && r.Refs("@Secondaries").Contains(id)).Count(r =>
             {
+                // a component that failed and built nothing (a marker such as GarleRix) connects nothing
+                if (r.Bag.Get("Status") == nameof(ConnectionStatusEnum.STATUS_ERROR) && !ModelStore.All.Any(o => o.Component == r.Id)) return false;
                 var main = ModelStore.Instantiate(r.Bag.Int("@Primary"), Frame.Global) as Part;
                 var mainLine = main?.CenterLine(false);
                 return mainLine != null && mainLine.Count >= 2 && Dist(end, mainLine) <= Dist(other, mainLine);
@@ -283,7 +285,9 @@ namespace Tekla.Structures.Model
             var g = (Beam)InFrame(Frame.Global);
             g.Axes(out var x, out _, out _, out var yr, out _);
             var wp = ModelStore.Plane;
-            return new CoordinateSystem(wp.ToLocal(V3.Of(g.StartPoint)), wp.DirToLocal(x), wp.DirToLocal(yr));
+            // as in Tekla, AxisX runs from the start point to the end point (Origin + AxisX is the end)
+            var length = (V3.Of(g.EndPoint) - V3.Of(g.StartPoint)).Length;
+            return new CoordinateSystem(wp.ToLocal(V3.Of(g.StartPoint)), wp.DirToLocal(x * length), wp.DirToLocal(yr));
         }
 
         internal override object Report(string name)
