@@ -27,15 +27,25 @@ namespace Mono.WebKit
         public void Go(string url)
         {
             if (url == "about:blank") { Show(""); return; }
-            var client = new WebClient();
-            client.DownloadStringCompleted += (sender, e) =>
+            // Loaded on a thread of its own and shown on the control's thread: a WebClient's completed event would go
+            // to whatever synchronization context the caller's thread last had.
+            new System.Threading.Thread(() =>
             {
-                client.Dispose();
-                if (e.Error is WebException we && we.Response != null)
-                    using (var reader = new System.IO.StreamReader(we.Response.GetResponseStream())) Show(reader.ReadToEnd());
-                else Show(e.Error == null ? e.Result : "The page " + url + " could not be loaded: " + e.Error.Message);
-            };
-            client.DownloadStringAsync(new Uri(url));
+                string html;
+                try
+                {
+                    using (var client = new WebClient()) html = client.DownloadString(url);
+                }
+                catch (WebException we) when (we.Response != null)
+                {
+                    using (var reader = new System.IO.StreamReader(we.Response.GetResponseStream())) html = reader.ReadToEnd();
+                }
+                catch (System.Exception e)
+                {
+                    html = "The page " + url + " could not be loaded: " + e.Message;
+                }
+                control.BeginInvoke((Action)(() => Show(html)));
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>The page's text in the control: tags dropped, a new line for each block, entities decoded.</summary>
