@@ -2,6 +2,27 @@
 namespace Tekla.Structures.Model.UI
 {
     internal static class NamespacePlaceholder { }
+
+    /// <summary>
+    /// The objects selected in the model view: the IDs or GUIDs listed in selection.txt in the model folder, one a
+    /// line (the stand-in has no view to pick them in).
+    /// </summary>
+    public class ModelObjectSelector
+    {
+        public ModelObjectEnumerator GetSelectedObjects()
+        {
+            var file = ModelStore.Connected ? System.IO.Path.Combine(ModelStore.ModelPath, "selection.txt") : null;
+            var lines = file != null && System.IO.File.Exists(file) ? System.IO.File.ReadAllLines(file) : new string[0];
+            var records = new System.Collections.Generic.List<Rec>();
+            foreach (var line in lines)
+            {
+                var text = line.Trim();
+                var r = int.TryParse(text, out var id) ? ModelStore.Get(id) : System.Guid.TryParse(text, out var guid) ? ModelStore.Find(guid) : null;
+                if (r != null) records.Add(r);
+            }
+            return new ModelObjectEnumerator(records);
+        }
+    }
 }
 
 namespace Tekla.Structures.ModelInternal

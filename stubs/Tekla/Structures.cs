@@ -99,5 +99,8 @@ namespace Tekla.Structures
     public static class TeklaStructuresInfo
     {
         public static string GetCurrentUser() => Environment.UserName;
+
+        /// <summary>The version of this stand-in.</summary>
+        public static string GetCurrentProgramVersion() => typeof(TeklaStructuresInfo).Assembly.GetName().Version.ToString();
     }
 }

@@ -156,6 +156,29 @@ namespace Tekla.Structures.Model
             if (name == "PRIMARY.GUID") return primary?.Stored == null ? null : "ID" + primary.Stored.Guid.ToString().ToUpperInvariant();
             return base.Report(name);
         }
+
+        /// <summary>
+        /// Origin at the connected end of the first secondary beam (the end nearer the main part's axis), X along
+        /// that beam away from the end, Y the beam's Y axis. Without a beam: the global system.
+        /// </summary>
+        public override Geometry3d.CoordinateSystem GetCoordinateSystem()
+        {
+            var main = primary?.Stored == null ? null : ModelStore.Instantiate(primary.Stored, Frame.Global) as Part;
+            var beam = secondaries.Cast<ModelObject>().Where(s => s?.Stored != null).Select(s => ModelStore.Instantiate(s.Stored, Frame.Global)).OfType<Beam>().FirstOrDefault();
+            if (main == null || beam == null) return base.GetCoordinateSystem();
+            var axis = main.CenterLine(false);
+            V3 s0 = V3.Of(beam.StartPoint), e0 = V3.Of(beam.EndPoint);
+            double ToAxis(V3 p)
+            {
+                V3 d = axis[1] - axis[0];
+                double t = d.Length < 1e-9 ? 0 : Math.Max(0, Math.Min(1, (p - axis[0]).Dot(d) / d.Dot(d)));
+                return (p - (axis[0] + d * t)).Length;
+            }
+            bool atStart = ToAxis(s0) <= ToAxis(e0);
+            beam.Axes(out var x, out _, out _, out var yr, out _);
+            var wp = ModelStore.Plane;
+            return new Geometry3d.CoordinateSystem(wp.ToLocal(atStart ? s0 : e0), wp.DirToLocal(atStart ? x : -x), wp.DirToLocal(yr));
+        }
     }
 
     /// <summary>Finds plug-ins in the folder TEKLA_PLUGIN_PATH and runs them for their components.</summary>
@@ -280,5 +303,10 @@ namespace Tekla.Structures.Model
                 if (value != null) field.SetValue(data, value);
             }
         }
+    }
+
+    /// <summary>A seam: a component joining parts along a line (none are made here; the type is tested for).</summary>
+    public class Seam : Connection
+    {
     }
 }

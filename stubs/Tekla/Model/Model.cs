@@ -41,6 +41,8 @@ namespace Tekla.Structures.Model
         public string ModelPath { get; set; }
 
         public string ModelName { get; set; }
+
+        public double NorthDirection { get; set; }
     }
 
     public class WorkPlaneHandler
@@ -264,6 +266,12 @@ namespace Tekla.Structures.Model
             value = v;
             return true;
         }
+
+        /// <summary>Two objects are equal when they are the same model object (same identifier); an object not in the model equals only itself.</summary>
+        public override bool Equals(object obj) =>
+            obj is ModelObject other && (ReferenceEquals(this, other) || (Identifier.ID != 0 || Identifier.GUID != Guid.Empty) && Identifier.Equals(other.Identifier));
+
+        public override int GetHashCode() => Identifier.ID != 0 ? Identifier.ID : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
     }
 
     /// <summary>Enumerates model objects, each read in the work plane current when it is reached.</summary>

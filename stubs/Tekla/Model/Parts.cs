@@ -120,6 +120,13 @@ namespace Tekla.Structures.Model
             }
             return base.Report(name);
         }
+
+        /// <summary>The components this part is the main or a secondary part of.</summary>
+        public ModelObjectEnumerator GetComponents()
+        {
+            var id = StoredId;
+            return new ModelObjectEnumerator(ModelStore.All.Where(r => r.Type == nameof(Connection) && (r.Refs("@Primary").Contains(id) || r.Refs("@Secondaries").Contains(id))));
+        }
     }
 
     public class Beam : Part
@@ -224,7 +231,7 @@ namespace Tekla.Structures.Model
             var g = (Beam)InFrame(Frame.Global);
             g.Axes(out var x, out _, out _, out var yr, out _);
             var wp = ModelStore.Plane;
-            return new CoordinateSystem(wp.ToLocal(V3.Of(g.StartPoint)), wp.DirToLocal(x), wp.DirToLocal(yr));
+            return new CoordinateSystem(wp.ToLocal(V3.Of(g.StartPoint) + g.Section(out _, out _)), wp.DirToLocal(V3.Of(g.EndPoint) - V3.Of(g.StartPoint)), wp.DirToLocal(yr));
         }
 
         internal override object Report(string name)
@@ -240,6 +247,10 @@ namespace Tekla.Structures.Model
             }
             return base.Report(name);
         }
+
+        public Offset StartPointOffset { get; set; } = new Offset();
+
+        public Offset EndPointOffset { get; set; } = new Offset();
     }
 
     public class Chamfer

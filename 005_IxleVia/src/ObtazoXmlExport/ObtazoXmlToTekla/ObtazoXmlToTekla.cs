@@ -9,14 +9,11 @@ using Tekla.Structures.Model.UI;
 using Tekla.Structures.Catalogs;
 using System.Xml.Schema;
 
-using ObtazoSystem;
 
-using ObtazoSql.Data;
 using Velnoto;
 
 using Tekla.Structures.Geometry3d;
 
-using FellowshipGeometry3d;
 
 using TSM = Tekla.Structures.Model;
 using TSMUI = Tekla.Structures.Model.UI;
