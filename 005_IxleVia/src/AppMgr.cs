@@ -219,7 +219,9 @@ namespace IxleVia {
 
             tekEvent.PauseListener();
             try {
-                // Velnoto Connect (004) applies the session here.
+                Velnoto.logger = traceLog;
+                Velnoto.Filename = file;
+                Velnoto.Connect();
             }
             finally {
                 tekEvent.ContinueListener();

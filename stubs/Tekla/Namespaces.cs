@@ -4,11 +4,22 @@ namespace Tekla.Structures.Model.UI
     internal static class NamespacePlaceholder { }
 
     /// <summary>
-    /// The objects selected in the model view: the IDs or GUIDs listed in selection.txt in the model folder, one a
-    /// line (the stand-in has no view to pick them in).
+    /// The selection in the model view; macros act on it. The stand-in has no view to pick objects in: the
+    /// selection is the IDs or GUIDs listed in selection.txt in the model folder, one a line (Select writes it).
     /// </summary>
     public class ModelObjectSelector
     {
+        internal static System.Collections.Generic.List<int> Selected = new System.Collections.Generic.List<int>();
+
+        public bool Select(System.Collections.ArrayList objects)
+        {
+            Selected = new System.Collections.Generic.List<int>();
+            foreach (var o in objects ?? new System.Collections.ArrayList())
+                if (o is ModelObject mo && mo.Stored != null) Selected.Add(mo.Stored.Id);
+            if (ModelStore.Connected) System.IO.File.WriteAllLines(System.IO.Path.Combine(ModelStore.ModelPath, "selection.txt"), Selected.ConvertAll(id => id.ToString()));
+            return true;
+        }
+
         public ModelObjectEnumerator GetSelectedObjects()
         {
             var file = ModelStore.Connected ? System.IO.Path.Combine(ModelStore.ModelPath, "selection.txt") : null;
@@ -36,6 +47,11 @@ namespace Tekla.Structures.Solid
 }
 
 namespace Tekla.Structures.Filtering.Categories
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Tekla.Structures.Filtering
 {
     internal static class NamespacePlaceholder { }
 }
