@@ -29,7 +29,7 @@ namespace Velnoto.Tests
         readonly string modelDir, serverDir, config;
         readonly Process server;
         readonly Model model;
-        readonly Beam column, beam1, beam2;
+        readonly Beam column, beam1, beam2, beamWest, beamLow, brace;
         readonly TSM.Connection component;
         readonly List<string> dialogs = new List<string>();
         static readonly string loginMarker = Path.Combine(Path.GetTempPath(), "IxleVia.txt");
@@ -40,9 +40,10 @@ namespace Velnoto.Tests
             serverDir = Path.Combine(root, "server");
             Directory.CreateDirectory(modelDir);
             Directory.CreateDirectory(serverDir);
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
             Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(bin, "../../../007_Velnoto/bin/Debug")));
+            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.Combine(repo, "007_Velnoto/bin/Debug") + Path.PathSeparator + Path.Combine(repo, "001_VelnotoPlugin/bin/Debug"));
+            File.WriteAllText(Path.Combine(modelDir, "options.ini"), "XS_MACRO_DIRECTORY=" + Path.Combine(modelDir, "macros") + "/\n");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -58,7 +59,7 @@ namespace Velnoto.Tests
             File.WriteAllText(Path.Combine(serverDir, "jobs.json"),
                 "[{\"JobID\":\"101\",\"ProjectName\":\"Tower\",\"CompanyID\":\"7\",\"CompanyTitle\":\"Steel Co\",\"ProfileCatalog\":\"ASTM Imperial\",\"IsAuthorized\":1}," +
                 " {\"JobID\":\"102\",\"ProjectName\":\"Annex\",\"CompanyID\":\"7\",\"CompanyTitle\":\"Steel Co\",\"ProfileCatalog\":\"ASTM Imperial\",\"IsAuthorized\":0}]");
-            server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(bin, "VelnotoServer.exe"), port, serverDir))
+            server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(repo, "stubs/VelnotoServer/bin/Debug/VelnotoServer.exe"), port, serverDir))
             { UseShellExecute = false, RedirectStandardOutput = true });
             for (int i = 0; i < 100 && !Answers(port); i++) Thread.Sleep(50);
             File.Delete(loginMarker);
@@ -68,6 +69,9 @@ namespace Velnoto.Tests
             column = Insert("COLUMN", "W14X90", new Point(0, 0, 4000), new Point(0, 0, 0), Position.DepthEnum.MIDDLE);
             beam1 = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
             beam2 = Insert("BEAM", "W18X35", new Point(6000, 0, 3000), new Point(6000, 5000, 3000), Position.DepthEnum.BEHIND);
+            beamWest = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(-6000, 0, 3000), Position.DepthEnum.FRONT);
+            beamLow = Insert("BEAM", "W18X35", new Point(0, 0, 1500), new Point(6000, 0, 1500), Position.DepthEnum.BEHIND);
+            brace = Insert("BRACE", "L4X4X1/2", new Point(0, 0, 0), new Point(3000, 0, 3000), Position.DepthEnum.MIDDLE);
             beam1.SetUserProperty("shear1", 120.5);
             beam1.SetUserProperty("axial1", 30.0);
             beam1.SetUserProperty("shear2", 80.0);
@@ -169,9 +173,10 @@ namespace Velnoto.Tests
             Assert.Equal("Tower", Obj(export, "SessionData")["ModelName"]);
             Assert.Equal(3, ((ArrayList)export["Parts"]).Count);
 
-            // beam 1: top of steel at 3000, forces from its UDAs, the first end connected by component 12
+            // beam 1: its end points half the profile's height (W18X35: 449.58) above its axis, forces from its UDAs,
+            // the first end connected by component 12
             var beam = Part(export, beam1.Identifier.ID);
-            Assert.Equal(3000, Num(Obj(beam, "End1", "EndPoint")["Z"]), 2);
+            Assert.Equal(3224.79, Num(Obj(beam, "End1", "EndPoint")["Z"]), 2);
             Assert.Equal(6000, Num(Obj(beam, "End2", "EndPoint")["X"]), 2);
             Assert.Equal(6000, Num(Obj(beam, "CoordSysAxisX")["X"]), 2);
             Assert.Equal(120.5, Num(Obj(beam, "End1")["VShearLoad"]));
@@ -194,21 +199,75 @@ namespace Velnoto.Tests
             Assert.Equal(3, ((ArrayList)export["Parts"]).Count);
         }
 
+        // The design session as the server keeps it for model Tower: Velnoto Connect's test session on this model's parts.
+        string PutSession(string name, int id, string title)
+        {
+            var parts = new[] { ("C", column), ("B1", beam1), ("B2", beamWest), ("B3", beamLow), ("X", brace) };
+            string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/connect/session.qnt"))
+                .Replace("\"id\": 55, \"title\": \"Level 3 framing\", \"job_id\": 9", "\"id\": " + id + ", \"title\": \"" + title + "\", \"job_id\": 101");
+            foreach (var (key, part) in parts)
+            {
+                CoordinateSystem cs = part.GetCoordinateSystem();
+                text = text.Replace("@" + key + ".CS@", string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                    "\"cs_originx\": {0}, \"cs_originy\": {1}, \"cs_originz\": {2}, \"cs_axisxx\": {3}, \"cs_axisxy\": {4}, \"cs_axisxz\": {5}, \"cs_axisyx\": {6}, \"cs_axisyy\": {7}, \"cs_axisyz\": {8}",
+                    cs.Origin.X, cs.Origin.Y, cs.Origin.Z, cs.AxisX.X, cs.AxisX.Y, cs.AxisX.Z, cs.AxisY.X, cs.AxisY.Y, cs.AxisY.Z))
+                    .Replace("@" + key + "@", part.Identifier.GUID.ToString().ToUpperInvariant());
+            }
+            string file = Path.Combine(serverDir, "sessions", "Tower", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+            return file;
+        }
+
         [Fact]
         public void GetSessionDownloadsTheModelsLatestSession()
         {
-            string sessions = Path.Combine(serverDir, "sessions", "Tower");
-            Directory.CreateDirectory(sessions);
-            string design = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/shear_plate_design.json"));
-            File.WriteAllText(Path.Combine(sessions, "a.qnt"), design.Replace("{\"id\": 55,", "{\"id\": 54, \"title\": \"First\","));
-            File.WriteAllText(Path.Combine(sessions, "b.qnt"), design.Replace("{\"id\": 55,", "{\"id\": 56, \"title\": \"Second\", \"job_id\": 101,"));
+            PutSession("a.qnt", 54, "First");
+            string latest = PutSession("b.qnt", 56, "Second");
 
             Assert.Null(Run("getsession"));
 
-            Assert.Equal(File.ReadAllText(Path.Combine(sessions, "b.qnt")), File.ReadAllText(Path.Combine(modelDir, "b.qnt")));
+            Assert.Equal(File.ReadAllText(latest), File.ReadAllText(Path.Combine(modelDir, "b.qnt")));
             Assert.False(File.Exists(Path.Combine(modelDir, "a.qnt")));
             Assert.Equal(new[] { "The session Second (Tower) is saved as " + Path.Combine(modelDir, "b.qnt") + "." }, dialogs);
+            Assert.Empty(Component(column, "7"));
         }
+
+        [Fact]
+        public void ImportAppliesTheSessionWithVelnotoConnect()
+        {
+            typeof(VelnotoConnectTests).GetMethod("StartListener", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Directory.CreateDirectory(Path.Combine(serverDir, "bass"));
+            File.WriteAllText(Path.Combine(serverDir, "bass", "Q-A325N.bass"), "Q-A325N;19.05\nQ-A325N;22.225\n");
+            Assert.True(component.Delete());
+            column.StartPoint = new Point(0, 0, 0);
+            column.EndPoint = new Point(0, 0, 4000);
+            Assert.True(column.Modify());
+            PutSession("s55.qnt", 55, "Level 3 framing");
+            Assert.True(model.CommitChanges("no component yet"));
+
+            Assert.Null(Run("import"));
+
+            Assert.Empty(dialogs);
+            new Model();
+            foreach (string id in new[] { "7", "8" })
+            {
+                TSM.Connection made = Component(column, id).Single();
+                Assert.Equal(ConnectionStatusEnum.STATUS_OK, made.Status);
+                Assert.NotEmpty(made.GetChildren().OfType<ContourPlate>());
+                Assert.NotEmpty(made.GetChildren().OfType<BoltArray>());
+            }
+            Assert.Single(beamLow.GetComponents().OfType<TSM.Connection>().Where(c => c.Name == "GarleRix"));
+            Assert.Contains("action=download&user=", ServerLog().Last(l => l.Contains("/ixlevia")));
+        }
+
+        // The VelnotoConnection components Velnoto Connect made on a part, by their id.
+        static List<TSM.Connection> Component(Part part, string id) =>
+            part.GetComponents().OfType<TSM.Connection>().Where(c =>
+            {
+                string name = null;
+                return c.Name == "VelnotoConnection" && c.GetAttribute("Name", ref name) && name == id;
+            }).ToList();
 
         [Fact]
         public void ExportStopsOnTooFewPartsAnUnknownUserAndAnUnreachableServer()

@@ -220,6 +220,9 @@ namespace IxleVia {
             tekEvent.PauseListener();
             try {
                 Velnoto.logger = traceLog;
+                Velnoto.sServerUrl = Convert.ToString(ConfigurationManager.AppSettings["velnoto"]);
+                Velnoto.Username = sessions.User;
+                Velnoto.VelnotoVersion = Application.ProductVersion;
                 Velnoto.Filename = file;
                 Velnoto.Connect();
             }

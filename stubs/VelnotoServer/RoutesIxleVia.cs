@@ -4,7 +4,8 @@
 //   users.txt              the users who may log in, one a line (every other action checks the sender's "user")
 //   jobs.json              the jobs, [{"JobID","ProjectName","CompanyID","CompanyTitle","ProfileCatalog","IsAuthorized"}]
 //   exports/<filename>     the export files received (action=upload, J5)
-//   sessions/<model>/*.qnt the design sessions of each model (action=sessions lists them, action=download sends one, J6)
+//   sessions/<model>/*.qnt the design sessions of each model, {"BackendSessions": {"<id>": {"Session": {"id", "title",
+//                          "job_id", ...}, ...}}} (action=sessions lists them, action=download sends one, J6)
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,7 +118,7 @@ namespace VelnotoServer
             public string File, Id, Title, JobId;
         }
 
-        // The .qnt files of a model; id, title and job from each file's "Session" object (the id falls back to the file name).
+        // The .qnt files of a model; id, title and job from the "Session" of each file's "BackendSessions" entry (the id falls back to the file name).
         private static IEnumerable<SessionFile> Sessions(string dataDir, string model)
         {
             string dir = Path.Combine(dataDir, "sessions", Path.GetFileName(model ?? ""));
@@ -125,7 +126,10 @@ namespace VelnotoServer
             var json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
             foreach (string file in Directory.GetFiles(dir, "*.qnt").OrderBy(f => f))
             {
-                var session = (json.DeserializeObject(File.ReadAllText(file)) as IDictionary<string, object>)?["Session"] as IDictionary<string, object>;
+                Func<object, string, IDictionary<string, object>> member = (o, k) =>
+                    o is IDictionary<string, object> d && d.TryGetValue(k, out object v) ? v as IDictionary<string, object> : null;
+                var backend = member(json.DeserializeObject(File.ReadAllText(file)), "BackendSessions");
+                var session = backend?.Values.Select(b => member(b, "Session")).FirstOrDefault(b => b != null);
                 Func<string, string> get = k => session != null && session.ContainsKey(k) ? Convert.ToString(session[k], System.Globalization.CultureInfo.InvariantCulture) : "";
                 string id = get("id");
                 yield return new SessionFile { File = file, Id = id.Length > 0 ? id : Path.GetFileNameWithoutExtension(file), Title = get("title"), JobId = get("job_id") };
