@@ -3,7 +3,10 @@ namespace Tekla.Structures.Model.UI
 {
     internal static class NamespacePlaceholder { }
 
-    /// <summary>The selection in the model view; macros act on it.</summary>
+    /// <summary>
+    /// The selection in the model view; macros act on it. The stand-in has no view to pick objects in: the
+    /// selection is the IDs or GUIDs listed in selection.txt in the model folder, one a line (Select writes it).
+    /// </summary>
     public class ModelObjectSelector
     {
         internal static System.Collections.Generic.List<int> Selected = new System.Collections.Generic.List<int>();

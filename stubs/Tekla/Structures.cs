@@ -101,5 +101,8 @@ namespace Tekla.Structures
     public static class TeklaStructuresInfo
     {
         public static string GetCurrentUser() => Environment.UserName;
+
+        /// <summary>The version of this stand-in.</summary>
+        public static string GetCurrentProgramVersion() => typeof(TeklaStructuresInfo).Assembly.GetName().Version.ToString();
     }
 }

@@ -94,6 +94,14 @@ namespace Tekla.Structures.Catalogs
             ProfileItemType = p == null || ProfileData.IsParametric(profileName) ? ProfileItemTypeEnum.PROFILE_UNKNOWN : TypeOf(p.Type);
             return ProfileItemType != ProfileItemTypeEnum.PROFILE_UNKNOWN;
         }
+
+        /// <summary>The profile's user-defined parameters: none, profiles.csv holds none.</summary>
+        public ArrayList aProfileItemUserParameters { get; } = new ArrayList();
+    }
+
+    public class ProfileItemParameter
+    {
+        public string Property { get; set; } = string.Empty;
     }
 
     /// <summary>A parametric profile (plates "PL10*200", "BL...").</summary>

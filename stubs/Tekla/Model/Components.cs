@@ -172,23 +172,26 @@ namespace Tekla.Structures.Model
         }
 
         /// <summary>
-        /// At the connecting point: the end of the first secondary part nearer the main part's centre line, with the
-        /// secondary's axes (the main part's coordinate system when there is no secondary).
+        /// Origin at the connected end of the first secondary beam (the end nearer the main part's axis), X along
+        /// that beam away from the end, Y the beam's Y axis. Without a beam: the global system.
         /// </summary>
         public override Geometry3d.CoordinateSystem GetCoordinateSystem()
         {
-            var main = GetPrimaryObject() as Part;
-            var secondary = GetSecondaryObjects().Cast<ModelObject>().FirstOrDefault() as Part;
-            if (secondary == null) return main?.GetCoordinateSystem() ?? new Geometry3d.CoordinateSystem();
-            var cs = secondary.GetCoordinateSystem();
-            var ends = secondary.GetCenterLine(false).Cast<Geometry3d.Point>().ToList();
-            if (main != null)
+            var main = primary?.Stored == null ? null : ModelStore.Instantiate(primary.Stored, Frame.Global) as Part;
+            var beam = secondaries.Cast<ModelObject>().Where(s => s?.Stored != null).Select(s => ModelStore.Instantiate(s.Stored, Frame.Global)).OfType<Beam>().FirstOrDefault();
+            if (main == null || beam == null) return base.GetCoordinateSystem();
+            var axis = main.CenterLine(false);
+            V3 s0 = V3.Of(beam.StartPoint), e0 = V3.Of(beam.EndPoint);
+            double ToAxis(V3 p)
             {
-                var axis = main.GetCenterLine(false).Cast<Geometry3d.Point>().ToList();
-                var line = new Geometry3d.Line(axis[0], axis[axis.Count - 1]);
-                ends = ends.OrderBy(p => Geometry3d.Distance.PointToLine(p, line)).ToList();
+                V3 d = axis[1] - axis[0];
+                double t = d.Length < 1e-9 ? 0 : Math.Max(0, Math.Min(1, (p - axis[0]).Dot(d) / d.Dot(d)));
+                return (p - (axis[0] + d * t)).Length;
             }
-            return new Geometry3d.CoordinateSystem(ends[0], cs.AxisX, cs.AxisY);
+            bool atStart = ToAxis(s0) <= ToAxis(e0);
+            beam.Axes(out var x, out _, out _, out var yr, out _);
+            var wp = ModelStore.Plane;
+            return new Geometry3d.CoordinateSystem(wp.ToLocal(atStart ? s0 : e0), wp.DirToLocal(atStart ? x : -x), wp.DirToLocal(yr));
         }
     }
 
@@ -309,5 +312,10 @@ namespace Tekla.Structures.Model
                 if (value != null) field.SetValue(data, value);
             }
         }
+    }
+
+    /// <summary>A seam: a component joining parts along a line (none are made here; the type is tested for).</summary>
+    public class Seam : Connection
+    {
     }
 }

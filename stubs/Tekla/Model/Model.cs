@@ -45,6 +45,8 @@ namespace Tekla.Structures.Model
         public string ModelPath { get; set; }
 
         public string ModelName { get; set; }
+
+        public double NorthDirection { get; set; }
     }
 
     public class WorkPlaneHandler
@@ -269,6 +271,12 @@ namespace Tekla.Structures.Model
             return true;
         }
 
+        /// <summary>Two objects are equal when they are the same model object (same identifier); an object not in the model equals only itself.</summary>
+        public override bool Equals(object obj) =>
+            obj is ModelObject other && (ReferenceEquals(this, other) || (Identifier.ID != 0 || Identifier.GUID != Guid.Empty) && Identifier.Equals(other.Identifier));
+
+        public override int GetHashCode() => Identifier.ID != 0 ? Identifier.ID : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+
         /// <summary>0 when the other is the same model object, else the order of their IDs.</summary>
         public int CompareTo(object obj) => obj is ModelObject other ? Identifier.ID.CompareTo(other.Identifier.ID) : 1;
 
@@ -333,32 +341,6 @@ namespace Tekla.Structures.Model
                 var t = typeof(ModelObject).Assembly.GetType("Tekla.Structures.Model." + r.Type);
                 return t != null && types.Any(wanted => wanted.IsAssignableFrom(t));
             }));
-    }
-
-    /// <summary>Model events. Tekla Structures' exit is seen here as the model folder going away.</summary>
-    public class Events
-    {
-        public delegate void TeklaStructuresExitDelegate();
-
-        public event TeklaStructuresExitDelegate TeklaStructuresExit;
-
-        private System.Threading.Timer timer;
-
-        public void Register()
-        {
-            timer = new System.Threading.Timer(_ =>
-            {
-                if (ModelStore.Connected) return;
-                UnRegister();
-                TeklaStructuresExit?.Invoke();
-            }, null, 1000, 1000);
-        }
-
-        public void UnRegister()
-        {
-            timer?.Dispose();
-            timer = null;
-        }
     }
 
     /// <summary>Base of every Open API object that has an identifier.</summary>

@@ -303,6 +303,10 @@ namespace Tekla.Structures.Model
             }
             return base.Report(name);
         }
+
+        public Offset StartPointOffset { get; set; } = new Offset();
+
+        public Offset EndPointOffset { get; set; } = new Offset();
     }
 
     public class Chamfer

@@ -125,7 +125,7 @@ namespace IxleVia
                 TransformationPlane transformationPlane = new TransformationPlane();
                 M.GetWorkPlaneHandler().SetCurrentTransformationPlane(transformationPlane);
 
-                ModelObjectEnumerator selectedItems = new ModelObjectSelector().GetSelectedObjects();
+                ModelObjectEnumerator selectedItems = new Tekla.Structures.Model.UI.ModelObjectSelector().GetSelectedObjects();
                 Dictionary<int, ModelObject> selectedParts = new Dictionary<int, ModelObject>();
 
                 // Build selectedParts based on whatExport
