@@ -124,25 +124,20 @@ namespace Velnoto.Tests
         [Fact]
         public void KnifeAndGussetPlatesWithTheirWeldsSlotsAndErectionBolts()
         {
-            // the bracing frame laid in the X-Y plane: a W14X90 column along Y, flanges facing X, an HSS brace at 45 degrees
-            // meeting the flange face (x = 177.8) at y = 1777.8
-            Point face = new Point(177.8, 1777.8, 0);
-            Vector along = new Vector(1, 1, 0).GetNormal(), across = new Vector(1, -1, 0).GetNormal();
-            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 4000, 0));
-            Beam brace = Member("BRACE", "HSS6X6X3/8", new Point(400, 2000, 0), new Point(3400, 5000, 0));
-            foreach (Beam member in new[] { column, brace })
-            {
-                member.Position.Rotation = Position.RotationEnum.TOP;
-                member.Modify();
-            }
+            // the bracing frame in the X-Z plane: a W14X90 column, flanges facing X, an HSS brace rising at 45 degrees
+            // meeting the flange face (x = 177.8) at z = 1777.8
+            Point face = new Point(177.8, 0, 1777.8);
+            Vector along = new Vector(1, 0, 1).GetNormal(), across = new Vector(1, 0, -1).GetNormal();
+            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000));
+            Beam brace = Member("BRACE", "HSS6X6X3/8", new Point(400, 0, 2000), new Point(3400, 0, 5000));
             ModelObject[] children = Run("knife_plate.json", column, brace);
 
-            // the gusset 400 out from the flange and 800 along it, beside the knife plate; the knife plate with its own
+            // the gusset 400 out from the flange and 800 up it, beside the knife plate; the knife plate with its own
             // size, material and name, 250 to 650 along the brace and 127 wide
             ContourPlate[] plates = children.OfType<ContourPlate>().ToArray();
             Assert.Equal(new[] { "GUSSET PL12.7 A572-50", "KNIFE PLATE PL19.05 A36" }, plates.Select(p => p.Name + " " + p.Profile.ProfileString + " " + p.Material.MaterialString));
             Point[] gusset = Contour(plates[0]);
-            Assert.Equal(new[] { 177.8, 577.8, 1577.8, 2377.8, -15.875 }, new[] { gusset.Min(p => p.X), gusset.Max(p => p.X), gusset.Min(p => p.Y), gusset.Max(p => p.Y), gusset[0].Z }.Select(v => Math.Round(v, 3)));
+            Assert.Equal(new[] { 177.8, 577.8, 1577.8, 2377.8, 15.875 }, new[] { gusset.Min(p => p.X), gusset.Max(p => p.X), gusset.Min(p => p.Z), gusset.Max(p => p.Z), gusset[0].Y }.Select(v => Math.Round(v, 3)));
             Point[] knife = Contour(plates[1]);
             Assert.Equal(new[] { 250.0, 650.0 }, new[] { knife.Min(p => new Vector(p - face).Dot(along)), knife.Max(p => new Vector(p - face).Dot(along)) }.Select(v => Math.Round(v, 2)));
             Assert.Equal(new[] { -63.5, 63.5 }, new[] { knife.Min(p => new Vector(p - face).Dot(across)), knife.Max(p => new Vector(p - face).Dot(across)) }.Select(v => Math.Round(v, 2)));
@@ -150,7 +145,7 @@ namespace Velnoto.Tests
             // the weld group welds the gusset's edge on the flange face to the column
             PolygonWeld edgeWeld = children.OfType<PolygonWeld>().Single(w => w.MainObject.Identifier.ID == column.Identifier.ID);
             Assert.Equal(plates[0].Identifier.ID, edgeWeld.SecondaryObject.Identifier.ID);
-            Assert.Equal(new[] { 177.8, 1577.8, 177.8, 2377.8 }, edgeWeld.Polygon.Points.Cast<Point>().SelectMany(p => new[] { Math.Round(p.X, 2), Math.Round(p.Y, 2) }));
+            Assert.Equal(new[] { 177.8, 1577.8, 177.8, 2377.8 }, edgeWeld.Polygon.Points.Cast<Point>().SelectMany(p => new[] { Math.Round(p.X, 2), Math.Round(p.Z, 2) }));
             Assert.Equal(7.9375, edgeWeld.SizeBelow);
 
             // the brace cut off 350 along it, two 310 x 22.225 slots through its walls (76.2 to either side), each welded to the knife plate twice
@@ -161,7 +156,7 @@ namespace Velnoto.Tests
             {
                 Point[] corners = Contour((ContourPlate)slot.OperativePart);
                 Assert.Equal(310, corners.Max(p => new Vector(p - face).Dot(along)) - corners.Min(p => new Vector(p - face).Dot(along)), 2);
-                Assert.Equal(22.225, corners.Max(p => p.Z) - corners.Min(p => p.Z), 2);
+                Assert.Equal(22.225, corners.Max(p => p.Y) - corners.Min(p => p.Y), 2);
                 Assert.Equal(76.2 - 8.865 / 2, Math.Abs(new Vector(corners[0] - face).Dot(across)), 2);
             }
             PolygonWeld[] slotWelds = children.OfType<PolygonWeld>().Where(w => w.MainObject.Identifier.ID == brace.Identifier.ID).ToArray();
@@ -171,14 +166,8 @@ namespace Velnoto.Tests
 
             // the brace slotted straight onto the gusset: two erection bolts 300, 300 from where the brace meets the flange,
             // 76.2 apart along the brace, and one hole of the second arrangement at 400, 400
-            face.Z = 10000;
-            column = Member("COLUMN", "W14X90", new Point(0, 0, 10000), new Point(0, 4000, 10000));
-            brace = Member("BRACE", "HSS6X6X3/8", new Point(400, 2000, 10000), new Point(3400, 5000, 10000));
-            foreach (Beam member in new[] { column, brace })
-            {
-                member.Position.Rotation = Position.RotationEnum.TOP;
-                member.Modify();
-            }
+            column = Member("COLUMN", "W14X90", new Point(0, 10000, 0), new Point(0, 10000, 4000));
+            brace = Member("BRACE", "HSS6X6X3/8", new Point(400, 10000, 2000), new Point(3400, 10000, 5000));
             children = Run("gusset_plate.json", column, brace);
             ContourPlate plate = children.OfType<ContourPlate>().Single();
             BoltArray[] bolts = children.OfType<BoltArray>().ToArray();
@@ -186,11 +175,11 @@ namespace Velnoto.Tests
             Assert.All(bolts, b => Assert.Equal(new[] { brace.Identifier.ID, plate.Identifier.ID }, new[] { b.PartToBoltTo.Identifier.ID, b.PartToBeBolted.Identifier.ID }));
             Assert.Equal(new[] { true, false }, bolts.Select(b => b.Bolt));
             Point[] erection = bolts[0].BoltPositions.Cast<Point>().ToArray();
-            Assert.Equal(new[] { 477.8, 2077.8, 10000 }, new[] { erection[0].X, erection[0].Y, erection[0].Z }.Select(v => Math.Round(v, 2)));
+            Assert.Equal(new[] { 477.8, 10000, 2077.8 }, new[] { erection[0].X, erection[0].Y, erection[0].Z }.Select(v => Math.Round(v, 2)));
             Assert.Equal(76.2, Distance.PointToPoint(erection[0], erection[1]), 2);
             Assert.Equal(0, Distance.PointToLine(erection[1], new Line(brace.StartPoint, brace.EndPoint)), 2);
             Point hole = bolts[1].BoltPositions.Cast<Point>().Single();
-            Assert.Equal(new[] { 577.8, 2177.8 }, new[] { hole.X, hole.Y }.Select(v => Math.Round(v, 2)));
+            Assert.Equal(new[] { 577.8, 2177.8 }, new[] { hole.X, hole.Z }.Select(v => Math.Round(v, 2)));
             Assert.Equal(2, children.OfType<BooleanPart>().Count(b => b.Father.Identifier.ID == brace.Identifier.ID));
             Assert.Equal(4, children.OfType<PolygonWeld>().Count(w => w.SecondaryObject.Identifier.ID == plate.Identifier.ID && w.MainObject.Identifier.ID == brace.Identifier.ID));
         }
@@ -198,20 +187,15 @@ namespace Velnoto.Tests
         [Fact]
         public void ClawAnglesWithFillerPlatesHoldTheBraceFlangesToTheGusset()
         {
-            // a W8X31 brace at 45 degrees in the X-Y plane, its web in the gusset's plane, meeting the column flange at (177.8, 1777.8)
-            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 4000, 0));
-            Beam brace = Member("BRACE", "W8X31", new Point(400, 2000, 0), new Point(3400, 5000, 0));
-            foreach (Beam member in new[] { column, brace })
-            {
-                member.Position.Rotation = Position.RotationEnum.TOP;
-                member.Modify();
-            }
+            // a W8X31 brace rising at 45 degrees in the X-Z plane, its web in the gusset's plane, meeting the column flange at (177.8, 0, 1777.8)
+            Beam column = Member("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000));
+            Beam brace = Member("BRACE", "W8X31", new Point(400, 0, 2000), new Point(3400, 0, 5000));
             ModelObject[] children = Run("claw_angles.json", column, brace);
             Assert.Single(children.OfType<ContourPlate>(), p => p.Name == "GUSSET");
-            Assert.Equal(350, new Vector(children.OfType<Fitting>().Single().Plane.Origin - new Point(177.8, 1777.8, 0)).Dot(new Vector(1, 1, 0).GetNormal()), 2);
+            Assert.Equal(350, new Vector(children.OfType<Fitting>().Single().Plane.Origin - new Point(177.8, 0, 1777.8)).Dot(new Vector(1, 0, 1).GetNormal()), 2);
 
             // read in the brace's frame: x along the brace from the flange face, y up its web, z across (the gusset's faces at +-6.35)
-            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane(new Point(177.8, 1777.8, 0), new Vector(1, 1, 0), new Vector(-1, 1, 0)));
+            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane(new Point(177.8, 0, 1777.8), new Vector(1, 0, 1), new Vector(-1, 0, 1)));
             Beam[] angles = children.OfType<Beam>().ToArray();
             ContourPlate[] fillers = children.OfType<ContourPlate>().Where(p => p.Name == "FILLER").ToArray();
             string[] boxes = angles.Cast<Part>().Concat(fillers).Select(part =>
@@ -238,7 +222,7 @@ namespace Velnoto.Tests
             Assert.Contains(bolts.PartToBoltTo.Identifier.ID, bolted);
             Assert.Contains(bolts.PartToBeBolted.Identifier.ID, bolted);
             Point[] positions = bolts.BoltPositions.Cast<Point>().ToArray();
-            Assert.Equal(new[] { "459.51 2203.2 -63.5", "513.39 2257.08 -63.5", "459.51 2203.2 63.5", "513.39 2257.08 63.5" }, positions.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(v => Math.Round(v, 2)))));
+            Assert.Equal(new[] { "459.51 63.5 2203.2", "513.39 63.5 2257.08", "459.51 -63.5 2203.2", "513.39 -63.5 2257.08" }, positions.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(v => Math.Round(v, 2)))));
         }
 
         [Fact]

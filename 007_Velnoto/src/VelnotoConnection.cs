@@ -12,6 +12,8 @@ namespace Velnoto
 {
     // The "VelnotoConnection" component that Velnoto Connect (004) inserts for each designed connection.
     [Plugin("VelnotoConnection")]
+    [AutoDirectionType(AutoDirectionTypeEnum.AUTODIR_GLOBAL_Z)]
+    [PositionType(PositionTypeEnum.COLLISION_PLANE)]
     public class VelnotoConnection : ConnectionBase
     {
         // Stiffener plates made in this run, by stiffener id (shared between the connections of a component).

@@ -246,6 +246,7 @@ namespace Tekla.Structures.Model
             try
             {
                 var type = Find(connection.Name);
+                ModelStore.Plane = ComponentFrame((Connection)ModelStore.Instantiate(connection.Stored, Frame.Global));
                 var ctor = type.GetConstructors().First(c => c.GetParameters().Length == 1);
                 var data = Activator.CreateInstance(ctor.GetParameters()[0].ParameterType);
                 Fill(data, connection.Attributes);
@@ -269,6 +270,39 @@ namespace Tekla.Structures.Model
                 ModelStore.Plane = plane;
             }
             connection.SetStatus(ok ? ConnectionStatusEnum.STATUS_OK : ConnectionStatusEnum.STATUS_ERROR);
+        }
+
+        /// <summary>
+        /// The component's coordinate system, the work plane Tekla runs a connection plug-in in (PositionType
+        /// COLLISION_PLANE, AutoDirectionType AUTODIR_GLOBAL_Z): Y up (global Z), X level, in the plan direction of the
+        /// secondary away from the primary, Z across; the origin on the secondary's centre line where it meets the
+        /// primary's face (the primary's extent along X). A vertical secondary takes X along itself and its own Y.
+        /// Without a secondary: the global plane.
+        /// </summary>
+        private static Frame ComponentFrame(Connection connection)
+        {
+            var main = connection.GetPrimaryObject() as Part;
+            var secondary = connection.GetSecondaryObjects().OfType<Part>().FirstOrDefault();
+            if (main == null || secondary == null) return Frame.Global;
+            var mainLine = main.CenterLine(false);
+            var line = secondary.CenterLine(false);
+            V3 Nearest(V3 p)
+            {
+                var d = mainLine[mainLine.Count - 1] - mainLine[0];
+                var t = d.Dot(d) < 1e-12 ? 0 : (p - mainLine[0]).Dot(d) / d.Dot(d);
+                return mainLine[0] + d * t;
+            }
+            V3 near = line[0], far = line[line.Count - 1];
+            if ((far - Nearest(far)).Length < (near - Nearest(near)).Length) { var n = near; near = far; far = n; }
+            V3 along = (far - near).Unit(), x = new V3(along.X, along.Y, 0), y = new V3(0, 0, 1);
+            if (x.Length < 1e-6)
+            {
+                x = along;
+                y = V3.Of(secondary.GetCoordinateSystem().AxisY);
+            }
+            x = x.Unit();
+            var origin = near + along * (main.Corners().Max(c => (c - near).Dot(x)) / along.Dot(x));
+            return new Frame(origin, x, y);
         }
 
         /// <summary>Fills each [StructuresField("x")] field from attribute "x"; unset ones get Tekla's empty values ("", int.MinValue).</summary>

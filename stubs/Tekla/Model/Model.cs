@@ -57,16 +57,20 @@ namespace Tekla.Structures.Model
         }
     }
 
-    /// <summary>A work plane: a coordinate system given in global coordinates.</summary>
+    /// <summary>
+    /// A work plane: a coordinate system held in global coordinates. The empty one is the global plane; a coordinate
+    /// system or origin and axes are given in the current work plane (as read there, e.g. a part's GetCoordinateSystem()).
+    /// </summary>
     public class TransformationPlane
     {
         internal readonly Frame Frame;
 
         public TransformationPlane() : this(Frame.Global) { }
 
-        public TransformationPlane(CoordinateSystem coordinateSystem) : this(Frame.Of(coordinateSystem)) { }
+        public TransformationPlane(CoordinateSystem coordinateSystem) : this(coordinateSystem.Origin, coordinateSystem.AxisX, coordinateSystem.AxisY) { }
 
-        public TransformationPlane(Point origin, Vector xAxis, Vector yAxis) : this(new Frame(V3.Of(origin), V3.Of(xAxis), V3.Of(yAxis))) { }
+        public TransformationPlane(Point origin, Vector xAxis, Vector yAxis)
+            : this(new Frame(ModelStore.Plane.ToGlobal(origin), ModelStore.Plane.DirToGlobal(V3.Of(xAxis)), ModelStore.Plane.DirToGlobal(V3.Of(yAxis)))) { }
 
         internal TransformationPlane(Frame frame) { Frame = frame; }
 

@@ -175,11 +175,16 @@ namespace Tekla.Structures.Model
 
         public Point EndPoint { get; set; } = new Point();
 
+        /// <summary>The Z and Y axes (global) of the work plane the beam was inserted in: Tekla orients a part by that plane.</summary>
+        private V3? planeZ, planeY;
+
         internal override void Save(Bag b, Frame wp)
         {
             base.Save(b, wp);
             b.Set("Start", wp.ToGlobal(StartPoint));
             b.Set("End", wp.ToGlobal(EndPoint));
+            b.Set("PlaneZ", planeZ ?? wp.Z);
+            b.Set("PlaneY", planeY ?? wp.Y);
         }
 
         internal override void Load(Bag b, Frame wp)
@@ -187,21 +192,24 @@ namespace Tekla.Structures.Model
             base.Load(b, wp);
             StartPoint = wp.ToLocal(b.Vec("Start"));
             EndPoint = wp.ToLocal(b.Vec("End"));
+            planeZ = b.Has("PlaneZ") ? b.Vec("PlaneZ") : (V3?)null;
+            planeY = b.Has("PlaneY") ? b.Vec("PlaneY") : (V3?)null;
         }
 
         /// <summary>The profile's turn about X in radians: FRONT, TOP, BACK, BELOW are 0, -90, -180, -270 degrees, RotationOffset turns on the same way.</summary>
         private double RotationAngle => -(90 * (int)Position.Rotation + Position.RotationOffset) * Math.PI / 180;
 
         /// <summary>
-        /// The beam's axes (call on a global copy): X from start to end; the default Y is global Z made square to X
-        /// (for a vertical beam: Z is -global Y); yRotated and zRotated are the profile's height and width directions
+        /// The beam's axes (call on a global copy): X from start to end; the default Y is the Z of the work plane it was
+        /// inserted in made square to X (for a beam along that Z: Z is minus the plane's Y); yRotated and zRotated are the profile's height and width directions
         /// after Position.Rotation.
         /// </summary>
         internal void Axes(out V3 x, out V3 yDefault, out V3 zDefault, out V3 yRotated, out V3 zRotated)
         {
             x = (V3.Of(EndPoint) - V3.Of(StartPoint)).Unit();
             if (x.Length < 0.5) x = new V3(1, 0, 0);
-            zDefault = Math.Abs(x.Z) > 1 - 1e-9 ? new V3(0, -1, 0) : x.Cross(new V3(0, 0, 1)).Unit();
+            V3 up = planeZ ?? new V3(0, 0, 1), side = planeY ?? new V3(0, 1, 0);
+            zDefault = Math.Abs(x.Dot(up)) > 1 - 1e-9 ? -side : x.Cross(up).Unit();
             yDefault = zDefault.Cross(x);
             var a = RotationAngle;
             yRotated = yDefault * Math.Cos(a) + zDefault * Math.Sin(a);

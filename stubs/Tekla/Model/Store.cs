@@ -318,9 +318,10 @@ namespace Tekla.Structures.Model
             var plate = System.Text.RegularExpressions.Regex.Match(profile, @"^(PL|BL)\s*(\d+(?:[.,]\d+)?)\s*(?:[*X]\s*(\d+(?:[.,]\d+)?))?$");
             if (plate.Success)
             {
+                // a parametric profile gives its height first, then its width (PL t X w on a beam: t high, w wide)
                 double a = Num(plate.Groups[2].Value), b = plate.Groups[3].Success ? Num(plate.Groups[3].Value) : a;
-                double t = Math.Min(a, b), h = Math.Max(a, b);
-                return new ProfileData { Type = "B", Height = h, Width = t, WebThickness = t, FlangeThickness = t, PlateThickness = t };
+                double t = Math.Min(a, b);
+                return new ProfileData { Type = "B", Height = a, Width = b, WebThickness = t, FlangeThickness = t, PlateThickness = t };
             }
             if (table == null)
             {

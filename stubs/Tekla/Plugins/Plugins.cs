@@ -56,7 +56,7 @@ namespace Tekla.Structures.Plugins
 
     /// <summary>
     /// Base of connection plug-ins. The host constructs the plug-in with its data object, sets Identifier (the
-    /// component), Primary and Secondaries (identifiers of the parts), and calls Run in the global work plane.
+    /// component), Primary and Secondaries (identifiers of the parts), and calls Run in the component's work plane (see PluginHost.ComponentFrame).
     /// </summary>
     public abstract class ConnectionBase
     {
