@@ -294,12 +294,6 @@ namespace Velnoto
 					useWeldParallelToHeight = isParallelToHeight;
 				}
 
-				// side weld points with X out along the beam, Y up it and Z across it
-				CoordinateSystem beamAxes = new CoordinateSystem(new Point(), connection.fillerBeam.OutVector, connection.fillerBeam.UpVector);
-				Matrix toBeam = MatrixFactory.ToCoordinateSystem(beamAxes), fromBeam = MatrixFactory.FromCoordinateSystem(beamAxes);
-				b2 = toBeam.Transform(b2); b1 = toBeam.Transform(b1); t1 = toBeam.Transform(t1); t2 = toBeam.Transform(t2);
-				endPlateCenter = toBeam.Transform(endPlateCenter);
-
 				double minY = Math.Min(Math.Min(Math.Min(b2.Y, b1.Y), t1.Y), t2.Y);
 				double maxY = Math.Max(Math.Max(Math.Max(b2.Y, b1.Y), t1.Y), t2.Y);
 
@@ -308,29 +302,29 @@ namespace Velnoto
 
 				if (useWeldParallelToHeight.HasValue && useWeldParallelToHeight.Value == true)
 				{
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(b2.X, minY, endPlateCenter.Z - (this.cWebWeld.dLength / 2.0))));
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(b1.X, minY, endPlateCenter.Z + (this.cWebWeld.dLength / 2.0))));
+					weld.Polygon.Points.Add(new Point(b2.X, minY, endPlateCenter.Z - (this.cWebWeld.dLength / 2.0)));
+					weld.Polygon.Points.Add(new Point(b1.X, minY, endPlateCenter.Z + (this.cWebWeld.dLength / 2.0)));
 				}
 				else
 				{
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(b2.X, endPlateCenter.Y - (this.cWebWeld.dLength / 2.0), minZ)));
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(t1.X, endPlateCenter.Y + (this.cWebWeld.dLength / 2.0), minZ)));
+					weld.Polygon.Points.Add(new Point(b2.X, endPlateCenter.Y - (this.cWebWeld.dLength / 2.0), minZ));
+					weld.Polygon.Points.Add(new Point(t1.X, endPlateCenter.Y + (this.cWebWeld.dLength / 2.0), minZ));
 				}
 				weld.Insert();
 				weld.Polygon.Points.Clear();
 
 				if (useWeldParallelToHeight.HasValue && useWeldParallelToHeight.Value == true)
 				{
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(t1.X, maxY, endPlateCenter.Z - (this.cWebWeld.dLength / 2.0))));
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(t2.X, maxY, endPlateCenter.Z + (this.cWebWeld.dLength / 2.0))));
+					weld.Polygon.Points.Add(new Point(t1.X, maxY, endPlateCenter.Z - (this.cWebWeld.dLength / 2.0)));
+					weld.Polygon.Points.Add(new Point(t2.X, maxY, endPlateCenter.Z + (this.cWebWeld.dLength / 2.0)));
 				}
 				else
 				{
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(b1.X, endPlateCenter.Y - (this.cWebWeld.dLength / 2.0), maxZ)));
-					weld.Polygon.Points.Add(fromBeam.Transform(new Point(t2.X, endPlateCenter.Y + (this.cWebWeld.dLength / 2.0), maxZ)));
+					weld.Polygon.Points.Add(new Point(b1.X, endPlateCenter.Y - (this.cWebWeld.dLength / 2.0), maxZ));
+					weld.Polygon.Points.Add(new Point(t2.X, endPlateCenter.Y + (this.cWebWeld.dLength / 2.0), maxZ));
 				}
 				weld.Insert();
-				b2 = fromBeam.Transform(b2); b1 = fromBeam.Transform(b1); t1 = fromBeam.Transform(t1); t2 = fromBeam.Transform(t2);
+
 			}
 			else
 			{
@@ -341,9 +335,8 @@ namespace Velnoto
 				weld.MainObject = connection.fillerBeam.Part;
 				weld.SecondaryObject = cEndPlate;
 
-				double dWebMid = new Vector(endPlateCenter - minBeam).Dot(connection.fillerBeam.UpVector);
-				weld.Polygon.Points.Add(minBeam + (Point)((dWebMid - (this.cWebWeld.dLength / 2.0)) * connection.fillerBeam.UpVector));
-				weld.Polygon.Points.Add(minBeam + (Point)((dWebMid + (this.cWebWeld.dLength / 2.0)) * connection.fillerBeam.UpVector));
+				weld.Polygon.Points.Add(new Point(minBeam.X, endPlateCenter.Y - (this.cWebWeld.dLength / 2.0), minBeam.Z));
+				weld.Polygon.Points.Add(new Point(minBeam.X, endPlateCenter.Y + (this.cWebWeld.dLength / 2.0), minBeam.Z));
 
 				weld.Insert();
 			}
