@@ -140,10 +140,9 @@ namespace Velnoto.Tests
             Assert.Contains(Box(setback - 1, setback + 63.5, 76.2 - 44.45, edge, 0, 0) + " top", flangeCuts);    // flange cope top left
             Assert.Contains(Box(setback - 1, setback + 22.225, -edge, -76.2 + 31.75, 0, 0) + " top", flangeCuts); // square clip top right
 
-            // the lifting-hole slot, 76.2 long, centred 150 from the column flange
+            // the lifting-hole slot in the web, 76.2 long and 31.75 high, centred 150 from the column flange and 120 below the beam's centre
             Point[] slot = cuts.Single(c => c.Min(p => p.X) > setback + 50);
-            Assert.Equal(177.8 + 150 - 38.1, slot.Min(p => p.X), 1);
-            Assert.Equal(177.8 + 150 + 38.1, slot.Max(p => p.X), 1);
+            Assert.Equal(Box(177.8 + 150 - 38.1, 177.8 + 150 + 38.1, 0, 0, BeamCentre - 120 - 31.75 / 2, BeamCentre - 120 + 31.75 / 2), Box(slot));
         }
 
         [Fact]
