@@ -280,6 +280,27 @@ namespace Velnoto.Tests
             AssertWelded(children, brace, gusset, 4);
         }
 
+        [Fact]
+        public void ASingleAngleBraceIsCutOffAndSetOnItsGusset()
+        {
+            // an L4X4X3/8 brace rising at 45 degrees in the column's web plane (X = 0), its gusset as the HSS brace's above
+            Beam column = Column();
+            Beam brace = Member("L4X4X3/8", new Point(0, 0, 2000), new Point(0, 3000, 5000), Position.DepthEnum.MIDDLE);
+            ModelObject[] children = Build("anglebrace.json", column, brace);
+            double face = 11.176 / 2, r = Math.Sqrt(0.5);
+            Assert.Equal(Box(0, 0, face, face + 450, 2000 + face - 150, 2000 + face + 450), Box(Corners(Plate(children, "GUSSET"))));
+
+            // the angle moved across onto the gusset's face (X = 12.7 / 2), its cut-off moved with it: square to the
+            // brace, 254 along it from the web face
+            Solid solid = brace.GetSolid();
+            Assert.Equal(Box(6.35, 6.35 + 101.6), Box(solid.MinimumPoint.X, solid.MaximumPoint.X));
+            Fitting fitting = children.OfType<Fitting>().Single();
+            Assert.Equal(6.35 + 101.6 / 2, fitting.Plane.Origin.X, 1);
+            Assert.Equal(face + 254 * r, fitting.Plane.Origin.Y, 1);
+            Assert.Equal(2000 + face + 254 * r, fitting.Plane.Origin.Z, 1);
+            Assert.Equal(1.0, Math.Abs(new Vector(fitting.Plane.AxisX).Cross(fitting.Plane.AxisY).GetNormal().Dot(new Vector(0, r, r))), 3);
+        }
+
         static bool HasPoint(ContourPlate plate, double x, double z) => Corners(plate).Any(p => Math.Abs(p.X - x) < 0.1 && Math.Abs(p.Y) < 0.1 && Math.Abs(p.Z - z) < 0.1);
     }
 }
