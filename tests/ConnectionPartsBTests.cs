@@ -295,7 +295,8 @@ namespace Velnoto.Tests
         public void WeldKindsAndTheirPreparations()
         {
             // the gusset's weld group welds its 19.05 thick edge to the column flange (x = 177.8) with each kind of weld;
-            // the edge is given on the gusset's face z = -9.525, the preparations are cut from the gusset
+            // the edge is given on the gusset's face z = -9.525 (points below are x, 0, z in the connection's plane: z is
+            // across the X-Z bracing frame, -Y), the preparations are cut from the gusset
             const double t = 19.05, face = 177.8;
             var cases = new[]
             {
@@ -321,14 +322,9 @@ namespace Velnoto.Tests
             int n = 0;
             foreach (var c in cases)
             {
-                double z = 10000 * n++;
-                Beam column = Member("COLUMN", "W14X90", new Point(0, 0, z), new Point(0, 4000, z));
-                Beam brace = Member("BRACE", "HSS6X6X3/8", new Point(400, 2000, z), new Point(3400, 5000, z));
-                foreach (Beam member in new[] { column, brace })
-                {
-                    member.Position.Rotation = Position.RotationEnum.TOP;
-                    member.Modify();
-                }
+                double y = 10000 * n++;
+                Beam column = Member("COLUMN", "W14X90", new Point(0, y, 0), new Point(0, y, 4000));
+                Beam brace = Member("BRACE", "HSS6X6X3/8", new Point(400, y, 2000), new Point(3400, y, 5000));
                 ModelObject[] children = Run("weld_kinds.json", column, brace, s => s.Replace("@WELD@", "{\"id\": 9, " + c.Weld + ", \"electrode_class\": \"E70XX\"}"));
                 ContourPlate gusset = children.OfType<ContourPlate>().Single();
                 PolygonWeld weld = children.OfType<PolygonWeld>().Single();
@@ -336,13 +332,13 @@ namespace Velnoto.Tests
                 Assert.Equal(c.Types, string.Join(" ", weld.TypeAbove, weld.SizeAbove, weld.AngleAbove, weld.TypeBelow, weld.SizeBelow, weld.AngleBelow, weld.RootOpeningBelow, weld.ShopWeld));
                 Assert.Equal(BaseWeld.WeldElectrodeClassificationEnum.WELD_ELECTRODE_CLASSIFICATION_E70XX, weld.ElectrodeClassification);
                 // along the whole 800 edge, where the design puts the weld
-                Assert.All(weld.Polygon.Points.Cast<Point>(), p => Assert.Equal(new[] { c.Line.X, c.Line.Z }, new[] { Math.Round(p.X, 2), Math.Round(p.Z - z, 2) }.Select(v => v).ToArray(), new RoundedComparer()));
+                Assert.All(weld.Polygon.Points.Cast<Point>(), p => Assert.Equal(new[] { c.Line.X, c.Line.Z }, new[] { Math.Round(p.X, 2), Math.Round(y - p.Y, 2) }.Select(v => v).ToArray(), new RoundedComparer()));
                 Assert.Equal(800, Distance.PointToPoint((Point)weld.Polygon.Points[0], (Point)weld.Polygon.Points[1]), 2);
-                // each side of the preparation is a side of a cut from the gusset (the middle of the edge is at y = 1977.8)
+                // each side of the preparation is a side of a cut from the gusset (the middle of the edge is at z = 1977.8)
                 Point[][] cuts = children.OfType<BooleanPart>().Where(b => b.Father.Identifier.ID == gusset.Identifier.ID).Select(b => Contour((ContourPlate)b.OperativePart)).ToArray();
                 foreach (Point[] side in c.Sides)
                 {
-                    Assert.Contains(cuts, cut => side.All(p => OnSide(cut, new Point(p.X, 1977.8, z + p.Z))));
+                    Assert.Contains(cuts, cut => side.All(p => OnSide(cut, new Point(p.X, y - p.Z, 1977.8))));
                 }
                 // and nothing else is cut from the plate
                 Assert.All(cuts, cut => Assert.True(cut.All(p => p.X <= face + 1e-6) || c.Sides.Length > 0));
