@@ -168,6 +168,22 @@ namespace Tekla.Structures.Model
             if (name == "PRIMARY.GUID") return primary?.Stored == null ? null : "ID" + primary.Stored.Guid.ToString().ToUpperInvariant();
             return base.Report(name);
         }
+
+        /// <summary>The component's coordinate system (the plane its plug-in runs in), in the current work plane.</summary>
+        public override Geometry3d.CoordinateSystem GetCoordinateSystem()
+        {
+            var wp = ModelStore.Plane;
+            ModelStore.Plane = Frame.Global;
+            try
+            {
+                var f = PluginHost.ComponentFrame(this);
+                return new Geometry3d.CoordinateSystem(wp.ToLocal(f.O), wp.DirToLocal(f.X), wp.DirToLocal(f.Y));
+            }
+            finally
+            {
+                ModelStore.Plane = wp;
+            }
+        }
     }
 
     /// <summary>Finds plug-ins in the folder TEKLA_PLUGIN_PATH and runs them for their components.</summary>
@@ -279,7 +295,7 @@ namespace Tekla.Structures.Model
         /// primary's face (the primary's extent along X). A vertical secondary takes X along itself and its own Y.
         /// Without a secondary: the global plane.
         /// </summary>
-        private static Frame ComponentFrame(Connection connection)
+        internal static Frame ComponentFrame(Connection connection)
         {
             var main = connection.GetPrimaryObject() as Part;
             var secondary = connection.GetSecondaryObjects().OfType<Part>().FirstOrDefault();
