@@ -311,6 +311,7 @@ namespace Tekla.Structures.Model
             V3 near = line[0], far = line[line.Count - 1];
             if ((far - Nearest(far)).Length < (near - Nearest(near)).Length) { var n = near; near = far; far = n; }
             V3 along = (far - near).Unit(), x = new V3(along.X, along.Y, 0), y = new V3(0, 0, 1);
+            if (along.Length < 0.5) return Frame.Global;
             if (x.Length < 1e-6)
             {
                 x = along;
