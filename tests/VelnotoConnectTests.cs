@@ -74,23 +74,23 @@ namespace Velnoto.Tests
             if (listener != null) return;
             listener = new Thread(() =>
             {
+                // one server end for every client, as TorroVel keeps it (a new one per client fails every other connection under Mono)
+                NamedPipeServerStream pipe = new NamedPipeServerStream("TorroVel", PipeDirection.InOut, 1);
                 while (true)
                 {
-                    using (NamedPipeServerStream pipe = new NamedPipeServerStream("TorroVel", PipeDirection.InOut, 1))
+                    pipe.WaitForConnection();
+                    StreamReader reader = new StreamReader(pipe, new UTF8Encoding(false));
+                    StreamWriter writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+                    try
                     {
-                        pipe.WaitForConnection();
-                        StreamReader reader = new StreamReader(pipe, new UTF8Encoding(false));
-                        StreamWriter writer = new StreamWriter(pipe, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-                        try
+                        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
                         {
-                            for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
-                            {
-                                lock (listenerMessages) listenerMessages.Add(line);
-                                writer.WriteLine("OK");
-                            }
+                            lock (listenerMessages) listenerMessages.Add(line);
+                            writer.WriteLine("OK");
                         }
-                        catch (IOException) { }
                     }
+                    catch (IOException) { }
+                    pipe.Disconnect();
                 }
             }) { IsBackground = true };
             listener.Start();

@@ -171,27 +171,20 @@ namespace Tekla.Structures.Model
             return base.Report(name);
         }
 
-        /// <summary>
-        /// Origin at the connected end of the first secondary beam (the end nearer the main part's axis), X along
-        /// that beam away from the end, Y the beam's Y axis. Without a beam: the global system.
-        /// </summary>
+        /// <summary>The component's coordinate system (the plane its plug-in runs in), in the current work plane.</summary>
         public override Geometry3d.CoordinateSystem GetCoordinateSystem()
         {
-            var main = primary?.Stored == null ? null : ModelStore.Instantiate(primary.Stored, Frame.Global) as Part;
-            var beam = secondaries.Cast<ModelObject>().Where(s => s?.Stored != null).Select(s => ModelStore.Instantiate(s.Stored, Frame.Global)).OfType<Beam>().FirstOrDefault();
-            if (main == null || beam == null) return base.GetCoordinateSystem();
-            var axis = main.CenterLine(false);
-            V3 s0 = V3.Of(beam.StartPoint), e0 = V3.Of(beam.EndPoint);
-            double ToAxis(V3 p)
-            {
-                V3 d = axis[1] - axis[0];
-                double t = d.Length < 1e-9 ? 0 : Math.Max(0, Math.Min(1, (p - axis[0]).Dot(d) / d.Dot(d)));
-                return (p - (axis[0] + d * t)).Length;
-            }
-            bool atStart = ToAxis(s0) <= ToAxis(e0);
-            beam.Axes(out var x, out _, out _, out var yr, out _);
             var wp = ModelStore.Plane;
-            return new Geometry3d.CoordinateSystem(wp.ToLocal(atStart ? s0 : e0), wp.DirToLocal(atStart ? x : -x), wp.DirToLocal(yr));
+            ModelStore.Plane = Frame.Global;
+            try
+            {
+                var f = PluginHost.ComponentFrame(this);
+                return new Geometry3d.CoordinateSystem(wp.ToLocal(f.O), wp.DirToLocal(f.X), wp.DirToLocal(f.Y));
+            }
+            finally
+            {
+                ModelStore.Plane = wp;
+            }
         }
     }
 
@@ -227,7 +220,10 @@ namespace Tekla.Structures.Model
                 if (Path.GetFileNameWithoutExtension(file) == typeof(PluginHost).Assembly.GetName().Name) continue;
                 if (!Loaded.TryGetValue(file, out var assembly))
                 {
-                    try { assembly = System.Reflection.Assembly.LoadFrom(file); }
+                    // an assembly of that name already loaded, else the file's bytes: Mono keeps a file's bindings for every
+                    // application domain, so a LoadFrom could bind the plug-in to a copy of the stand-in another domain loaded
+                    var named = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == Path.GetFileNameWithoutExtension(file));
+                    try { assembly = named ?? System.Reflection.Assembly.Load(File.ReadAllBytes(file)); }
                     catch (BadImageFormatException) { assembly = null; }
                     Loaded[file] = assembly;
                 }
@@ -271,6 +267,7 @@ namespace Tekla.Structures.Model
             try
             {
                 var type = Find(connection.Name);
+                ModelStore.Plane = ComponentFrame((Connection)ModelStore.Instantiate(connection.Stored, Frame.Global));
                 var ctor = type.GetConstructors().First(c => c.GetParameters().Length == 1);
                 var data = Activator.CreateInstance(ctor.GetParameters()[0].ParameterType);
                 Fill(data, connection.Attributes);
@@ -294,6 +291,40 @@ namespace Tekla.Structures.Model
                 ModelStore.Plane = plane;
             }
             connection.SetStatus(ok ? ConnectionStatusEnum.STATUS_OK : ConnectionStatusEnum.STATUS_ERROR);
+        }
+
+        /// <summary>
+        /// The component's coordinate system, the work plane Tekla runs a connection plug-in in (PositionType
+        /// COLLISION_PLANE, AutoDirectionType AUTODIR_GLOBAL_Z): Y up (global Z), X level, in the plan direction of the
+        /// secondary away from the primary, Z across; the origin on the secondary's centre line where it meets the
+        /// primary's face (the primary's extent along X). A vertical secondary takes X along itself and its own Y.
+        /// Without a secondary: the global plane.
+        /// </summary>
+        internal static Frame ComponentFrame(Connection connection)
+        {
+            var main = connection.GetPrimaryObject() as Part;
+            var secondary = connection.GetSecondaryObjects().OfType<Part>().FirstOrDefault();
+            if (main == null || secondary == null) return Frame.Global;
+            var mainLine = main.CenterLine(false);
+            var line = secondary.CenterLine(false);
+            V3 Nearest(V3 p)
+            {
+                var d = mainLine[mainLine.Count - 1] - mainLine[0];
+                var t = d.Dot(d) < 1e-12 ? 0 : (p - mainLine[0]).Dot(d) / d.Dot(d);
+                return mainLine[0] + d * t;
+            }
+            V3 near = line[0], far = line[line.Count - 1];
+            if ((far - Nearest(far)).Length < (near - Nearest(near)).Length) { var n = near; near = far; far = n; }
+            V3 along = (far - near).Unit(), x = new V3(along.X, along.Y, 0), y = new V3(0, 0, 1);
+            if (along.Length < 0.5) return Frame.Global;
+            if (x.Length < 1e-6)
+            {
+                x = along;
+                y = V3.Of(secondary.GetCoordinateSystem().AxisY);
+            }
+            x = x.Unit();
+            var origin = near + along * (main.Corners().Max(c => (c - near).Dot(x)) / along.Dot(x));
+            return new Frame(origin, x, y);
         }
 
         /// <summary>Fills each [StructuresField("x")] field from attribute "x"; unset ones get Tekla's empty values ("", int.MinValue).</summary>
