@@ -69,29 +69,15 @@ namespace Velnoto.Tests
             foreach (ModelObject child in component.GetChildren().Cast<ModelObject>().ToList())
             {
                 child.SetUserProperty("VelnotoComponent", compGuid);
-                StampPosition(child);
+                global::Velnoto.Velnoto.StampPosition(child);
                 if (child is ContourPlate cp)
                 {
-                    cp.SetUserProperty("VelnotoVer", 1);
-                    cp.SetUserProperty("VelnotoProfile", cp.Profile.ProfileString);
-                    cp.SetUserProperty("VelnotoMaterial", cp.Material.MaterialString);
-                    for (int i = 0; i < cp.Contour.ContourPoints.Count; ++i)
-                    {
-                        var point = (TSM.ContourPoint)cp.Contour.ContourPoints[i];
-                        cp.SetUserProperty("VelnotoCPoint" + i + "X", point.X);
-                        cp.SetUserProperty("VelnotoCPoint" + i + "Y", point.Y);
-                        cp.SetUserProperty("VelnotoCPoint" + i + "Z", point.Z);
-                        cp.SetUserProperty("VelnotoCPoint" + i + "CT", point.Chamfer.Type.ToString());
-                        cp.SetUserProperty("VelnotoCPoint" + i + "CX", point.Chamfer.X);
-                        cp.SetUserProperty("VelnotoCPoint" + i + "CY", point.Chamfer.Y);
-                        cp.SetUserProperty("VelnotoCPoint" + i + "CZ1", point.Chamfer.DZ1);
-                        cp.SetUserProperty("VelnotoCPoint" + i + "CZ2", point.Chamfer.DZ2);
-                    }
+                    global::Velnoto.Velnoto.StampContourPlate(cp);
                     plate = cp;
                 }
                 component.SetUserProperty("VelnotoPart" + index++, child.Identifier.GUID.ToString().ToUpperInvariant());
             }
-            StampPosition(beam);
+            global::Velnoto.Velnoto.StampPosition(beam);
             beam.SetUserProperty("Velnoto1CompGUID", compGuid);
             beam.SetUserProperty("Velnoto1SessionId", 55);
             beam.SetUserProperty("shear1", 50.0);
@@ -116,20 +102,6 @@ namespace Velnoto.Tests
             part.Position.Depth = depth;
             Assert.True(part.Insert());
             return part;
-        }
-
-        static void StampPosition(ModelObject mo)
-        {
-            CoordinateSystem cs = mo.GetCoordinateSystem();
-            mo.SetUserProperty("VelnotoAxisX_X", cs.AxisX.X);
-            mo.SetUserProperty("VelnotoAxisX_Y", cs.AxisX.Y);
-            mo.SetUserProperty("VelnotoAxisX_Z", cs.AxisX.Z);
-            mo.SetUserProperty("VelnotoAxisY_X", cs.AxisY.X);
-            mo.SetUserProperty("VelnotoAxisY_Y", cs.AxisY.Y);
-            mo.SetUserProperty("VelnotoAxisY_Z", cs.AxisY.Z);
-            mo.SetUserProperty("VelnotoOrigin_X", cs.Origin.X);
-            mo.SetUserProperty("VelnotoOrigin_Y", cs.Origin.Y);
-            mo.SetUserProperty("VelnotoOrigin_Z", cs.Origin.Z);
         }
 
         // Edits in Tekla: the plate moved 50 sideways, the beam's end shear set; saved.
