@@ -27,29 +27,14 @@ namespace Velnoto.Tests
 
         public void Dispose() => Directory.Delete(modelDir, true);
 
-        static Beam Member(string name, string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.MIDDLE)
-        {
-            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            part.Position.Depth = depth;
-            Assert.True(part.Insert());
-            return part;
-        }
+        static Beam Member(string name, string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.MIDDLE) =>
+            TestModel.Insert(name, profile, start, end, depth);
 
         // Serves the design on the pipe and inserts the component, as Velnoto Connect does; the run must succeed.
         ModelObject[] Run(string design, Beam main, Beam secondary, Func<string, string> edit = null)
         {
-            string text = (edit ?? (s => s))(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/partsb", design)))
-                .Replace("@MAIN@", main.Identifier.GUID.ToString()).Replace("@SECONDARY@", secondary.Identifier.GUID.ToString())
-                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
-            new VelnotoPipe("VelnotoPipe_7", text).WaitForConnection();
-            TSM.Connection component = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
-            component.SetAttribute("Name", "7");
-            component.SetAttribute("SessionId", "55");
-            component.SetPrimaryObject(main);
-            component.SetSecondaryObjects(new ArrayList { secondary });
-            Assert.True(component.Insert());
+            TSM.Connection component = TestModel.InsertVelnotoConnection(
+                TestModel.Design(Path.Combine("partsb", design), main, secondary, Path.Combine(modelDir, "errors.log"), edit), main, secondary);
             Assert.True(model.CommitChanges("Velnoto"));
             string log = Path.Combine(modelDir, "errors.log");
             Assert.True(component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK, File.Exists(log) ? File.ReadAllText(log) : "no error log");

@@ -29,15 +29,8 @@ namespace Velnoto.Tests
             model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
         }
 
-        static Beam Member(string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.BEHIND)
-        {
-            Beam part = new Beam { Name = "BEAM", StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            part.Position.Depth = depth;
-            Assert.True(part.Insert());
-            return part;
-        }
+        static Beam Member(string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.BEHIND) =>
+            TestModel.Insert("BEAM", profile, start, end, depth);
 
         static Beam Girder() => Member("W24X55", new Point(0, -3000, 3000), new Point(0, 3000, 3000));
 
@@ -48,16 +41,8 @@ namespace Velnoto.Tests
         // Serves the design on the pipe as Velnoto Connect does, inserts the component and saves the model.
         ModelObject[] Build(string design, Part main, Part secondary, Func<string, string> edit = null)
         {
-            string text = (edit ?? (s => s))(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/parts", design)))
-                .Replace("@MAIN@", main.Identifier.GUID.ToString()).Replace("@SECONDARY@", secondary.Identifier.GUID.ToString())
-                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
-            new VelnotoPipe("VelnotoPipe_7", text).WaitForConnection();
-            TSM.Connection component = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
-            component.SetAttribute("Name", "7");
-            component.SetAttribute("SessionId", "55");
-            component.SetPrimaryObject(main);
-            component.SetSecondaryObjects(new ArrayList { secondary });
-            Assert.True(component.Insert());
+            TSM.Connection component = TestModel.InsertVelnotoConnection(
+                TestModel.Design(Path.Combine("parts", design), main, secondary, Path.Combine(modelDir, "errors.log"), edit), main, secondary);
             Assert.True(model.CommitChanges("Velnoto"));
             Assert.Equal(Tekla.Structures.ConnectionStatusEnum.STATUS_OK, component.Status);
             Assert.True(File.Exists(Path.Combine(modelDir, "model.xml")));

@@ -51,8 +51,8 @@ namespace Velnoto.Tests
         TSM.Connection InsertGarleRix(string url)
         {
             Model model = new Model();
-            column = Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000));
-            beam = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000));
+            column = TestModel.Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000));
+            beam = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000));
             TSM.Connection marker = new TSM.Connection { Name = "GarleRix", Number = -200000 };
             marker.SetPrimaryObject(column);
             marker.SetSecondaryObjects(new ArrayList { beam });
@@ -69,15 +69,6 @@ namespace Velnoto.Tests
             Assert.True(marker.Insert());
             Assert.True(model.CommitChanges("Velnoto"));
             return (TSM.Connection)new Model().SelectModelObject(marker.Identifier);
-        }
-
-        static Beam Insert(string name, string profile, Point start, Point end)
-        {
-            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            Assert.True(part.Insert());
-            return part;
         }
 
         string Url => "http://127.0.0.1:" + port + "/";

@@ -66,12 +66,12 @@ namespace Velnoto.Tests
 
             model = new Model();
             model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
-            column = Insert("COLUMN", "W14X90", new Point(0, 0, 4000), new Point(0, 0, 0), Position.DepthEnum.MIDDLE);
-            beam1 = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
-            beam2 = Insert("BEAM", "W18X35", new Point(6000, 0, 3000), new Point(6000, 5000, 3000), Position.DepthEnum.BEHIND);
-            beamWest = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(-6000, 0, 3000), Position.DepthEnum.FRONT);
-            beamLow = Insert("BEAM", "W18X35", new Point(0, 0, 1500), new Point(6000, 0, 1500), Position.DepthEnum.BEHIND);
-            brace = Insert("BRACE", "L4X4X1/2", new Point(0, 0, 0), new Point(3000, 0, 3000), Position.DepthEnum.MIDDLE);
+            column = TestModel.Insert("COLUMN", "W14X90", new Point(0, 0, 4000), new Point(0, 0, 0), Position.DepthEnum.MIDDLE);
+            beam1 = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
+            beam2 = TestModel.Insert("BEAM", "W18X35", new Point(6000, 0, 3000), new Point(6000, 5000, 3000), Position.DepthEnum.BEHIND);
+            beamWest = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(-6000, 0, 3000), Position.DepthEnum.FRONT);
+            beamLow = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 1500), new Point(6000, 0, 1500), Position.DepthEnum.BEHIND);
+            brace = TestModel.Insert("BRACE", "L4X4X1/2", new Point(0, 0, 0), new Point(3000, 0, 3000), Position.DepthEnum.MIDDLE);
             beam1.SetUserProperty("shear1", 120.5);
             beam1.SetUserProperty("axial1", 30.0);
             beam1.SetUserProperty("shear2", 80.0);
@@ -101,16 +101,6 @@ namespace Velnoto.Tests
         {
             try { using (new TcpClient("127.0.0.1", port)) return true; }
             catch (SocketException) { return false; }
-        }
-
-        static Beam Insert(string name, string profile, Point start, Point end, Position.DepthEnum depth)
-        {
-            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            part.Position.Depth = depth;
-            Assert.True(part.Insert());
-            return part;
         }
 
         void Select(params ModelObject[] objects) =>
@@ -332,19 +322,10 @@ namespace Velnoto.Tests
         [Fact]
         public void ReEngineerExportReportsTheRevisedShearPlate()
         {
-            string design = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/shear_plate_design.json"))
-                .Replace("@MAIN@", column.Identifier.GUID.ToString()).Replace("@SECONDARY@", beam1.Identifier.GUID.ToString())
-                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
             column.StartPoint = new Point(0, 0, 0);
             column.EndPoint = new Point(0, 0, 4000);
             Assert.True(column.Modify());
-            new VelnotoPipe("VelnotoPipe_7", design).WaitForConnection();
-            var designed = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
-            designed.SetAttribute("Name", "7");
-            designed.SetAttribute("SessionId", "55");
-            designed.SetPrimaryObject(column);
-            designed.SetSecondaryObjects(new ArrayList { beam1 });
-            Assert.True(designed.Insert());
+            var designed = TestModel.InsertVelnotoConnection(TestModel.Design("shear_plate_design.json", column, beam1, Path.Combine(modelDir, "errors.log")), column, beam1);
             Assert.Equal(ConnectionStatusEnum.STATUS_OK, designed.Status);
             string guid = designed.Identifier.GUID.ToString().ToUpper();
             designed.SetUserProperty("VelnotoRevised", "True");

@@ -51,18 +51,9 @@ namespace Velnoto.Tests
         {
             var model = new Model();
             model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
-            column = Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
-            beam = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
-            string design = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/shear_plate_design.json"))
-                .Replace("@MAIN@", column.Identifier.GUID.ToString()).Replace("@SECONDARY@", beam.Identifier.GUID.ToString())
-                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
-            new VelnotoPipe("VelnotoPipe_7", design).WaitForConnection();
-            component = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
-            component.SetAttribute("Name", "7");
-            component.SetAttribute("SessionId", "55");
-            component.SetPrimaryObject(column);
-            component.SetSecondaryObjects(new ArrayList { beam });
-            Assert.True(component.Insert());
+            column = TestModel.Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+            beam = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
+            component = TestModel.InsertVelnotoConnection(TestModel.Design("shear_plate_design.json", column, beam, Path.Combine(modelDir, "errors.log")), column, beam);
 
             string compGuid = component.Identifier.GUID.ToString().ToUpperInvariant();
             int index = 0;
@@ -92,16 +83,6 @@ namespace Velnoto.Tests
             beam.SetUserProperty("ADUtilityRatio1", 0.42);
             beam.SetUserProperty("Velnoto1ADUtilityRati", 0.42);
             Assert.True(model.CommitChanges("Velnoto import"));
-        }
-
-        static Beam Insert(string name, string profile, Point start, Point end, Position.DepthEnum depth)
-        {
-            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            part.Position.Depth = depth;
-            Assert.True(part.Insert());
-            return part;
         }
 
         // Edits in Tekla: the plate moved 50 sideways, the beam's end shear set; saved.

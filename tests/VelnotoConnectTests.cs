@@ -49,11 +49,11 @@ namespace Velnoto.Tests
 
             Velnoto.model = new Model();
             Velnoto.model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
-            column = Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
-            beam1 = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
-            beam2 = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(-6000, 0, 3000), Position.DepthEnum.FRONT);
-            beam3 = Insert("BEAM", "W18X35", new Point(0, 0, 1500), new Point(6000, 0, 1500), Position.DepthEnum.BEHIND);
-            brace = Insert("BRACE", "L4X4X1/2", new Point(0, 0, 0), new Point(3000, 0, 3000), Position.DepthEnum.MIDDLE);
+            column = TestModel.Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+            beam1 = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
+            beam2 = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(-6000, 0, 3000), Position.DepthEnum.FRONT);
+            beam3 = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 1500), new Point(6000, 0, 1500), Position.DepthEnum.BEHIND);
+            brace = TestModel.Insert("BRACE", "L4X4X1/2", new Point(0, 0, 0), new Point(3000, 0, 3000), Position.DepthEnum.MIDDLE);
             Velnoto.model.CommitChanges("model");
 
             Velnoto.sServerUrl = "http://127.0.0.1:" + port + "/";
@@ -94,16 +94,6 @@ namespace Velnoto.Tests
                 }
             }) { IsBackground = true };
             listener.Start();
-        }
-
-        static Beam Insert(string name, string profile, Point start, Point end, Position.DepthEnum depth)
-        {
-            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            part.Position.Depth = depth;
-            Assert.True(part.Insert());
-            return part;
         }
 
         static string GuidOf(ModelObject mo) => mo.Identifier.GUID.ToString().ToUpperInvariant();
@@ -347,8 +337,8 @@ namespace Velnoto.Tests
         [Fact]
         public void SecondariesMustReachTheMainPart()
         {
-            Beam above = Insert("BEAM", "W18X35", new Point(0, 0, 4500), new Point(6000, 0, 4500), Position.DepthEnum.BEHIND);
-            Beam reversed = Insert("BEAM", "W18X35", new Point(-6000, 0, 2000), new Point(0, 0, 2000), Position.DepthEnum.BEHIND);
+            Beam above = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 4500), new Point(6000, 0, 4500), Position.DepthEnum.BEHIND);
+            Beam reversed = TestModel.Insert("BEAM", "W18X35", new Point(-6000, 0, 2000), new Point(0, 0, 2000), Position.DepthEnum.BEHIND);
             ContourPlate plate = new ContourPlate();
             foreach (Point p in new[] { new Point(0, 0, 0), new Point(500, 0, 0), new Point(500, 500, 0) })
                 plate.AddContourPoint(new ContourPoint(p, null));
@@ -359,7 +349,7 @@ namespace Velnoto.Tests
             Assert.Equal(string.Empty, Velnoto.CheckBeamsCollide(Velnoto.model, column, new ArrayList { beam1, beam2, reversed }));
             Assert.Equal(GuidOf(above), Velnoto.CheckBeamsCollide(Velnoto.model, column, new ArrayList { beam1, above }));
             Assert.Equal(string.Empty, Velnoto.CheckBeamsCollide(Velnoto.model, plate, new ArrayList { above }));
-            TSM.Beam flat = Insert("PLATE", "PL20*300", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+            TSM.Beam flat = TestModel.Insert("PLATE", "PL20*300", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
             Assert.Equal(string.Empty, Velnoto.CheckBeamsCollide(Velnoto.model, flat, new ArrayList { above }));
         }
 

@@ -26,35 +26,16 @@ namespace Velnoto.Tests
             Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../007_Velnoto/bin/Debug")));
             model = new Model();
             model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
-            column = Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
-            beam = Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
-        }
-
-        static Beam Insert(string name, string profile, Point start, Point end, Position.DepthEnum depth)
-        {
-            Beam part = new Beam { Name = name, StartPoint = start, EndPoint = end };
-            part.Profile.ProfileString = profile;
-            part.Material.MaterialString = "A992";
-            part.Position.Depth = depth;
-            Assert.True(part.Insert());
-            return part;
+            column = TestModel.Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
+            beam = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
         }
 
         string Design(Func<string, string> edit = null) =>
-            (edit ?? (s => s))(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/shear_plate_design.json")))
-                .Replace("@MAIN@", column.Identifier.GUID.ToString()).Replace("@SECONDARY@", beam.Identifier.GUID.ToString())
-                .Replace("@ERRORLOG@", Path.Combine(modelDir, "errors.log"));
+            TestModel.Design("shear_plate_design.json", column, beam, Path.Combine(modelDir, "errors.log"), edit);
 
-        // As Velnoto Connect does it: serve the design on the pipe, then insert the component.
         TSM.Connection InsertComponent(string design)
         {
-            new VelnotoPipe("VelnotoPipe_7", design).WaitForConnection();
-            TSM.Connection component = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
-            component.SetAttribute("Name", "7");
-            component.SetAttribute("SessionId", "55");
-            component.SetPrimaryObject(column);
-            component.SetSecondaryObjects(new ArrayList { beam });
-            Assert.True(component.Insert());
+            TSM.Connection component = TestModel.InsertVelnotoConnection(design, column, beam);
             Assert.True(model.CommitChanges("Velnoto"));
             return component;
         }

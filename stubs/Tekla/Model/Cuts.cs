@@ -84,8 +84,8 @@ namespace Tekla.Structures.Model
         }
     }
 
-    /// <summary>Fits the nearer end of its father part to the plane (shortening or lengthening it).</summary>
-    public class Fitting : Boolean
+    /// <summary>A boolean of its father part by a plane (the stand-in's common part of Fitting and CutPlane).</summary>
+    public abstract class PlaneBoolean : Boolean
     {
         public Plane Plane { get; set; } = new Plane();
 
@@ -103,22 +103,13 @@ namespace Tekla.Structures.Model
         }
     }
 
-    /// <summary>Cuts its father part with a plane.</summary>
-    public class CutPlane : Boolean
+    /// <summary>Fits the nearer end of its father part to the plane (shortening or lengthening it).</summary>
+    public class Fitting : PlaneBoolean
     {
-        public Plane Plane { get; set; } = new Plane();
+    }
 
-        internal override void Save(Bag b, Frame wp)
-        {
-            base.Save(b, wp);
-            Plane.Save(b.Sub("Plane"), wp);
-        }
-
-        internal override void Load(Bag b, Frame wp)
-        {
-            base.Load(b, wp);
-            Plane = new Plane();
-            Plane.Load(b.Sub("Plane"), wp);
-        }
+    /// <summary>Cuts its father part with a plane.</summary>
+    public class CutPlane : PlaneBoolean
+    {
     }
 }
