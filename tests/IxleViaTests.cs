@@ -178,15 +178,21 @@ namespace Velnoto.Tests
             Assert.Contains(ServerLog(), l => l.Contains("action=upload&user=") && l.Contains("&company=7&job=101&model=Tower&"));
         }
 
+        // As TorroVel starts it: the components it selected, whose member end is set to re-engineer, go through
+        // the Reengineer export, without asking.
         [Fact]
-        public void ListenerExportSendsWithoutAsking()
+        public void ListenerExportSendsTheSelectedComponentsToReEngineerWithoutAsking()
         {
+            beam1.SetUserProperty("VelnotoReengineer1", 1);
+            Assert.True(model.CommitChanges("reengineer"));
+            Select(component);
             Assert.Null(Run("listener_export"));
 
             Assert.Empty(dialogs);
             var export = Json(Exports().Single());
             Assert.Equal("101", Obj(export, "SessionData")["JobId"]);
-            Assert.Equal(3, ((ArrayList)export["Parts"]).Count);
+            Assert.Equal(new[] { column.Identifier.ID, beam1.Identifier.ID }, ((ArrayList)export["Parts"]).Cast<Dictionary<string, object>>().Select(p => (int)p["PartID"]).OrderBy(i => i));
+            Assert.Equal(-1, Num(Obj(Part(export, beam1.Identifier.ID), "End1")["Connected"]));
         }
 
         // The design session as the server keeps it for model Tower: Velnoto Connect's test session on this model's parts.
@@ -249,6 +255,11 @@ namespace Velnoto.Tests
             }
             Assert.Single(beamLow.GetComponents().OfType<TSM.Connection>().Where(c => c.Name == "GarleRix"));
             Assert.Contains("action=download&user=", ServerLog().Last(l => l.Contains("/ixlevia")));
+
+            // exported again: the forces Velnoto Connect cleared at the no-connection end are sent as none
+            Select(column, beamLow);
+            Assert.Null(Run("export", "7", "101"));
+            Assert.DoesNotContain(int.MinValue.ToString(), File.ReadAllText(Exports().Single()));
         }
 
         // The VelnotoConnection components Velnoto Connect made on a part, by their id.

@@ -191,10 +191,20 @@ namespace Velnoto.Tests
             WaitFor(() => Log().Contains("Changes committed"), "the listener to commit");
             Assert.Equal("True", Get(component, "VelnotoRevised", string.Empty));
             Assert.Equal("True", Get(beam, "Velnoto1Revised", string.Empty));
-            Assert.Equal(int.MinValue, Get(beam, "CONN_CAP_END1", -1.0));
+            Assert.Equal(-1.0, Get(beam, "CONN_CAP_END1", -1.0));
             Assert.Contains("ContourPlate moved: GUID: " + plate.Identifier.GUID.ToString().ToUpperInvariant(), Log());
             Assert.Contains("Value: shear1, old value: 50, new value: 100", Log());
-            Assert.Contains("Components to re-engineer: " + component.Identifier.GUID.ToString().ToUpperInvariant(), Log());
+            // it is to be re-engineered: selected for the listener_export it starts, which exports it through the Reengineer branch
+            string reengineer = "Components to re-engineer: " + component.Identifier.GUID.ToString().ToUpperInvariant();
+            Assert.Contains(reengineer, Log());
+            Assert.DoesNotContain("Couldn't start IxleVia listener_export.", Log());
+            Assert.Equal(new[] { component.Identifier.ID.ToString() }, File.ReadAllLines(Path.Combine(modelDir, "selection.txt")));
+
+            // once a second import has made it afresh, a new change lists it again
+            Assert.Equal("OK", Send("PAUSE 0 1 0"));
+            Assert.Equal("OK", Send("CONTINUE 4 " + component.Identifier.GUID.ToString().ToUpperInvariant()));
+            MovePlateAndChangeForce(120);
+            WaitFor(() => Log().Split('\n').Count(l => l.Contains(reengineer)) == 2, "the component to be listed again");
 
             tekla.Kill();
             Assert.True(listener.WaitForExit(10000));
@@ -272,8 +282,8 @@ namespace Velnoto.Tests
             beam.SetUserProperty("shear1", 70.0);
             Commit();
             Assert.Equal(string.Empty, Get(beam, "CONN_CODE_END1", string.Empty));
-            Assert.Equal(int.MinValue, Get(beam, "ADUtilityRatio1", -1.0));
-            Assert.Equal(int.MinValue, Get(beam, "Velnoto1CONN_CAP_END", -1.0));
+            Assert.Equal(-1.0, Get(beam, "ADUtilityRatio1", -1.0));
+            Assert.Equal(-1.0, Get(beam, "Velnoto1CONN_CAP_END", -1.0));
             Assert.Equal(50.0, Get(beam, "Velnoto1shear", 0.0));
             Assert.True(Listener.dReengComponentsY.ContainsKey(compGuid));
             Assert.Equal(string.Empty, Get(component, "VelnotoRevised", string.Empty));
@@ -285,7 +295,7 @@ namespace Velnoto.Tests
             Commit();
             Assert.False(new TSM.Connection { Identifier = component.Identifier }.Select());
             Assert.Equal(string.Empty, Get(beam, "Velnoto1CompGUID", string.Empty));
-            Assert.Equal(int.MinValue, Get(beam, "VelnotoOrigin_Y", -1.0));
+            Assert.Equal(-1.0, Get(beam, "VelnotoOrigin_Y", -1.0));
             Assert.Equal(0, Get(beam, "VelnotoReengineer1", -1));
             Assert.Equal(70.0, Get(beam, "shear1", 0.0));
             Assert.Contains("Beam moved", Log());
@@ -304,9 +314,9 @@ namespace Velnoto.Tests
             beam.SetUserProperty("Velnoto2NoCompGUID", Guid.NewGuid().ToString().ToUpperInvariant());
             Commit();
             Assert.Equal(string.Empty, Get(beam, "VelnotoNoConnect2", string.Empty));
-            Assert.Equal(int.MinValue, Get(beam, "VelnotoNoConnectId2", 0));
+            Assert.Equal(-1, Get(beam, "VelnotoNoConnectId2", -1));
             Assert.Equal(35.0, Get(beam, "shear2", 0.0));
-            Assert.Equal(int.MinValue, Get(beam, "VelnotoNCshear2", -1.0));
+            Assert.Equal(-1.0, Get(beam, "VelnotoNCshear2", -1.0));
 
             // a part of the component deleted by hand: the component goes, the beam's end loses its stamps
             new Model();

@@ -239,7 +239,7 @@ namespace Velnoto.Tests
             Assert.Equal(GuidOf(marker), Str(beam3, "Velnoto2NoCompGUID"));
             Assert.Equal(45.5, Dbl(beam3, "shear2"));
             Assert.Equal(12.0, Dbl(beam3, "axial2"));
-            Assert.Equal(int.MinValue, Dbl(beam3, "VelnotoNCshear2"));
+            Assert.Equal(double.NaN, Dbl(beam3, "VelnotoNCshear2"));
 
             // project UDAs, the commit, and the listener paused and given the components
             ProjectInfo info = Velnoto.model.GetProjectInfo();
@@ -392,7 +392,7 @@ namespace Velnoto.Tests
             Assert.Equal(120.0, Dbl(beam1, "VelnotoNCshear1"));
             Assert.Equal(75.0, Dbl(beam1, "shear1"));
             Assert.Equal(5.0, Dbl(beam1, "shearZ1"));
-            Assert.Equal(int.MinValue, Dbl(beam1, "axial1"));
+            Assert.Equal(double.NaN, Dbl(beam1, "axial1"));
             Assert.Equal(2, Velnoto.VelnotoNoCon.Count);
 
             Velnoto.SetNoConn(Velnoto.model, NoConnect(entry.Replace("@S@", System.Guid.NewGuid().ToString()).Replace("@R@", "12")), 56, "Next", 9, "t");
@@ -423,9 +423,9 @@ namespace Velnoto.Tests
             Assert.Equal(80.0, Dbl(beam1, "shear1"));
             Assert.Null(Str(beam1, "Velnoto1CompGUID"));
             Assert.Null(Str(beam1, "VelnotoConnectionId1"));
-            Assert.Equal(int.MinValue, Dbl(beam1, "Velnoto1origVShear"));
-            Assert.Equal(int.MinValue, Dbl(beam1, "VelnotoMaxOffset"));
-            Assert.Equal(int.MinValue, Dbl(beam1, "VelnotoOrigin_Z"));
+            Assert.Equal(double.NaN, Dbl(beam1, "Velnoto1origVShear"));
+            Assert.Equal(double.NaN, Dbl(beam1, "VelnotoMaxOffset"));
+            Assert.Equal(double.NaN, Dbl(beam1, "VelnotoOrigin_Z"));
             Assert.Equal(0, Int(beam1, "VelnotoReengineer1"));
             Assert.Equal(1, Int(column, "VelnotoGalvanizedUsed"));
 

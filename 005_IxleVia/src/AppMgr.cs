@@ -132,7 +132,8 @@ namespace IxleVia {
             export.sCompanyId = job.CompanyID;
             export.sJobId = job.JobID;
             export.sVelnotoServer = Convert.ToString(ConfigurationManager.AppSettings["velnoto"]);
-            export.whatExport = 0;
+            // listener_export: the components the listener selected, to re-engineer
+            export.whatExport = RunOption == RunOptionEnum.LISTENER_EXPORT ? 1 : 0;
 
             tekEvent.PauseListener();
             try {

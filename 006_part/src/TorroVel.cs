@@ -29,7 +29,6 @@ namespace TorroVel {
         public static ModelHandler handler;
         public static ModificationStamp stamp;
         public static volatile bool paused;
-        public static SortedSet<string> ownComponents = new SortedSet<string>();
         private static readonly HashSet<string> exportedReeng = new HashSet<string>();
 
         // A user property write queued by ModelHandler: type 'i' int, 'd' double, 's' string.
@@ -179,6 +178,8 @@ namespace TorroVel {
                 exportedReeng.UnionWith(reengineer);
                 bool started = false;
                 try {
+                    // listener_export exports the selected components (IxleVia's Reengineer export)
+                    new Tekla.Structures.Model.UI.ModelObjectSelector().Select(new System.Collections.ArrayList(reengineer.Select(g => dReengComponentsY[g]).ToList()));
                     started = ModelHandler.DoImportExportMacro("listener_export");
                 }
                 catch (Exception) {
@@ -345,9 +346,12 @@ namespace TorroVel {
                 if (words.Length < 2 || !int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out modNum))
                     return "NO";
                 lock (ModelHandler.GetModifiedObjectsLock) {
+                    // the components the import just made or modified are fresh: flagged again, they are re-engineered again
                     if (words.Length > 2)
-                        foreach (var guid in words[2].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                            ownComponents.Add(guid.ToUpperInvariant());
+                        foreach (var guid in words[2].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
+                            exportedReeng.Remove(guid.ToUpperInvariant());
+                            dReengComponentsY.Remove(guid.ToUpperInvariant());
+                        }
                     ModelHandler.iLastCommit = modNum;
                     stamp = ModelHistory.GetCurrentModificationStamp();
                     paused = false;

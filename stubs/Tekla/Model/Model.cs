@@ -222,7 +222,9 @@ namespace Tekla.Structures.Model
             r.IntProperties.Remove(name);
             r.DoubleProperties.Remove(name);
             r.StringProperties.Remove(name);
-            if (!(value is string s && s.Length == 0)) pick(r)[name] = value;
+            // as in Tekla, an empty text, int.MinValue or (double)int.MinValue empties the property
+            if (!(value is string s && s.Length == 0 || value is int i && i == int.MinValue || value is double d && d == int.MinValue))
+                pick(r)[name] = value;
             ModelStore.Touch();
             return true;
         }
