@@ -17,7 +17,7 @@ namespace Tekla.Structures.Geometry3d
 
         public static double PointToLineSegment(Point point, LineSegment segment)
         {
-            Vector direction = segment.GetDirectionVector();
+            Vector direction = new Vector(segment.Point2 - segment.Point1);
             double lengthSquared = direction.Dot(direction);
             if (lengthSquared == 0.0)
                 return PointToPoint(point, segment.Point1);

@@ -14,7 +14,7 @@ namespace Tekla.Structures.Geometry3d
 
         public static Point LineSegmentToPlane(LineSegment segment, GeometricPlane plane)
         {
-            Vector direction = segment.GetDirectionVector();
+            Vector direction = new Vector(segment.Point2 - segment.Point1);
             double t = LineParameterAtPlane(segment.Point1, direction, plane);
             if (double.IsNaN(t))
                 return null;

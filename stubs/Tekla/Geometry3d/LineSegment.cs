@@ -20,8 +20,8 @@ namespace Tekla.Structures.Geometry3d
             Point2 = new Point(point2);
         }
 
-        /// <summary>Point2 - Point1 (not normalized).</summary>
-        public Vector GetDirectionVector() => new Vector(Point2 - Point1);
+        /// <summary>A new unit vector from Point1 towards Point2 (as Tekla's; zero for a zero-length segment).</summary>
+        public Vector GetDirectionVector() => new Vector(Point2 - Point1).GetNormal();
 
         public double Length() => Distance.PointToPoint(Point1, Point2);
     }
