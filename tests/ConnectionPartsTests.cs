@@ -69,6 +69,19 @@ namespace Velnoto.Tests
         static void AssertWelded(ModelObject[] children, Part main, Part secondary, int count = 1) =>
             Assert.Equal(count, children.OfType<BaseWeld>().Count(w => w.MainObject.Identifier.ID == main.Identifier.ID && w.SecondaryObject.Identifier.ID == secondary.Identifier.ID));
 
+        // Each weld of the stiffener runs along one of its edges (its ends differ in one coordinate) on the stiffener
+        // (within its corners and half its 12.7 thickness).
+        static void AssertWeldsAlongEdges(ModelObject[] children, ContourPlate stiffener)
+        {
+            Func<Point, double>[] axes = { p => p.X, p => p.Y, p => p.Z };
+            Point[] corners = Corners(stiffener);
+            foreach (Point[] ends in children.OfType<PolygonWeld>().Where(w => w.SecondaryObject.Identifier.ID == stiffener.Identifier.ID).Select(w => w.Polygon.Points.Cast<Point>().ToArray()))
+            {
+                Assert.Single(axes, a => Math.Abs(a(ends[0]) - a(ends[1])) > 0.1);
+                Assert.All(ends, p => Assert.All(axes, a => Assert.InRange(a(p), corners.Min(a) - 6.4, corners.Max(a) + 6.4)));
+            }
+        }
+
         [Fact]
         public void TopAndBottomCopesAreCutFromTheBeamEnd()
         {
@@ -144,15 +157,17 @@ namespace Velnoto.Tests
             Assert.Equal(Box(-inner, inner, -11.176 / 2 - 165.1, -11.176 / 2, BeamBottom + 6.35, BeamBottom + 6.35), Box(Corners(stiffeners[1])));
             Assert.All(stiffeners, p => Assert.Equal("PL12.7", p.Profile.ProfileString));
             Assert.All(stiffeners, p => AssertWelded(children, column, p, 3));
+            Assert.All(stiffeners, p => AssertWeldsAlongEdges(children, p));
 
-            // beam to girder: the group's first stiffener stands opposite the shear plate, across the girder's web
+            // beam to girder: the group's first stiffener stands opposite the shear plate, square to the beam, across the girder's web
             // (10.033 / 2), 317.5 long centred between the girder's flanges
             Beam girder = Girder(), second = Secondary(1500);
-            children = Build("stiff.json", girder, second, s => s.Replace("Beam to Column Flange", "Beam to Beam").Replace("\"fitting_gap\": 1.5875", "\"fitting_gap\": 1.5875, \"stiffeners_at_spandrel_position\": \"SquareToMain\"")
+            children = Build("stiff.json", girder, second, s => s.Replace("Beam to Column Flange", "Beam to Beam").Replace("\"fitting_gap\": 1.5875", "\"fitting_gap\": 1.5875, \"stiffeners_at_spandrel_position\": \"SquareToFiller\"")
                 .Replace("\"offset\": 0.0, \"placement\": \"FlushWithTop\"", "\"offset\": 0.0, \"placement\": \"Centered\""));
             ContourPlate opposite = Plate(children, "STIFF");
             Assert.Equal(Box(-10.033 / 2 - 165.1, -10.033 / 2, 1500, 1500, 2700.28 - 317.5 / 2, 2700.28 + 317.5 / 2), Box(Corners(opposite)));
             AssertWelded(children, girder, opposite, 3);
+            AssertWeldsAlongEdges(children, opposite);
             Assert.True(Plate(children, "SHEAR PLATE").Contour.ContourPoints.Cast<Point>().All(p => p.X > 0));
         }
 

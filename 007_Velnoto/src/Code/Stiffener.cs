@@ -172,10 +172,10 @@ namespace Velnoto
                 Line tmpOutWeld = Intersection.PlaneToPlane(tmpCenterLine, tmpOuterPlane);
 
                 Point rightOuterCut = Intersection.LineToPlane(centerOuterIntersect, cRightFlangePlane);
-                lsOuterWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cRightFlangePlane);
+                lsInnerWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cRightFlangePlane);
 
                 Point leftOuterCut = Intersection.LineToPlane(centerOuterIntersect, cLeftFlangePlane);
-                lsInnerWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cLeftFlangePlane);
+                lsOuterWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cLeftFlangePlane);
 
                 ContourPoint ctpRightWebPoint, ctpLeftWebPoint;
 
@@ -415,7 +415,7 @@ namespace Velnoto
 
                 if (d2mainWeb > cConnection.mainBeam.BeamWidth / 2)
                 {
-                    tmpOuterPlane = new GeometricPlane(cOuterPlane.Origin + (Point)(cOuterPlane.Normal * ((d2mainWeb - cConnection.mainBeam.BeamWidth * 0.5) / Math.Cos(cConnection.dSkew))),
+                    tmpOuterPlane = new GeometricPlane(cOuterPlane.Origin + (Point)(cOuterPlane.Normal * ((cConnection.mainBeam.BeamWidth * 0.5 - d2mainWeb) / Math.Cos(cConnection.dSkew))),
                         cOuterPlane.Normal);
                 }
                 else
@@ -426,10 +426,10 @@ namespace Velnoto
                 Line tmpOutWeld = Intersection.PlaneToPlane(tmpCenterLine, tmpOuterPlane);
 
                 Point rightOuterCut = Intersection.LineToPlane(centerOuterIntersect, cRightFlangePlane);
-                lsOuterWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cRightFlangePlane);
+                lsInnerWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cRightFlangePlane);
 
                 Point leftOuterCut = Intersection.LineToPlane(centerOuterIntersect, cLeftFlangePlane);
-                lsInnerWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cLeftFlangePlane);
+                lsOuterWeld.Point2 = Intersection.LineToPlane(tmpOutWeld, cLeftFlangePlane);
 
                 ContourPoint ctpRightWebPoint, ctpLeftWebPoint;
 
