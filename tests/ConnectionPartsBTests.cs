@@ -149,6 +149,15 @@ namespace Velnoto.Tests
             Assert.All(slotWelds, w => Assert.Equal(plates[1].Identifier.ID, w.SecondaryObject.Identifier.ID));
             Assert.All(slotWelds, w => Assert.Equal(250, Distance.PointToPoint((Point)w.Polygon.Points[0], (Point)w.Polygon.Points[1]), 2));
 
+            // the knife plate bolted to the gusset: two bolts through both on the brace's axis, the first 200, 200 from
+            // where the brace meets the flange (283 along it, in both plates), the second 76.2 further along
+            BoltArray knifeBolts = children.OfType<BoltArray>().Single();
+            Assert.Equal(new[] { plates[0].Identifier.ID, plates[1].Identifier.ID }, new[] { knifeBolts.PartToBoltTo.Identifier.ID, knifeBolts.PartToBeBolted.Identifier.ID }.OrderBy(i => i));
+            Point[] knifeHoles = knifeBolts.BoltPositions.Cast<Point>().ToArray();
+            Assert.Equal(new[] { 377.8, 0, 1977.8 }, new[] { knifeHoles[0].X, knifeHoles[0].Y, knifeHoles[0].Z }.Select(v => Math.Round(v, 2)));
+            Assert.Equal(76.2, Distance.PointToPoint(knifeHoles[0], knifeHoles[1]), 2);
+            Assert.All(knifeHoles, p => Assert.Equal(0, Distance.PointToLine(p, new Line(brace.StartPoint, brace.EndPoint)), 2));
+
             // the brace slotted straight onto the gusset: two erection bolts 300, 300 from where the brace meets the flange,
             // 76.2 apart along the brace, and one hole of the second arrangement at 400, 400
             column = Member("COLUMN", "W14X90", new Point(0, 10000, 0), new Point(0, 10000, 4000));

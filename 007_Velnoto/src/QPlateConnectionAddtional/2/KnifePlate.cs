@@ -107,7 +107,21 @@ namespace Velnoto
 		public void GetBoltedParts(ref List<BoltedPart> partsList, BeamBolts beambolts
 			, QBolts qBolts, string partType, string beamType, bool isMainPart)
 		{
+			if (partType != "KnifePlate")
+				return;
 
+			if (cContourPlate == null)
+			{
+				connection.LogError("Could not find knife plate to bolt.", Log.ErrLevel.Error, Log.PartType.KnifePlate, iId);
+				throw new VelnotoException();
+			}
+
+			BoltedPart part = qBolts.GetBoltedPart(cContourPlate, Log.PartType.KnifePlate, qBolts.cBoltedPart.eHoleType, false);
+
+			part.dPartThickness = dPlateThickness;
+			part.cCenterPoint = cContourPlate.GetCoordinateSystem().Origin;
+			part.bMainPart = isMainPart;
+			partsList.Add(part);
 		}
 
 	}
