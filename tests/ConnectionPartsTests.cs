@@ -95,6 +95,12 @@ namespace Velnoto.Tests
             Assert.Equal(2, cuts.Length);
             Assert.Contains(Box(setback - 1, setback + 101.6, 0, 0, BeamTop - 38.1, BeamTop + 1), cuts);
             Assert.Contains(Box(setback - 1, setback + 76.2, 0, 0, BeamBottom - 1, BeamBottom + 50.8), cuts);
+            // the shear plate's bolts through plate and beam, dist_bolt1_to_main_beam 76.2 from the web face, inside the plate
+            BoltArray bolts = children.OfType<BoltArray>().Single();
+            ContourPlate plate = children.OfType<ContourPlate>().Single();
+            Assert.Equal(new[] { plate.Identifier.ID, square.Identifier.ID }, new[] { bolts.PartToBoltTo.Identifier.ID, bolts.PartToBeBolted.Identifier.ID });
+            Assert.All(bolts.BoltPositions.Cast<Point>(), p => Assert.Equal(10.033 / 2 + 76.2, p.X, 2));
+            Assert.Equal(10.033 / 2 + 76.2 + 38.1, Corners(plate).Max(p => p.X), 2);
 
             // sloped 1 in 10, top cope square to the main member: its edges upright and level, 38.1 below the top at its end
             Beam sloped = Member("W18X35", new Point(0, -1500, 3000), new Point(6000, -1500, 3600));

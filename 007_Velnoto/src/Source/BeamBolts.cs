@@ -396,7 +396,7 @@ namespace Velnoto
                 double factor = cBeam.TrueDirection ? 1 : -1;
 
 
-                Point secCenterpoint = new Point(localWorkPoint.X + (HorizontalOffset * factor),
+                Point secCenterpoint = new Point(localWorkPoint.X + ((HorizontalOffset + weboffset) * factor),
                     localWorkPoint.Y - VerticalOffset,
                     localWorkPoint.Z);
 
