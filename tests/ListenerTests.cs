@@ -200,7 +200,7 @@ namespace Velnoto.Tests
             Assert.DoesNotContain("Couldn't start IxleVia listener_export.", Log());
             Assert.Equal(new[] { component.Identifier.ID.ToString() }, File.ReadAllLines(Path.Combine(modelDir, "selection.txt")));
 
-            // once a second import has made it afresh, a new change lists it again
+            // after a second import, a new change lists it again
             Assert.Equal("OK", Send("PAUSE 0 1 0"));
             Assert.Equal("OK", Send("CONTINUE 4 " + component.Identifier.GUID.ToString().ToUpperInvariant()));
             MovePlateAndChangeForce(120);

@@ -346,12 +346,9 @@ namespace TorroVel {
                 if (words.Length < 2 || !int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out modNum))
                     return "NO";
                 lock (ModelHandler.GetModifiedObjectsLock) {
-                    // the components the import just made or modified are fresh: flagged again, they are re-engineered again
-                    if (words.Length > 2)
-                        foreach (var guid in words[2].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
-                            exportedReeng.Remove(guid.ToUpperInvariant());
-                            dReengComponentsY.Remove(guid.ToUpperInvariant());
-                        }
+                    // the import answers what was sent to re-engineer: a component flagged after it is listed again
+                    exportedReeng.Clear();
+                    dReengComponentsY.Clear();
                     ModelHandler.iLastCommit = modNum;
                     stamp = ModelHistory.GetCurrentModificationStamp();
                     paused = false;
