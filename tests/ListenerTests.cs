@@ -172,6 +172,15 @@ namespace Velnoto.Tests
         public void TorroVelHandlesEditsOfStampedObjectsAndEndsWithTekla()
         {
             MakeStampedModel();
+            // a member whose Velnoto component failed (no design: in error, no parts), its end stamped as an import stamps it
+            Beam other = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 2000), new Point(0, 6000, 2000), Position.DepthEnum.BEHIND);
+            var failed = new TSM.Connection { Name = "VelnotoConnection", Number = -200000 };
+            failed.SetPrimaryObject(column);
+            failed.SetSecondaryObjects(new ArrayList { other });
+            Assert.True(failed.Insert());
+            other.SetUserProperty("Velnoto1CompGUID", failed.Identifier.GUID.ToString().ToUpperInvariant());
+            global::Velnoto.Velnoto.StampPosition(other);
+            Assert.True(new Model().CommitChanges("import"));
             Process tekla = Start("sleep", "120");
             Process listener = Start("mono", Path.Combine(Root, "006_part/bin/Debug/TorroVel.exe") + " " + tekla.Id);
             WaitFor(() => Log().Contains("Listening"), "the listener to start");
@@ -194,16 +203,23 @@ namespace Velnoto.Tests
             Assert.Equal(-1.0, Get(beam, "CONN_CAP_END1", -1.0));
             Assert.Contains("ContourPlate moved: GUID: " + plate.Identifier.GUID.ToString().ToUpperInvariant(), Log());
             Assert.Contains("Value: shear1, old value: 50, new value: 100", Log());
-            // it is to be re-engineered: selected for the listener_export it starts, which exports it through the Reengineer branch
-            string reengineer = "Components to re-engineer: " + component.Identifier.GUID.ToString().ToUpperInvariant();
-            Assert.Contains(reengineer, Log());
+            // an end set to re-engineer whose component is in error: the listener selects the component for the
+            // listener_export it starts (which exports it through the Reengineer branch); after the next import, again
+            void Reengineer(int value)
+            {
+                other.SetUserProperty("VelnotoReengineer1", value);
+                Assert.True(new Model().CommitChanges("user"));
+                Thread.Sleep(1000);
+            }
+            string reengineer = "Components to re-engineer: " + failed.Identifier.GUID.ToString().ToUpperInvariant();
+            Reengineer(1);
+            WaitFor(() => Log().Contains(reengineer), "the component to be listed");
             Assert.DoesNotContain("Couldn't start IxleVia listener_export.", Log());
-            Assert.Equal(new[] { component.Identifier.ID.ToString() }, File.ReadAllLines(Path.Combine(modelDir, "selection.txt")));
-
-            // after a second import, a new change lists it again
+            Assert.Equal(new[] { failed.Identifier.ID.ToString() }, File.ReadAllLines(Path.Combine(modelDir, "selection.txt")));
             Assert.Equal("OK", Send("PAUSE 0 1 0"));
             Assert.Equal("OK", Send("CONTINUE 4 " + component.Identifier.GUID.ToString().ToUpperInvariant()));
-            MovePlateAndChangeForce(120);
+            Reengineer(0);
+            Reengineer(1);
             WaitFor(() => Log().Split('\n').Count(l => l.Contains(reengineer)) == 2, "the component to be listed again");
 
             tekla.Kill();
@@ -285,7 +301,6 @@ namespace Velnoto.Tests
             Assert.Equal(-1.0, Get(beam, "ADUtilityRatio1", -1.0));
             Assert.Equal(-1.0, Get(beam, "Velnoto1CONN_CAP_END", -1.0));
             Assert.Equal(50.0, Get(beam, "Velnoto1shear", 0.0));
-            Assert.True(Listener.dReengComponentsY.ContainsKey(compGuid));
             Assert.Equal(string.Empty, Get(component, "VelnotoRevised", string.Empty));
 
             Assert.True(beam.Select());

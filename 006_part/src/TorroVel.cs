@@ -172,6 +172,7 @@ namespace TorroVel {
 
             foreach (var guid in dReengComponentsN.Keys)
                 dReengComponentsY.Remove(guid);
+            dReengComponentsN.Clear();
             var reengineer = dReengComponentsY.Keys.Where(g => !exportedReeng.Contains(g)).ToList();
             if (reengineer.Count > 0) {
                 ListenerLog.WriteData("Components to re-engineer: " + String.Join(";", reengineer));
@@ -265,11 +266,9 @@ namespace TorroVel {
                 bool isJobID = false;
                 var forces = handler.ForcesChanged(part, ref isJobID, end == 1, logchanges);
                 if (!String.IsNullOrEmpty(forces[0])) {
-                    // the end's design results no longer hold: they go, and the component is to be re-engineered
+                    // the end's design results no longer hold; ForcesChanged lists the component to re-engineer when the end is set to
                     localString += forces[1];
                     handler.RevertForces(part, end == 1, true);
-                    if (!dReengComponentsN.ContainsKey(compGuid))
-                        dReengComponentsY[compGuid] = comp;
                     changed = true;
                 }
             }
