@@ -18,11 +18,7 @@ namespace Velnoto.Tests
 
         public ConnectionPartsBTests()
         {
-            Directory.CreateDirectory(modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../007_Velnoto/bin/Debug")));
-            model = new Model();
-            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+            model = TestModel.Open(modelDir);
         }
 
         public void Dispose() => Directory.Delete(modelDir, true);
@@ -30,20 +26,8 @@ namespace Velnoto.Tests
         static Beam Member(string name, string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.MIDDLE) =>
             TestModel.Insert(name, profile, start, end, depth);
 
-        // Serves the design on the pipe and inserts the component, as Velnoto Connect does; the run must succeed.
-        ModelObject[] Run(string design, Beam main, Beam secondary, Func<string, string> edit = null)
-        {
-            TSM.Connection component = TestModel.InsertVelnotoConnection(
-                TestModel.Design(Path.Combine("partsb", design), main, secondary, Path.Combine(modelDir, "errors.log"), edit), main, secondary);
-            Assert.True(model.CommitChanges("Velnoto"));
-            string log = Path.Combine(modelDir, "errors.log");
-            Assert.True(component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK, File.Exists(log) ? File.ReadAllText(log) : "no error log");
-            // the parts the run made are the component's children in the saved model
-            ModelObject[] children = component.GetChildren().Cast<ModelObject>().ToArray();
-            string saved = File.ReadAllText(Path.Combine(modelDir, "model.xml"));
-            Assert.All(children, c => Assert.Contains("<Guid>" + c.Identifier.GUID + "</Guid>", saved));
-            return children;
-        }
+        ModelObject[] Run(string design, Part main, Part secondary, Func<string, string> edit = null) =>
+            TestModel.Build(Path.Combine("partsb", design), main, secondary, modelDir, edit);
 
         static Point[] Contour(ContourPlate plate) => plate.Contour.ContourPoints.Cast<Point>().ToArray();
 

@@ -18,15 +18,10 @@ namespace Velnoto.Tests
     {
         const double BeamTop = 3000, BeamBottom = 3000 - 449.58, BeamCentre = 3000 - 449.58 / 2, BeamWeb = 7.62;
         readonly string modelDir = Path.Combine(Path.GetTempPath(), "velnoto-parts-" + Guid.NewGuid().ToString("N"));
-        readonly Model model;
 
         public ConnectionPartsTests()
         {
-            Directory.CreateDirectory(modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../007_Velnoto/bin/Debug")));
-            model = new Model();
-            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+            TestModel.Open(modelDir);
         }
 
         static Beam Member(string profile, Point start, Point end, Position.DepthEnum depth = Position.DepthEnum.BEHIND) =>
@@ -38,16 +33,8 @@ namespace Velnoto.Tests
 
         static Beam Secondary(double y = 0) => Member("W18X35", new Point(0, y, 3000), new Point(6000, y, 3000));
 
-        // Serves the design on the pipe as Velnoto Connect does, inserts the component and saves the model.
-        ModelObject[] Build(string design, Part main, Part secondary, Func<string, string> edit = null)
-        {
-            TSM.Connection component = TestModel.InsertVelnotoConnection(
-                TestModel.Design(Path.Combine("parts", design), main, secondary, Path.Combine(modelDir, "errors.log"), edit), main, secondary);
-            Assert.True(model.CommitChanges("Velnoto"));
-            Assert.Equal(Tekla.Structures.ConnectionStatusEnum.STATUS_OK, component.Status);
-            Assert.True(File.Exists(Path.Combine(modelDir, "model.xml")));
-            return component.GetChildren().Cast<ModelObject>().ToArray();
-        }
+        ModelObject[] Build(string design, Part main, Part secondary, Func<string, string> edit = null) =>
+            TestModel.Build(Path.Combine("parts", design), main, secondary, modelDir, edit);
 
         static Point[] Corners(ContourPlate plate) => plate.Contour.ContourPoints.Cast<Point>().ToArray();
 

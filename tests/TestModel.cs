@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
+using Tekla.Structures;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
 using Xunit;
@@ -20,6 +22,31 @@ namespace Velnoto.Tests
             part.Position.Depth = depth;
             Assert.True(part.Insert());
             return part;
+        }
+
+        // A new model folder, open in the global plane, with 007's build as the plug-in folder.
+        public static Model Open(string modelDir)
+        {
+            Directory.CreateDirectory(modelDir);
+            Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
+            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../007_Velnoto/bin/Debug")));
+            Model model = new Model();
+            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+            return model;
+        }
+
+        // A design of tests/data run as Velnoto Connect runs it, and the model saved; the run must succeed. The parts
+        // it made are the component's children in the saved model.
+        public static ModelObject[] Build(string design, Part main, Part secondary, string modelDir, Func<string, string> edit = null)
+        {
+            string log = Path.Combine(modelDir, "errors.log");
+            TSM.Connection component = InsertVelnotoConnection(Design(design, main, secondary, log, edit), main, secondary);
+            Assert.True(new Model().CommitChanges("Velnoto"));
+            Assert.True(component.Status == ConnectionStatusEnum.STATUS_OK, File.Exists(log) ? File.ReadAllText(log) : "no error log");
+            ModelObject[] children = component.GetChildren().Cast<ModelObject>().ToArray();
+            string saved = File.ReadAllText(Path.Combine(modelDir, "model.xml"));
+            Assert.All(children, c => Assert.Contains("<Guid>" + c.Identifier.GUID + "</Guid>", saved));
+            return children;
         }
 
         // A design file of tests/data with the main and secondary parts and the error log filled in.

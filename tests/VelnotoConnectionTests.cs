@@ -21,11 +21,7 @@ namespace Velnoto.Tests
 
         public VelnotoConnectionTests()
         {
-            Directory.CreateDirectory(modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_MODEL_PATH", modelDir);
-            Environment.SetEnvironmentVariable("TEKLA_PLUGIN_PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../007_Velnoto/bin/Debug")));
-            model = new Model();
-            model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane());
+            model = TestModel.Open(modelDir);
             column = TestModel.Insert("COLUMN", "W14X90", new Point(0, 0, 0), new Point(0, 0, 4000), Position.DepthEnum.MIDDLE);
             beam = TestModel.Insert("BEAM", "W18X35", new Point(0, 0, 3000), new Point(6000, 0, 3000), Position.DepthEnum.BEHIND);
         }
