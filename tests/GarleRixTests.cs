@@ -117,6 +117,9 @@ namespace Velnoto.Tests
 
             Assert.Equal("No connection: 4711\r\nMain beam W14X90\r\nSecondary beam W18X35\r\nReason: the beam is too shallow for a shear plate & no other connection type fits.".Replace("\r\n", Environment.NewLine), shown);
             Assert.Contains("GET\t/VelnotoReports/ReportSummaries/NoConnections.php?cs_id=4711\t200", File.ReadAllText(Path.Combine(dataDir, "server.log")));
+
+            // a component without the server's address opens and shows no report
+            Drive(PluginFormBase.ForComponent(InsertGarleRix("")), () => Page() == "");
         }
 
         [Fact]

@@ -54,7 +54,8 @@ public class GarleRix : PluginFormBase
 
   private void ShowData()
   {
-    var url = new Uri(GetLink(connIdTextBox.Text));
+    Uri url;
+    if (!Uri.TryCreate(GetLink(connIdTextBox.Text), UriKind.Absolute, out url)) return;
     webBrowser.Navigate(url, false);
   }
 
