@@ -3224,7 +3224,7 @@ namespace SharedClass
             if (mo is Part)
             {
                 Part beam = mo as Part;
-                ModelObjectEnumerator children = beam.GetComponents();
+                List<ModelObject> children = beam.GetComponents().Cast<ModelObject>().ToList();
                 // Check Velnoto1CompGUID
                 string str1 = string.Empty;
 
@@ -3332,7 +3332,7 @@ namespace SharedClass
                         if (stampedEnd > 0)
                         {
                             //check what component end2 of beam is attached to
-                            Point beamEnd = beam.GetCoordinateSystem().Origin;
+                            Point beamEnd = beam.GetCoordinateSystem().Origin + beam.GetCoordinateSystem().AxisX;
                             Connection attachedTo = null;
                             double diff = 10000000000000;
                             foreach (ModelObject child in children)
