@@ -35,8 +35,8 @@ namespace InspectVelnoto
         {
             string vRet = "";
             vRet += " {";
-            vRet += "\"MN\":\"" + this._modelName + "\", ";
-            vRet += "\"SNM\":\"" + this._syncName + "\", ";
+            vRet += "\"MN\":\"" + json.JsonHelper.EscapeString(this._modelName) + "\", ";
+            vRet += "\"SNM\":\"" + json.JsonHelper.EscapeString(this._syncName) + "\", ";
             vRet += "\"BASELINE\":\"" + this._isbaseline + "\", ";
 
             vRet += "\"SPECS\":[";
