@@ -67,7 +67,7 @@ namespace SharedClass
                     throw new Exception("Could not get the macro directory for TeklaStructures.");
 
                 macroDir = macroDir.Split(';')[0];
-                macroDir += @"modeling\";
+                macroDir = Path.Combine(macroDir, @"modeling\");
 
                 if (!Directory.Exists(macroDir))
                     Directory.CreateDirectory(macroDir);

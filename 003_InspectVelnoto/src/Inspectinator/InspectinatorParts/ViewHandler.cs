@@ -738,7 +738,7 @@ namespace InspectVelnoto
                 }
 
                 macroPath = macroPath.Split(';')[0];
-                macroPath += "modeling\\";
+                macroPath = Path.Combine(macroPath, "modeling\\");
 
                 if (!Directory.Exists(macroPath))
                 {

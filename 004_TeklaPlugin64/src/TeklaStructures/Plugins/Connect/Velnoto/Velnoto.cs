@@ -70,7 +70,7 @@ namespace Velnoto {
                     throw new Exception("Could not get the macro directory for TeklaStructures.");
                 }
                 string firstDirectory = macroDirectories.Split(';')[0];
-                string macroDirectory = firstDirectory + "modeling\\";
+                string macroDirectory = Path.Combine(firstDirectory, "modeling\\");
                 logger.Log(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "SetExplodeSubMacro: macroDirectory: {0}", (object)macroDirectory));
                 if (!Directory.Exists(macroDirectory))
                 {
