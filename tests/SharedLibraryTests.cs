@@ -12,7 +12,7 @@ namespace Velnoto.Tests
         [Fact]
         public void JsonReadsTypesEscapesAndNestedValuesAndWritesThemBack()
         {
-            string text = "{\"Session\":{\"units\":\"in\\\"\\u0041\\n\",\"gap\":0.5},\"7\":{\"Connections\":{\"12\":{\"id\":3,\"big\":-2e3,\"flag\":true,\"none\":null}}}}";
+            string text = "{\"Session\":{\"units\":\"in\\\"\\u0041\\n\",\"gap\":0.5},\"7\":{\"Connections\":{\"12\":{\"id\":3,\"big\":-2e3,\"flag\":true,\"none\":null,\"holes\":[]}}}}";
             TextReader reader = new StringReader(text);
             JsonObject root = JsonObject.ReadObject(ref reader);
             JsonNamedValue comp = root.lItems[1];
@@ -26,6 +26,7 @@ namespace Velnoto.Tests
             Assert.Equal(-1, comp.GetInt("id", -1, 1));
             Assert.True(conn.GetBool("flag", false));
             Assert.Equal(JValueType.jnull, conn.GetNamedValue("none").Type);
+            Assert.Equal(JValueType.jarray, conn.GetNamedValue("holes").Type);
             Assert.Equal(text.Replace("-2e3", "-2000").Replace("\\u0041", "A"), root.ToString());
         }
 

@@ -225,6 +225,12 @@ namespace Velnoto.json
             if (i != 91) //[
                 throw new Exception(string.Format("Invalid json in ReadArray(ref TextReader stream). Expected '[', got '{0}'", i));
             stream.Read();
+            JsonHelper.ReadWhiteSpace(ref stream);
+            if (stream.Peek() == 93) //]
+            {
+                stream.Read();
+                return array;
+            }
             do
             {
                 JsonValue val = JsonValue.ReadValue(ref stream);
