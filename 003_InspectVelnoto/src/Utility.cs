@@ -67,6 +67,20 @@ namespace InspectVelnoto
                         }
                         return output.ToString();
                     }
+                    else
+                    {
+                        try
+                        {
+                            process.Kill();
+                        }
+                        catch (InvalidOperationException)
+                        {
+                        }
+                        catch (System.ComponentModel.Win32Exception)
+                        {
+                        }
+                        process.WaitForExit();
+                    }
                 }
             }
             return string.Empty;
