@@ -47,7 +47,7 @@ namespace Velnoto
             }
             foreach (var beamObj in beamsObj.GetObjectList())
             {
-                String guid = beamObj.sName;
+                String guid = beamObj?.sName;
 
                 if (beamObj == null)
                 {
