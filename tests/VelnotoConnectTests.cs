@@ -371,10 +371,11 @@ namespace Velnoto.Tests
             // the links the listener keeps on the beams
             beam1.SetUserProperty("Velnoto1CompGUID", GuidOf(comp7));
             beam1.SetUserProperty("shear1", 120.0);
+            beam1.SetUserProperty("momentY1", 30.0);
             beam2.SetUserProperty("Velnoto1CompGUID", GuidOf(comp8));
             string entry = "{\"90\": {\"main_guid\": \"" + GuidOf(column) + "\", \"secondary_guid\": \"@S@\", \"connection_end\": \"CONN_CODE_END1\", " +
                 "\"noconnect_reason_id\": @R@, \"sub_group_type\": \"BEAM_TO_COLUMN\", \"connecting_area\": \"WEB\", \"noconnect_category\": \"Design\", " +
-                "\"noconnect_reason\": \"No design found.\", \"vertical_shear\": 75.0, \"horizontal_shear\": 5.0}}";
+                "\"noconnect_reason\": \"No design found.\", \"vertical_shear\": 75.0, \"horizontal_shear\": 5.0, \"moment_yy\": 8.0}}";
             Velnoto.VelnotoNoCon.Clear();
 
             Velnoto.SetNoConn(Velnoto.model, NoConnect(entry.Replace("@S@", GuidOf(beam2)).Replace("@R@", "12")), 56, "Next", 9, "t");
@@ -393,6 +394,8 @@ namespace Velnoto.Tests
             Assert.Equal(75.0, Dbl(beam1, "shear1"));
             Assert.Equal(5.0, Dbl(beam1, "shearZ1"));
             Assert.Equal(double.NaN, Dbl(beam1, "axial1"));
+            Assert.Equal(30.0, Dbl(beam1, "VelnotoNCMomentYY1"));
+            Assert.Equal(8.0, Dbl(beam1, "momentY1"));
             Assert.Equal(2, Velnoto.VelnotoNoCon.Count);
 
             Velnoto.SetNoConn(Velnoto.model, NoConnect(entry.Replace("@S@", System.Guid.NewGuid().ToString()).Replace("@R@", "12")), 56, "Next", 9, "t");

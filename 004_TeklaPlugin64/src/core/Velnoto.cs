@@ -196,6 +196,15 @@ public partial class Velnoto
         {
             secondaryPart.SetUserProperty(string.Format("VelnotoNCMomentYY{0}", endIndex), unset);
         }
+        double momentYY = noconn.GetDouble("moment_yy", 0d, -1);
+        if (momentYY != 0d)
+        {
+            secondaryPart.SetUserProperty(string.Format("momentY{0}", endIndex), momentYY);
+        }
+        else
+        {
+            secondaryPart.SetUserProperty(string.Format("momentY{0}", endIndex), unset);
+        }
 
         double previousTorsion = 0d;
         if (secondaryPart.GetUserProperty(string.Format("torsion{0}", endIndex), ref previousTorsion))
