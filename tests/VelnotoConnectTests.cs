@@ -255,6 +255,23 @@ namespace Velnoto.Tests
             Assert.Contains("CONTINUE 1 " + string.Join(";", new SortedSet<string> { GuidOf(comp7), GuidOf(comp8) }), heard);
         }
     
+        // The listener is continued after a session without beam data (its components are skipped, its no-connections
+        // applied) and after one holding an angle without contour points.
+        [Fact]
+        public void ASessionWithoutBeamDataOrContourIsStillContinued()
+        {
+            Velnoto.Filename = Session(s => System.Text.RegularExpressions.Regex.Replace(s, "\"Beams\": \\{.*?\\}\\},", "", System.Text.RegularExpressions.RegexOptions.Singleline));
+            Velnoto.Connect();
+            Assert.Null(Component(column, "VelnotoConnection", "7"));
+            Assert.NotNull(Component(beam3, "GarleRix", null));
+            Assert.Single(Listened(), l => l.StartsWith("CONTINUE"));
+
+            Velnoto.Filename = Session(s => s.Replace(" \"BeamPreps\":", " \"Angles\": {\"30\": {\"id\": 30}},\n \"BeamPreps\":"));
+            Velnoto.Connect();
+            Assert.NotNull(Component(column, "VelnotoConnection", "7"));
+            Assert.Equal(2, Listened().Count(l => l.StartsWith("CONTINUE")));
+        }
+
         // A second run of the same file after one beam moved: that beam is reported as modified and its component is
         // left as it was; the other component is run again in place (its connections are to be reinserted).
         // The check itself: profile, material and position against the extracted beams.

@@ -461,7 +461,10 @@ namespace Velnoto
                                     ReplaceObject(string.Empty, string.Empty, angle, Log.PartType.Angle, welds, "secondary_weld_id", false, false);
                                     ReplaceObject(string.Empty, string.Empty, angle, Log.PartType.Angle, welds, "secondary_weld_id", false, false);
                                     int angleId = angle.GetInt("contour_points_group_id", -1);
-                                    angle.AddNamedValue("contour", contourPointsGroups[angleId], json.JValueType.jobject);
+                                    if (contourPointsGroups.ContainsKey(angleId))
+                                    {
+                                        angle.AddNamedValue("contour", contourPointsGroups[angleId], json.JValueType.jobject);
+                                    }
                                 }
                             }
                             if (fillerPlates != null)
@@ -470,7 +473,10 @@ namespace Velnoto
                                 {
                                     // Contour points are independent of wider groupings
                                     int grpId = filler.GetInt("contour_points_group_id", -1);
-                                    filler.AddNamedValue("contour", contourPointsGroups[grpId], json.JValueType.jobject);
+                                    if (contourPointsGroups.ContainsKey(grpId))
+                                    {
+                                        filler.AddNamedValue("contour", contourPointsGroups[grpId], json.JValueType.jobject);
+                                    }
                                 }
                             }
                             if (angleGroups != null)
@@ -520,7 +526,10 @@ namespace Velnoto
                                     ReplaceObject(string.Empty, string.Empty, sidePlate, Log.PartType.SidePlate, welds, "main_web_weld_id", false, false);
                                     // Contour for side plates
                                     int spId = sidePlate.GetInt("contour_points_group_id", -1);
-                                    sidePlate.AddNamedValue("contour", contourPointsGroups[spId], json.JValueType.jobject);
+                                    if (contourPointsGroups.ContainsKey(spId))
+                                    {
+                                        sidePlate.AddNamedValue("contour", contourPointsGroups[spId], json.JValueType.jobject);
+                                    }
                                     ReplaceObject(string.Empty, string.Empty, sidePlate, Log.PartType.SidePlate, boltArrangements, "secondary_left_side_bolt_arrangement_id", false, false);
                                     ReplaceObject(string.Empty, string.Empty, sidePlate, Log.PartType.SidePlate, boltArrangements, "main_left_side_bolt_arrangement_id", false, false);
                                 }
@@ -570,7 +579,10 @@ namespace Velnoto
                                 {
                                     ReplaceObject(string.Empty, string.Empty, knifePlate, Log.PartType.KnifePlate, boltArrangements, "bolt_arrangement_id", false, false);
                                     int knifePlateId = knifePlate.GetInt("contour_points_group_id", -1);
-                                    knifePlate.AddNamedValue("contour", contourPointsGroups[knifePlateId], json.JValueType.jobject);
+                                    if (contourPointsGroups.ContainsKey(knifePlateId))
+                                    {
+                                        knifePlate.AddNamedValue("contour", contourPointsGroups[knifePlateId], json.JValueType.jobject);
+                                    }
                                 }
                             }
                             if (endPlates != null)
@@ -581,7 +593,10 @@ namespace Velnoto
                                     ReplaceObject(string.Empty, string.Empty, endPlate, Log.PartType.EndPlate, welds, "secondary_top_flange_weld_id", false, false);
                                     ReplaceObject(string.Empty, string.Empty, endPlate, Log.PartType.EndPlate, welds, "secondary_bot_flange_weld_id", false, false);
                                     int endPlateId = endPlate.GetInt("contour_points_group_id", -1);
-                                    endPlate.AddNamedValue("contour", contourPointsGroups[endPlateId], json.JValueType.jobject);
+                                    if (contourPointsGroups.ContainsKey(endPlateId))
+                                    {
+                                        endPlate.AddNamedValue("contour", contourPointsGroups[endPlateId], json.JValueType.jobject);
+                                    }
                                 }
                             }
                             if (hssBeamPreps != null)
@@ -609,7 +624,10 @@ namespace Velnoto
                                     }
                                     // Gusset Plate contour
                                     int gpId = gusset.GetInt("contour_points_group_id");
-                                    gusset.AddNamedValue("contour", gussetPtsGroups[gpId], json.JValueType.jobject);
+                                    if (gussetPtsGroups.ContainsKey(gpId))
+                                    {
+                                        gusset.AddNamedValue("contour", gussetPtsGroups[gpId], json.JValueType.jobject);
+                                    }
                                     // Do the shear plates after because gussets connected to the column flange and web have shear plates.
                                     if (subConn != null)
                                     {
@@ -655,7 +673,7 @@ namespace Velnoto
                         logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Starting components.", Array.Empty<object>()));
                         if (mainBeam == null && components.Count > 0)
                         {
-                            continue;
+                            components = new List<json.JsonNamedValue>();
                         }
                         // Check if modified beam is part of current session components
                         if (mainBeam != null && components.Count > 0)
@@ -663,9 +681,9 @@ namespace Velnoto
                             CheckAllBeamChanged(mainBeam, sessionId);
                         }
 
+                        connToDelete = new HashSet<Connection>();
                         foreach (json.JsonNamedValue comp in components)
                         {
-                            connToDelete = new HashSet<Connection>();
                             SortedSet<string> connParents = new SortedSet<string>();
                             int componentId = comp.GetInt("component_id", 0, 1);
                             Part mainPart = null;
