@@ -708,13 +708,13 @@ namespace IxleVia
             }
 
             intValue = 0;
-            if (beam.GetUserProperty("Qconnect_end1", ref intValue))
+            if (beam.GetUserProperty("Qconnect_end1", ref intValue) && intValue != 0)
             {
                 sEnd.bConnectEnd = false;
             }
 
             intValue = 0;
-            if (beam.GetUserProperty("qnecttopofcolumn1", ref intValue))
+            if (beam.GetUserProperty("qnecttopofcolumn1", ref intValue) && intValue == 0)
             {
                 sEnd.bTopOfColumn = true;
             }
@@ -864,13 +864,13 @@ namespace IxleVia
             }
 
             intValue = 0;
-            if (beam.GetUserProperty("Qconnect_end2", ref intValue))
+            if (beam.GetUserProperty("Qconnect_end2", ref intValue) && intValue != 0)
             {
                 eEnd.bConnectEnd = false;
             }
 
             intValue = 0;
-            if (beam.GetUserProperty("qnecttopofcolumn2", ref intValue))
+            if (beam.GetUserProperty("qnecttopofcolumn2", ref intValue) && intValue == 0)
             {
                 eEnd.bTopOfColumn = true;
             }
@@ -1349,7 +1349,7 @@ namespace IxleVia
 
             // Check if it has reengineering beams
             bool reengineer = false;
-            foreach (Tekla.Structures.Model.Beam beam in arrObj)
+            foreach (ModelObject beam in arrObj)
             {
                 string compGUID = string.Empty;
                 int reEngineer = 0;
@@ -1439,7 +1439,7 @@ namespace IxleVia
             }
 
             bool reengineer = false;
-            foreach (Tekla.Structures.Model.Beam beam in arrObj)
+            foreach (ModelObject beam in arrObj)
             {
                 string compGUID = string.Empty;
                 int reEngineer = 0;
