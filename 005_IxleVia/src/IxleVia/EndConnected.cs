@@ -243,8 +243,17 @@ namespace IxleVia
     {
       ContourPlate plt = new ContourPlate();
       plt.Identifier.ID = part.Identifier.ID;
-      plt.Select();
-      foreach (ContourPoint pts in plt.Contour.ContourPoints)
+      ArrayList cpts = new ArrayList();
+      if (plt.Select())
+      {
+        cpts = plt.Contour.ContourPoints;
+      }
+      else
+      {
+        cpts.Add(new ContourPoint(part.StartPoint, null));
+        cpts.Add(new ContourPoint(part.EndPoint, null));
+      }
+      foreach (ContourPoint pts in cpts)
       {
         double x = 0.0;
         double y = 0.0;
