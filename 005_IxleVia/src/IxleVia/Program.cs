@@ -46,6 +46,12 @@ namespace IxleVia
                 }                    
             }
 
+            // SET CONFIG FILE BEFORE ANY SETTINGS ARE READ!
+            if (args.Length == 3 && File.Exists(args[2].Trim()))
+            {
+                AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", args[2].Trim());
+            }
+
             TraceLog log = null;
             try
             {
