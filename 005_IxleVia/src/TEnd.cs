@@ -219,6 +219,8 @@ namespace IxleVia
                 {
                     velnotoRows = 1;
                     velnotoCols = 1;
+                    boltArrayRows = 1;
+                    boltArrayCols = 1;
                     velnotoRowSpacing = 0;
                     velnotoColSpacing = 0;
                 }
