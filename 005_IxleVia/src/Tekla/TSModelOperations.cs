@@ -288,7 +288,7 @@ namespace IxleVia
                         LVector = new Vector(part.EndPoint - part.StartPoint);
                     Vector WVector = new Vector(MainBM.StartPoint - MainBM.EndPoint);
                     LVector.Normalize(); WVector.Normalize();
-                    if ((((AngleBetween2Vectors_3D(LVector, WVector)) < (1.5 * Math.PI / 180)) | (Math.Abs(AngleBetween2Vectors_3D(LVector, WVector) - Math.PI)) < (1.5 * Math.PI / 180)))
+                    if ((((AngleBetween2Vectors_3D(LVector, WVector)) < 1.5) | (Math.Abs(AngleBetween2Vectors_3D(LVector, WVector) - 180)) < 1.5))
                     {
                         Point SP1 = new Point(FillerBM.StartPoint);
                         Point EP1 = new Point(FillerBM.EndPoint);
@@ -316,23 +316,23 @@ namespace IxleVia
                             m1 = (SP2.Y - EP2.Y) / (SP2.X - EP2.X);
                             c1 = SP2.Y - SP2.X * m1;
                         }
-                        else m1 = 1;
+                        else m1 = double.PositiveInfinity;
                         double m2 = 0, c2 = 0;
                         if ((SP1.X - EP1.X) != 0)
                         {
                             m2 = (SP1.Y - EP1.Y) / (SP1.X - EP1.X);
                             c2 = SP1.Y - SP1.X * m2;
                         }
-                        else m2 = 1;
+                        else m2 = double.PositiveInfinity;
                         double yinter = 0, xinter = 0;
                         Point RefPoint = new Point(FillerBM.StartPoint);
                         if (CODE == "CONN_CODE_END2")
                         {
                             RefPoint = new Point(FillerBM.EndPoint);
                         }
-                        if ((m2 == 0 && m1 == 1) || (m2 == 1 && m1 == 0))
+                        if ((m2 == 0 && m1 == double.PositiveInfinity) || (m2 == double.PositiveInfinity && m1 == 0))
                         {
-                            if (m2 == 0 && m1 == 1)
+                            if (m2 == 0 && m1 == double.PositiveInfinity)
                             {
                                 yinter = RefPoint.Y;
                                 xinter = SP2.X;
@@ -342,7 +342,7 @@ namespace IxleVia
                                         return true;
                                 }
                             }
-                            if (m2 == 1 && m1 == 0)
+                            if (m2 == double.PositiveInfinity && m1 == 0)
                             {
                                 yinter = SP2.Y;
                                 xinter = RefPoint.X;
@@ -353,9 +353,9 @@ namespace IxleVia
                                 }
                             }
                         }
-                        if ((m2 != 0 && m2 != 1) && (m1 == 0) || (m2 != 0 && m2 != 1) && (m1 == 1))
+                        if ((m2 != 0 && m2 != double.PositiveInfinity) && (m1 == 0) || (m2 != 0 && m2 != double.PositiveInfinity) && (m1 == double.PositiveInfinity))
                         {
-                            if (m1 == 1)
+                            if (m1 == double.PositiveInfinity)
                             {
                                 yinter = SP2.X * m2 + c2;
                                 xinter = (yinter - c2) / m2; ;
@@ -376,7 +376,7 @@ namespace IxleVia
                                 }
                             }
                         }
-                        if ((m2 == 0 && m1 != 0 && m1 != 1) || ((m2 == 1 && m1 != 0 && m1 != 1)))
+                        if ((m2 == 0 && m1 != 0 && m1 != double.PositiveInfinity) || ((m2 == double.PositiveInfinity && m1 != 0 && m1 != double.PositiveInfinity)))
                         {
                             if (m2 == 0)
                             {
@@ -388,7 +388,7 @@ namespace IxleVia
                                         return true;
                                 }
                             }
-                            if (m2 == 1)
+                            if (m2 == double.PositiveInfinity)
                             {
                                 yinter = SP1.X * m1 + c1;
                                 xinter = (yinter - c1) / m1;
@@ -399,7 +399,7 @@ namespace IxleVia
                                 }
                             }
                         }
-                        if ((m2 != 0 && m2 != 1 && m1 != 0 && m1 != 1))
+                        if ((m2 != 0 && m2 != double.PositiveInfinity && m1 != 0 && m1 != double.PositiveInfinity))
                         {
                             xinter = (c1 - c2) / (m2 - m1);
                             yinter = xinter * m2 + c2;
