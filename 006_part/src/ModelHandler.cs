@@ -260,7 +260,7 @@ namespace TorroVel {
                 partsChecked.Add(GetGUID(prim));
 
                 // let same be true for secondaries
-                foreach (Tekla.Structures.Model.Beam mo in component.GetSecondaryObjects()) {
+                foreach (ModelOb mo in component.GetSecondaryObjects()) {
                     TorroVel.CheckUserPropsChanged(mo, alreadyCheckedComps, logchanges, ref localString, ref partsChecked, false, true);
                     partsChecked.Add(GetGUID(mo));
                 }
@@ -573,7 +573,7 @@ namespace TorroVel {
                 foreach (var childcompGuid in ChildrenComponents) {
                     var childComponent = GetComponent(childcompGuid);
                     if (childComponent != null) {
-                        foreach (Tekla.Structures.Model.Beam beam in childComponent.GetSecondaryObjects()) {
+                        foreach (ModelOb beam in childComponent.GetSecondaryObjects()) {
                             if (!beam.Identifier.Equals(part.Identifier)) {
                                 string compa = string.Empty;
                                 if (beam.GetUserProperty("Velnoto1CompGUID", ref compa) && compa == childcompGuid)
@@ -3010,7 +3010,7 @@ namespace TorroVel {
                         if (comp is Tekla.Structures.Model.Connection) {
                             var thisComp = comp as Tekla.Structures.Model.Connection;
                             if (thisComp.Name == "VelnotoConnection") {
-                                if (TorroVel.conntoDelete.Where(p => (p as Tekla.Structures.Model.ModelObject).Equals(thisComp)).Count() > 0) {
+                                if (TorroVel.conntoDelete.Where(p => (p as Tekla.Structures.Model.ModelObject).Identifier.Equals(thisComp.Identifier)).Count() > 0) {
                                     derto = false;
                                     break;
                                 }
@@ -3097,7 +3097,7 @@ namespace TorroVel {
         public void CleanVelnotoBeam(Tekla.Structures.Model.ModelObject mo, bool leaveforces = true) {
             if (mo is Tekla.Structures.Model.Part) {
                 var part = mo as Tekla.Structures.Model.Part;
-                var comps = part.GetComponents();
+                var comps = part.GetComponents().Cast<Tekla.Structures.Model.ModelObject>().ToList();
                 var compGuid = String.Empty;
                 var comp2Guid = String.Empty;
 
@@ -3184,7 +3184,7 @@ namespace TorroVel {
                         part.GetReportProperty("END2_CODE", ref endnum);
                         if (endnum > 0) {
 
-                            Tekla.Structures.Geometry3d.Point start = part.GetCoordinateSystem().Origin;
+                            Tekla.Structures.Geometry3d.Point start = part.GetCoordinateSystem().Origin + part.GetCoordinateSystem().AxisX;
                             Tekla.Structures.Model.Connection closeComp = null;
                             double distance = 10000000000000;
                             foreach (Tekla.Structures.Model.ModelObject onn in comps) {
