@@ -113,6 +113,26 @@ namespace Velnoto.Tests
             Assert.All(top, p => Assert.Equal(top[0].Y, p.Y, 3));
         }
 
+        // a shear plate welded to the top flange only of a sloped girder, on a machine writing decimal commas
+        [Fact]
+        public void AShearPlateWeldedToASlopedGirdersTopFlangeOnly()
+        {
+            Beam girder = Member("W24X55", new Point(0, -3000, 3000), new Point(0, 3000, 3600));
+            Beam beam = Member("W18X35", new Point(0, 1500, 3450), new Point(6000, 1500, 3450));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ModelObject[] children = Build("copes.json", girder, beam, s => s.Replace("\"weld_top\": \"None\"",
+                    "\"weld_top\": \"Flange\", \"top_weld_id_\": {\"id\": 3, \"weld_type_1\": \"FILLET\", \"weld_type_2\": \"FILLET\", \"size_1\": 6.35, \"size_2\": 6.35, \"electrode_class\": \"E70XX\"}"));
+                Assert.Equal("PL9.525", children.OfType<ContourPlate>().Single().Profile.ProfileString);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void FlangesAreBurnedFlushCopedAndClippedAndTheWebSlotted()
         {

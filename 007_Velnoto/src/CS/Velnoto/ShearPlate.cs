@@ -1423,7 +1423,7 @@ namespace Velnoto
                 shearPlate.AddContourPoint(contourPoint);
             }
 
-            shearPlate.Profile.ProfileString = "PL" + Math.Round(dPlateThickness, 3).ToString();
+            shearPlate.Profile.ProfileString = "PL" + Math.Round(dPlateThickness, 3).ToString(CultureInfo.InvariantCulture);
             shearPlate.Position.Plane = TSM.Position.PlaneEnum.MIDDLE;
             shearPlate.Position.Rotation = TSM.Position.RotationEnum.FRONT;
             shearPlate.Position.Depth = TSM.Position.DepthEnum.MIDDLE;
@@ -1506,9 +1506,12 @@ namespace Velnoto
                 T3DGeometry.Vector moveUp2 = new T3DGeometry.Vector((T3DGeometry.Point)(-1.0 * dPlateRef * connection.fillerBeam.RightVector * dPlateThickness) + (T3DGeometry.Point)moveUp);
                 TSM.Operations.Operation.MoveObject(vl, moveUp2);
                 
-                T3DGeometry.GeometricPlane workPlaneMoveDown = new T3DGeometry.GeometricPlane((T3DGeometry.Point)cp3B, connection.fillerBeam.UpVector);
-                T3DGeometry.Vector moveDown = new T3DGeometry.Vector(T3DGeometry.Projection.PointToPlane(lineBottomWeld.Point1, workPlaneMoveDown) - lineBottomWeld.Point1);
-                TSM.Operations.Operation.MoveObject(vt, moveDown);
+                if (vt != null && lineBottomWeld != null)
+                {
+                    T3DGeometry.GeometricPlane workPlaneMoveDown = new T3DGeometry.GeometricPlane((T3DGeometry.Point)cp3B, connection.fillerBeam.UpVector);
+                    T3DGeometry.Vector moveDown = new T3DGeometry.Vector(T3DGeometry.Projection.PointToPlane(lineBottomWeld.Point1, workPlaneMoveDown) - lineBottomWeld.Point1);
+                    TSM.Operations.Operation.MoveObject(vt, moveDown);
+                }
             }
             else if (System.Math.Round(dFlush, 3) < 0.0 && vt != null)
             {
@@ -1690,7 +1693,7 @@ namespace Velnoto
             cShearPlate.AddContourPoint(cpTop);
             cShearPlate.AddContourPoint(cpBottom);
 
-            cShearPlate.Profile.ProfileString = "PL" + Math.Round(dPlateThickness, 3).ToString();
+            cShearPlate.Profile.ProfileString = "PL" + Math.Round(dPlateThickness, 3).ToString(CultureInfo.InvariantCulture);
             cShearPlate.Position.Plane = TSM.Position.PlaneEnum.MIDDLE;
             cShearPlate.Position.Rotation = TSM.Position.RotationEnum.FRONT;
             cShearPlate.Position.Depth = TSM.Position.DepthEnum.MIDDLE;
@@ -1998,7 +2001,7 @@ namespace Velnoto
                     spLl.AddContourPoint(p8);
                     shearplate.Contour = spLl;
                     shearplate.Modify();
-                    Starts.dOffset = Starts.dOffset - (p10.Y - p4.Y);
+                    if (Starts != null) Starts.dOffset = Starts.dOffset - (p10.Y - p4.Y);
                 }
 
                 if (sma != null && VelnotoConnection.stiffeners.ContainsKey(sma.iId))
@@ -2045,7 +2048,7 @@ namespace Velnoto
                     spFnE.AddContourPoint(p8);
                     shearplate.Contour = spFnE;
                     shearplate.Modify();
-                    sma.dOffset = sma.dOffset - (p9.Y - p6.Y);
+                    if (sma != null) sma.dOffset = sma.dOffset - (p9.Y - p6.Y);
                 }
             }
             else
