@@ -200,7 +200,7 @@ namespace Velnoto
                 cPlate.AddContourPoint(ctpLeftOuterPoint);
                 cPlate.AddContourPoint(ctpLeftWebPoint);
 
-                cPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+                cPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 cPlate.Position.Plane = Tekla.Structures.Model.Position.PlaneEnum.MIDDLE;
                 cPlate.Position.Rotation = Tekla.Structures.Model.Position.RotationEnum.FRONT;
                 cPlate.Position.Depth = Tekla.Structures.Model.Position.DepthEnum.MIDDLE;
@@ -453,7 +453,7 @@ namespace Velnoto
                 cPlate.AddContourPoint(ctpLeftOuterPoint);
                 cPlate.AddContourPoint(ctpLeftWebPoint);
 
-                cPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+                cPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 cPlate.Position.Plane = Tekla.Structures.Model.Position.PlaneEnum.MIDDLE;
                 cPlate.Position.Rotation = Tekla.Structures.Model.Position.RotationEnum.FRONT;
                 cPlate.Position.Depth = Tekla.Structures.Model.Position.DepthEnum.MIDDLE;
@@ -498,7 +498,7 @@ namespace Velnoto
                 {
                     GeometricPlane tmpPlane = new GeometricPlane(ctpRightWebPoint, vector2rightP);
                     Vector move1 = new Vector(Intersection.LineToPlane(new Line(lsInnerWeld.Point1, vector2rightP), tmpPlane) - lsInnerWeld.Point1);
-                    Vector moveW1 = new Vector( new Point (-1 * cConnection.fillerBeam.RightVector * dThickness));
+                    Vector moveW1 = new Vector( new Point (-1 * cConnection.fillerBeam.RightVector * dThickness) + (Point)move1);
                     Operation.MoveObject(flangeWeldRight, moveW1);
 
 
