@@ -115,7 +115,7 @@ namespace Velnoto {
 				Tekla.Structures.Model.ContourPoint currentContourPoint = lContourPoints.Values[i].GetTeklaContourPoint(cRefPoint, cRefVectorX, cRefVectorY, cRefVectorZ, this.lContourPoints.Values[i].oChamfer);
 				this.cPlate.AddContourPoint(currentContourPoint);
 			}
-			this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dPlateThickness, 3).ToString();
+			this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dPlateThickness, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			this.cPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
 			this.cPlate.Position.Rotation = Position.RotationEnum.FRONT;
 			this.cPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -152,7 +152,7 @@ namespace Velnoto {
 				Tekla.Structures.Model.ContourPoint currentContourPoint = lContourPoints.Values[i].GetTeklaContourPoint(cRefPoint, cRefVectorX, cRefVectorY, cRefVectorZ, this.lContourPoints.Values[i].oChamfer);
 				this.cPlate.AddContourPoint(currentContourPoint);
 			}
-			this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dPlateThickness, 3).ToString();
+			this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dPlateThickness, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			this.cPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
 			this.cPlate.Position.Rotation = Position.RotationEnum.FRONT;
 			this.cPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -174,7 +174,7 @@ namespace Velnoto {
 				Tekla.Structures.Model.ContourPoint currentContourPoint = knifePlate.lContourPoints.Values[i].GetTeklaContourPoint(cRefPoint, cRefVectorX, cRefVectorY, cRefVectorZ, knifePlate.lContourPoints.Values[i].oChamfer);
 				knifePlate.cContourPlate.AddContourPoint(currentContourPoint);
 			}
-			knifePlate.cContourPlate.Profile.ProfileString = "PL" + Math.Round(knifePlate.dPlateThickness, 3).ToString();
+			knifePlate.cContourPlate.Profile.ProfileString = "PL" + Math.Round(knifePlate.dPlateThickness, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			knifePlate.cContourPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
 			knifePlate.cContourPlate.Position.Rotation = Position.RotationEnum.FRONT;
 			knifePlate.cContourPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -335,15 +335,15 @@ namespace Velnoto {
 					fillerBeamSlot.dWidth = erecBolts.cBolts.cBoltedPart.dHoleWidth;
 					fillerBeamSlot.dRadius = erecBolts.cBolts.cBoltedPart.dHoleWidth / 2.0;
 
-					double boltdistX = boltarray.GetBoltDistX(0);
+					double boltdistX = boltarray.GetBoltDistXCount() > 1 ? boltarray.GetBoltDistX(1) : 0;
 					int count = 1;
 					if (boltdistX > 0) {
-						count = 2;
+						count = boltarray.GetBoltDistXCount();
 					}
 					for (int i = 1; i <= count; i++) {
 						Point p1 = boltarray.FirstPosition;
-						if (i == 2) {
-							p1 = boltarray.FirstPosition + (conn.fillerBeam.OutVector * boltdistX);
+						if (i >= 2) {
+							p1 = boltarray.FirstPosition + (conn.fillerBeam.OutVector * ((i - 1) * boltdistX));
 						}
 						Point slotRefPointP1 = (Point)(p1 + (ffcVertical * (-fillerBeamSlot.dWidth * 0.5)) + (conn.fillerBeam.OutVector * (-fillerBeamSlot.dLength * 0.5)));
 						Point slotRefPointP2 = (Point)(slotRefPointP1 + (conn.fillerBeam.OutVector * fillerBeamSlot.dLength));
