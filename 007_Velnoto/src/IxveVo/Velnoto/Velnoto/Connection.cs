@@ -324,6 +324,7 @@ namespace Velnoto
 
             sMainGuid = conn.sMainGuid;
             sMainBeamProfile = conn.sMainBeamProfile;
+            mainBeam.TrueDirection = conn.mainBeam.TrueDirection;
 
             dReaction = conn.dReaction;
             dAxial = conn.dAxial;
@@ -331,6 +332,13 @@ namespace Velnoto
             eConnectionType = conn.eConnectionType;
 
             pIntersection = conn.pIntersection;
+
+            lGetBoltedParts = new List<GetBoltedPartsDelegate>();
+            GetOuterSecondaryPlane = new GetOuterPlaneDelegate(GetOuterSecondaryPlaneOrig);
+            GetOuterSecondaryPlaneBase = new GetOuterPlaneDelegate(GetOuterSecondaryPlaneOrig);
+            GetOuterMainPlane = new GetOuterPlaneDelegate(GetOuterMainPlaneOrig);
+            GetOuterMainPlaneBase = new GetOuterPlaneDelegate(GetOuterMainPlaneOrig);
+            GetOuterPlane = new GetOuterAnyPlaneDelegate(GetOuterPlaneOrig);
         }
 
         // -----------------------------------------
@@ -339,6 +347,13 @@ namespace Velnoto
             fillerBeam.Refresh();
             mainBeam.Refresh();
             cReferencePoint = null;
+            cIntersectRefPoint = null;
+            cReferencePlane = null;
+            _intersectPlane = null;
+            _outFromMain = null;
+            _upMain = null;
+            _rightOnMain = null;
+            _bSkewSlopeSet = false;
         }
 
         // -----------------------------------------
@@ -593,6 +608,7 @@ namespace Velnoto
             else if (eConnectionType == ConnType.ColumnSplice)
             {
                 cReferencePoint = mainBeam.EndPoint;
+                cReferencePlane = new GeometricPlane(mainBeam.EndPoint, mainBeam.OutVector);
             }           
             else if (eConnectionType == ConnType.Embed || eConnectionType == ConnType.BeamToBuiltUpColumnPlate)
             {
