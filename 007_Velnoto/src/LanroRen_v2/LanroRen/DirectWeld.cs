@@ -399,7 +399,7 @@ namespace Velnoto
 							double sinSkewAngle = Math.Abs(Math.Sin(cConnection.dSkew));
 							double cutHeight = Math.Max(beam.BeamWidth * sinSkewAngle, (beam.FlangeThickness + dBottomHoleUpPos));
 							Vector cutNormal = -1 * weldingPlane.Normal;
-							Point cutStartPoint1 = partIntersection + (Point)((beam.FlangeThickness + dBottomHoleUpPos + 0.5 * cutHeight) * beam.UpVector);
+							Point cutStartPoint1 = partIntersection + (Point)((beam.FlangeThickness + dBottomHoleUpPos - 0.5 * cutHeight) * beam.UpVector);
 							double cutWidth = beam.BeamWidth * Math.Sqrt(1 + sinSkewAngle * sinSkewAngle);
 							Vector edgeDir = beam.UpVector.Cross(cutNormal);
 							LineSegment cutLine1 = new LineSegment( cutStartPoint1 + (Point)(edgeDir * (0.5 * cutWidth)), cutStartPoint1 + (Point)(edgeDir * (-0.5 * cutWidth)) );
