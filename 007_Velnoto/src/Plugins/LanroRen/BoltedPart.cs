@@ -117,6 +117,7 @@ namespace Velnoto
       iHole = bp.iHole;
       iBoltPos = bp.iBoltPos;
       bMainPart = bp.bMainPart;
+      isParallelToHeight = bp.isParallelToHeight;
     }
 
     /// <summary>
