@@ -129,7 +129,7 @@ namespace Velnoto
             cDoublerPlate.AddContourPoint(cMiddlePoint);
             cDoublerPlate.AddContourPoint(cBottomPoint);
             cDoublerPlate.AddContourPoint(startToBottomPoint);
-            cDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+            cDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(CultureInfo.InvariantCulture);
             cDoublerPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
             cDoublerPlate.Position.Rotation = Position.RotationEnum.FRONT;
             cDoublerPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -297,7 +297,7 @@ namespace Velnoto
                 cRightDoublerPlate.AddContourPoint(cBottomPoint);
                 cRightDoublerPlate.AddContourPoint(cMiddlePoint);
                 cRightDoublerPlate.AddContourPoint(startToBottomPoint);
-                cRightDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+                cRightDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(CultureInfo.InvariantCulture);
                 cRightDoublerPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
                 cRightDoublerPlate.Position.Rotation = Position.RotationEnum.FRONT;
                 cRightDoublerPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -365,7 +365,7 @@ namespace Velnoto
                 cLeftDoublerPlate.AddContourPoint(cBottomPoint);
                 cLeftDoublerPlate.AddContourPoint(cMiddlePoint);
                 cLeftDoublerPlate.AddContourPoint(startToBottomPoint);
-                cLeftDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+                cLeftDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(CultureInfo.InvariantCulture);
                 cLeftDoublerPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
                 cLeftDoublerPlate.Position.Rotation = Position.RotationEnum.FRONT;
                 cLeftDoublerPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -475,7 +475,7 @@ namespace Velnoto
                 cRightDoublerPlate.AddContourPoint(point3);
                 cRightDoublerPlate.AddContourPoint(point4);
                 cRightDoublerPlate.AddContourPoint(point2);
-                cRightDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+                cRightDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(CultureInfo.InvariantCulture);
                 cRightDoublerPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
                 cRightDoublerPlate.Position.Rotation = Position.RotationEnum.FRONT;
                 cRightDoublerPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -520,7 +520,7 @@ namespace Velnoto
                 cLeftDoublerPlate.AddContourPoint(point3);
                 cLeftDoublerPlate.AddContourPoint(point4);
                 cLeftDoublerPlate.AddContourPoint(point2);
-                cLeftDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString();
+                cLeftDoublerPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3).ToString(CultureInfo.InvariantCulture);
                 cLeftDoublerPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
                 cLeftDoublerPlate.Position.Rotation = Position.RotationEnum.FRONT;
                 cLeftDoublerPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -554,7 +554,7 @@ namespace Velnoto
                 throw new Exception(string.Format(CultureInfo.InvariantCulture,
                             "Doubler plate with id: " + iId + " was not created properly."));
 
-            if (cWebWeld == null)
+            if (cWebWeld == null || cFlangeWeld == null)
                 throw new Exception(string.Format(CultureInfo.InvariantCulture,
                             "Doubler plate with id: " + iId + " has no welds defined!"));
 
