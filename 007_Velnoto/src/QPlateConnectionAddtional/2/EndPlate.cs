@@ -194,7 +194,7 @@ namespace Velnoto
 				}
 			}
 
-			cEndPlate.Profile.ProfileString = "PL" + Math.Round(dPlateThickness, 3).ToString();
+			cEndPlate.Profile.ProfileString = "PL" + Math.Round(dPlateThickness, 3).ToString(CultureInfo.InvariantCulture);
 			cEndPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
 			cEndPlate.Position.Rotation = Position.RotationEnum.FRONT;
 			cEndPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -289,10 +289,7 @@ namespace Velnoto
 				weld.MainObject = connection.fillerBeam.Part;
 				weld.SecondaryObject = cEndPlate;
 
-				if (!useWeldParallelToHeight.HasValue)
-				{
-					useWeldParallelToHeight = isParallelToHeight;
-				}
+				useWeldParallelToHeight = isParallelToHeight;
 
 				double minY = Math.Min(Math.Min(Math.Min(b2.Y, b1.Y), t1.Y), t2.Y);
 				double maxY = Math.Max(Math.Max(Math.Max(b2.Y, b1.Y), t1.Y), t2.Y);
