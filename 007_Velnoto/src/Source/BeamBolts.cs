@@ -422,7 +422,7 @@ namespace Velnoto
                     localWorkPoint.Z + dout_of_plane_offset);
 
             }
-            else if(this.cPrimaryConnection.eConnectionType == ConnType.ColumnSplice && this.sBeamType == "MAIN_TOP_FLANGE" || this.sBeamType == "MAIN_BOTTOM_FLANGE")
+            else if(this.cPrimaryConnection.eConnectionType == ConnType.ColumnSplice && (this.sBeamType == "MAIN_TOP_FLANGE" || this.sBeamType == "MAIN_BOTTOM_FLANGE"))
             {
                 return new Point(localWorkPoint.X + (VerticalOffset),
                    localWorkPoint.Y + (HorizontalOffset),
@@ -625,17 +625,14 @@ namespace Velnoto
                 TransformationPlane columnCoordSys = cModel.GetWorkPlaneHandler().GetCurrentTransformationPlane();
 
 
-                if(!useParallelToHeight.HasValue)
+                BoltedPart temp = this.lTeklaParts[0];
+                if(temp.ePartType == Log.PartType.EndPlate && temp.isParallelToHeight)
                 {
-                    BoltedPart temp = this.lTeklaParts[0];
-                    if(temp.ePartType == Log.PartType.EndPlate && temp.isParallelToHeight)
-                    {
-                        useParallelToHeight = true;
-                    }
-                    else
-                    {
-                        useParallelToHeight = false;
-                    }
+                    useParallelToHeight = true;
+                }
+                else
+                {
+                    useParallelToHeight = false;
                 }
 
                 bool? temp1 = useParallelToHeight;
@@ -867,6 +864,7 @@ namespace Velnoto
 
                     this.dHorizontalOffset = 0;
                     this.dVerticalOffset = 0;
+                    this.dout_of_plane_offset = 0;
                     boltpos = "first";
                 }
                 else if (this.sBeamType == "KNIFE_PLATE")
