@@ -313,7 +313,7 @@ namespace Velnoto
                 eSkewCut = SkewedBehavior.FollowMain;
                 Stiffener topStiff = cDirectWeld.TopStiffener();
                 Stiffener bottomStiff = cDirectWeld.BottomStiffener();
-                if (topStiff == null || bottomStiff != null)
+                if (topStiff == null && bottomStiff == null)
                 {
                     ptFillerSetback = intersectionPlane.Origin;
                     bMadePlane = true;
