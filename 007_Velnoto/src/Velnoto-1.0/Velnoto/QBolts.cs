@@ -137,7 +137,7 @@ namespace Velnoto
 
         public void SetBoltedPartHoles(ref BoltedPart boltedPart, HoleType holeType, bool beamHole)
         {
-            boltedPart.bSlotWithColumns = cBoltedBeam.bSlotWithColumns;
+            boltedPart.bSlotWithColumns = beamHole ? cBoltedBeam.bSlotWithColumns : cBoltedPart.bSlotWithColumns;
             if (holeType == HoleType.STD || holeType == default(HoleType))
             {
                 boltedPart.eTHoleType = BoltGroup.BoltHoleTypeEnum.HOLE_TYPE_OVERSIZED;
