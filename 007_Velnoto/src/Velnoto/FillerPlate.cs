@@ -45,7 +45,7 @@ namespace Velnoto
                 Tekla.Structures.Model.ContourPoint cp = lContourPoints.Values[i].GetTeklaContourPoint(cRefPoint, cRefVectorX, cRefVectorY, cRefVectorZ, lContourPoints.Values[i].oChamfer);
                 this.cPlate.AddContourPoint(cp);
             }
-            this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dThickness, 3);
+            this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dThickness, 3).ToString(System.Globalization.CultureInfo.InvariantCulture);
             this.cPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
             this.cPlate.Position.Rotation = Position.RotationEnum.FRONT;
             this.cPlate.Position.Depth = Position.DepthEnum.MIDDLE;
@@ -54,7 +54,9 @@ namespace Velnoto
             {
                 cPlate.Name = sPlateName;
             }
-            int PhaseNumber = new Tekla.Structures.Model.Phase().PhaseNumber;
+            Phase phase = new Phase();
+            conn.fillerBeam.Part.GetPhase(out phase);
+            int PhaseNumber = phase.PhaseNumber;
             cPlate.PartNumber.Prefix = conn.cInputVars.GetPartPrefix(PhaseNumber);
             cPlate.PartNumber.StartNumber = conn.cInputVars.GetPartStartNumber(PhaseNumber);
             cPlate.SetLabel("SidePlate" + this.SideNumber);
