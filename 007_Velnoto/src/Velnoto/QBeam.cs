@@ -224,7 +224,7 @@ namespace Velnoto
             double radius = Report("PROFILE.ROUNDING_RADIUS_1");
             FlangeSlope = Report("PROFILE.FLANGE_SLOPE_RATIO");
             MaxFlangeThickness = FlangeThickness + 0.25 * FlangeSlope * (BeamWidth - WebThickness);
-            KValue = FlangeThickness + radius;
+            KValue = MaxFlangeThickness + radius;
             K1Value = 0.5 * WebThickness + radius;
         }
 
