@@ -176,9 +176,9 @@ namespace Velnoto
                 }
 
             }
-            else if (cPrimaryConnection.eConnectionType == ConnType.Embed ^ sSide == "LEFT")
+            else if (cPrimaryConnection.eConnectionType == ConnType.Embed)
             {
-                if (cBeam.FillerBeamToRight(cPrimaryConnection.fillerBeam))
+                if (cBeam.FillerBeamToRight(cPrimaryConnection.fillerBeam) ^ sSide == "LEFT")
                 {
                     HorzVector = cBeam.UpVector;
                     VertVector = -1 * cBeam.OutVector;
@@ -203,7 +203,7 @@ namespace Velnoto
             centerPoint = centerPoint + geometricPlane.Normal * (0.5 * dThickness + Constants.PLATE_OFFSET_TOLERANCE);
 
             cPlate = new TSM.Beam();
-            cPlate.Profile.ProfileString = "PL" + Math.Round(dThickness, 3) + "X" + Math.Round(dWidth, 3);
+            cPlate.Profile.ProfileString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "PL{0}X{1}", Math.Round(dThickness, 3), Math.Round(dWidth, 3));
             cPlate.Position.Plane = TSM.Position.PlaneEnum.MIDDLE;
             cPlate.Name = "PLATE WASHER";
 
