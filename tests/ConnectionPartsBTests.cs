@@ -321,6 +321,13 @@ namespace Velnoto.Tests
                 // and nothing else is cut from the plate
                 Assert.All(cuts, cut => Assert.True(cut.All(p => p.X <= face + 1e-6) || c.Sides.Length > 0));
             }
+
+            // a fillet with CJP behind has no preparation: the gusset is made without that weld
+            Beam column2 = Member("COLUMN", "W14X90", new Point(0, 10000 * n, 0), new Point(0, 10000 * n, 4000));
+            Beam brace2 = Member("BRACE", "HSS6X6X3/8", new Point(400, 10000 * n, 2000), new Point(3400, 10000 * n, 5000));
+            ModelObject[] built = Run("weld_kinds.json", column2, brace2, s => s.Replace("@WELD@", "{\"id\": 9, \"weld_type_1\": \"FILLET\", \"weld_type_2\": \"CJP\", \"size_1\": 7.9375, \"electrode_class\": \"E70XX\"}"));
+            Assert.Single(built.OfType<ContourPlate>());
+            Assert.Empty(built.OfType<PolygonWeld>());
         }
 
         class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>

@@ -821,6 +821,10 @@ namespace Velnoto
                     weld.SizeAbove = 0;
                     polygonWeldSeg = edgeseg;
                 }
+                else
+                {
+                    return null;
+                }
             }
             else if (this.sWeldType1 == "PJP")
             {
@@ -869,6 +873,10 @@ namespace Velnoto
                     weld.RootOpeningAbove = 0;
                     weld.RootFaceAbove = 0;
                     weld.EffectiveThroatAbove = 0;
+                }
+                else
+                {
+                    return null;
                 }
             }
             else if (Math.Round(dSkew, 2) == 0
@@ -1037,6 +1045,10 @@ namespace Velnoto
                     weld.SizeAbove = 0;
                     polygonWeldSeg = edgeseg;
                 }
+                else
+                {
+                    return;
+                }
             }
             else if (this.sWeldType1 == "PJP")
             {
@@ -1084,6 +1096,10 @@ namespace Velnoto
                     weld.RootOpeningAbove = 0;
                     weld.RootFaceAbove = 0;
                     weld.EffectiveThroatAbove = 0;
+                }
+                else
+                {
+                    return;
                 }
             }
             else
