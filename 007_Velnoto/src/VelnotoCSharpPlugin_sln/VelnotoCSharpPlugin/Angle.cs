@@ -148,8 +148,9 @@ namespace Velnoto
             {
                 return;
             }
-            WeldLeg(cMainWeld, cAngleGroup.effectiveMainBeam.Part, cMainLeg, GetLegLength(false), bMainWeldTopRight, bMainWeldBottomLeft);
-            WeldLeg(cSecondaryWeld, cEffectiveSecondary, cSecondaryLeg, GetLegLength(true), bSecondaryWeldTopRight, bSecondaryWeldBottomLeft);
+            Heel(out Vector secondaryLeg, out Vector mainLeg);
+            WeldLeg(cMainWeld, cAngleGroup.effectiveMainBeam.Part, mainLeg, GetLegLength(false), bMainWeldTopRight, bMainWeldBottomLeft);
+            WeldLeg(cSecondaryWeld, cEffectiveSecondary, secondaryLeg, GetLegLength(true), bSecondaryWeldTopRight, bSecondaryWeldBottomLeft);
         }
 
         public double GetThickness(bool atSecondary)
@@ -190,9 +191,11 @@ namespace Velnoto
                 return;
             }
             Connection conn = cAngleGroup.connection;
-            Vector topRightEnd = cAlong.Dot(new Vector(conn.fillerBeam.UpVector + conn.fillerBeam.RightVector)) > 0.0 ? cAlong : -1.0 * cAlong;
-            Point top = cHeel + (0.5 * dLength) * topRightEnd;
-            Point bottom = cHeel + (-0.5 * dLength) * topRightEnd;
+            Point heel = Heel(out Vector secondaryLeg, out Vector mainLeg);
+            Vector along = secondaryLeg.Cross(mainLeg).GetNormal();
+            Vector topRightEnd = along.Dot(new Vector(conn.fillerBeam.UpVector + conn.fillerBeam.RightVector)) > 0.0 ? along : -1.0 * along;
+            Point top = heel + (0.5 * dLength) * topRightEnd;
+            Point bottom = heel + (-0.5 * dLength) * topRightEnd;
             weld.WeldPlateNoPrep(part, cBeam, new LineSegment(bottom + legLength * leg, top + legLength * leg));
             if (topRight)
             {
