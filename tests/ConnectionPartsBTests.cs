@@ -263,6 +263,12 @@ namespace Velnoto.Tests
             // the right angle's bolts take the washer with the column
             BoltArray bolts = children.OfType<BoltArray>().Single(b => b.BoltPositions.Cast<Point>().All(p => p.Y < 0));
             Assert.Equal(new[] { column.Identifier.ID, washer.Identifier.ID }, new[] { bolts.PartToBoltTo.Identifier.ID, bolts.PartToBeBolted.Identifier.ID });
+
+            // a washer on the beam's top side, where the group has no upper angle, lies on the top flange
+            Beam column2 = Member("COLUMN", "W14X90", new Point(0, 10000, 0), new Point(0, 10000, 4000));
+            Beam beam2 = Member("BEAM", "W18X35", new Point(0, 10000, 3000), new Point(6000, 10000, 3000), Position.DepthEnum.BEHIND);
+            Solid top = Run("plate_washer.json", column2, beam2, s => s.Replace("\"secondary\": 0, \"side\": \"RIGHT\"", "\"secondary\": 1, \"side\": \"TOP\"")).OfType<Beam>().Single(b => b.Name == "PLATE WASHER").GetSolid();
+            Assert.Equal(3000 + 0.75 + 7.9375 / 2, (top.MinimumPoint.Z + top.MaximumPoint.Z) / 2, 1);
         }
 
         // True when the point lies on a side of the polygon.

@@ -583,7 +583,10 @@ namespace Velnoto
                 return cPlane;
             }
 
-            cPlane.Origin = angle.GetInnerCornerPoint();
+            if (angle != null)
+            {
+                cPlane.Origin = angle.GetInnerCornerPoint();
+            }
             return cPlane;
         }
 
