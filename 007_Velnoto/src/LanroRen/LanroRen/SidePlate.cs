@@ -200,7 +200,7 @@ namespace Velnoto {
                         lContourPoints.Values[i].oChamfer);
                 this.cPlate.AddContourPoint(cContourPoint);
             }
-            this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dThickness, 3);
+            this.cPlate.Profile.ProfileString = "PL" + Math.Round(this.dThickness, 3).ToString(CultureInfo.InvariantCulture);
             this.cPlate.Position.Plane = Position.PlaneEnum.MIDDLE;
             this.cPlate.Position.Rotation = Position.RotationEnum.FRONT;
             this.cPlate.Position.Depth = Position.DepthEnum.MIDDLE;
