@@ -39,113 +39,113 @@ namespace Velnoto
             for (int index = 0; index < 4; ++index)
                 this.lStiffeners[index] = (Stiffener)null;
             this.iId = jStiffObj.GetInt("id");
-            string str = jStiffObj.GetString("clipping");
-            if (str == "Angled")
+            string clipping = jStiffObj.GetString("clipping");
+            if (clipping == "Angled")
                 this.eClippingType = Chamfer.ChamferTypeEnum.CHAMFER_LINE;
-            else if (str == "Square")
+            else if (clipping == "Square")
                 this.eClippingType = Chamfer.ChamferTypeEnum.CHAMFER_SQUARE;
-            else if (str == "Arc")
+            else if (clipping == "Arc")
                 this.eClippingType = Chamfer.ChamferTypeEnum.CHAMFER_ARC;
-            else if (str == "Round")
+            else if (clipping == "Round")
                 this.eClippingType = Chamfer.ChamferTypeEnum.CHAMFER_ROUNDING;
-            double a = jStiffObj.GetDouble("clipping_height");
-            double b = jStiffObj.GetDouble("clipping_width");
-            double double1 = jStiffObj.GetDouble("chamfer_radius");
-            if (str == "Round")
+            double clipHeight = jStiffObj.GetDouble("clipping_height");
+            double clipWidth = jStiffObj.GetDouble("clipping_width");
+            double chamferRadius = jStiffObj.GetDouble("chamfer_radius");
+            if (clipping == "Round")
             {
-                this.cRightClip = new Chamfer(double1, double1, Chamfer.ChamferTypeEnum.CHAMFER_ARC);
-                this.cLeftClip = new Chamfer(double1, double1, Chamfer.ChamferTypeEnum.CHAMFER_ARC);
+                this.cRightClip = new Chamfer(chamferRadius, chamferRadius, Chamfer.ChamferTypeEnum.CHAMFER_ARC);
+                this.cLeftClip = new Chamfer(chamferRadius, chamferRadius, Chamfer.ChamferTypeEnum.CHAMFER_ARC);
             }
             else
             {
-                this.cRightClip = new Chamfer(b, a, this.eClippingType);
-                this.cLeftClip = new Chamfer(a, b, this.eClippingType);
+                this.cRightClip = new Chamfer(clipWidth, clipHeight, this.eClippingType);
+                this.cLeftClip = new Chamfer(clipHeight, clipWidth, this.eClippingType);
             }
-            JsonNamedValue jsonNamedValue1 = jStiffObj.GetNamedValue("stiffener_0_id");
-            if (jsonNamedValue1 != null && jsonNamedValue1.Type == JValueType.jobject)
+            JsonNamedValue jStiffener0 = jStiffObj.GetNamedValue("stiffener_0_id");
+            if (jStiffener0 != null && jStiffener0.Type == JValueType.jobject)
             {
-                int int32 = jsonNamedValue1.GetInt("doubler_id");
+                int doublerId = jStiffener0.GetInt("doubler_id");
                 QBeam qbeam = (QBeam)null;
-                if (int32 > 0)
+                if (doublerId > 0)
                 {
-                    if (doublers.ContainsKey(int32))
-                        qbeam = this.GetCorrectPlate(doublers[int32], true);
+                    if (doublers.ContainsKey(doublerId))
+                        qbeam = this.GetCorrectPlate(doublers[doublerId], true);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)int32);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
                 }
                 else
                     qbeam = this.connection.mainBeam;
-                this.lStiffeners[0] = new Stiffener(this.connection, jsonNamedValue1, qbeam, StiffenerGroup.StiffenerPos.UpperCloseRight);
+                this.lStiffeners[0] = new Stiffener(this.connection, jStiffener0, qbeam, StiffenerGroup.StiffenerPos.UpperCloseRight);
             }
             else
                 this.lStiffeners[0] = (Stiffener)null;
-            JsonNamedValue jsonNamedValue2 = jStiffObj.GetNamedValue("stiffener_1_id");
-            if (jsonNamedValue2 != null && jsonNamedValue2.Type == JValueType.jobject)
+            JsonNamedValue jStiffener1 = jStiffObj.GetNamedValue("stiffener_1_id");
+            if (jStiffener1 != null && jStiffener1.Type == JValueType.jobject)
             {
-                int int32 = jsonNamedValue2.GetInt("doubler_id");
+                int doublerId = jStiffener1.GetInt("doubler_id");
                 QBeam qbeam = (QBeam)null;
-                if (int32 > 0)
+                if (doublerId > 0)
                 {
-                    if (doublers.ContainsKey(int32))
-                        qbeam = this.GetCorrectPlate(doublers[int32], true);
+                    if (doublers.ContainsKey(doublerId))
+                        qbeam = this.GetCorrectPlate(doublers[doublerId], true);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)int32);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
                 }
                 else
                     qbeam = this.connection.mainBeam;
-                this.lStiffeners[1] = new Stiffener(this.connection, jsonNamedValue2, qbeam, StiffenerGroup.StiffenerPos.LowerCloseRight);
+                this.lStiffeners[1] = new Stiffener(this.connection, jStiffener1, qbeam, StiffenerGroup.StiffenerPos.LowerCloseRight);
             }
             else
                 this.lStiffeners[1] = (Stiffener)null;
-            JsonNamedValue jsonNamedValue3 = jStiffObj.GetNamedValue("stiffener_2_id");
-            if (jsonNamedValue3 != null && jsonNamedValue3.Type == JValueType.jobject)
+            JsonNamedValue jStiffener2 = jStiffObj.GetNamedValue("stiffener_2_id");
+            if (jStiffener2 != null && jStiffener2.Type == JValueType.jobject)
             {
-                int int32 = jsonNamedValue3.GetInt("doubler_id");
+                int doublerId = jStiffener2.GetInt("doubler_id");
                 QBeam qbeam = (QBeam)null;
-                if (int32 > 0)
+                if (doublerId > 0)
                 {
-                    if (doublers.ContainsKey(int32))
-                        qbeam = this.GetCorrectPlate(doublers[int32], false);
+                    if (doublers.ContainsKey(doublerId))
+                        qbeam = this.GetCorrectPlate(doublers[doublerId], false);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)int32);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
                 }
                 else
                     qbeam = this.connection.mainBeam;
-                this.lStiffeners[2] = new Stiffener(this.connection, jsonNamedValue3, qbeam, StiffenerGroup.StiffenerPos.UpperFarLeft);
+                this.lStiffeners[2] = new Stiffener(this.connection, jStiffener2, qbeam, StiffenerGroup.StiffenerPos.UpperFarLeft);
             }
             else
                 this.lStiffeners[2] = (Stiffener)null;
-            JsonNamedValue jsonNamedValue4 = jStiffObj.GetNamedValue("stiffener_3_id");
-            if (jsonNamedValue4 != null && jsonNamedValue4.Type == JValueType.jobject)
+            JsonNamedValue jStiffener3 = jStiffObj.GetNamedValue("stiffener_3_id");
+            if (jStiffener3 != null && jStiffener3.Type == JValueType.jobject)
             {
-                int int32 = jsonNamedValue4.GetInt("doubler_id");
+                int doublerId = jStiffener3.GetInt("doubler_id");
                 QBeam qbeam = (QBeam)null;
-                if (int32 > 0)
+                if (doublerId > 0)
                 {
-                    if (doublers.ContainsKey(int32))
-                        qbeam = this.GetCorrectPlate(doublers[int32], false);
+                    if (doublers.ContainsKey(doublerId))
+                        qbeam = this.GetCorrectPlate(doublers[doublerId], false);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)int32);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
                 }
                 else
                     qbeam = this.connection.mainBeam;
-                this.lStiffeners[3] = new Stiffener(this.connection, jsonNamedValue4, qbeam, StiffenerGroup.StiffenerPos.LowerFarLeft);
+                this.lStiffeners[3] = new Stiffener(this.connection, jStiffener3, qbeam, StiffenerGroup.StiffenerPos.LowerFarLeft);
             }
             else
                 this.lStiffeners[3] = (Stiffener)null;
