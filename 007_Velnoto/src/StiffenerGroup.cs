@@ -37,7 +37,7 @@ namespace Velnoto
             this.cFillerIntersect = new Point();
             this.cColumnIntersect = new Point();
             for (int index = 0; index < 4; ++index)
-                this.lStiffeners[index] = (Stiffener)null;
+                this.lStiffeners[index] = null;
             this.iId = jStiffObj.GetInt("id");
             string clipping = jStiffObj.GetString("clipping");
             if (clipping == "Angled")
@@ -65,14 +65,14 @@ namespace Velnoto
             if (jStiffener0 != null && jStiffener0.Type == JValueType.jobject)
             {
                 int doublerId = jStiffener0.GetInt("doubler_id");
-                QBeam qbeam = (QBeam)null;
+                QBeam qbeam = null;
                 if (doublerId > 0)
                 {
                     if (doublers.ContainsKey(doublerId))
                         qbeam = this.GetCorrectPlate(doublers[doublerId], true);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
@@ -82,19 +82,19 @@ namespace Velnoto
                 this.lStiffeners[0] = new Stiffener(this.connection, jStiffener0, qbeam, StiffenerGroup.StiffenerPos.UpperCloseRight);
             }
             else
-                this.lStiffeners[0] = (Stiffener)null;
+                this.lStiffeners[0] = null;
             JsonNamedValue jStiffener1 = jStiffObj.GetNamedValue("stiffener_1_id");
             if (jStiffener1 != null && jStiffener1.Type == JValueType.jobject)
             {
                 int doublerId = jStiffener1.GetInt("doubler_id");
-                QBeam qbeam = (QBeam)null;
+                QBeam qbeam = null;
                 if (doublerId > 0)
                 {
                     if (doublers.ContainsKey(doublerId))
                         qbeam = this.GetCorrectPlate(doublers[doublerId], true);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
@@ -104,19 +104,19 @@ namespace Velnoto
                 this.lStiffeners[1] = new Stiffener(this.connection, jStiffener1, qbeam, StiffenerGroup.StiffenerPos.LowerCloseRight);
             }
             else
-                this.lStiffeners[1] = (Stiffener)null;
+                this.lStiffeners[1] = null;
             JsonNamedValue jStiffener2 = jStiffObj.GetNamedValue("stiffener_2_id");
             if (jStiffener2 != null && jStiffener2.Type == JValueType.jobject)
             {
                 int doublerId = jStiffener2.GetInt("doubler_id");
-                QBeam qbeam = (QBeam)null;
+                QBeam qbeam = null;
                 if (doublerId > 0)
                 {
                     if (doublers.ContainsKey(doublerId))
                         qbeam = this.GetCorrectPlate(doublers[doublerId], false);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
@@ -126,19 +126,19 @@ namespace Velnoto
                 this.lStiffeners[2] = new Stiffener(this.connection, jStiffener2, qbeam, StiffenerGroup.StiffenerPos.UpperFarLeft);
             }
             else
-                this.lStiffeners[2] = (Stiffener)null;
+                this.lStiffeners[2] = null;
             JsonNamedValue jStiffener3 = jStiffObj.GetNamedValue("stiffener_3_id");
             if (jStiffener3 != null && jStiffener3.Type == JValueType.jobject)
             {
                 int doublerId = jStiffener3.GetInt("doubler_id");
-                QBeam qbeam = (QBeam)null;
+                QBeam qbeam = null;
                 if (doublerId > 0)
                 {
                     if (doublers.ContainsKey(doublerId))
                         qbeam = this.GetCorrectPlate(doublers[doublerId], false);
                     if (qbeam == null)
                     {
-                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", (object)doublerId);
+                        string message = string.Format("Could not find doubler: {0} to weld stiffener to.", doublerId);
                         this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                         throw new VelnotoException();
                     }
@@ -148,7 +148,7 @@ namespace Velnoto
                 this.lStiffeners[3] = new Stiffener(this.connection, jStiffener3, qbeam, StiffenerGroup.StiffenerPos.LowerFarLeft);
             }
             else
-                this.lStiffeners[3] = (Stiffener)null;
+                this.lStiffeners[3] = null;
             if (!(jStiffObj.GetString("sloped") == "FollowSecondary"))
                 return;
             this.bSSloped = true;
@@ -163,12 +163,12 @@ namespace Velnoto
                 if (this.lStiffeners[index] != null)
                     return this.lStiffeners[index].cPlate;
             }
-            return (ModelObject)null;
+            return null;
         }
 
         private QBeam GetCorrectPlate(Doubler doubler, bool rightSide)
         {
-            Part part = (Part)null;
+            Part part = null;
             if (this.connection.eConnectionType == ConnType.ColumnFlange)
             {
                 if (rightSide)
@@ -196,14 +196,14 @@ namespace Velnoto
                 part = doubler.cLeftDoublerPlate;
             if (part != null)
                 return new QBeam(this.connection.model.cModel, part, true);
-            return (QBeam)null;
+            return null;
         }
 
         public Stiffener GetStiffener(int num)
         {
             if (this.lStiffeners[num] == null)
-                return (Stiffener)null;
-            return !this.lStiffeners[num].Exists() ? (Stiffener)null : this.lStiffeners[num];
+                return null;
+            return !this.lStiffeners[num].Exists() ? null : this.lStiffeners[num];
         }
 
         public void InsertConnection()
@@ -250,7 +250,7 @@ namespace Velnoto
             {
                 if (this.connection.eConnectionType == ConnType.Beam)
                     return;
-                string message = string.Format("Wrong connection type! {0} connection cannot have stiffeners.", (object)this.connection.eConnectionType);
+                string message = string.Format("Wrong connection type! {0} connection cannot have stiffeners.", this.connection.eConnectionType);
                 this.connection.LogError(message, Log.ErrLevel.Error, Log.PartType.StiffenerGroup, this.iId);
                 throw new VelnotoException();
             }
