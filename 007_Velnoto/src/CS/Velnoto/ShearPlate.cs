@@ -1934,30 +1934,30 @@ namespace Velnoto
         public void InsertConnection(TSM.ContourPlate shearplate, TSM.Chamfer chamfer)
         {
             TSM.Solid opA = shearplate.GetSolid();
-            Stiffener Extends;
-            Stiffener sma;
-            Stiffener Ends;
-            Stiffener Starts;
+            Stiffener rightUp;
+            Stiffener rightDown;
+            Stiffener leftUp;
+            Stiffener leftDown;
             if (connection.eConnectionType == ConnType.VBDiagonalBracingToGussetPlate)
             {
                 if (connection.mainBeam.FillerBeamToRight(connection.fillerBeam) == true)
                 {
-                    Ends = stiffenerGroupS.GetStiffener(2);
-                    Extends = stiffenerGroupS.GetStiffener(0);
-                    Starts = stiffenerGroupS.GetStiffener(3);
-                    sma = stiffenerGroupS.GetStiffener(1);
+                    leftUp = stiffenerGroupS.GetStiffener(2);
+                    rightUp = stiffenerGroupS.GetStiffener(0);
+                    leftDown = stiffenerGroupS.GetStiffener(3);
+                    rightDown = stiffenerGroupS.GetStiffener(1);
                 }                
                 else
                 {
-                    Ends = stiffenerGroupS.GetStiffener(0);
-                    Extends = stiffenerGroupS.GetStiffener(2);
-                    Starts = stiffenerGroupS.GetStiffener(1);
-                    sma = stiffenerGroupS.GetStiffener(3);
+                    leftUp = stiffenerGroupS.GetStiffener(0);
+                    rightUp = stiffenerGroupS.GetStiffener(2);
+                    leftDown = stiffenerGroupS.GetStiffener(1);
+                    rightDown = stiffenerGroupS.GetStiffener(3);
                 }
 
-                if (Starts != null && VelnotoConnection.stiffeners.ContainsKey(Starts.iId))
+                if (leftDown != null && VelnotoConnection.stiffeners.ContainsKey(leftDown.iId))
                 {
-                    TSM.Solid spRl = ((TSM.Part)VelnotoConnection.stiffeners[Starts.iId]).GetSolid();
+                    TSM.Solid spRl = ((TSM.Part)VelnotoConnection.stiffeners[leftDown.iId]).GetSolid();
 
                     TSM.Contour spRr = new TSM.Contour();
                     var listB = shearplate.Contour.ContourPoints;
@@ -1979,9 +1979,9 @@ namespace Velnoto
                     shearplate.Modify();
                 }
 
-                if (Ends != null && VelnotoConnection.stiffeners.ContainsKey(Ends.iId))
+                if (leftUp != null && VelnotoConnection.stiffeners.ContainsKey(leftUp.iId))
                 {
-                    TSM.Solid spL = ((TSM.Part)VelnotoConnection.stiffeners[Ends.iId]).GetSolid();
+                    TSM.Solid spL = ((TSM.Part)VelnotoConnection.stiffeners[leftUp.iId]).GetSolid();
 
                     TSM.Contour spLl = new TSM.Contour();
                     var listA = shearplate.Contour.ContourPoints;
@@ -2001,12 +2001,12 @@ namespace Velnoto
                     spLl.AddContourPoint(p8);
                     shearplate.Contour = spLl;
                     shearplate.Modify();
-                    if (Starts != null) Starts.dOffset = Starts.dOffset - (p10.Y - p4.Y);
+                    if (leftDown != null) leftDown.dOffset = leftDown.dOffset - (p10.Y - p4.Y);
                 }
 
-                if (sma != null && VelnotoConnection.stiffeners.ContainsKey(sma.iId))
+                if (rightDown != null && VelnotoConnection.stiffeners.ContainsKey(rightDown.iId))
                 {
-                    TSM.Solid spK = ((TSM.Part)VelnotoConnection.stiffeners[sma.iId]).GetSolid();
+                    TSM.Solid spK = ((TSM.Part)VelnotoConnection.stiffeners[rightDown.iId]).GetSolid();
                     TSM.Contour spKk = new TSM.Contour();
                     var listA = shearplate.Contour.ContourPoints;
                     T3DGeometry.Vector pa = new T3DGeometry.Vector((T3DGeometry.Point)(TSM.ContourPoint)listA[0] - (T3DGeometry.Point)(TSM.ContourPoint)listA[3]).GetNormal();
@@ -2027,9 +2027,9 @@ namespace Velnoto
                     shearplate.Modify();
                 }
 
-                if (Extends != null && VelnotoConnection.stiffeners.ContainsKey(Extends.iId))
+                if (rightUp != null && VelnotoConnection.stiffeners.ContainsKey(rightUp.iId))
                 {
-                    TSM.Solid spFn = ((TSM.Part)VelnotoConnection.stiffeners[Extends.iId]).GetSolid();
+                    TSM.Solid spFn = ((TSM.Part)VelnotoConnection.stiffeners[rightUp.iId]).GetSolid();
                     TSM.Contour spFnE = new TSM.Contour();
                     var listA = shearplate.Contour.ContourPoints;
                     T3DGeometry.Vector pa = new T3DGeometry.Vector((T3DGeometry.Point)(TSM.ContourPoint)listA[1] - (T3DGeometry.Point)(TSM.ContourPoint)listA[2]).GetNormal();
@@ -2048,7 +2048,7 @@ namespace Velnoto
                     spFnE.AddContourPoint(p8);
                     shearplate.Contour = spFnE;
                     shearplate.Modify();
-                    if (sma != null) sma.dOffset = sma.dOffset - (p9.Y - p6.Y);
+                    if (rightDown != null) rightDown.dOffset = rightDown.dOffset - (p9.Y - p6.Y);
                 }
             }
             else
@@ -2059,25 +2059,25 @@ namespace Velnoto
             }
 
             // Below we make the stiffeners
-            if (Starts == null && Extends == null && Ends == null && sma == null)
+            if (leftDown == null && rightUp == null && leftUp == null && rightDown == null)
             {
                 connection.LogError("Stiffener group defined with no actual stiffeners.", Log.ErrLevel.Warning, Log.PartType.StiffenerGroup, iId);
                 return;
             }
 
-            if (Extends != null || sma != null)
+            if (rightUp != null || rightDown != null)
             {
                 T3DGeometry.GeometricPlane cBaseFlange1 = connection.mainBeam.GetInnerFlangePlane(true, true, connection.cInputVars.dFittingGap);
                 T3DGeometry.GeometricPlane cBaseFlange2 = connection.mainBeam.GetInnerFlangePlane(false, true, connection.cInputVars.dFittingGap);
                 double nl = T3DGeometry.Distance.PointToPoint(cBaseFlange1.Origin, cBaseFlange2.Origin);
                 double dEquip;
-                if (Extends != null)
+                if (rightUp != null)
                 {
-                    dEquip = Extends.dLength;
+                    dEquip = rightUp.dLength;
                 }
                 else
                 {
-                    dEquip = sma.dLength;
+                    dEquip = rightDown.dLength;
                 }
 
                 if (nl > dEquip)
@@ -2086,24 +2086,24 @@ namespace Velnoto
                     cBaseFlange1 = connection.mainBeam.GetInnerFlangePlane(true, true, wl);
                     cBaseFlange2 = connection.mainBeam.GetInnerFlangePlane(false, true, wl);
                 }
-                if (Extends != null) Extends.cRightFlangePlane = cBaseFlange1;
-                if (sma != null) sma.cRightFlangePlane = cBaseFlange1;
-                if (Extends != null) Extends.cLeftFlangePlane = cBaseFlange2;
-                if (sma != null) sma.cLeftFlangePlane = cBaseFlange2;
+                if (rightUp != null) rightUp.cRightFlangePlane = cBaseFlange1;
+                if (rightDown != null) rightDown.cRightFlangePlane = cBaseFlange1;
+                if (rightUp != null) rightUp.cLeftFlangePlane = cBaseFlange2;
+                if (rightDown != null) rightDown.cLeftFlangePlane = cBaseFlange2;
             }
-            if (Starts != null || Ends != null)
+            if (leftDown != null || leftUp != null)
             {
                 T3DGeometry.GeometricPlane cFar1 = connection.mainBeam.GetInnerFlangePlane(true, false, connection.cInputVars.dFittingGap);
                 T3DGeometry.GeometricPlane cFar2 = connection.mainBeam.GetInnerFlangePlane(false, false, connection.cInputVars.dFittingGap);
                 double ml = T3DGeometry.Distance.PointToPoint(cFar1.Origin, cFar2.Origin);
                 double stretch;
-                if (Ends != null)
+                if (leftUp != null)
                 {
-                    stretch = Ends.dLength;
+                    stretch = leftUp.dLength;
                 }
                 else
                 {
-                    stretch = Starts.dLength;
+                    stretch = leftDown.dLength;
                 }
                 if (ml > stretch)
                 {
@@ -2111,97 +2111,97 @@ namespace Velnoto
                     cFar1 = connection.mainBeam.GetInnerFlangePlane(true, false, wl);
                     cFar2 = connection.mainBeam.GetInnerFlangePlane(false, false, wl);
                 }
-                if (Ends != null) Ends.cLeftFlangePlane = cFar1;
-                if (Starts != null) Starts.cLeftFlangePlane = cFar1;
-                if (Ends != null) Ends.cRightFlangePlane = cFar2;
-                if (Starts != null) Starts.cRightFlangePlane = cFar2;
+                if (leftUp != null) leftUp.cLeftFlangePlane = cFar1;
+                if (leftDown != null) leftDown.cLeftFlangePlane = cFar1;
+                if (leftUp != null) leftUp.cRightFlangePlane = cFar2;
+                if (leftDown != null) leftDown.cRightFlangePlane = cFar2;
             }
-            if (Extends != null)
+            if (rightUp != null)
             {
-                double stretch = 0.5 * connection.mainBeam.WebThickness + Extends.DoublerThickness();
-                if (Extends.cWebWeld == null)
+                double stretch = 0.5 * connection.mainBeam.WebThickness + rightUp.DoublerThickness();
+                if (rightUp.cWebWeld == null)
                 {
-                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - Extends.dWidth);
+                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - rightUp.dWidth);
                 }
-                Extends.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(stretch * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
+                rightUp.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(stretch * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
             }
-            if (sma != null)
+            if (rightDown != null)
             {
-                double stretch = 0.5 * connection.mainBeam.WebThickness + sma.DoublerThickness();
-                if (sma.cWebWeld == null)
+                double stretch = 0.5 * connection.mainBeam.WebThickness + rightDown.DoublerThickness();
+                if (rightDown.cWebWeld == null)
                 {
-                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - sma.dWidth);
+                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - rightDown.dWidth);
                 }
-                sma.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(stretch * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
+                rightDown.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(stretch * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
             }
-            if (Starts != null)
+            if (leftDown != null)
             {
-                double stretch = 0.5 * connection.mainBeam.WebThickness + Starts.DoublerThickness();
-                if (Starts.cWebWeld == null)
+                double stretch = 0.5 * connection.mainBeam.WebThickness + leftDown.DoublerThickness();
+                if (leftDown.cWebWeld == null)
                 {
-                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - Starts.dWidth);
+                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - leftDown.dWidth);
                 }
-                Starts.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(-stretch * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
+                leftDown.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(-stretch * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
             }
-            if (Ends != null)
+            if (leftUp != null)
             {
-                double stretch = 0.5 * connection.mainBeam.WebThickness + Ends.DoublerThickness();
-                if (Ends.cWebWeld == null)
+                double stretch = 0.5 * connection.mainBeam.WebThickness + leftUp.DoublerThickness();
+                if (leftUp.cWebWeld == null)
                 {
-                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - Ends.dWidth);
+                    stretch = Math.Max(stretch, connection.mainBeam.BeamWidth * 0.5 - leftUp.dWidth);
                 }
-                Ends.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(-stretch * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
+                leftUp.cWebPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)connection.mainBeam.StartPoint + (T3DGeometry.Point)(-stretch * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
             }
 
             if (stiffenerGroupS.bSSloped)
             {
                 T3DGeometry.GeometricPlane cBasePlaneOfStiffener = new T3DGeometry.GeometricPlane(connection.mainBeam.StartPoint, connection.mainBeam.UpVector);
-                if (Extends != null)
+                if (rightUp != null)
                 {
                     T3DGeometry.Point webPoint;
                     T3DGeometry.Vector outDir;
-                    if (Extends.cFlangePlate != null)
+                    if (rightUp.cFlangePlate != null)
                     {
                         T3DGeometry.Point basePoint;
-                        switch (Extends.cAlignment)
+                        switch (rightUp.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = Extends.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * Extends.dThickness * Extends.cFlangePlate.UpVector);
+                                basePoint = rightUp.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * rightUp.dThickness * rightUp.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = Extends.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * Extends.dThickness * Extends.cFlangePlate.UpVector);
+                                basePoint = rightUp.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * rightUp.dThickness * rightUp.cFlangePlate.UpVector);
                                 break;
 
                             default:
-                                basePoint = Extends.cFlangePlate.StartPoint;
+                                basePoint = rightUp.cFlangePlate.StartPoint;
                                 break;
                         }
-                        Extends.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(Extends.dOffset * connection.mainBeam.OutVector), Extends.cFlangePlate.UpVector);
+                        rightUp.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(rightUp.dOffset * connection.mainBeam.OutVector), rightUp.cFlangePlate.UpVector);
                     }
                     else
                     {
                         T3DGeometry.Point basePoint;
-                        switch (Extends.cAlignment)
+                        switch (rightUp.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)((0.5 * Extends.dThickness - connection.fillerBeam.FlangeThickness) * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)((0.5 * rightUp.dThickness - connection.fillerBeam.FlangeThickness) * connection.fillerBeam.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * Extends.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * rightUp.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
                                 basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * connection.fillerBeam.FlangeThickness * connection.fillerBeam.UpVector);
                                 break;
                         }
-                        Extends.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(Extends.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
+                        rightUp.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(rightUp.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
                     }
-                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(Extends.cCenterPlane, cBasePlaneOfStiffener);
-                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, Extends.cWebPlane);
+                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(rightUp.cCenterPlane, cBasePlaneOfStiffener);
+                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, rightUp.cWebPlane);
                     outDir = centerLine.Direction;
                     if (outDir.Dot(connection.mainBeam.RightVector) < 0.0)
                     {
@@ -2212,57 +2212,57 @@ namespace Velnoto
                         outDir.Normalize();
                     }
 
-                    Extends.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(Extends.dWidth * outDir), connection.mainBeam.RightVector);
+                    rightUp.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(rightUp.dWidth * outDir), connection.mainBeam.RightVector);
                 }
-                if (Ends != null)
+                if (leftUp != null)
                 {
                     T3DGeometry.Point webPoint;
                     T3DGeometry.Vector outDir;
-                    if (Ends.cFlangePlate != null)
+                    if (leftUp.cFlangePlate != null)
                     {
                         T3DGeometry.Point basePoint;
-                        switch (Ends.cAlignment)
+                        switch (leftUp.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = Ends.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * Ends.dThickness * Ends.cFlangePlate.UpVector);
+                                basePoint = leftUp.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * leftUp.dThickness * leftUp.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
-                                basePoint = Ends.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * Ends.dThickness * Ends.cFlangePlate.UpVector);
+                                basePoint = leftUp.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * leftUp.dThickness * leftUp.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * Ends.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * leftUp.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
-                                basePoint = Ends.cFlangePlate.StartPoint;
+                                basePoint = leftUp.cFlangePlate.StartPoint;
                                 break;
                         }
-                        Ends.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(Ends.dOffset * connection.mainBeam.OutVector), Ends.cFlangePlate.UpVector);
+                        leftUp.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(leftUp.dOffset * connection.mainBeam.OutVector), leftUp.cFlangePlate.UpVector);
                     }
                     else
                     {
                         T3DGeometry.Point basePoint;
-                        switch (Ends.cAlignment)
+                        switch (leftUp.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)((0.5 * Ends.dThickness - connection.fillerBeam.FlangeThickness) * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)((0.5 * leftUp.dThickness - connection.fillerBeam.FlangeThickness) * connection.fillerBeam.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * Ends.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * leftUp.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
                                 basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * connection.fillerBeam.FlangeThickness * connection.fillerBeam.UpVector);
                                 break;
                         }
-                        Ends.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(Ends.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
+                        leftUp.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(leftUp.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
                     }
-                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(Ends.cCenterPlane, cBasePlaneOfStiffener);
-                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, Ends.cWebPlane);
+                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(leftUp.cCenterPlane, cBasePlaneOfStiffener);
+                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, leftUp.cWebPlane);
                     outDir = centerLine.Direction;
                     if (outDir.Dot(connection.mainBeam.RightVector) > 0.0)
                     {
@@ -2273,60 +2273,60 @@ namespace Velnoto
                         outDir.Normalize();
                     }
 
-                    Ends.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(Ends.dWidth * outDir), -1.0 * connection.mainBeam.RightVector);
+                    leftUp.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(leftUp.dWidth * outDir), -1.0 * connection.mainBeam.RightVector);
                 }
-                if (sma != null)
+                if (rightDown != null)
                 {
                     T3DGeometry.Point webPoint;
                     T3DGeometry.Vector outDir;
-                    if (sma.cFlangePlate != null)
+                    if (rightDown.cFlangePlate != null)
                     {
                         T3DGeometry.Point basePoint;
-                        switch (sma.cAlignment)
+                        switch (rightDown.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = sma.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * sma.dThickness * sma.cFlangePlate.UpVector);
+                                basePoint = rightDown.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * rightDown.dThickness * rightDown.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
-                                basePoint = sma.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * sma.dThickness * sma.cFlangePlate.UpVector);
+                                basePoint = rightDown.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * rightDown.dThickness * rightDown.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * sma.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * rightDown.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
-                                basePoint = sma.cFlangePlate.StartPoint;
+                                basePoint = rightDown.cFlangePlate.StartPoint;
                                 break;
                         }
-                        sma.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(sma.dOffset * connection.mainBeam.OutVector), sma.cFlangePlate.UpVector);
+                        rightDown.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(rightDown.dOffset * connection.mainBeam.OutVector), rightDown.cFlangePlate.UpVector);
                     }
                     else
                     {
                         T3DGeometry.Point basePoint;
-                        switch (sma.cAlignment)
+                        switch (rightDown.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)(0.5 * sma.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)(0.5 * rightDown.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
-                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)((connection.fillerBeam.FlangeThickness - 0.5 * sma.dThickness) * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)((connection.fillerBeam.FlangeThickness - 0.5 * rightDown.dThickness) * connection.fillerBeam.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * sma.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * rightDown.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
                                 basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)(0.5 * connection.fillerBeam.FlangeThickness * connection.fillerBeam.UpVector);
                                 break;
                         }
-                        sma.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(sma.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
+                        rightDown.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(rightDown.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
                     }
-                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(sma.cCenterPlane, cBasePlaneOfStiffener);
-                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, sma.cWebPlane);
+                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(rightDown.cCenterPlane, cBasePlaneOfStiffener);
+                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, rightDown.cWebPlane);
                     outDir = centerLine.Direction;
                     if (outDir.Dot(connection.mainBeam.RightVector) < 0.0)
                     {
@@ -2337,60 +2337,60 @@ namespace Velnoto
                         outDir.Normalize();
                     }
 
-                    sma.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(sma.dWidth * outDir), connection.mainBeam.RightVector);
+                    rightDown.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(rightDown.dWidth * outDir), connection.mainBeam.RightVector);
                 }
-                if (Starts != null)
+                if (leftDown != null)
                 {
                     T3DGeometry.Point webPoint;
                     T3DGeometry.Vector outDir;
-                    if (Starts.cFlangePlate != null)
+                    if (leftDown.cFlangePlate != null)
                     {
                         T3DGeometry.Point basePoint;
-                        switch (Starts.cAlignment)
+                        switch (leftDown.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = Starts.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * Starts.dThickness * Starts.cFlangePlate.UpVector);
+                                basePoint = leftDown.cFlangePlate.StartBottomPoint + (T3DGeometry.Point)(0.5 * leftDown.dThickness * leftDown.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
-                                basePoint = Starts.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * Starts.dThickness * Starts.cFlangePlate.UpVector);
+                                basePoint = leftDown.cFlangePlate.StartTopPoint + (T3DGeometry.Point)(-0.5 * leftDown.dThickness * leftDown.cFlangePlate.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * Starts.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * leftDown.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
-                                basePoint = Starts.cFlangePlate.StartPoint;
+                                basePoint = leftDown.cFlangePlate.StartPoint;
                                 break;
                         }
-                        Starts.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(Starts.dOffset * connection.mainBeam.OutVector), Starts.cFlangePlate.UpVector);
+                        leftDown.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(leftDown.dOffset * connection.mainBeam.OutVector), leftDown.cFlangePlate.UpVector);
                     }
                     else
                     {
                         T3DGeometry.Point basePoint;
-                        switch (Starts.cAlignment)
+                        switch (leftDown.cAlignment)
                         {
                             case Stiffener.StiffenerAlignment.FlushWithBottom:
-                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)(0.5 * Starts.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)(0.5 * leftDown.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.FlushWithTop:
-                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)((connection.fillerBeam.FlangeThickness - 0.5 * Starts.dThickness) * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)((connection.fillerBeam.FlangeThickness - 0.5 * leftDown.dThickness) * connection.fillerBeam.UpVector);
                                 break;
 
                             case Stiffener.StiffenerAlignment.MeasureFromTop:
-                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * Starts.dThickness * connection.fillerBeam.UpVector);
+                                basePoint = connection.fillerBeam.StartTopPoint + (T3DGeometry.Point)(-0.5 * leftDown.dThickness * connection.fillerBeam.UpVector);
                                 break;
 
                             default:
                                 basePoint = connection.fillerBeam.StartBottomPoint + (T3DGeometry.Point)(0.5 * connection.fillerBeam.FlangeThickness * connection.fillerBeam.UpVector);
                                 break;
                         }
-                        Starts.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(Starts.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
+                        leftDown.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)(leftDown.dOffset * connection.mainBeam.OutVector), connection.fillerBeam.UpVector);
                     }
-                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(Starts.cCenterPlane, cBasePlaneOfStiffener);
-                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, Starts.cWebPlane);
+                    T3DGeometry.Line centerLine = T3DGeometry.Intersection.PlaneToPlane(leftDown.cCenterPlane, cBasePlaneOfStiffener);
+                    webPoint = T3DGeometry.Intersection.LineToPlane(centerLine, leftDown.cWebPlane);
                     outDir = centerLine.Direction;
                     if (outDir.Dot(connection.mainBeam.RightVector) > 0.0)
                     {
@@ -2401,38 +2401,38 @@ namespace Velnoto
                         outDir.Normalize();
                     }
 
-                    Starts.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(Starts.dWidth * outDir), -1.0 * connection.mainBeam.RightVector);
+                    leftDown.cOuterPlane = new T3DGeometry.GeometricPlane((T3DGeometry.Point)webPoint + (T3DGeometry.Point)(leftDown.dWidth * outDir), -1.0 * connection.mainBeam.RightVector);
                 }
             }
             else
             {
-                if (Extends != null)
+                if (rightUp != null)
                 {
-                    Extends.cOuterPlane = new T3DGeometry.GeometricPlane(Extends.cWebPlane.Origin + (T3DGeometry.Point)(Extends.dWidth * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
+                    rightUp.cOuterPlane = new T3DGeometry.GeometricPlane(rightUp.cWebPlane.Origin + (T3DGeometry.Point)(rightUp.dWidth * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
                 }
-                if (sma != null)
+                if (rightDown != null)
                 {
-                    sma.cOuterPlane = new T3DGeometry.GeometricPlane(sma.cWebPlane.Origin + (T3DGeometry.Point)(sma.dWidth * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
+                    rightDown.cOuterPlane = new T3DGeometry.GeometricPlane(rightDown.cWebPlane.Origin + (T3DGeometry.Point)(rightDown.dWidth * connection.mainBeam.RightVector), connection.mainBeam.RightVector);
                 }
-                if (Ends != null)
+                if (leftUp != null)
                 {
-                    Ends.cOuterPlane = new T3DGeometry.GeometricPlane(Ends.cWebPlane.Origin + (T3DGeometry.Point)(-1.0 * Ends.dWidth * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
+                    leftUp.cOuterPlane = new T3DGeometry.GeometricPlane(leftUp.cWebPlane.Origin + (T3DGeometry.Point)(-1.0 * leftUp.dWidth * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
                 }
-                if (Starts != null)
+                if (leftDown != null)
                 {
-                    Starts.cOuterPlane = new T3DGeometry.GeometricPlane(Starts.cWebPlane.Origin + (T3DGeometry.Point)(-1.0 * Starts.dWidth * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
+                    leftDown.cOuterPlane = new T3DGeometry.GeometricPlane(leftDown.cWebPlane.Origin + (T3DGeometry.Point)(-1.0 * leftDown.dWidth * connection.mainBeam.RightVector), -1.0 * connection.mainBeam.RightVector);
                 }
                 T3DGeometry.GeometricPlane cBasePlaneOfStiffener = new T3DGeometry.GeometricPlane(connection.mainBeam.StartPoint, connection.mainBeam.UpVector);
 
-                if (Extends != null)
+                if (rightUp != null)
                 {
                     T3DGeometry.GeometricPlane planeThroughBoundingBox = new T3DGeometry.GeometricPlane(opA.MaximumPoint, connection.mainBeam.OutVector);
                     T3DGeometry.Line edgeLine;
-                    if (Extends.ePosition == StiffenerGroup.StiffenerPos.UpperFarLeft)
+                    if (rightUp.ePosition == StiffenerGroup.StiffenerPos.UpperFarLeft)
                     {
-                        if (Ends != null)
+                        if (leftUp != null)
                         {
-                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(Ends.cOuterPlane, planeThroughBoundingBox);
+                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(leftUp.cOuterPlane, planeThroughBoundingBox);
                         }
                         else
                         {
@@ -2441,20 +2441,20 @@ namespace Velnoto
                     }
                     else
                     {
-                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(Extends.cOuterPlane, planeThroughBoundingBox);
+                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(rightUp.cOuterPlane, planeThroughBoundingBox);
                     }
                     T3DGeometry.Point basePoint = T3DGeometry.Intersection.LineToPlane(edgeLine, cBasePlaneOfStiffener);
-                    Extends.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((0.5 * Extends.dThickness + Extends.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
+                    rightUp.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((0.5 * rightUp.dThickness + rightUp.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
                 }
-                if (Ends != null)
+                if (leftUp != null)
                 {
                     T3DGeometry.GeometricPlane planeThroughBoundingBox = new T3DGeometry.GeometricPlane(opA.MaximumPoint, connection.mainBeam.OutVector);
                     T3DGeometry.Line edgeLine;
-                    if (Ends.ePosition == StiffenerGroup.StiffenerPos.UpperFarLeft)
+                    if (leftUp.ePosition == StiffenerGroup.StiffenerPos.UpperFarLeft)
                     {
-                        if (Extends != null)
+                        if (rightUp != null)
                         {
-                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(Extends.cOuterPlane, planeThroughBoundingBox);
+                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(rightUp.cOuterPlane, planeThroughBoundingBox);
                         }
                         else
                         {
@@ -2463,20 +2463,20 @@ namespace Velnoto
                     }
                     else
                     {
-                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(Ends.cOuterPlane, planeThroughBoundingBox);
+                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(leftUp.cOuterPlane, planeThroughBoundingBox);
                     }
                     T3DGeometry.Point basePoint = T3DGeometry.Intersection.LineToPlane(edgeLine, cBasePlaneOfStiffener);
-                    Ends.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((0.5 * Ends.dThickness + Ends.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
+                    leftUp.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((0.5 * leftUp.dThickness + leftUp.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
                 }
-                if (sma != null)
+                if (rightDown != null)
                 {
                     T3DGeometry.GeometricPlane planeThroughBoundingBox = new T3DGeometry.GeometricPlane(opA.MaximumPoint, connection.mainBeam.OutVector);
                     T3DGeometry.Line edgeLine;
-                    if (sma.ePosition == StiffenerGroup.StiffenerPos.LowerFarLeft)
+                    if (rightDown.ePosition == StiffenerGroup.StiffenerPos.LowerFarLeft)
                     {
-                        if (Starts != null)
+                        if (leftDown != null)
                         {
-                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(Starts.cOuterPlane, planeThroughBoundingBox);
+                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(leftDown.cOuterPlane, planeThroughBoundingBox);
                         }
                         else
                         {
@@ -2485,20 +2485,20 @@ namespace Velnoto
                     }
                     else
                     {
-                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(sma.cOuterPlane, planeThroughBoundingBox);
+                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(rightDown.cOuterPlane, planeThroughBoundingBox);
                     }
                     T3DGeometry.Point basePoint = T3DGeometry.Intersection.LineToPlane(edgeLine, cBasePlaneOfStiffener);
-                    sma.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((-0.5 * sma.dThickness + sma.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
+                    rightDown.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((-0.5 * rightDown.dThickness + rightDown.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
                 }
-                if (Starts != null)
+                if (leftDown != null)
                 {
                     T3DGeometry.GeometricPlane planeThroughBoundingBox = new T3DGeometry.GeometricPlane(opA.MaximumPoint, connection.mainBeam.OutVector);
                     T3DGeometry.Line edgeLine;
-                    if (Starts.ePosition == StiffenerGroup.StiffenerPos.LowerFarLeft)
+                    if (leftDown.ePosition == StiffenerGroup.StiffenerPos.LowerFarLeft)
                     {
-                        if (sma != null)
+                        if (rightDown != null)
                         {
-                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(sma.cOuterPlane, planeThroughBoundingBox);
+                            edgeLine = T3DGeometry.Intersection.PlaneToPlane(rightDown.cOuterPlane, planeThroughBoundingBox);
                         }
                         else
                         {
@@ -2507,27 +2507,27 @@ namespace Velnoto
                     }
                     else
                     {
-                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(Starts.cOuterPlane, planeThroughBoundingBox);
+                        edgeLine = T3DGeometry.Intersection.PlaneToPlane(leftDown.cOuterPlane, planeThroughBoundingBox);
                     }
                     T3DGeometry.Point basePoint = T3DGeometry.Intersection.LineToPlane(edgeLine, cBasePlaneOfStiffener);
-                    Starts.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((-0.5 * Starts.dThickness + Starts.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
+                    leftDown.cCenterPlane = new T3DGeometry.GeometricPlane(basePoint + (T3DGeometry.Point)((-0.5 * leftDown.dThickness + leftDown.dOffset) * connection.mainBeam.OutVector), connection.mainBeam.OutVector);
                 }
             }
-            if (Extends != null)
+            if (rightUp != null)
             {
-                Extends.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
+                rightUp.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
             }
-            if (Ends != null)
+            if (leftUp != null)
             {
-                Ends.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
+                leftUp.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
             }
-            if (sma != null)
+            if (rightDown != null)
             {
-                sma.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
+                rightDown.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
             }
-            if (Starts != null)
+            if (leftDown != null)
             {
-                Starts.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
+                leftDown.MakeStiffener(stiffenerGroupS.cLeftClip, stiffenerGroupS.cRightClip);
             }
         }
     }
