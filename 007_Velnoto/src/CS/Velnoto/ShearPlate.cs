@@ -1957,96 +1957,96 @@ namespace Velnoto
 
                 if (leftDown != null && VelnotoConnection.stiffeners.ContainsKey(leftDown.iId))
                 {
-                    TSM.Solid spRl = ((TSM.Part)VelnotoConnection.stiffeners[leftDown.iId]).GetSolid();
+                    TSM.Solid leftDownSolid = ((TSM.Part)VelnotoConnection.stiffeners[leftDown.iId]).GetSolid();
 
-                    TSM.Contour spRr = new TSM.Contour();
+                    TSM.Contour plateContour = new TSM.Contour();
                     var listB = shearplate.Contour.ContourPoints;
                     T3DGeometry.Vector pa = new T3DGeometry.Vector((T3DGeometry.Point)(TSM.ContourPoint)listB[0] - (T3DGeometry.Point)(TSM.ContourPoint)listB[3]).GetNormal();
                     var p = listB[0] as TSM.ContourPoint;
                     var p1 = listB[1] as TSM.ContourPoint;
                     var p2 = listB[2] as TSM.ContourPoint;
                     var p5 = listB[3] as TSM.ContourPoint;
-                    p5.Y = spRl.MaximumPoint.Y;
+                    p5.Y = leftDownSolid.MaximumPoint.Y;
                     TSM.ContourPoint p11 = new TSM.ContourPoint((T3DGeometry.Point)p5 + (T3DGeometry.Point)(pa * dFullDepthBottomWidth), null);
                     TSM.ContourPoint pB = new TSM.ContourPoint(new T3DGeometry.Point(p11.X, p.Y, p.Z), chamfer);
-                    spRr.AddContourPoint(p);
-                    spRr.AddContourPoint(p1);
-                    spRr.AddContourPoint(p2);
-                    spRr.AddContourPoint(p5);
-                    spRr.AddContourPoint(p11);
-                    spRr.AddContourPoint(pB);
-                    shearplate.Contour = spRr;
+                    plateContour.AddContourPoint(p);
+                    plateContour.AddContourPoint(p1);
+                    plateContour.AddContourPoint(p2);
+                    plateContour.AddContourPoint(p5);
+                    plateContour.AddContourPoint(p11);
+                    plateContour.AddContourPoint(pB);
+                    shearplate.Contour = plateContour;
                     shearplate.Modify();
                 }
 
                 if (leftUp != null && VelnotoConnection.stiffeners.ContainsKey(leftUp.iId))
                 {
-                    TSM.Solid spL = ((TSM.Part)VelnotoConnection.stiffeners[leftUp.iId]).GetSolid();
+                    TSM.Solid leftUpSolid = ((TSM.Part)VelnotoConnection.stiffeners[leftUp.iId]).GetSolid();
 
-                    TSM.Contour spLl = new TSM.Contour();
+                    TSM.Contour plateContour = new TSM.Contour();
                     var listA = shearplate.Contour.ContourPoints;
                     T3DGeometry.Vector pa = new T3DGeometry.Vector((T3DGeometry.Point)(TSM.ContourPoint)listA[1] - (T3DGeometry.Point)(TSM.ContourPoint)listA[2]).GetNormal();
                     var p3 = listA[0] as TSM.ContourPoint;
                     var p4 = listA[1] as TSM.ContourPoint;
                     TSM.ContourPoint pA = new TSM.ContourPoint((T3DGeometry.Point)(TSM.ContourPoint)listA[2] + (T3DGeometry.Point)(pa * dFullDepthTopWidth), chamfer);
-                    TSM.ContourPoint p10 = new TSM.ContourPoint(new T3DGeometry.Point(pA.X, spL.MinimumPoint.Y, pA.Z), null);
+                    TSM.ContourPoint p10 = new TSM.ContourPoint(new T3DGeometry.Point(pA.X, leftUpSolid.MinimumPoint.Y, pA.Z), null);
                     var p6 = listA[2] as TSM.ContourPoint;
                     p6.Y = p10.Y;
                     var p8 = listA[3] as TSM.ContourPoint;
-                    spLl.AddContourPoint(p3);
-                    spLl.AddContourPoint(p4);
-                    spLl.AddContourPoint(pA);
-                    spLl.AddContourPoint(p10);
-                    spLl.AddContourPoint(p6);
-                    spLl.AddContourPoint(p8);
-                    shearplate.Contour = spLl;
+                    plateContour.AddContourPoint(p3);
+                    plateContour.AddContourPoint(p4);
+                    plateContour.AddContourPoint(pA);
+                    plateContour.AddContourPoint(p10);
+                    plateContour.AddContourPoint(p6);
+                    plateContour.AddContourPoint(p8);
+                    shearplate.Contour = plateContour;
                     shearplate.Modify();
                     if (leftDown != null) leftDown.dOffset = leftDown.dOffset - (p10.Y - p4.Y);
                 }
 
                 if (rightDown != null && VelnotoConnection.stiffeners.ContainsKey(rightDown.iId))
                 {
-                    TSM.Solid spK = ((TSM.Part)VelnotoConnection.stiffeners[rightDown.iId]).GetSolid();
-                    TSM.Contour spKk = new TSM.Contour();
+                    TSM.Solid rightDownSolid = ((TSM.Part)VelnotoConnection.stiffeners[rightDown.iId]).GetSolid();
+                    TSM.Contour plateContour = new TSM.Contour();
                     var listA = shearplate.Contour.ContourPoints;
                     T3DGeometry.Vector pa = new T3DGeometry.Vector((T3DGeometry.Point)(TSM.ContourPoint)listA[0] - (T3DGeometry.Point)(TSM.ContourPoint)listA[3]).GetNormal();
                     var p3 = listA[0] as TSM.ContourPoint;
                     var p4 = listA[1] as TSM.ContourPoint;
                     var p9a = listA[2] as TSM.ContourPoint;
                     var p9b = listA[3] as TSM.ContourPoint;
-                    p9b.Y = spK.MaximumPoint.Y;
+                    p9b.Y = rightDownSolid.MaximumPoint.Y;
                     TSM.ContourPoint p8 = new TSM.ContourPoint((T3DGeometry.Point)p9b + (T3DGeometry.Point)(pa * dFullDepthBottomWidth), null);
                     TSM.ContourPoint p9 = new TSM.ContourPoint(new T3DGeometry.Point(p8.X, p3.Y, p3.Z), chamfer);
-                    spKk.AddContourPoint(p3);
-                    spKk.AddContourPoint(p4);
-                    spKk.AddContourPoint(p9a);
-                    spKk.AddContourPoint(p9b);
-                    spKk.AddContourPoint(p8);
-                    spKk.AddContourPoint(p9);
-                    shearplate.Contour = spKk;
+                    plateContour.AddContourPoint(p3);
+                    plateContour.AddContourPoint(p4);
+                    plateContour.AddContourPoint(p9a);
+                    plateContour.AddContourPoint(p9b);
+                    plateContour.AddContourPoint(p8);
+                    plateContour.AddContourPoint(p9);
+                    shearplate.Contour = plateContour;
                     shearplate.Modify();
                 }
 
                 if (rightUp != null && VelnotoConnection.stiffeners.ContainsKey(rightUp.iId))
                 {
-                    TSM.Solid spFn = ((TSM.Part)VelnotoConnection.stiffeners[rightUp.iId]).GetSolid();
-                    TSM.Contour spFnE = new TSM.Contour();
+                    TSM.Solid rightUpSolid = ((TSM.Part)VelnotoConnection.stiffeners[rightUp.iId]).GetSolid();
+                    TSM.Contour plateContour = new TSM.Contour();
                     var listA = shearplate.Contour.ContourPoints;
                     T3DGeometry.Vector pa = new T3DGeometry.Vector((T3DGeometry.Point)(TSM.ContourPoint)listA[1] - (T3DGeometry.Point)(TSM.ContourPoint)listA[2]).GetNormal();
                     var p5 = listA[0] as TSM.ContourPoint;
                     var p6 = listA[1] as TSM.ContourPoint;
                     TSM.ContourPoint p7 = new TSM.ContourPoint((T3DGeometry.Point)(TSM.ContourPoint)listA[2] + (T3DGeometry.Point)(pa * dFullDepthTopWidth), chamfer);
-                    TSM.ContourPoint p9 = new TSM.ContourPoint(new T3DGeometry.Point(p7.X, spFn.MinimumPoint.Y, p7.Z), null);
+                    TSM.ContourPoint p9 = new TSM.ContourPoint(new T3DGeometry.Point(p7.X, rightUpSolid.MinimumPoint.Y, p7.Z), null);
                     var p10 = listA[2] as TSM.ContourPoint;
                     p10.Y = p9.Y;
                     var p8 = listA[3] as TSM.ContourPoint;
-                    spFnE.AddContourPoint(p5);
-                    spFnE.AddContourPoint(p6);
-                    spFnE.AddContourPoint(p7);
-                    spFnE.AddContourPoint(p9);
-                    spFnE.AddContourPoint(p10);
-                    spFnE.AddContourPoint(p8);
-                    shearplate.Contour = spFnE;
+                    plateContour.AddContourPoint(p5);
+                    plateContour.AddContourPoint(p6);
+                    plateContour.AddContourPoint(p7);
+                    plateContour.AddContourPoint(p9);
+                    plateContour.AddContourPoint(p10);
+                    plateContour.AddContourPoint(p8);
+                    shearplate.Contour = plateContour;
                     shearplate.Modify();
                     if (rightDown != null) rightDown.dOffset = rightDown.dOffset - (p9.Y - p6.Y);
                 }
