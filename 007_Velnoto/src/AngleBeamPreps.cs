@@ -81,7 +81,7 @@ namespace Velnoto
 				throw new VelnotoException();
 			}
 
-			int gordinal = cConnection.fillerBeam.TrueDirection ? 2 : 1;
+			int endNumber = cConnection.fillerBeam.TrueDirection ? 2 : 1;
 			string sComponentCode = string.Empty;
 			bool moving = true;
 			bool gussetOverlapForAngle = false;
@@ -90,7 +90,7 @@ namespace Velnoto
 			T3D.Point pMinAngle = angleSolid.MinimumPoint;
 			T3D.Point pMaxAngle = angleSolid.MaximumPoint;
 
-			if (cConnection.fillerBeam.Part.GetUserProperty(String.Format(CultureInfo.InvariantCulture,"Velnoto{0}ConnType", gordinal), ref sComponentCode)
+			if (cConnection.fillerBeam.Part.GetUserProperty(String.Format(CultureInfo.InvariantCulture,"Velnoto{0}ConnType", endNumber), ref sComponentCode)
 				&& sComponentCode.StartsWith("Single Angle", true, CultureInfo.InvariantCulture))
 			{
 				
