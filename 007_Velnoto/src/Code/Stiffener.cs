@@ -146,13 +146,13 @@ namespace Velnoto
                 GeometricPlane tmpCenterLine = new GeometricPlane(cCenterPlane.Origin + (Point)(cCenterPlane.Normal * (0.5 * dThickness)), cCenterPlane.Normal);
 
                 Line centerWebIntersect = Intersection.PlaneToPlane(cCenterPlane, cWebPlane);
-                Line tmpCenweWeb = Intersection.PlaneToPlane(tmpCenterLine, cWebPlane);
+                Line tmpCenterWebLine = Intersection.PlaneToPlane(tmpCenterLine, cWebPlane);
 
                 Point rightWebCut = Intersection.LineToPlane(centerWebIntersect, cRightFlangePlane);
-                lsWebWeld.Point1 = lsInnerWeld.Point1 = Intersection.LineToPlane(tmpCenweWeb, cRightFlangePlane);
+                lsWebWeld.Point1 = lsInnerWeld.Point1 = Intersection.LineToPlane(tmpCenterWebLine, cRightFlangePlane);
 
                 Point leftWebCut = Intersection.LineToPlane(centerWebIntersect, cLeftFlangePlane);
-                lsWebWeld.Point2 = lsOuterWeld.Point1 = Intersection.LineToPlane(tmpCenweWeb, cLeftFlangePlane);
+                lsWebWeld.Point2 = lsOuterWeld.Point1 = Intersection.LineToPlane(tmpCenterWebLine, cLeftFlangePlane);
 
                 Line centerOuterIntersect = Intersection.PlaneToPlane(cCenterPlane, cOuterPlane);
 
@@ -361,10 +361,10 @@ namespace Velnoto
 
                 Vector tmpDirVector = new Vector(cConnection.fillerBeam.OutVector.X, cConnection.mainBeam.RightVector.Y, cConnection.fillerBeam.OutVector.Z).GetNormal();
 
-                double dkachlaDegrees = new Vector(0.0, cConnection.fillerBeam.UpVector.Y, cConnection.fillerBeam.UpVector.Z).GetAngleBetween(
+                double dUpAngle = new Vector(0.0, cConnection.fillerBeam.UpVector.Y, cConnection.fillerBeam.UpVector.Z).GetAngleBetween(
                     new Vector(0.0, cConnection.mainBeam.UpVector.Y, cConnection.mainBeam.UpVector.Z));
 
-                double clipoffset = (fillerWidth - Math.Abs(Math.Cos(dkachlaDegrees)) * dLength) / 2;
+                double clipoffset = (fillerWidth - Math.Abs(Math.Cos(dUpAngle)) * dLength) / 2;
                 cRightFlangePlane = cConnection.mainBeam.GetInnerFlangePlane(true, false, clipoffset);
                 cLeftFlangePlane = cConnection.mainBeam.GetInnerFlangePlane(false, false, clipoffset);
 
@@ -400,13 +400,13 @@ namespace Velnoto
                 GeometricPlane tmpCenterLine = new GeometricPlane(cCenterPlane.Origin + (Point)(cCenterPlane.Normal * (0.5 * dThickness)), cCenterPlane.Normal);
 
                 Line centerWebIntersect = Intersection.PlaneToPlane(cCenterPlane, cWebPlane);
-                Line tmpCenweWeb = Intersection.PlaneToPlane(tmpCenterLine, cWebPlane);
+                Line tmpCenterWebLine = Intersection.PlaneToPlane(tmpCenterLine, cWebPlane);
 
                 Point rightWebCut = Intersection.LineToPlane(centerWebIntersect, cRightFlangePlane);
-                lsWebWeld.Point1 = lsInnerWeld.Point1 = Intersection.LineToPlane(tmpCenweWeb, cRightFlangePlane);
+                lsWebWeld.Point1 = lsInnerWeld.Point1 = Intersection.LineToPlane(tmpCenterWebLine, cRightFlangePlane);
 
                 Point leftWebCut = Intersection.LineToPlane(centerWebIntersect, cLeftFlangePlane);
-                lsWebWeld.Point2 = lsOuterWeld.Point1 = Intersection.LineToPlane(tmpCenweWeb, cLeftFlangePlane);
+                lsWebWeld.Point2 = lsOuterWeld.Point1 = Intersection.LineToPlane(tmpCenterWebLine, cLeftFlangePlane);
 
                 Line centerOuterIntersect = Intersection.PlaneToPlane(cCenterPlane, cOuterPlane);
 
