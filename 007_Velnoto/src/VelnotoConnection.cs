@@ -57,7 +57,7 @@ namespace Velnoto
                 JsonNamedValue comp = root.lItems.First(item => item.sName != "Session");
                 int.TryParse(comp.sName, NumberStyles.Any, CultureInfo.InvariantCulture, out componentId);
 
-                Log.Instance.SetFilename(comp.GetString("error_log", string.Empty, 1));
+                Log.Instance.SetFilename(comp.GetString("error_log", string.Empty, Prec.INVARIANT));
                 int.TryParse(data.sessionid, NumberStyles.Any, CultureInfo.InvariantCulture, out int sessionId);
                 Log.Instance.SessionId = sessionId;
                 bool imperial = false;
@@ -66,25 +66,25 @@ namespace Velnoto
                 QWeld.GetAISCWeldMark();
                 ModelT modelt = new ModelT(model);
                 InputVariables inputVars = new InputVariables(session);
-                connParents = comp.GetString("connParents", string.Empty, 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                connParents = comp.GetString("connParents", string.Empty, Prec.INVARIANT).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 Dictionary<int, Connection> connectionMap = new Dictionary<int, Connection>();
-                foreach (JsonNamedValue jConn in comp.GetList("Connections", 1) ?? new List<JsonNamedValue>())
+                foreach (JsonNamedValue jConn in comp.GetList("Connections", Prec.INVARIANT) ?? new List<JsonNamedValue>())
                 {
                     Connection conn = new Connection(modelt, componentId, inputVars, jConn);
                     connectionMap[conn.iConnectionID] = conn;
-                    InsertParts(conn, jConn, componentId, comp.GetList("BoltArrays", 1));
+                    InsertParts(conn, jConn, componentId, comp.GetList("BoltArrays", Prec.INVARIANT));
                 }
 
                 Dictionary<int, BoltedPart> plateWasherMap = new Dictionary<int, BoltedPart>();
-                foreach (JsonNamedValue jPW in comp.GetList("PlateWashers", 1) ?? new List<JsonNamedValue>())
+                foreach (JsonNamedValue jPW in comp.GetList("PlateWashers", Prec.INVARIANT) ?? new List<JsonNamedValue>())
                 {
                     plateWasherMap[int.Parse(jPW.sName, CultureInfo.InvariantCulture)] = new PlateWasher(modelt, componentId, jPW, connectionMap).Insert();
                 }
 
                 Dictionary<int, Tuple<bool, List<int>>> assemblyLists = new Dictionary<int, Tuple<bool, List<int>>>();
-                JsonNamedValue boltedParts = comp.GetNamedValue("BoltedParts", 1);
-                foreach (JsonNamedValue jBA in comp.GetList("BoltArrays", 1) ?? new List<JsonNamedValue>())
+                JsonNamedValue boltedParts = comp.GetNamedValue("BoltedParts", Prec.INVARIANT);
+                foreach (JsonNamedValue jBA in comp.GetList("BoltArrays", Prec.INVARIANT) ?? new List<JsonNamedValue>())
                 {
                     new BeamBolts(modelt, componentId, jBA, boltedParts, plateWasherMap, connectionMap).BoltBeam(assemblyLists);
                 }
@@ -211,7 +211,7 @@ namespace Velnoto
         // The object under the key; a key that Velnoto Connect did not resolve to an object holds no part.
         private static JsonNamedValue GetObject(JsonNamedValue jConn, string key)
         {
-            JsonNamedValue value = jConn.GetNamedValue(key, 1);
+            JsonNamedValue value = jConn.GetNamedValue(key, Prec.INVARIANT);
             return value != null && value.Type == JValueType.jobject ? value : null;
         }
     }

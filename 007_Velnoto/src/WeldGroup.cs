@@ -16,8 +16,8 @@ namespace Velnoto
 
         public WeldGroup(JsonNamedValue jWeldGroupObj, int sign)
         {
-            iId = jWeldGroupObj.GetInt("id", 0, 1);
-            JsonNamedValue jWeld = jWeldGroupObj.GetNamedValue("weld_id", 1);
+            iId = jWeldGroupObj.GetInt("id", 0, Prec.INVARIANT);
+            JsonNamedValue jWeld = jWeldGroupObj.GetNamedValue("weld_id", Prec.INVARIANT);
             if (jWeld != null && jWeld.Type == JValueType.jobject)
             {
                 cWeld = new QWeld(jWeld);

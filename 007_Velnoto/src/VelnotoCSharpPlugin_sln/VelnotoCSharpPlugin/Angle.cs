@@ -45,15 +45,15 @@ namespace Velnoto
             eAnglePos = position;
             Connection conn = group.connection;
 
-            iId = jAngleObj.GetInt("id", 0, 1);
-            sAngleProfile = VelnotoConnUtils.GetProfile(jAngleObj.GetString("angle_profile", string.Empty, 1));
-            dLength = jAngleObj.GetDouble("length", 0.0, 1);
-            bHeightToSecondary = jAngleObj.GetString("direction", string.Empty, 1) != "HeightToMain";
-            dSecondarySpace = jAngleObj.GetDouble("secondary_space", 0.0, 1);
+            iId = jAngleObj.GetInt("id", 0, Prec.INVARIANT);
+            sAngleProfile = VelnotoConnUtils.GetProfile(jAngleObj.GetString("angle_profile", string.Empty, Prec.INVARIANT));
+            dLength = jAngleObj.GetDouble("length", 0.0, Prec.INVARIANT);
+            bHeightToSecondary = jAngleObj.GetString("direction", string.Empty, Prec.INVARIANT) != "HeightToMain";
+            dSecondarySpace = jAngleObj.GetDouble("secondary_space", 0.0, Prec.INVARIANT);
 
             if (conn.dMainSpace == 0.0)
             {
-                conn.dMainSpace = jAngleObj.GetDouble("main_space", 0.0, 1);
+                conn.dMainSpace = jAngleObj.GetDouble("main_space", 0.0, Prec.INVARIANT);
             }
             dActualMainSpace = Math.Max(conn.dMainSpace, Constants.ANGLES.MAIN_OFFSET_TOLERANCE);
             if (conn.dMainSpace <= Constants.ANGLES.MAIN_OFFSET_TOLERANCE)
@@ -61,21 +61,21 @@ namespace Velnoto
                 conn.dMainOffsetTolerance = Constants.ANGLES.MAIN_OFFSET_TOLERANCE;
             }
 
-            JsonNamedValue jWeld = jAngleObj.GetNamedValue("main_weld_id", 1);
+            JsonNamedValue jWeld = jAngleObj.GetNamedValue("main_weld_id", Prec.INVARIANT);
             if (jWeld != null && jWeld.Type == JValueType.jobject)
             {
                 cMainWeld = new QWeld(jWeld);
             }
-            jWeld = jAngleObj.GetNamedValue("secondary_weld_id", 1);
+            jWeld = jAngleObj.GetNamedValue("secondary_weld_id", Prec.INVARIANT);
             if (jWeld != null && jWeld.Type == JValueType.jobject)
             {
                 cSecondaryWeld = new QWeld(jWeld);
             }
-            bMainWeldTopRight = jAngleObj.GetBool("main_weld_top_right", false, 1);
-            bMainWeldBottomLeft = jAngleObj.GetBool("main_weld_bottom_left", false, 1);
-            bSecondaryWeldTopRight = jAngleObj.GetBool("secondary_weld_top_right", false, 1);
-            bSecondaryWeldBottomLeft = jAngleObj.GetBool("secondary_weld_bottom_left", false, 1);
-            bMainFieldBolted = jAngleObj.GetBool("main_field_bolt", false, 1);
+            bMainWeldTopRight = jAngleObj.GetBool("main_weld_top_right", false, Prec.INVARIANT);
+            bMainWeldBottomLeft = jAngleObj.GetBool("main_weld_bottom_left", false, Prec.INVARIANT);
+            bSecondaryWeldTopRight = jAngleObj.GetBool("secondary_weld_top_right", false, Prec.INVARIANT);
+            bSecondaryWeldBottomLeft = jAngleObj.GetBool("secondary_weld_bottom_left", false, Prec.INVARIANT);
+            bMainFieldBolted = jAngleObj.GetBool("main_field_bolt", false, Prec.INVARIANT);
         }
 
         public void Insert(Vector up, Vector outVector, Point center)
