@@ -20,8 +20,8 @@ namespace WelviRix
             uint iTeklaPID = 0;
             try
             {
-                Process[] qrs = Process.GetProcessesByName("WelviRix");
-                if (qrs.Length > 1)
+                Process[] instances = Process.GetProcessesByName("WelviRix");
+                if (instances.Length > 1)
                 {
                     Application.Exit();
                     return;
