@@ -147,10 +147,10 @@ namespace Velnoto
                     List<json.JsonNamedValue> independentConnections = currObj.GetList("NoConnect");
                     // Get components list from json
                     int jobId = sessionInfo.GetInt("job_id");
-                    json.JsonNamedValue kmpComp = currObj.GetNamedValue("Components");
-                    if (kmpComp != null)
+                    json.JsonNamedValue componentsValue = currObj.GetNamedValue("Components");
+                    if (componentsValue != null)
                     {
-                        List<json.JsonNamedValue> components = kmpComp.GetObjectList();
+                        List<json.JsonNamedValue> components = componentsValue.GetObjectList();
                         json.JsonNamedValue mainBeam = currObj.GetNamedValue("Beams");
                         foreach (json.JsonNamedValue component in components)
                         {
