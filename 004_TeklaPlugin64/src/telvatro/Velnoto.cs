@@ -151,7 +151,7 @@ namespace Velnoto
                     if (componentsValue != null)
                     {
                         List<json.JsonNamedValue> components = componentsValue.GetObjectList();
-                        json.JsonNamedValue mainBeam = currObj.GetNamedValue("Beams");
+                        json.JsonNamedValue beamsObj = currObj.GetNamedValue("Beams");
                         foreach (json.JsonNamedValue component in components)
                         {
                             string main_guid = component.GetString("main_guid");
@@ -671,14 +671,14 @@ namespace Velnoto
                         CompletedConnections = 0;
                         int numComps = 0;
                         logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Starting components.", Array.Empty<object>()));
-                        if (mainBeam == null && components.Count > 0)
+                        if (beamsObj == null && components.Count > 0)
                         {
                             components = new List<json.JsonNamedValue>();
                         }
                         // Check if modified beam is part of current session components
-                        if (mainBeam != null && components.Count > 0)
+                        if (beamsObj != null && components.Count > 0)
                         {
-                            CheckAllBeamChanged(mainBeam, sessionId);
+                            CheckAllBeamChanged(beamsObj, sessionId);
                         }
 
                         connToDelete = new HashSet<Connection>();
@@ -1244,7 +1244,7 @@ namespace Velnoto
                                             Log.Instance.WriteError(componentId, 0, mainGuid, connSecGuid, Log.PartType.Component, componentId, msg, Log.ErrLevel.Error);
                                             throw new VelnotoException();
                                         }
-                                        double maxOffset = mainBeam.GetNamedValue(connSecGuid, 1).GetDouble("max_offset", -1) + defaultMaxErr;
+                                        double maxOffset = beamsObj.GetNamedValue(connSecGuid, 1).GetDouble("max_offset", -1) + defaultMaxErr;
                                         secondary.SetUserProperty("VelnotoMaxOffset", maxOffset);
                                         secondaryIds.Add(secondaryId);
                                         secondaries.Add(secondary);
