@@ -295,13 +295,13 @@ namespace Velnoto
 
             TSM.ModelObjectEnumerator mc = part.GetComponents();
 
-            string stGUD = string.Empty;
-            if (mo.GetUserProperty("Velnoto1CompGUID", ref stGUD))
+            string startGUID = string.Empty;
+            if (mo.GetUserProperty("Velnoto1CompGUID", ref startGUID))
             {
-                if (stGUD == guidComp)
+                if (startGUID == guidComp)
                 {
                     ClearStringUDA(mo, "Velnoto1CompGUID");
-                    stGUD = string.Empty;
+                    startGUID = string.Empty;
                     RevertBeam(mo, start:true, leaveforces);
                 }
             }
@@ -324,7 +324,7 @@ namespace Velnoto
                 if (component is Connection)
                 {
                     string gd = GetGUID(component as Connection);
-                    if (gd == stGUD)
+                    if (gd == startGUID)
                     {
                         continue;
                     }
@@ -345,7 +345,7 @@ namespace Velnoto
                 ClearIntUDA(mo, "VelnotoSpandrelUsed");
             }
 
-            if (stGUD == string.Empty && endGUID == string.Empty && spandrelUsed == false)
+            if (startGUID == string.Empty && endGUID == string.Empty && spandrelUsed == false)
             {
                 // Look at the beam connections before unStamping
                 UnStampBeam(mo);
