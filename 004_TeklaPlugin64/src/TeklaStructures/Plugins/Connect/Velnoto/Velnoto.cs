@@ -46,12 +46,12 @@ namespace Velnoto {
 
         private static string GetLogFileName(string sessionid)
         {
-            string basePath = string.Format(CultureInfo.InvariantCulture, "{0}{1}error_{2}", (object)Velnoto.LogFilepath, (object)Path.DirectorySeparatorChar, (object)sessionid);
+            string basePath = string.Format(CultureInfo.InvariantCulture, "{0}{1}error_{2}", Velnoto.LogFilepath, Path.DirectorySeparatorChar, sessionid);
             string fileName = basePath + ".log";
             int index = 1;
             while (File.Exists(fileName))
             {
-                fileName = basePath + "-" + index.ToString((IFormatProvider)CultureInfo.InvariantCulture) + ".log";
+                fileName = basePath + "-" + index.ToString(CultureInfo.InvariantCulture) + ".log";
                 index++;
             }
             return fileName;
@@ -71,17 +71,17 @@ namespace Velnoto {
                 }
                 string firstDirectory = macroDirectories.Split(';')[0];
                 string macroDirectory = Path.Combine(firstDirectory, "modeling\\");
-                logger.Log(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "SetExplodeSubMacro: macroDirectory: {0}", (object)macroDirectory));
+                logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: macroDirectory: {0}", macroDirectory));
                 if (!Directory.Exists(macroDirectory))
                 {
-                    logger.Log(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "SetExplodeSubMacro: Creating macroDirectory: {0}", (object)macroDirectory));
+                    logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: Creating macroDirectory: {0}", macroDirectory));
                     Directory.CreateDirectory(macroDirectory);
                 }
                 Velnoto.explodeSubMacroPath = Path.Combine(macroDirectory, macroFileName);
-                logger.Log(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "SetExplodeSubMacro: explodeSubMacroPath: {0}", (object)Velnoto.explodeSubMacroPath));
+                logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: explodeSubMacroPath: {0}", Velnoto.explodeSubMacroPath));
                 if (File.Exists(Velnoto.explodeSubMacroPath))
                 {
-                    logger.Log(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "SetExplodeSubMacro: Macro found."));
+                    logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: Macro found."));
                 }
                 else
                 {
@@ -91,7 +91,7 @@ namespace Velnoto {
             }
             catch (Exception ex)
             {
-                logger.Log(string.Format((IFormatProvider)CultureInfo.InvariantCulture, "SetExplodeSubMacro: Exception thrown: {0} Ignored.", (object)ex.Message));
+                logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: Exception thrown: {0} Ignored.", ex.Message));
                 Velnoto.explodeSubMacroPath = string.Empty;
             }
         }
@@ -117,8 +117,8 @@ namespace Velnoto {
         {
             if (async == null)
                 return;
-            ProgressChangedEventArgs e = new ProgressChangedEventArgs(progressPercentage, (object)null);
-            async.Post((SendOrPostCallback)(e1 => Velnoto.OnConnectProgressChanged((ProgressChangedEventArgs)e1)), (object)e);
+            ProgressChangedEventArgs e = new ProgressChangedEventArgs(progressPercentage, null);
+            async.Post(e1 => Velnoto.OnConnectProgressChanged((ProgressChangedEventArgs)e1), e);
         }
 
         public static bool AllowModified {
@@ -128,7 +128,7 @@ namespace Velnoto {
 
         public static void Connect()
         {
-            Velnoto.Connect((AsyncOperation)null);
+            Velnoto.Connect(null);
         }
     }
 }
