@@ -96,7 +96,7 @@ namespace Velnoto
                 foreach (json.JsonNamedValue jsess in backendSessions)
                 {
                     ModificationStamp ms = ModelHistory.GetCurrentModificationStamp();
-                    logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Trying to pause listener."));
+                    logger.Log("Connect: Trying to pause listener.");
                     ListenerHandler handler;
                     try
                     {
@@ -115,7 +115,7 @@ namespace Velnoto
                     }
                     if (!handler.PauseListener(ms.ServerStamp, ms.LocalStamp, 0))
                     {
-                        logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Couldn't pause listener! Exiting."));
+                        logger.Log("Connect: Couldn't pause listener! Exiting.");
                         return;
                     }
                     json.JsonObject currObj = new json.JsonObject();
@@ -315,7 +315,7 @@ namespace Velnoto
                         Log.Instance.SetFilename(LogFilename);
                         Log.Instance.SessionId = sessionId;
 
-                        logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Checking bolts."));
+                        logger.Log("Connect: Checking bolts.");
                         BoltAssemblyFinder bFinder = new BoltAssemblyFinder(model);
                         // First we check the bolts which are Velnoto defined and do not miss aliases. If they are not in the catalog we get their bass files.
                         if (bolts != null && bolts.Count > 0)
@@ -341,11 +341,11 @@ namespace Velnoto
                         }
                         int history_stamp = sessionInfo.GetInt("local_history_stamp", -1);
                         int server_history_stamp = sessionInfo.GetInt("server_history_stamp", 0);
-                        logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Getting ModificationStamps from model."));
+                        logger.Log("Connect: Getting ModificationStamps from model.");
                         ModificationStamp modStamp = new ModificationStamp(history_stamp, server_history_stamp);
 
-                        logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: GetModifiedObjects."));
-                        logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Doing replacements."));
+                        logger.Log("Connect: GetModifiedObjects.");
+                        logger.Log("Connect: Doing replacements.");
                         try
                         {
                             // Do the replacing of guids to IDs. This does not need to be done for every part of the connection, only the parts that are referenced by other parts. This must be done before we process the connections because some connections make use of things like beam preps and they must already contain the final IDs when they are passed to the connection afterwards.
@@ -670,7 +670,7 @@ namespace Velnoto
                         TotalConnections = 0;
                         CompletedConnections = 0;
                         int numComps = 0;
-                        logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Starting components."));
+                        logger.Log("Connect: Starting components.");
                         if (beamsObj == null && components.Count > 0)
                         {
                             components = new List<json.JsonNamedValue>();
@@ -747,7 +747,7 @@ namespace Velnoto
                                         }
                                         if (!found)
                                         {
-                                            string msg = string.Format(CultureInfo.InvariantCulture, "Connection(s) from previous Velnoto session(s) which were included in the engineering of this component have been changed or are missing since the data was uploaded.");
+                                            string msg = "Connection(s) from previous Velnoto session(s) which were included in the engineering of this component have been changed or are missing since the data was uploaded.";
                                             Log.Instance.WriteError(componentId, endConnId, string.Empty, string.Empty, Log.PartType.Component, componentId, msg, Log.ErrLevel.Error);
                                             throw new VelnotoException();
                                         }
@@ -759,7 +759,7 @@ namespace Velnoto
                                 }
                                 if (connections.Count <= 0)
                                 {
-                                    string msg = string.Format(CultureInfo.InvariantCulture, " No Connections in component.");
+                                    string msg = " No Connections in component.";
                                     Log.Instance.WriteError(componentId, 0, mainGuid, string.Empty, Log.PartType.Component, componentId, msg, Log.ErrLevel.Error);
                                     numComps++;
                                     Progress = (int)Math.Round((double)(numComps * 100) / (double)totalCompsDist);
@@ -1569,7 +1569,7 @@ namespace Velnoto
                         model.CommitChanges("VelnotoConnection");
                     }
                     ms = ModelHistory.GetCurrentModificationStamp();
-                    logger.Log(string.Format(CultureInfo.InvariantCulture, "Connect: Continuing listener."));
+                    logger.Log("Connect: Continuing listener.");
                     handler.ContinueListener(lComponentList, iHigherModNum + 1);
                     System.Threading.Thread.Sleep(1000);
                 }
