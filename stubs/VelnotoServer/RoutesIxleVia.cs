@@ -1,11 +1,11 @@
 // Stand-in for the Velnoto server's page for IxleVia (005): velnoto + api in IxleVia.exe.config, one POST form
 // field "action" per request. Every answer comes from the data folder:
-//   version.txt            the latest IxleVia version (action=version, J4); installer/<file> is the installer
+//   version.txt            the latest IxleVia version (action=version); installer/<file> is the installer
 //   users.txt              the users who may log in, one a line (every other action checks the sender's "user")
 //   jobs.json              the jobs, [{"JobID","ProjectName","CompanyID","CompanyTitle","ProfileCatalog","IsAuthorized"}]
-//   exports/<filename>     the export files received (action=upload, J5)
+//   exports/<filename>     the export files received (action=upload)
 //   sessions/<model>/*.qnt the design sessions of each model, {"BackendSessions": {"<id>": {"Session": {"id", "title",
-//                          "job_id", ...}, ...}}} (action=sessions lists them, action=download sends one, J6)
+//                          "job_id", ...}, ...}}} (action=sessions lists them, action=download sends one)
 using System;
 using System.Collections;
 using System.Collections.Generic;

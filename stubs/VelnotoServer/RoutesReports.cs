@@ -1,4 +1,4 @@
-// Stand-in for the Velnoto server's report pages (J9, the GarleRix dialog): the no-connection report of a connection
+// Stand-in for the Velnoto server's report pages (the GarleRix dialog): the no-connection report of a connection
 // id, served from the file <data>/reports/noconnections/<cs_id>.html put there, and the help-desk error reports
 // that ReportErrorForm sends, kept as <data>/reports/errors/<n>.txt (one "field=value" line per form field).
 using System;
