@@ -15,7 +15,7 @@ using TSM = Tekla.Structures.Model;
 
 namespace Velnoto.Tests
 {
-    // The GarleRix dialog (J9) as Tekla opens it for a GarleRix component, against the Velnoto server stand-in.
+    // The GarleRix dialog as Tekla opens it for a GarleRix component, against the Velnoto server stand-in.
     public class GarleRixTests : IDisposable
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));

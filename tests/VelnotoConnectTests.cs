@@ -17,7 +17,7 @@ using TSM = Tekla.Structures.Model;
 
 namespace Velnoto.Tests
 {
-    // Velnoto Connect (J7): a design session applied to a model through the Tekla stand-in, with the VelnotoConnection
+    // Velnoto Connect: a design session applied to a model through the Tekla stand-in, with the VelnotoConnection
     // and GarleRix plug-ins, the Velnoto server stand-in for the bolt catalog and a TorroVel listener on its pipe.
     public class VelnotoConnectTests : IDisposable
     {
@@ -68,7 +68,7 @@ namespace Velnoto.Tests
             if (!server.HasExited) server.Kill();
         }
 
-        // A TorroVel listener on its pipe, as the lead fixed the protocol: every line is answered "OK".
+        // A TorroVel listener on its pipe: every line is answered "OK".
         static void StartListener()
         {
             if (listener != null) return;
