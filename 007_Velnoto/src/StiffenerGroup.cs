@@ -264,11 +264,11 @@ namespace Velnoto
                 {
                     GeometricPlane rightPlane = this.connection.mainBeam.GetInnerFlangePlane(true, true, this.connection.cInputVars.dFittingGap);
                     GeometricPlane leftPlane = this.connection.mainBeam.GetInnerFlangePlane(false, true, this.connection.cInputVars.dFittingGap);
-                    double b = Distance.PointToPoint(rightPlane.Origin, leftPlane.Origin);
-                    double num = rightUp == null ? rightDown.dLength : rightUp.dLength;
-                    if (b > num)
+                    double flangeDistance = Distance.PointToPoint(rightPlane.Origin, leftPlane.Origin);
+                    double stiffenerLength = rightUp == null ? rightDown.dLength : rightUp.dLength;
+                    if (flangeDistance > stiffenerLength)
                     {
-                        double gap = this.connection.cInputVars.dFittingGap + (b - num) / 2.0;
+                        double gap = this.connection.cInputVars.dFittingGap + (flangeDistance - stiffenerLength) / 2.0;
                         rightPlane = this.connection.mainBeam.GetInnerFlangePlane(true, true, gap);
                         leftPlane = this.connection.mainBeam.GetInnerFlangePlane(false, true, gap);
                     }
@@ -283,54 +283,54 @@ namespace Velnoto
                 }
                 if (leftUp != null || leftDown != null)
                 {
-                    GeometricPlane geometricPlane1 = this.connection.mainBeam.GetInnerFlangePlane(true, false, this.connection.cInputVars.dFittingGap);
-                    GeometricPlane geometricPlane2 = this.connection.mainBeam.GetInnerFlangePlane(false, false, this.connection.cInputVars.dFittingGap);
-                    double b = Distance.PointToPoint(geometricPlane1.Origin, geometricPlane2.Origin);
-                    double num = leftUp == null ? leftDown.dLength : leftUp.dLength;
-                    if (b > num)
+                    GeometricPlane rightPlane = this.connection.mainBeam.GetInnerFlangePlane(true, false, this.connection.cInputVars.dFittingGap);
+                    GeometricPlane leftPlane = this.connection.mainBeam.GetInnerFlangePlane(false, false, this.connection.cInputVars.dFittingGap);
+                    double flangeDistance = Distance.PointToPoint(rightPlane.Origin, leftPlane.Origin);
+                    double stiffenerLength = leftUp == null ? leftDown.dLength : leftUp.dLength;
+                    if (flangeDistance > stiffenerLength)
                     {
-                        double gap = this.connection.cInputVars.dFittingGap + (b - num) / 2.0;
-                        geometricPlane1 = this.connection.mainBeam.GetInnerFlangePlane(true, false, gap);
-                        geometricPlane2 = this.connection.mainBeam.GetInnerFlangePlane(false, false, gap);
+                        double gap = this.connection.cInputVars.dFittingGap + (flangeDistance - stiffenerLength) / 2.0;
+                        rightPlane = this.connection.mainBeam.GetInnerFlangePlane(true, false, gap);
+                        leftPlane = this.connection.mainBeam.GetInnerFlangePlane(false, false, gap);
                     }
                     if (leftUp != null)
                     {
-                        leftUp.cLeftFlangePlane = geometricPlane1;
-                        leftUp.cRightFlangePlane = geometricPlane2;
+                        leftUp.cLeftFlangePlane = rightPlane;
+                        leftUp.cRightFlangePlane = leftPlane;
                     }
                     if (leftDown != null)
                     {
-                        leftDown.cLeftFlangePlane = geometricPlane1;
-                        leftDown.cRightFlangePlane = geometricPlane2;
+                        leftDown.cLeftFlangePlane = rightPlane;
+                        leftDown.cRightFlangePlane = leftPlane;
                     }
                 }
                 if (rightUp != null)
                 {
-                    double num1 = 0.5 * this.connection.mainBeam.WebThickness + rightUp.DoublerThickness();
+                    double webOffset = 0.5 * this.connection.mainBeam.WebThickness + rightUp.DoublerThickness();
                     if (rightUp.cWebWeld == null)
-                        num1 = Math.Max(num1, this.connection.mainBeam.BeamWidth * 0.5 - rightUp.dWidth);
-                    rightUp.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + num1 * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector);
+                        webOffset = Math.Max(webOffset, this.connection.mainBeam.BeamWidth * 0.5 - rightUp.dWidth);
+                    rightUp.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + webOffset * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector);
                 }
                 if (rightDown != null)
                 {
-                    double num2 = 0.5 * this.connection.mainBeam.WebThickness + rightDown.DoublerThickness();
+                    double webOffset = 0.5 * this.connection.mainBeam.WebThickness + rightDown.DoublerThickness();
                     if (rightDown.cWebWeld == null)
-                        num2 = Math.Max(num2, this.connection.mainBeam.BeamWidth * 0.5 - rightDown.dWidth);
-                    rightDown.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + num2 * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector);
+                        webOffset = Math.Max(webOffset, this.connection.mainBeam.BeamWidth * 0.5 - rightDown.dWidth);
+                    rightDown.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + webOffset * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector);
                 }
                 if (leftUp != null)
                 {
-                    double num3 = 0.5 * this.connection.mainBeam.WebThickness + leftUp.DoublerThickness();
+                    double webOffset = 0.5 * this.connection.mainBeam.WebThickness + leftUp.DoublerThickness();
                     if (leftUp.cWebWeld == null)
-                        num3 = Math.Max(num3, this.connection.mainBeam.BeamWidth * 0.5 - leftUp.dWidth);
-                    leftUp.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + -num3 * this.connection.mainBeam.RightVector, -1.0 * this.connection.mainBeam.RightVector);
+                        webOffset = Math.Max(webOffset, this.connection.mainBeam.BeamWidth * 0.5 - leftUp.dWidth);
+                    leftUp.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + -webOffset * this.connection.mainBeam.RightVector, -1.0 * this.connection.mainBeam.RightVector);
                 }
                 if (leftDown != null)
                 {
-                    double num4 = 0.5 * this.connection.mainBeam.WebThickness + leftDown.DoublerThickness();
+                    double webOffset = 0.5 * this.connection.mainBeam.WebThickness + leftDown.DoublerThickness();
                     if (leftDown.cWebWeld == null)
-                        num4 = Math.Max(num4, this.connection.mainBeam.BeamWidth * 0.5 - leftDown.dWidth);
-                    leftDown.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + -num4 * this.connection.mainBeam.RightVector, -1.0 * this.connection.mainBeam.RightVector);
+                        webOffset = Math.Max(webOffset, this.connection.mainBeam.BeamWidth * 0.5 - leftDown.dWidth);
+                    leftDown.cWebPlane = new GeometricPlane(this.connection.mainBeam.StartPoint + -webOffset * this.connection.mainBeam.RightVector, -1.0 * this.connection.mainBeam.RightVector);
                 }
                 if (this.bSSloped)
                 {
@@ -348,13 +348,13 @@ namespace Velnoto
                             rightUp.cCenterPlane = new GeometricPlane(startTopPoint + rightUp.dOffset * this.connection.mainBeam.OutVector, this.connection.fillerBeam.UpVector);
                         }
                         Line line = Intersection.PlaneToPlane(rightUp.cCenterPlane, plane);
-                        Point cortnerPoint = Intersection.LineToPlane(line, rightUp.cWebPlane);
+                        Point cornerPoint = Intersection.LineToPlane(line, rightUp.cWebPlane);
                         Vector vector = line.Direction;
                         if (vector.Dot(this.connection.mainBeam.RightVector) < 0.0)
                             vector.Normalize(-1.0);
                         else
                             vector.Normalize();
-                        rightUp.cOuterPlane = new GeometricPlane(cortnerPoint + rightUp.dWidth * vector, this.connection.mainBeam.RightVector);
+                        rightUp.cOuterPlane = new GeometricPlane(cornerPoint + rightUp.dWidth * vector, this.connection.mainBeam.RightVector);
                     }
                     if (leftUp != null)
                     {
@@ -369,13 +369,13 @@ namespace Velnoto
                             leftUp.cCenterPlane = new GeometricPlane(startTopPoint + leftUp.dOffset * this.connection.mainBeam.OutVector, this.connection.fillerBeam.UpVector);
                         }
                         Line line = Intersection.PlaneToPlane(leftUp.cCenterPlane, plane);
-                        Point cortnerPoint = Intersection.LineToPlane(line, leftUp.cWebPlane);
+                        Point cornerPoint = Intersection.LineToPlane(line, leftUp.cWebPlane);
                         Vector vector = line.Direction;
                         if (vector.Dot(this.connection.mainBeam.RightVector) > 0.0)
                             vector.Normalize(-1.0);
                         else
                             vector.Normalize();
-                        leftUp.cOuterPlane = new GeometricPlane(cortnerPoint + leftUp.dWidth * vector, -1.0 * this.connection.mainBeam.RightVector);
+                        leftUp.cOuterPlane = new GeometricPlane(cornerPoint + leftUp.dWidth * vector, -1.0 * this.connection.mainBeam.RightVector);
                     }
                     if (rightDown != null)
                     {
@@ -390,13 +390,13 @@ namespace Velnoto
                             rightDown.cCenterPlane = new GeometricPlane(startBottomPoint + rightDown.dOffset * this.connection.mainBeam.OutVector, this.connection.fillerBeam.UpVector);
                         }
                         Line line = Intersection.PlaneToPlane(rightDown.cCenterPlane, plane);
-                        Point cortnerPoint = Intersection.LineToPlane(line, rightDown.cWebPlane);
+                        Point cornerPoint = Intersection.LineToPlane(line, rightDown.cWebPlane);
                         Vector vector = line.Direction;
                         if (vector.Dot(this.connection.mainBeam.RightVector) < 0.0)
                             vector.Normalize(-1.0);
                         else
                             vector.Normalize();
-                        rightDown.cOuterPlane = new GeometricPlane(cortnerPoint + rightDown.dWidth * vector, this.connection.mainBeam.RightVector);
+                        rightDown.cOuterPlane = new GeometricPlane(cornerPoint + rightDown.dWidth * vector, this.connection.mainBeam.RightVector);
                     }
                     if (leftDown != null)
                     {
@@ -410,14 +410,14 @@ namespace Velnoto
                             Point startBottomPoint = leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? (leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop ? (leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector : this.connection.fillerBeam.StartTopPoint + -0.5 * leftDown.dThickness * this.connection.fillerBeam.UpVector) : this.connection.fillerBeam.StartBottomPoint + (this.connection.fillerBeam.FlangeThickness - 0.5 * leftDown.dThickness) * this.connection.fillerBeam.UpVector) : this.connection.fillerBeam.StartBottomPoint + 0.5 * leftDown.dThickness * this.connection.fillerBeam.UpVector;
                             leftDown.cCenterPlane = new GeometricPlane(startBottomPoint + leftDown.dOffset * this.connection.mainBeam.OutVector, this.connection.fillerBeam.UpVector);
                         }
-                        Line line1 = Intersection.PlaneToPlane(leftDown.cCenterPlane, plane);
-                        Point cortnerPoint1 = Intersection.LineToPlane(line1, leftDown.cWebPlane);
-                        Vector vector1 = line1.Direction;
-                        if (vector1.Dot(this.connection.mainBeam.RightVector) > 0.0)
-                            vector1.Normalize(-1.0);
+                        Line line = Intersection.PlaneToPlane(leftDown.cCenterPlane, plane);
+                        Point cornerPoint = Intersection.LineToPlane(line, leftDown.cWebPlane);
+                        Vector vector = line.Direction;
+                        if (vector.Dot(this.connection.mainBeam.RightVector) > 0.0)
+                            vector.Normalize(-1.0);
                         else
-                            vector1.Normalize();
-                        leftDown.cOuterPlane = new GeometricPlane(cortnerPoint1 + leftDown.dWidth * vector1, -1.0 * this.connection.mainBeam.RightVector);
+                            vector.Normalize();
+                        leftDown.cOuterPlane = new GeometricPlane(cornerPoint + leftDown.dWidth * vector, -1.0 * this.connection.mainBeam.RightVector);
                     }
                 }
                 else
@@ -430,48 +430,48 @@ namespace Velnoto
                         leftUp.cOuterPlane = new GeometricPlane(leftUp.cWebPlane.Origin + -1.0 * leftUp.dWidth * this.connection.mainBeam.RightVector, -1.0 * this.connection.mainBeam.RightVector);
                     if (leftDown != null)
                         leftDown.cOuterPlane = new GeometricPlane(leftDown.cWebPlane.Origin + -1.0 * leftDown.dWidth * this.connection.mainBeam.RightVector, -1.0 * this.connection.mainBeam.RightVector);
-                    GeometricPlane geometricPlane4 = new GeometricPlane(this.connection.mainBeam.StartPoint, this.connection.mainBeam.RightVector);
+                    GeometricPlane webPlane = new GeometricPlane(this.connection.mainBeam.StartPoint, this.connection.mainBeam.RightVector);
                     if (this.connection.eConnectionType == ConnType.ColumnFlange)
                     {
-                        GeometricPlane geometricPlane5 = !this.connection.mainBeam.FillerBeamAbove(this.connection.fillerBeam) ? new GeometricPlane(this.connection.mainBeam.StartPoint + -0.5 * this.connection.mainBeam.BeamHeight * this.connection.mainBeam.UpVector, this.connection.mainBeam.UpVector) : new GeometricPlane(this.connection.mainBeam.StartPoint + 0.5 * this.connection.mainBeam.BeamHeight * this.connection.mainBeam.UpVector, this.connection.mainBeam.UpVector);
+                        GeometricPlane flangePlane = !this.connection.mainBeam.FillerBeamAbove(this.connection.fillerBeam) ? new GeometricPlane(this.connection.mainBeam.StartPoint + -0.5 * this.connection.mainBeam.BeamHeight * this.connection.mainBeam.UpVector, this.connection.mainBeam.UpVector) : new GeometricPlane(this.connection.mainBeam.StartPoint + 0.5 * this.connection.mainBeam.BeamHeight * this.connection.mainBeam.UpVector, this.connection.mainBeam.UpVector);
                         if (rightUp != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (rightUp.cFlangePlate != null)
-                                geometricPlane6 = rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightUp.cFlangePlate.StartTopPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightUp.cFlangePlate.StartBottomPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightUp.cFlangePlate.StartPoint, rightUp.cFlangePlate.UpVector)));
+                                stiffenerPlane = rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightUp.cFlangePlate.StartTopPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightUp.cFlangePlate.StartBottomPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightUp.cFlangePlate.StartPoint, rightUp.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
-                            Point cortnerPoint = Intersection.LineToPlane(Intersection.PlaneToPlane(geometricPlane5, geometricPlane6), geometricPlane4);
-                            rightUp.cCenterPlane = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cortnerPoint + rightUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cortnerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
+                                stiffenerPlane = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
+                            Point cornerPoint = Intersection.LineToPlane(Intersection.PlaneToPlane(flangePlane, stiffenerPlane), webPlane);
+                            rightUp.cCenterPlane = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cornerPoint + rightUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cornerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                         if (leftUp != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (leftUp.cFlangePlate != null)
-                                geometricPlane6 = leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftUp.cFlangePlate.StartTopPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftUp.cFlangePlate.StartBottomPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftUp.cFlangePlate.StartPoint, leftUp.cFlangePlate.UpVector)));
+                                stiffenerPlane = leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftUp.cFlangePlate.StartTopPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftUp.cFlangePlate.StartBottomPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftUp.cFlangePlate.StartPoint, leftUp.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
-                            Point cortnerPoint = Intersection.LineToPlane(Intersection.PlaneToPlane(geometricPlane5, geometricPlane6), geometricPlane4);
-                            leftUp.cCenterPlane = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cortnerPoint + leftUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cortnerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
+                                stiffenerPlane = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
+                            Point cornerPoint = Intersection.LineToPlane(Intersection.PlaneToPlane(flangePlane, stiffenerPlane), webPlane);
+                            leftUp.cCenterPlane = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cornerPoint + leftUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cornerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                         if (rightDown != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (rightDown.cFlangePlate != null)
-                                geometricPlane6 = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightDown.cFlangePlate.StartTopPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightDown.cFlangePlate.StartBottomPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightDown.cFlangePlate.StartPoint, rightDown.cFlangePlate.UpVector)));
+                                stiffenerPlane = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightDown.cFlangePlate.StartTopPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightDown.cFlangePlate.StartBottomPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightDown.cFlangePlate.StartPoint, rightDown.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
-                            Point origin = Intersection.LineToPlane(Intersection.PlaneToPlane(geometricPlane5, geometricPlane6), geometricPlane4);
+                                stiffenerPlane = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
+                            Point origin = Intersection.LineToPlane(Intersection.PlaneToPlane(flangePlane, stiffenerPlane), webPlane);
                             rightDown.cCenterPlane = rightDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(origin + rightDown.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(origin + (0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(origin + (-0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(origin + (-0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                         if (leftDown != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (leftDown.cFlangePlate != null)
-                                geometricPlane6 = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftDown.cFlangePlate.StartTopPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftDown.cFlangePlate.StartBottomPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftDown.cFlangePlate.StartPoint, leftDown.cFlangePlate.UpVector)));
+                                stiffenerPlane = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftDown.cFlangePlate.StartTopPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftDown.cFlangePlate.StartBottomPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftDown.cFlangePlate.StartPoint, leftDown.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
-                            Point origin = Intersection.LineToPlane(Intersection.PlaneToPlane(geometricPlane5, geometricPlane6), geometricPlane4);
+                                stiffenerPlane = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
+                            Point origin = Intersection.LineToPlane(Intersection.PlaneToPlane(flangePlane, stiffenerPlane), webPlane);
                             leftDown.cCenterPlane = leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(origin + leftDown.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(origin + (0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(origin + (-0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(origin + (-0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                     }
@@ -480,47 +480,47 @@ namespace Velnoto
                         GeometricPlane plane = new GeometricPlane(this.connection.mainBeam.StartPoint, this.connection.mainBeam.UpVector);
                         if (rightUp != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (rightUp.cFlangePlate != null)
-                                geometricPlane6 = rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightUp.cFlangePlate.StartTopPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightUp.cFlangePlate.StartBottomPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightUp.cFlangePlate.StartPoint, rightUp.cFlangePlate.UpVector)));
+                                stiffenerPlane = rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightUp.cFlangePlate.StartTopPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightUp.cFlangePlate.StartBottomPoint, rightUp.cFlangePlate.UpVector) : (rightUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightUp.cFlangePlate.StartPoint, rightUp.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
-                            Line line = rightUp.ePosition != StiffenerGroup.StiffenerPos.UpperFarLeft ? Intersection.PlaneToPlane(rightUp.cOuterPlane, geometricPlane6) : (leftUp == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + -0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), geometricPlane6) : Intersection.PlaneToPlane(leftUp.cOuterPlane, geometricPlane6));
-                            Point cortnerPoint = Intersection.LineToPlane(line, plane);
-                            rightUp.cCenterPlane = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cortnerPoint + rightUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cortnerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
+                                stiffenerPlane = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
+                            Line line = rightUp.ePosition != StiffenerGroup.StiffenerPos.UpperFarLeft ? Intersection.PlaneToPlane(rightUp.cOuterPlane, stiffenerPlane) : (leftUp == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + -0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), stiffenerPlane) : Intersection.PlaneToPlane(leftUp.cOuterPlane, stiffenerPlane));
+                            Point cornerPoint = Intersection.LineToPlane(line, plane);
+                            rightUp.cCenterPlane = rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cornerPoint + rightUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cornerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (-0.5 * rightUp.dThickness + rightUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                         if (leftUp != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (leftUp.cFlangePlate != null)
-                                geometricPlane6 = leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftUp.cFlangePlate.StartTopPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftUp.cFlangePlate.StartBottomPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftUp.cFlangePlate.StartPoint, leftUp.cFlangePlate.UpVector)));
+                                stiffenerPlane = leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftUp.cFlangePlate.StartTopPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftUp.cFlangePlate.StartBottomPoint, leftUp.cFlangePlate.UpVector) : (leftUp.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftUp.cFlangePlate.StartPoint, leftUp.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
-                            Line line = leftUp.ePosition != StiffenerGroup.StiffenerPos.UpperFarLeft ? Intersection.PlaneToPlane(leftUp.cOuterPlane, geometricPlane6) : (rightUp == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + 0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), geometricPlane6) : Intersection.PlaneToPlane(rightUp.cOuterPlane, geometricPlane6));
-                            Point cortnerPoint = Intersection.LineToPlane(line, plane);
-                            leftUp.cCenterPlane = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cortnerPoint + leftUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cortnerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
+                                stiffenerPlane = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : new GeometricPlane(this.connection.fillerBeam.StartTopPoint + -this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)) : new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector);
+                            Line line = leftUp.ePosition != StiffenerGroup.StiffenerPos.UpperFarLeft ? Intersection.PlaneToPlane(leftUp.cOuterPlane, stiffenerPlane) : (rightUp == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + 0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), stiffenerPlane) : Intersection.PlaneToPlane(rightUp.cOuterPlane, stiffenerPlane));
+                            Point cornerPoint = Intersection.LineToPlane(line, plane);
+                            leftUp.cCenterPlane = leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftUp.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cornerPoint + leftUp.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftUp.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cornerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (-0.5 * leftUp.dThickness + leftUp.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                         if (rightDown != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (rightDown.cFlangePlate != null)
-                                geometricPlane6 = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightDown.cFlangePlate.StartTopPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightDown.cFlangePlate.StartBottomPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightDown.cFlangePlate.StartPoint, rightDown.cFlangePlate.UpVector)));
+                                stiffenerPlane = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(rightDown.cFlangePlate.StartTopPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(rightDown.cFlangePlate.StartBottomPoint, rightDown.cFlangePlate.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(rightDown.cFlangePlate.StartPoint, rightDown.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
-                            Line line = rightDown.ePosition != StiffenerGroup.StiffenerPos.LowerFarLeft ? Intersection.PlaneToPlane(rightDown.cOuterPlane, geometricPlane6) : (leftDown == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + -0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), geometricPlane6) : Intersection.PlaneToPlane(leftDown.cOuterPlane, geometricPlane6));
-                            Point cortnerPoint = Intersection.LineToPlane(line, plane);
-                            rightDown.cCenterPlane = rightDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cortnerPoint + rightDown.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cortnerPoint + (-0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (-0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
+                                stiffenerPlane = rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (rightDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
+                            Line line = rightDown.ePosition != StiffenerGroup.StiffenerPos.LowerFarLeft ? Intersection.PlaneToPlane(rightDown.cOuterPlane, stiffenerPlane) : (leftDown == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + -0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), stiffenerPlane) : Intersection.PlaneToPlane(leftDown.cOuterPlane, stiffenerPlane));
+                            Point cornerPoint = Intersection.LineToPlane(line, plane);
+                            rightDown.cCenterPlane = rightDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && rightDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (rightDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cornerPoint + rightDown.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (rightDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cornerPoint + (-0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (-0.5 * rightDown.dThickness + rightDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                         if (leftDown != null)
                         {
-                            GeometricPlane geometricPlane6;
+                            GeometricPlane stiffenerPlane;
                             if (leftDown.cFlangePlate != null)
-                                geometricPlane6 = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftDown.cFlangePlate.StartTopPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftDown.cFlangePlate.StartBottomPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftDown.cFlangePlate.StartPoint, leftDown.cFlangePlate.UpVector)));
+                                stiffenerPlane = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(leftDown.cFlangePlate.StartTopPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(leftDown.cFlangePlate.StartBottomPoint, leftDown.cFlangePlate.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(leftDown.cFlangePlate.StartPoint, leftDown.cFlangePlate.UpVector)));
                             else
-                                geometricPlane6 = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
-                            Line line = leftDown.ePosition != StiffenerGroup.StiffenerPos.LowerFarLeft ? Intersection.PlaneToPlane(leftDown.cOuterPlane, geometricPlane6) : (rightDown == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + 0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), geometricPlane6) : Intersection.PlaneToPlane(rightDown.cOuterPlane, geometricPlane6));
-                            Point cortnerPoint = Intersection.LineToPlane(line, plane);
-                            leftDown.cCenterPlane = leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cortnerPoint + leftDown.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cortnerPoint + (-0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cortnerPoint + (-0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
+                                stiffenerPlane = leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithTop ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(this.connection.fillerBeam.StartBottomPoint, this.connection.fillerBeam.UpVector) : (leftDown.cAlignment == Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(this.connection.GetTopIntersectRefPoint(), this.connection.mainBeam.OutVector) : new GeometricPlane(this.connection.fillerBeam.StartBottomPoint + 0.5 * this.connection.fillerBeam.FlangeThickness * this.connection.fillerBeam.UpVector, this.connection.fillerBeam.UpVector)));
+                            Line line = leftDown.ePosition != StiffenerGroup.StiffenerPos.LowerFarLeft ? Intersection.PlaneToPlane(leftDown.cOuterPlane, stiffenerPlane) : (rightDown == null ? Intersection.PlaneToPlane(new GeometricPlane(this.connection.mainBeam.StartPoint + 0.5 * this.connection.mainBeam.WebThickness * this.connection.mainBeam.RightVector, this.connection.mainBeam.RightVector), stiffenerPlane) : Intersection.PlaneToPlane(rightDown.cOuterPlane, stiffenerPlane));
+                            Point cornerPoint = Intersection.LineToPlane(line, plane);
+                            leftDown.cCenterPlane = leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithTop && leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? (leftDown.cAlignment != Stiffener.StiffenerAlignment.FlushWithBottom ? new GeometricPlane(cornerPoint + leftDown.dOffset * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector)) : (leftDown.cAlignment != Stiffener.StiffenerAlignment.MeasureFromTop ? new GeometricPlane(cornerPoint + (-0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector) : new GeometricPlane(cornerPoint + (-0.5 * leftDown.dThickness + leftDown.dOffset) * this.connection.mainBeam.OutVector, this.connection.mainBeam.OutVector));
                         }
                     }
                 }
