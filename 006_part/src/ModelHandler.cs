@@ -58,8 +58,8 @@ namespace TorroVel {
         }
 
         public void WriteStamps(string message) {
-            var cmm = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}: Commits: last: {1} curr::{2}", message, iLastCommit, iCurrentCommit);
-            ListenerLog.WriteData(cmm);
+            var text = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}: Commits: last: {1} curr::{2}", message, iLastCommit, iCurrentCommit);
+            ListenerLog.WriteData(text);
         }
 
         public bool CheckConnection() {
@@ -87,7 +87,7 @@ namespace TorroVel {
                 if (!System.IO.File.Exists(sEMPath)) {
 
                     // Create a very dummy macro, use a callback to acmd_explode_selected_joints
-                    var emsrc = "namespace Tekla.Technology.Akit.UserScript\r\n" +
+                    var explodeSource = "namespace Tekla.Technology.Akit.UserScript\r\n" +
                                 "{\r\n" +
                                 "    public class Script\r\n" +
                                 "    {\r\n" +
@@ -97,7 +97,7 @@ namespace TorroVel {
                                 "        }\r\n" +
                                 "    }\r\n" +
                                 "}";
-                    System.IO.File.WriteAllText(sEMPath, emsrc);
+                    System.IO.File.WriteAllText(sEMPath, explodeSource);
                 }
                 explodeMacroPath = sEMPath;
 
@@ -106,7 +106,7 @@ namespace TorroVel {
                 if (!System.IO.File.Exists(sUMPath)) {
 
                     // Create a very dummy macro, use a callback to acmd_undo
-                    var umsrc = "namespace Tekla.Technology.Akit.UserScript\r\n" +
+                    var undoSource = "namespace Tekla.Technology.Akit.UserScript\r\n" +
                                 "{\r\n" +
                                 "    public class Script\r\n" +
                                 "    {\r\n" +
@@ -116,7 +116,7 @@ namespace TorroVel {
                                 "        }\r\n" +
                                 "    }\r\n" +
                                 "}";
-                    System.IO.File.WriteAllText(sUMPath, umsrc);
+                    System.IO.File.WriteAllText(sUMPath, undoSource);
                 }
                 undoMacroPath = sUMPath;
 
@@ -124,7 +124,7 @@ namespace TorroVel {
                 if (!System.IO.File.Exists(sRMPath)) {
 
                     // Create a very dummy macro, use a callback to acmd_redo
-                    var umsrc = "namespace Tekla.Technology.Akit.UserScript\r\n" +
+                    var redoSource = "namespace Tekla.Technology.Akit.UserScript\r\n" +
                                 "{\r\n" +
                                 "    public class Script\r\n" +
                                 "    {\r\n" +
@@ -134,7 +134,7 @@ namespace TorroVel {
                                 "        }\r\n" +
                                 "    }\r\n" +
                                 "}";
-                    System.IO.File.WriteAllText(sRMPath, umsrc);
+                    System.IO.File.WriteAllText(sRMPath, redoSource);
                 }
                 redoMacroPath = sRMPath;
             }
