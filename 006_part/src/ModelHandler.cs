@@ -266,13 +266,13 @@ namespace TorroVel {
                 }
 
                 if (checkChildren) {
-                    var Chillin = component.GetChildren();
-                    while (Chillin.MoveNext()) {
+                    var children = component.GetChildren();
+                    while (children.MoveNext()) {
 
-                        if (!(Chillin.Current is Tekla.Structures.Model.ControlPoint))
-                            TorroVel.CheckUserPropsChanged(Chillin.Current, alreadyCheckedComps, logchanges, ref localString, ref partsChecked, false, true);
+                        if (!(children.Current is Tekla.Structures.Model.ControlPoint))
+                            TorroVel.CheckUserPropsChanged(children.Current, alreadyCheckedComps, logchanges, ref localString, ref partsChecked, false, true);
 
-                        partsChecked.Add(GetGUID(Chillin.Current));
+                        partsChecked.Add(GetGUID(children.Current));
                     }
                 }
             }
@@ -292,24 +292,24 @@ namespace TorroVel {
             var current = new Tekla.Structures.Model.TransformationPlane(prim.GetCoordinateSystem());
             wph.SetCurrentTransformationPlane(current);
             try {
-                var Hola = prim.GetSolid(Tekla.Structures.Model.Solid.SolidCreationTypeEnum.HIGH_ACCURACY);
+                var mainSolid = prim.GetSolid(Tekla.Structures.Model.Solid.SolidCreationTypeEnum.HIGH_ACCURACY);
                 var orig = conn.GetCoordinateSystem().Origin;
-                var beamlength = Hola.MaximumPoint.X - Hola.MinimumPoint.X;
-                var ap = conn.GetSecondaryObjects();
+                var beamlength = mainSolid.MaximumPoint.X - mainSolid.MinimumPoint.X;
+                var secondaries = conn.GetSecondaryObjects();
 
-                if (ap != null) {
-                    foreach (Tekla.Structures.Model.ModelObject ph in ap) {
-                        if (ph != null && ph is Tekla.Structures.Model.Beam && ph != null) {
-                            var gooid = String.Empty;
-                            var mometo = 0.0;
-                            if (ph.GetUserProperty("Velnoto1CompGUID", ref gooid) && (GetGUID(conn) == gooid))
-                                ph.GetUserProperty("moment1", ref mometo);
+                if (secondaries != null) {
+                    foreach (Tekla.Structures.Model.ModelObject secondary in secondaries) {
+                        if (secondary != null && secondary is Tekla.Structures.Model.Beam && secondary != null) {
+                            var compGuid = String.Empty;
+                            var moment = 0.0;
+                            if (secondary.GetUserProperty("Velnoto1CompGUID", ref compGuid) && (GetGUID(conn) == compGuid))
+                                secondary.GetUserProperty("moment1", ref moment);
 
-                            if (mometo == 0.0 && ph.GetUserProperty("Velnoto2CompGUID", ref gooid) && (GetGUID(conn) == gooid))
-                                ph.GetUserProperty("moment2", ref mometo);
+                            if (moment == 0.0 && secondary.GetUserProperty("Velnoto2CompGUID", ref compGuid) && (GetGUID(conn) == compGuid))
+                                secondary.GetUserProperty("moment2", ref moment);
 
 
-                            if (Math.Abs(mometo) >= 0.01) {
+                            if (Math.Abs(moment) >= 0.01) {
                                 modif = 508;
                                 break;
                             }
@@ -318,16 +318,16 @@ namespace TorroVel {
                     }
                 }
 
-                foreach (var ph in conn.GetChildren()) {
-                    if (ph is Tekla.Structures.Model.Part) {
-                        var edg = (ph as Tekla.Structures.Model.Part).GetSolid().GetEdgeEnumerator();
+                foreach (var child in conn.GetChildren()) {
+                    if (child is Tekla.Structures.Model.Part) {
+                        var edges = (child as Tekla.Structures.Model.Part).GetSolid().GetEdgeEnumerator();
 
                         var line = new Tekla.Structures.Geometry3d.Line(orig, new Tekla.Structures.Geometry3d.Vector(1.0, 0.0, 0.0));
-                        while (edg.MoveNext()) {
-                            var edge = edg.Current as Tekla.Structures.Solid.Edge;
+                        while (edges.MoveNext()) {
+                            var edge = edges.Current as Tekla.Structures.Solid.Edge;
                             if (edge != null) {
-                                var crn = new Tekla.Structures.Geometry3d.Line(edge.StartPoint, edge.EndPoint);
-                                if (Tekla.Structures.Geometry3d.Parallel.LineToLine(crn, line)) {
+                                var edgeLine = new Tekla.Structures.Geometry3d.Line(edge.StartPoint, edge.EndPoint);
+                                if (Tekla.Structures.Geometry3d.Parallel.LineToLine(edgeLine, line)) {
                                     var p1 = new Tekla.Structures.Geometry3d.Point(edge.EndPoint);
                                     var p0 = new Tekla.Structures.Geometry3d.Point(edge.StartPoint);
                                     if (p0.X > p1.X) {
