@@ -465,7 +465,7 @@ namespace TorroVel {
             if (!mo.GetUserProperty("VelnotoOrigin_Z", ref oriz))
                 return false;
 
-            var orpo = new Tekla.Structures.Geometry3d.Point(orix, oriy, oriz);
+            var origin = new Tekla.Structures.Geometry3d.Point(orix, oriy, oriz);
 
             var valx = 0.0;
             var valy = 0.0;
@@ -477,23 +477,23 @@ namespace TorroVel {
             if (!mo.GetUserProperty("VelnotoAxisX_Z", ref valz))
                 return false;
 
-            var orve = new Tekla.Structures.Geometry3d.Vector(valx, valy, valz);
+            var axisX = new Tekla.Structures.Geometry3d.Vector(valx, valy, valz);
 
-            var ModAll = 1.0;
-            mo.GetUserProperty("VelnotoMaxOffset", ref ModAll);
+            var maxOffset = 1.0;
+            mo.GetUserProperty("VelnotoMaxOffset", ref maxOffset);
 
-            var axisLine = new Tekla.Structures.Geometry3d.Line(orpo, orve);
+            var axisLine = new Tekla.Structures.Geometry3d.Line(origin, axisX);
 
             // point on axis.x not on original line, global axis not changed. Changed only x.
-            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin, axisLine), 0.0, ModAll))
+            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin, axisLine), 0.0, maxOffset))
                 return false;
 
             // end point on axis.x not on original line, global axis not changed. Changed x.
-            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin + same.AxisX, axisLine), 0.0, ModAll))
+            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin + same.AxisX, axisLine), 0.0, maxOffset))
                 return false;
 
-            startMovedOnBeam = orpo;
-            endMovedOnBeam = orpo + orve;
+            startMovedOnBeam = origin;
+            endMovedOnBeam = origin + axisX;
 
             return true;
         }
@@ -2440,11 +2440,11 @@ namespace TorroVel {
             else
                 same = mo.GetCoordinateSystem();
 
-            var olx = -(Double.MaxValue);
-            if (mo.GetUserProperty("VelnotoAxisY_X", ref olx)) {
-                if (!Equal(olx, same.AxisY.X)) {
+            var origValue = -(Double.MaxValue);
+            if (mo.GetUserProperty("VelnotoAxisY_X", ref origValue)) {
+                if (!Equal(origValue, same.AxisY.X)) {
                     special += same.AxisY.X;
-                    description += "VelnotoAxisY_X changed from " + olx + " to " + same.AxisY.X + "\r\n";
+                    description += "VelnotoAxisY_X changed from " + origValue + " to " + same.AxisY.X + "\r\n";
                 }
             }
             else {
@@ -2452,10 +2452,10 @@ namespace TorroVel {
                 description += "VelnotoAxisY_X missing\r\n";
             }
 
-            if (mo.GetUserProperty("VelnotoAxisY_Y", ref olx)) {
-                if (!Equal(olx, same.AxisY.Y)) {
+            if (mo.GetUserProperty("VelnotoAxisY_Y", ref origValue)) {
+                if (!Equal(origValue, same.AxisY.Y)) {
                     special += same.AxisY.Y;
-                    description += "VelnotoAxisY_Y changed from " + olx + " to " + same.AxisY.Y + "\r\n";
+                    description += "VelnotoAxisY_Y changed from " + origValue + " to " + same.AxisY.Y + "\r\n";
                 }
             }
             else {
@@ -2463,10 +2463,10 @@ namespace TorroVel {
                 description += "VelnotoAxisY_Y missing\r\n";
             }
 
-            if (mo.GetUserProperty("VelnotoAxisY_Z", ref olx)) {
-                if (!Equal(olx, same.AxisY.Z)) {
+            if (mo.GetUserProperty("VelnotoAxisY_Z", ref origValue)) {
+                if (!Equal(origValue, same.AxisY.Z)) {
                     special += same.AxisY.Z;
-                    description += "VelnotoAxisY_Z changed from " + olx + " to " + same.AxisY.Z + "\r\n";
+                    description += "VelnotoAxisY_Z changed from " + origValue + " to " + same.AxisY.Z + "\r\n";
                 }
             }
             else {
@@ -2507,33 +2507,33 @@ namespace TorroVel {
             }
             var original = new Tekla.Structures.Geometry3d.Vector(val, val1, val2);
 
-            var boo = 1.0;
-            mo.GetUserProperty("VelnotoMaxOffset", ref boo);
+            var maxOffset = 1.0;
+            mo.GetUserProperty("VelnotoMaxOffset", ref maxOffset);
 
-            var gooo = true;
-            if (!Equal(val, same.AxisX.X, boo)) {
+            var check = true;
+            if (!Equal(val, same.AxisX.X, maxOffset)) {
                 special += same.AxisX.X;
                 description += "VelnotoAxisX_X changed from " + val + " to " + same.AxisX.X + "\r\n";
             }
-            if (gooo && !Equal(val1, same.AxisX.Y, boo)) {
+            if (check && !Equal(val1, same.AxisX.Y, maxOffset)) {
                 special += same.AxisX.Y;
                 description += "VelnotoAxisX_Y changed from " + val1 + " to " + same.AxisX.Y + "\r\n";
             }
-            if (gooo && !Equal(val2, same.AxisX.Z, boo)) {
+            if (check && !Equal(val2, same.AxisX.Z, maxOffset)) {
                 special += same.AxisX.Z;
                 description += "VelnotoAxisX_Z changed from " + val2 + " to " + same.AxisX.Z + "\r\n";
             }
 
             if (checkOrigin) {
-                if (gooo && !Equal(or1, same.Origin.X, boo)) {
+                if (check && !Equal(or1, same.Origin.X, maxOffset)) {
                     special += same.Origin.X;
                     description += "VelnotoOrigin_X changed from " + or1 + " to " + same.Origin.X + "\r\n";
                 }
-                if (gooo && !Equal(or2, same.Origin.Y, boo)) {
+                if (check && !Equal(or2, same.Origin.Y, maxOffset)) {
                     special += same.Origin.Y;
                     description += "VelnotoOrigin_Y changed from " + or2 + " to " + same.Origin.Y + "\r\n";
                 }
-                if (gooo && !Equal(or3, same.Origin.Z, boo)) {
+                if (check && !Equal(or3, same.Origin.Z, maxOffset)) {
                     special += same.Origin.Z;
                     description += "VelnotoOrigin_Z changed from " + or3 + " to " + same.Origin.Z + "\r\n";
                 }
