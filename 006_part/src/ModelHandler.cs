@@ -479,7 +479,7 @@ namespace TorroVel {
 
             var axisX = new Tekla.Structures.Geometry3d.Vector(valx, valy, valz);
 
-            var maxOffset = 1.0;
+            var maxOffset = NOT_EQUAL;
             mo.GetUserProperty("VelnotoMaxOffset", ref maxOffset);
 
             var axisLine = new Tekla.Structures.Geometry3d.Line(origin, axisX);
@@ -2507,7 +2507,7 @@ namespace TorroVel {
             }
             var original = new Tekla.Structures.Geometry3d.Vector(val, val1, val2);
 
-            var maxOffset = 1.0;
+            var maxOffset = NOT_EQUAL;
             mo.GetUserProperty("VelnotoMaxOffset", ref maxOffset);
 
             var check = true;
