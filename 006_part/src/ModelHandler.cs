@@ -575,10 +575,10 @@ namespace TorroVel {
                     if (childComponent != null) {
                         foreach (ModelOb beam in childComponent.GetSecondaryObjects()) {
                             if (!beam.Identifier.Equals(part.Identifier)) {
-                                string compa = string.Empty;
-                                if (beam.GetUserProperty("Velnoto1CompGUID", ref compa) && compa == childcompGuid)
+                                string beamCompGuid = string.Empty;
+                                if (beam.GetUserProperty("Velnoto1CompGUID", ref beamCompGuid) && beamCompGuid == childcompGuid)
                                     beamsToChange.Add(new Tuple<ModelOb, string>(beam, "1"));
-                                else if (beam.GetUserProperty("Velnoto2CompGUID", ref compa) && compa == childcompGuid)
+                                else if (beam.GetUserProperty("Velnoto2CompGUID", ref beamCompGuid) && beamCompGuid == childcompGuid)
                                     beamsToChange.Add(new Tuple<ModelOb, string>(beam, "2"));
                             }
                         }
@@ -638,10 +638,10 @@ namespace TorroVel {
 
             // check reengineer
             {
-                int reengi = 0;
+                int reengineer = 0;
                 string compGuid = string.Empty;
                 Tekla.Structures.Model.Connection component = null;
-                part.GetUserProperty("VelnotoReengineer" + side, ref reengi);
+                part.GetUserProperty("VelnotoReengineer" + side, ref reengineer);
                 string VelnotoRevised = string.Empty;
                 part.GetUserProperty("Velnoto" + side + "Revised", ref VelnotoRevised);
                 // it will reengineer the connection
@@ -650,16 +650,16 @@ namespace TorroVel {
                     if (component != null) {
                         bool changedReeng = false;
                         Int32 dictId = 0;
-                        if (reengi == 1 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_ERROR) {
+                        if (reengineer == 1 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_ERROR) {
                             changedReeng = true;
                             dictId = 1;
-                            special += "VelnotoReengineer" + reengi + side;
+                            special += "VelnotoReengineer" + reengineer + side;
                             descript += "VelnotoReengineer" + side + " changed from No to Yes\r\n";
                         }
-                        else if (reengi == 0 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK && VelnotoRevised != "True") {
+                        else if (reengineer == 0 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK && VelnotoRevised != "True") {
                             changedReeng = true;
                             dictId = Int32.MinValue;
-                            special += "VelnotoReengineer" + reengi + side;
+                            special += "VelnotoReengineer" + reengineer + side;
                             descript += "VelnotoReengineer" + side + " changed from Yes to No\r\n";
                         }
                         // this is the logic about only changing the reeng but not the revised ones
@@ -768,21 +768,21 @@ namespace TorroVel {
             }
 
             var propName = propertyPrefix + "decksupport";
-            var ss = String.Empty;
-            part.GetUserProperty(propName, ref ss);
-            var cc = GetDeckSupport(part, side);
-            if (ss.ToUpper() != cc.ToUpper()) {
-                special += "decksupport" + cc + side;
-                descript += "decksupport" + side + " changed from " + ss + " to " + cc + "\r\n";
+            var storedValue = String.Empty;
+            part.GetUserProperty(propName, ref storedValue);
+            var currentValue = GetDeckSupport(part, side);
+            if (storedValue.ToUpper() != currentValue.ToUpper()) {
+                special += "decksupport" + currentValue + side;
+                descript += "decksupport" + side + " changed from " + storedValue + " to " + currentValue + "\r\n";
             }
 
             propName = propertyPrefix + "topofcolumn";
-            ss = String.Empty;
-            part.GetUserProperty(propName, ref ss);
-            cc = GetTopColumn(part, side);
-            if (ss.ToUpper() != cc.ToUpper()) {
-                special += "topofcolumn" + cc + side;
-                descript += "topofcolumn" + side + " changed from " + ss + " to " + cc + "\r\n";
+            storedValue = String.Empty;
+            part.GetUserProperty(propName, ref storedValue);
+            currentValue = GetTopColumn(part, side);
+            if (storedValue.ToUpper() != currentValue.ToUpper()) {
+                special += "topofcolumn" + currentValue + side;
+                descript += "topofcolumn" + side + " changed from " + storedValue + " to " + currentValue + "\r\n";
             }
 
 
@@ -802,8 +802,8 @@ namespace TorroVel {
             }
 
             if (side1) {
-                int conn = -1;
-                if (part.GetUserProperty(propertyPrefix + "MC", ref conn)) {
+                int momentConn = -1;
+                if (part.GetUserProperty(propertyPrefix + "MC", ref momentConn)) {
                     int startMoConn = -1;
                     if (!part.GetUserProperty("START_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
                         ListenerLog.WriteData(string.Format("ValueChanged: part GUID: {0} START_MOMENT_CONN was Yes, is now No", GetGUID(part)));
@@ -821,18 +821,18 @@ namespace TorroVel {
                 }
             }
             else {
-                int conn = -1;
-                if (part.GetUserProperty(propertyPrefix + "MC", ref conn)) {
-                    int startMoConn = -1;
-                    if (!part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
+                int momentConn = -1;
+                if (part.GetUserProperty(propertyPrefix + "MC", ref momentConn)) {
+                    int endMoConn = -1;
+                    if (!part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) || endMoConn == -1) {
                         ListenerLog.WriteData(string.Format("ValueChanged: part GUID: {0} END_MOMENT_CONN was Yes, is now No", GetGUID(part)));
                         special += "END_MOMENT_CONN20" + side;
                         descript += "END_MOMENT_CONN" + side + " changed from Yes to No\r\n";
                     }
                 }
                 else {
-                    int startMoConn = -1;
-                    if (part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) && startMoConn >= 0) {
+                    int endMoConn = -1;
+                    if (part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) && endMoConn >= 0) {
                         ListenerLog.WriteData(string.Format("ValueChanged: part GUID: {0} END_MOMENT_CONN was No, is now Yes", GetGUID(part)));
                         special += "END_MOMENT_CONN21" + side;
                         descript += "END_MOMENT_CONN" + side + " changed from No to Yes\r\n";
@@ -987,8 +987,8 @@ namespace TorroVel {
                 descript += "torsion1 changed from " + ret[0] + " to " + ret[1] + "\r\n";
             }
 
-            int connType = -1;
-            if (part.GetUserProperty("Velnoto1MC", ref connType)) {
+            int momentConn = -1;
+            if (part.GetUserProperty("Velnoto1MC", ref momentConn)) {
                 int startMoConn = -1;
                 if (!part.GetUserProperty("START_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
                     special += "START_MOMENT_CONN101";
@@ -1025,17 +1025,17 @@ namespace TorroVel {
                 descript += "torsion2 changed from " + ret[0] + " to " + ret[1] + "\r\n";
             }
 
-            connType = -1;
-            if (part.GetUserProperty("Velnoto2MC", ref connType)) {
-                int startMoConn = -1;
-                if (!part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
+            momentConn = -1;
+            if (part.GetUserProperty("Velnoto2MC", ref momentConn)) {
+                int endMoConn = -1;
+                if (!part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) || endMoConn == -1) {
                     special += "END_MOMENT_CONN102";
                     descript += "END_MOMENT_CONN changed from Yes to No\r\n";
                 }
             }
             else {
-                int startMoConn = -1;
-                if (part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) && startMoConn >= 0) {
+                int endMoConn = -1;
+                if (part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) && endMoConn >= 0) {
                     special += "END_MOMENT_CONN112";
                     descript += "END_MOMENT_CONN changed from No to Yes\r\n";
                 }
