@@ -1045,8 +1045,8 @@ namespace TorroVel {
         }
 
         private static string checkNames(Tekla.Structures.Model.ModelObject part, string s1, string s2) {
-            var dom = 0.0;
-            if (part.GetUserProperty(s1, ref dom))
+            var value = 0.0;
+            if (part.GetUserProperty(s1, ref value))
                 return s1;
             return s2;
         }
@@ -1091,118 +1091,118 @@ namespace TorroVel {
 
         public string GetEndSkewCut(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom = string.Empty;
+            string endSkewCut = string.Empty;
             var property = String.Format("QEnd_skew_cut{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "SquareToFiller";
+                    endSkewCut = "SquareToFiller";
                 else if (current == 1)
-                    dom = "FollowMainBeforeWeb";
+                    endSkewCut = "FollowMainBeforeWeb";
                 else if (current == 2)
-                    dom = "FollowMain";
+                    endSkewCut = "FollowMain";
                 else
-                    dom = String.Empty;
+                    endSkewCut = String.Empty;
             }
             else
-                dom = String.Empty;
+                endSkewCut = String.Empty;
 
-            return dom;
+            return endSkewCut;
         }
 
         public string GetCopeSkewCut(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom = string.Empty;
+            string copeSkewCut = string.Empty;
             var property = String.Format("QCope_skew_cut{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "SquareToFiller";
+                    copeSkewCut = "SquareToFiller";
                 else if (current == 1)
-                    dom = "FollowMainBeforeWeb";
+                    copeSkewCut = "FollowMainBeforeWeb";
                 else if (current == 2)
-                    dom = "FollowMain";
+                    copeSkewCut = "FollowMain";
                 else
-                    dom = String.Empty;
+                    copeSkewCut = String.Empty;
             }
             else
-                dom = String.Empty;
+                copeSkewCut = String.Empty;
 
-            return dom;
+            return copeSkewCut;
         }
 
         public string GetConnTypePref(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom = string.Empty;
+            string connTypePref = string.Empty;
             var property = String.Format("ConnectionType{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "Shear Plate";
+                    connTypePref = "Shear Plate";
                 else if (current == 1)
-                    dom = "Extended Shear Plate";
+                    connTypePref = "Extended Shear Plate";
                 else if (current == 2)
-                    dom = "Full Depth Shear Plate";
+                    connTypePref = "Full Depth Shear Plate";
                 else if (current == 3)
-                    dom = "Double Angles Bolted Bolted";
+                    connTypePref = "Double Angles Bolted Bolted";
                 else if (current == 4)
-                    dom = "Double Angles Welded Bolted";
+                    connTypePref = "Double Angles Welded Bolted";
                 else if (current == 5)
-                    dom = "Double Angles Bolted Welded";
+                    connTypePref = "Double Angles Bolted Welded";
                 else if (current == 6)
-                    dom = "Single Angle Bolted Bolted";
+                    connTypePref = "Single Angle Bolted Bolted";
                 else if (current == 7)
-                    dom = "Single Angle Welded Bolted";
+                    connTypePref = "Single Angle Welded Bolted";
                 else if (current == 8)
-                    dom = "Single Angle Bolted Welded";
+                    connTypePref = "Single Angle Bolted Welded";
                 else if (current == 9)
-                    dom = "Extended Full Depth Shear Plate";
+                    connTypePref = "Extended Full Depth Shear Plate";
                 else if (current == 10)
-                    dom = "Full Depth Shear Plate with Backside Stiffener";
+                    connTypePref = "Full Depth Shear Plate with Backside Stiffener";
                 else if (current == 11)
-                    dom = "Extended Full Depth Shear Plate with Backside Stiffener";
+                    connTypePref = "Extended Full Depth Shear Plate with Backside Stiffener";
                 else if (current == 12)
-                    dom = "End Plate";
+                    connTypePref = "End Plate";
                 else
-                    dom = String.Empty;
+                    connTypePref = String.Empty;
             }
             else
-                dom = String.Empty;
+                connTypePref = String.Empty;
 
-            return dom;
+            return connTypePref;
         }
 
         public string GetDeckSupport(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom;
+            string deckSupport;
             var property = String.Format("qnectdecksupport{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "both";
+                    deckSupport = "both";
                 else if (current == 1)
-                    dom = "near";
+                    deckSupport = "near";
                 else if (current == 2)
-                    dom = "far";
+                    deckSupport = "far";
                 else
-                    dom = "None";
+                    deckSupport = "None";
             }
             else
-                dom = "None";
+                deckSupport = "None";
 
-            return dom;
+            return deckSupport;
         }
 
         public string GetTopColumn(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom;
+            string topColumn;
             var property = String.Format("qnecttopofcolumn{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "Yes";
+                    topColumn = "Yes";
                 else
-                    dom = "No";
+                    topColumn = "No";
             }
             else
-                dom = "No";
+                topColumn = "No";
 
-            return dom;
+            return topColumn;
         }
 
         public KeyValuePair<bool, string>? GetPreviousPref(Tekla.Structures.Model.ModelObject part, String side) {
