@@ -1390,29 +1390,29 @@ namespace TorroVel {
                 descript += pos[1];
             }
 
-            var dob = 0.0;
+            var origValue = 0.0;
             for (int i = 0; i < plate.Contour.ContourPoints.Count; i++) {
 
-                var contpo = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
-                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref dob) && !Equal(dob, contpo.X)) {
+                var contourPoint = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
+                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref origValue) && !Equal(origValue, contourPoint.X)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(plate), contpo.X, dob));
-                    special += contpo.X;
-                    descript += "point X value changed from " + dob + " to " + contpo.X + "\r\n";
+                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(plate), contourPoint.X, origValue));
+                    special += contourPoint.X;
+                    descript += "point X value changed from " + origValue + " to " + contourPoint.X + "\r\n";
                 }
-                dob = 0.0;
-                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref dob) && !Equal(dob, contpo.Y)) {
+                origValue = 0.0;
+                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref origValue) && !Equal(origValue, contourPoint.Y)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(plate), contpo.Y, dob));
-                    special += contpo.Y;
-                    descript += "point Y value changed from " + dob + " to " + contpo.Y + "\r\n";
+                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(plate), contourPoint.Y, origValue));
+                    special += contourPoint.Y;
+                    descript += "point Y value changed from " + origValue + " to " + contourPoint.Y + "\r\n";
                 }
-                dob = 0.0;
-                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref dob) && !Equal(dob, contpo.Z)) {
+                origValue = 0.0;
+                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref origValue) && !Equal(origValue, contourPoint.Z)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(plate), contpo.Z, dob));
-                    special += contpo.Z;
-                    descript += "point Z value changed from " + dob + " to " + contpo.Z + "\r\n";
+                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(plate), contourPoint.Z, origValue));
+                    special += contourPoint.Z;
+                    descript += "point Z value changed from " + origValue + " to " + contourPoint.Z + "\r\n";
                 }
 
 
@@ -1430,7 +1430,7 @@ namespace TorroVel {
                 int ver = 0;
                 if (plate.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
 
-                    var cham = contpo.Chamfer;
+                    var cham = contourPoint.Chamfer;
                     string chamfer = string.Empty;
                     if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CT", i), ref chamfer)) {
                         if (cham == null) {
@@ -1445,33 +1445,33 @@ namespace TorroVel {
                                 descript += "Chamfer changed\r\n";
                             }
                             chamfer = string.Empty;
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CX", i), ref dob) && !Equal(dob, cham.X)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CX", i), ref origValue) && !Equal(origValue, cham.X)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point X changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.X, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point X changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.X, origValue));
                                 special += cham.X;
-                                descript += "chamfer point X value changed from " + dob + " to " + cham.X + "\r\n";
+                                descript += "chamfer point X value changed from " + origValue + " to " + cham.X + "\r\n";
                             }
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CY", i), ref dob) && !Equal(dob, cham.Y)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CY", i), ref origValue) && !Equal(origValue, cham.Y)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Y changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.Y, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Y changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.Y, origValue));
                                 special += cham.Y;
-                                descript += "chamfer point Y value changed from " + dob + " to " + cham.Y + "\r\n";
+                                descript += "chamfer point Y value changed from " + origValue + " to " + cham.Y + "\r\n";
                             }
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ1", i), ref dob) && !Equal(dob, cham.DZ1)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ1", i), ref origValue) && !Equal(origValue, cham.DZ1)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz1 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ1, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz1 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ1, origValue));
                                 special += cham.DZ1;
-                                descript += "chamfer point Dz1 value changed from " + dob + " to " + cham.DZ1 + "\r\n";
+                                descript += "chamfer point Dz1 value changed from " + origValue + " to " + cham.DZ1 + "\r\n";
                             }
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ2", i), ref dob) && !Equal(dob, cham.DZ2)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ2", i), ref origValue) && !Equal(origValue, cham.DZ2)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz2 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ2, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz2 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ2, origValue));
                                 special += cham.DZ2;
-                                descript += "chamfer point Dz2 value changed from " + dob + " to " + cham.DZ2 + "\r\n";
+                                descript += "chamfer point Dz2 value changed from " + origValue + " to " + cham.DZ2 + "\r\n";
                             }
                         }
                     }
@@ -2335,31 +2335,31 @@ namespace TorroVel {
 
             if ((boolPart.OperativePart).GetType().Name == "ContourPlate") {
                 var plate = boolPart.OperativePart as Tekla.Structures.Model.ContourPlate;
-                var dob = 0.0;
+                var origValue = 0.0;
                 int chamferCount = 0;
                 for (int i = 0; i < plate.Contour.ContourPoints.Count; i++) {
 
-                    var contpo = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
-                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref dob) && !Equal(dob, contpo.X)) {
+                    var contourPoint = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
+                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref origValue) && !Equal(origValue, contourPoint.X)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(boolPart), contpo.X, dob));
+                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(boolPart), contourPoint.X, origValue));
                         special += chamferCount.ToString();
-                        special += contpo.X;
-                        descript += "point X value changed from " + dob + " to " + contpo.X + "\r\n";
+                        special += contourPoint.X;
+                        descript += "point X value changed from " + origValue + " to " + contourPoint.X + "\r\n";
                     }
-                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref dob) && !Equal(dob, contpo.Y)) {
+                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref origValue) && !Equal(origValue, contourPoint.Y)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(boolPart), contpo.Y, dob));
+                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(boolPart), contourPoint.Y, origValue));
                         special += chamferCount.ToString();
-                        special += contpo.Y;
-                        descript += "point Y value changed from " + dob + " to " + contpo.Y + "\r\n";
+                        special += contourPoint.Y;
+                        descript += "point Y value changed from " + origValue + " to " + contourPoint.Y + "\r\n";
                     }
-                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref dob) && !Equal(dob, contpo.Z)) {
+                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref origValue) && !Equal(origValue, contourPoint.Z)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(boolPart), contpo.Z, dob));
+                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(boolPart), contourPoint.Z, origValue));
                         special += chamferCount.ToString();
-                        special += contpo.Z;
-                        descript += "point Z value changed from " + dob + " to " + contpo.Z + "\r\n";
+                        special += contourPoint.Z;
+                        descript += "point Z value changed from " + origValue + " to " + contourPoint.Z + "\r\n";
                     }
 
                     chamferCount++;
@@ -2368,7 +2368,7 @@ namespace TorroVel {
 
             var children = (boolPart as Tekla.Structures.Model.ModelObject).GetChildren();
 
-            var countway = 0;
+            var childIndex = 0;
 
             foreach (Tekla.Structures.Model.ModelObject mo in children) {
                 var guid = string.Empty;
@@ -2378,12 +2378,12 @@ namespace TorroVel {
                     if (!String.IsNullOrEmpty(re2[0])) {
                         if (logchanges)
                             ListenerLog.WriteData(String.Format("BooleanPart.child moved: GUID: {0}", GetGUID(mo)));
-                        special += countway + re2[0];
+                        special += childIndex + re2[0];
                         descript += "BooleanPart.child moved\r\n" + re2[1];
                     }
                 }
 
-                countway++;
+                childIndex++;
             }
 
             if (!String.IsNullOrEmpty(special))
