@@ -1501,194 +1501,194 @@ namespace TorroVel {
             }
             var ver = 0;
             if (bolts.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
-                var dob = "false";
-                bolts.GetUserProperty("VelnotoBoltTrue", ref dob);
-                if (bolts.Bolt.ToString().ToUpper() == dob.ToUpper()) {
+                var boltTrueOrig = "false";
+                bolts.GetUserProperty("VelnotoBoltTrue", ref boltTrueOrig);
+                if (bolts.Bolt.ToString().ToUpper() == boltTrueOrig.ToUpper()) {
                     if (bolts.Bolt) {
-                        var bs = 0.0;
-                        bolts.GetUserProperty("VelnotoBoltSize", ref bs);
-                        if (!Equal(bs, bolts.BoltSize)) {
+                        var boltSizeOrig = 0.0;
+                        bolts.GetUserProperty("VelnotoBoltSize", ref boltSizeOrig);
+                        if (!Equal(boltSizeOrig, bolts.BoltSize)) {
                             if (logchanges)
-                                ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltSize, bs));
+                                ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltSize, boltSizeOrig));
                             special += bolts.BoltSize;
-                            descript += "BoltGroup boltsize changed from " + bs + " to " + bolts.BoltSize + "\r\n";
+                            descript += "BoltGroup boltsize changed from " + boltSizeOrig + " to " + bolts.BoltSize + "\r\n";
                         }
-                        var stdd = String.Empty;
-                        bolts.GetUserProperty("VelnotoBoltStandard", ref stdd);
-                        if (bolts.BoltStandard != stdd) {
+                        var standardOrig = String.Empty;
+                        bolts.GetUserProperty("VelnotoBoltStandard", ref standardOrig);
+                        if (bolts.BoltStandard != standardOrig) {
                             if (logchanges)
-                                ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltStandard, stdd));
+                                ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltStandard, standardOrig));
                             special += bolts.BoltStandard;
-                            descript += "BoltGroup BoltStandard changed from " + stdd + " to " + bolts.BoltStandard + "\r\n";
+                            descript += "BoltGroup BoltStandard changed from " + standardOrig + " to " + bolts.BoltStandard + "\r\n";
                         }
                     }
                 }
                 else {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup bolt changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Bolt, dob));
+                        ListenerLog.WriteData(String.Format("BoltGroup bolt changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Bolt, boltTrueOrig));
                     special += bolts.Bolt.ToString();
-                    descript += "BoltGroup bolt changed from " + dob + " to " + bolts.Bolt.ToString() + "\r\n";
+                    descript += "BoltGroup bolt changed from " + boltTrueOrig + " to " + bolts.Bolt.ToString() + "\r\n";
                 }
-                var doc = 0.0;
-                bolts.GetUserProperty("VelnotoHoleTolerance", ref doc);
-                if (!Equal(doc, bolts.Tolerance)) {
+                var toleranceOrig = 0.0;
+                bolts.GetUserProperty("VelnotoHoleTolerance", ref toleranceOrig);
+                if (!Equal(toleranceOrig, bolts.Tolerance)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Tolerance, doc));
+                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Tolerance, toleranceOrig));
                     special += bolts.Tolerance;
-                    descript += "BoltGroup Tolerance changed from " + doc + " to " + bolts.Tolerance + "\r\n";
+                    descript += "BoltGroup Tolerance changed from " + toleranceOrig + " to " + bolts.Tolerance + "\r\n";
                 }
-                var dod = 0.0;
-                bolts.GetUserProperty("VelnotoSlottedHoleX", ref dod);
-                if (!Equal(dod, bolts.SlottedHoleX)) {
+                var slotXOrig = 0.0;
+                bolts.GetUserProperty("VelnotoSlottedHoleX", ref slotXOrig);
+                if (!Equal(slotXOrig, bolts.SlottedHoleX)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleX, dod));
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleX, slotXOrig));
                     special += bolts.SlottedHoleX;
-                    descript += "BoltGroup SlottedHoleX changed from " + dod + " to " + bolts.SlottedHoleX + "\r\n";
+                    descript += "BoltGroup SlottedHoleX changed from " + slotXOrig + " to " + bolts.SlottedHoleX + "\r\n";
                 }
-                var dos = 0.0;
-                bolts.GetUserProperty("VelnotoSlottedHoleY", ref dos);
-                if (!Equal(dos, bolts.SlottedHoleY)) {
+                var slotYOrig = 0.0;
+                bolts.GetUserProperty("VelnotoSlottedHoleY", ref slotYOrig);
+                if (!Equal(slotYOrig, bolts.SlottedHoleY)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleY, dos));
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleY, slotYOrig));
                     special += bolts.SlottedHoleY;
-                    descript += "BoltGroup SlottedHoleY changed from " + dos + " to " + bolts.SlottedHoleY + "\r\n";
+                    descript += "BoltGroup SlottedHoleY changed from " + slotYOrig + " to " + bolts.SlottedHoleY + "\r\n";
                 }
-                var yy = String.Empty;
-                bolts.GetUserProperty("VelnotoRotateSlots", ref yy);
-                if (bolts.RotateSlots.ToString() != yy) {
+                var rotateSlotsOrig = String.Empty;
+                bolts.GetUserProperty("VelnotoRotateSlots", ref rotateSlotsOrig);
+                if (bolts.RotateSlots.ToString() != rotateSlotsOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.RotateSlots, yy));
+                        ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.RotateSlots, rotateSlotsOrig));
                     special += bolts.RotateSlots;
-                    descript += "BoltGroup RotateSlots changed from " + yy + " to " + bolts.RotateSlots + "\r\n";
+                    descript += "BoltGroup RotateSlots changed from " + rotateSlotsOrig + " to " + bolts.RotateSlots + "\r\n";
                 }
 
-                var yu = -1;
-                bolts.GetUserProperty("VelnotoType", ref yu);
-                if (Convert.ToInt16(bolts.BoltType) != yu) {
+                var boltTypeOrig = -1;
+                bolts.GetUserProperty("VelnotoType", ref boltTypeOrig);
+                if (Convert.ToInt16(bolts.BoltType) != boltTypeOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup bolt type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltType, yu));
+                        ListenerLog.WriteData(String.Format("BoltGroup bolt type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltType, boltTypeOrig));
                     special += bolts.BoltType;
-                    descript += "BoltGroup bolt type changed from " + (Tekla.Structures.Model.BoltGroup.BoltTypeEnum)yu + " to " + bolts.BoltType + "\r\n";
+                    descript += "BoltGroup bolt type changed from " + (Tekla.Structures.Model.BoltGroup.BoltTypeEnum)boltTypeOrig + " to " + bolts.BoltType + "\r\n";
                 }
-                var ui = -1;
-                bolts.GetUserProperty("VelnotoHoleType", ref ui);
-                if (Convert.ToInt16(bolts.HoleType) != ui) {
+                var holeTypeOrig = -1;
+                bolts.GetUserProperty("VelnotoHoleType", ref holeTypeOrig);
+                if (Convert.ToInt16(bolts.HoleType) != holeTypeOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup bolt hole type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.HoleType, ui));
+                        ListenerLog.WriteData(String.Format("BoltGroup bolt hole type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.HoleType, holeTypeOrig));
                     special += bolts.HoleType;
-                    descript += "BoltGroup bolt hole type changed from " + (Tekla.Structures.Model.BoltGroup.BoltHoleTypeEnum)ui + " to " + bolts.HoleType + "\r\n";
+                    descript += "BoltGroup bolt hole type changed from " + (Tekla.Structures.Model.BoltGroup.BoltHoleTypeEnum)holeTypeOrig + " to " + bolts.HoleType + "\r\n";
                 }
-                var pi = -1;
-                bolts.GetUserProperty("VelnotoThread", ref pi);
-                if (Convert.ToInt16(bolts.ThreadInMaterial) != pi) {
+                var threadOrig = -1;
+                bolts.GetUserProperty("VelnotoThread", ref threadOrig);
+                if (Convert.ToInt16(bolts.ThreadInMaterial) != threadOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup thread in material changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ThreadInMaterial, pi));
+                        ListenerLog.WriteData(String.Format("BoltGroup thread in material changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ThreadInMaterial, threadOrig));
                     special += bolts.ThreadInMaterial;
-                    descript += "BoltGroup thread in material changed from " + (Tekla.Structures.Model.BoltGroup.BoltThreadInMaterialEnum)pi + " to " + bolts.ThreadInMaterial + "\r\n";
+                    descript += "BoltGroup thread in material changed from " + (Tekla.Structures.Model.BoltGroup.BoltThreadInMaterialEnum)threadOrig + " to " + bolts.ThreadInMaterial + "\r\n";
                 }
-                var wp = "false";
-                bolts.GetUserProperty("VelnotoConnectAs", ref wp);
-                if (bolts.ConnectAssemblies.ToString().ToUpper() != wp.ToUpper()) {
+                var connectAsOrig = "false";
+                bolts.GetUserProperty("VelnotoConnectAs", ref connectAsOrig);
+                if (bolts.ConnectAssemblies.ToString().ToUpper() != connectAsOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Connected changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ConnectAssemblies, wp));
+                        ListenerLog.WriteData(String.Format("BoltGroup Connected changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ConnectAssemblies, connectAsOrig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup Connected changed from " + wp + " to " + bolts.ConnectAssemblies + "\r\n";
+                    descript += "BoltGroup Connected changed from " + connectAsOrig + " to " + bolts.ConnectAssemblies + "\r\n";
                 }
-                var cl = 0.0;
-                bolts.GetUserProperty("VelnotoCutL", ref cl);
-                if (!Equal(cl, bolts.CutLength)) {
+                var cutLengthOrig = 0.0;
+                bolts.GetUserProperty("VelnotoCutL", ref cutLengthOrig);
+                if (!Equal(cutLengthOrig, bolts.CutLength)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Cut Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.CutLength, cl));
+                        ListenerLog.WriteData(String.Format("BoltGroup Cut Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.CutLength, cutLengthOrig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup Cut Length changed from " + cl + " to " + bolts.CutLength + "\r\n";
+                    descript += "BoltGroup Cut Length changed from " + cutLengthOrig + " to " + bolts.CutLength + "\r\n";
                 }
-                var el = 0.0;
-                bolts.GetUserProperty("VelnotoExtraL", ref el);
-                if (!Equal(el, bolts.ExtraLength)) {
+                var extraLengthOrig = 0.0;
+                bolts.GetUserProperty("VelnotoExtraL", ref extraLengthOrig);
+                if (!Equal(extraLengthOrig, bolts.ExtraLength)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Extra Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ExtraLength, el));
+                        ListenerLog.WriteData(String.Format("BoltGroup Extra Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ExtraLength, extraLengthOrig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup Extra Length changed from " + el + " to " + bolts.ExtraLength + "\r\n";
+                    descript += "BoltGroup Extra Length changed from " + extraLengthOrig + " to " + bolts.ExtraLength + "\r\n";
                 }
-                var yo = "false";
-                bolts.GetUserProperty("VelnotoHole1", ref yo);
-                if (bolts.Hole1.ToString().ToUpper() != yo.ToUpper()) {
+                var hole1Orig = "false";
+                bolts.GetUserProperty("VelnotoHole1", ref hole1Orig);
+                if (bolts.Hole1.ToString().ToUpper() != hole1Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole1, yo));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole1, hole1Orig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup hole 1 changed from " + yo + " to " + bolts.Hole1 + "\r\n";
+                    descript += "BoltGroup hole 1 changed from " + hole1Orig + " to " + bolts.Hole1 + "\r\n";
                 }
-                var po = "false";
-                bolts.GetUserProperty("VelnotoHole2", ref po);
-                if (bolts.Hole2.ToString().ToUpper() != po.ToUpper()) {
+                var hole2Orig = "false";
+                bolts.GetUserProperty("VelnotoHole2", ref hole2Orig);
+                if (bolts.Hole2.ToString().ToUpper() != hole2Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole2, po));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole2, hole2Orig));
                     special += bolts.Hole2;
-                    descript += "BoltGroup hole 2 changed from " + po + " to " + bolts.Hole2 + "\r\n";
+                    descript += "BoltGroup hole 2 changed from " + hole2Orig + " to " + bolts.Hole2 + "\r\n";
                 }
-                var pa = "false";
-                bolts.GetUserProperty("VelnotoHole3", ref pa);
-                if (bolts.Hole3.ToString().ToUpper() != pa.ToUpper()) {
+                var hole3Orig = "false";
+                bolts.GetUserProperty("VelnotoHole3", ref hole3Orig);
+                if (bolts.Hole3.ToString().ToUpper() != hole3Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole3, pa));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole3, hole3Orig));
                     special += bolts.Hole3;
-                    descript += "BoltGroup hole 3 changed from " + pa + " to " + bolts.Hole3 + "\r\n";
+                    descript += "BoltGroup hole 3 changed from " + hole3Orig + " to " + bolts.Hole3 + "\r\n";
                 }
-                var pe = "false";
-                bolts.GetUserProperty("VelnotoHole4", ref pe);
-                if (bolts.Hole4.ToString().ToUpper() != pe.ToUpper()) {
+                var hole4Orig = "false";
+                bolts.GetUserProperty("VelnotoHole4", ref hole4Orig);
+                if (bolts.Hole4.ToString().ToUpper() != hole4Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 4 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole4, pe));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 4 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole4, hole4Orig));
                     special += bolts.Hole4;
-                    descript += "BoltGroup hole 4 changed from " + pe + " to " + bolts.Hole4 + "\r\n";
+                    descript += "BoltGroup hole 4 changed from " + hole4Orig + " to " + bolts.Hole4 + "\r\n";
                 }
-                var pp = "false";
-                bolts.GetUserProperty("VelnotoHole5", ref pp);
-                if (bolts.Hole5.ToString().ToUpper() != pp.ToUpper()) {
+                var hole5Orig = "false";
+                bolts.GetUserProperty("VelnotoHole5", ref hole5Orig);
+                if (bolts.Hole5.ToString().ToUpper() != hole5Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 5 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole5, pp));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 5 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole5, hole5Orig));
                     special += bolts.Hole5;
-                    descript += "BoltGroup hole 5 changed from " + pp + " to " + bolts.Hole5 + "\r\n";
+                    descript += "BoltGroup hole 5 changed from " + hole5Orig + " to " + bolts.Hole5 + "\r\n";
                 }
-                var piii = "false";
-                bolts.GetUserProperty("VelnotoNut1", ref piii);
-                if (bolts.Nut1.ToString().ToUpper() != piii.ToUpper()) {
+                var nut1Orig = "false";
+                bolts.GetUserProperty("VelnotoNut1", ref nut1Orig);
+                if (bolts.Nut1.ToString().ToUpper() != nut1Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Nut 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut1, piii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Nut 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut1, nut1Orig));
                     special += bolts.Nut1;
-                    descript += "BoltGroup Nut 1 changed from " + piii + " to " + bolts.Nut1 + "\r\n";
+                    descript += "BoltGroup Nut 1 changed from " + nut1Orig + " to " + bolts.Nut1 + "\r\n";
                 }
-                var piiii = "false";
-                bolts.GetUserProperty("VelnotoNut2", ref piiii);
-                if (bolts.Nut2.ToString().ToUpper() != piiii.ToUpper()) {
+                var nut2Orig = "false";
+                bolts.GetUserProperty("VelnotoNut2", ref nut2Orig);
+                if (bolts.Nut2.ToString().ToUpper() != nut2Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Nut 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut2, piiii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Nut 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut2, nut2Orig));
                     special += bolts.Nut2;
-                    descript += "BoltGroup Nut 2 changed from " + piiii + " to " + bolts.Nut2 + "\r\n";
+                    descript += "BoltGroup Nut 2 changed from " + nut2Orig + " to " + bolts.Nut2 + "\r\n";
                 }
-                var piiiii = "false";
-                bolts.GetUserProperty("VelnotoWasher1", ref piiiii);
-                if (bolts.Washer1.ToString().ToUpper() != piiiii.ToUpper()) {
+                var washer1Orig = "false";
+                bolts.GetUserProperty("VelnotoWasher1", ref washer1Orig);
+                if (bolts.Washer1.ToString().ToUpper() != washer1Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Washer 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer1, piiiii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Washer 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer1, washer1Orig));
                     special += bolts.Washer1;
-                    descript += "BoltGroup Washer 1 changed from " + piiiii + " to " + bolts.Washer1 + "\r\n";
+                    descript += "BoltGroup Washer 1 changed from " + washer1Orig + " to " + bolts.Washer1 + "\r\n";
                 }
-                var piiiiii = "false";
-                bolts.GetUserProperty("VelnotoWasher2", ref piiiiii);
-                if (bolts.Washer2.ToString().ToUpper() != piiiiii.ToUpper()) {
+                var washer2Orig = "false";
+                bolts.GetUserProperty("VelnotoWasher2", ref washer2Orig);
+                if (bolts.Washer2.ToString().ToUpper() != washer2Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Washer 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer2, piiiiii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Washer 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer2, washer2Orig));
                     special += bolts.Washer2;
-                    descript += "BoltGroup Washer 2 changed from " + piiiiii + " to " + bolts.Washer2 + "\r\n";
+                    descript += "BoltGroup Washer 2 changed from " + washer2Orig + " to " + bolts.Washer2 + "\r\n";
                 }
-                var oopi = "false";
-                bolts.GetUserProperty("VelnotoWasher3", ref oopi);
-                if (bolts.Washer3.ToString().ToUpper() != oopi.ToUpper()) {
+                var washer3Orig = "false";
+                bolts.GetUserProperty("VelnotoWasher3", ref washer3Orig);
+                if (bolts.Washer3.ToString().ToUpper() != washer3Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Washer 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer3, oopi));
+                        ListenerLog.WriteData(String.Format("BoltGroup Washer 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer3, washer3Orig));
                     special += bolts.Washer3;
-                    descript += "BoltGroup Washer 3 changed from " + oopi + " to " + bolts.Washer3 + "\r\n";
+                    descript += "BoltGroup Washer 3 changed from " + washer3Orig + " to " + bolts.Washer3 + "\r\n";
                 }
                 var part = bolts.PartToBoltTo;
 
@@ -1718,142 +1718,142 @@ namespace TorroVel {
 
             }
             else if (bolts is Tekla.Structures.Model.BoltArray) {
-                var Array = (Tekla.Structures.Model.BoltArray)bolts;
-                var da = 0.0;
-                var cp = String.Empty;
-                if (Array.Bolt) {
-                    if (Array.GetUserProperty("VelnotoBoltSize", ref da) && !Equal(da, Array.BoltSize)) {
+                var boltArray = (Tekla.Structures.Model.BoltArray)bolts;
+                var origValue = 0.0;
+                var origText = String.Empty;
+                if (boltArray.Bolt) {
+                    if (boltArray.GetUserProperty("VelnotoBoltSize", ref origValue) && !Equal(origValue, boltArray.BoltSize)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltSize, da));
-                        special += Array.BoltSize;
-                        descript += "BoltGroup boltsize changed from " + da + " to " + Array.BoltSize + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.BoltSize, origValue));
+                        special += boltArray.BoltSize;
+                        descript += "BoltGroup boltsize changed from " + origValue + " to " + boltArray.BoltSize + "\r\n";
                     }
-                    if (Array.GetUserProperty("VelnotoBoltStandard", ref cp) && Array.BoltStandard != cp) {
+                    if (boltArray.GetUserProperty("VelnotoBoltStandard", ref origText) && boltArray.BoltStandard != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltStandard, cp));
-                        special += Array.BoltStandard;
-                        descript += "BoltGroup BoltStandard changed from " + cp + " to " + Array.BoltStandard + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.BoltStandard, origText));
+                        special += boltArray.BoltStandard;
+                        descript += "BoltGroup BoltStandard changed from " + origText + " to " + boltArray.BoltStandard + "\r\n";
                     }
                 }
-                int proper = 0;
-                if (Array.GetUserProperty("VelnotoRows", ref proper) && Array.GetBoltDistXCount() != proper) {
+                int origCount = 0;
+                if (boltArray.GetUserProperty("VelnotoRows", ref origCount) && boltArray.GetBoltDistXCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistXCount(), proper));
-                    special += Array.GetBoltDistXCount();
-                    descript += "BoltGroup GetBoltDistXCount() changed from " + proper + " to " + Array.GetBoltDistXCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistXCount(), origCount));
+                    special += boltArray.GetBoltDistXCount();
+                    descript += "BoltGroup GetBoltDistXCount() changed from " + origCount + " to " + boltArray.GetBoltDistXCount() + "\r\n";
                 }
-                if (Array.GetBoltDistXCount() > 1 && Array.GetUserProperty("VelnotoRowSpacing", ref da) && !Equal(da, Array.GetBoltDistX(0))) {
+                if (boltArray.GetBoltDistXCount() > 1 && boltArray.GetUserProperty("VelnotoRowSpacing", ref origValue) && !Equal(origValue, boltArray.GetBoltDistX(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistX(0), da));
-                    special += Array.GetBoltDistX(0);
-                    descript += "BoltGroup GetBoltDistX(0) changed from " + da + " to " + Array.GetBoltDistX(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistX(0), origValue));
+                    special += boltArray.GetBoltDistX(0);
+                    descript += "BoltGroup GetBoltDistX(0) changed from " + origValue + " to " + boltArray.GetBoltDistX(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoColumns", ref proper) && Array.GetBoltDistYCount() != proper) {
+                if (boltArray.GetUserProperty("VelnotoColumns", ref origCount) && boltArray.GetBoltDistYCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistYCount(), proper));
-                    special += Array.GetBoltDistYCount();
-                    descript += "BoltGroup GetBoltDistYCount() changed from " + proper + " to " + Array.GetBoltDistYCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistYCount(), origCount));
+                    special += boltArray.GetBoltDistYCount();
+                    descript += "BoltGroup GetBoltDistYCount() changed from " + origCount + " to " + boltArray.GetBoltDistYCount() + "\r\n";
                 }
-                if (Array.GetBoltDistYCount() > 1 && Array.GetUserProperty("VelnotoColumnSpacing", ref da) && !Equal(da, Array.GetBoltDistY(0))) {
+                if (boltArray.GetBoltDistYCount() > 1 && boltArray.GetUserProperty("VelnotoColumnSpacing", ref origValue) && !Equal(origValue, boltArray.GetBoltDistY(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistY(0), da));
-                    special += Array.GetBoltDistY(0);
-                    descript += "BoltGroup GetBoltDistY(0) changed from " + da + " to " + Array.GetBoltDistY(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistY(0), origValue));
+                    special += boltArray.GetBoltDistY(0);
+                    descript += "BoltGroup GetBoltDistY(0) changed from " + origValue + " to " + boltArray.GetBoltDistY(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoHoleTolerance", ref da) && !Equal(da, Array.Tolerance)) {
+                if (boltArray.GetUserProperty("VelnotoHoleTolerance", ref origValue) && !Equal(origValue, boltArray.Tolerance)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.Tolerance, da));
-                    special += Array.Tolerance;
-                    descript += "BoltGroup Tolerance changed from " + da + " to " + Array.Tolerance + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.Tolerance, origValue));
+                    special += boltArray.Tolerance;
+                    descript += "BoltGroup Tolerance changed from " + origValue + " to " + boltArray.Tolerance + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleX", ref da) && !Equal(da, Array.SlottedHoleX)) {
+                if (boltArray.GetUserProperty("VelnotoSlottedHoleX", ref origValue) && !Equal(origValue, boltArray.SlottedHoleX)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleX, da));
-                    special += Array.SlottedHoleX;
-                    descript += "BoltGroup SlottedHoleX changed from " + da + " to " + Array.SlottedHoleX + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.SlottedHoleX, origValue));
+                    special += boltArray.SlottedHoleX;
+                    descript += "BoltGroup SlottedHoleX changed from " + origValue + " to " + boltArray.SlottedHoleX + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleY", ref da) && !Equal(da, Array.SlottedHoleY)) {
+                if (boltArray.GetUserProperty("VelnotoSlottedHoleY", ref origValue) && !Equal(origValue, boltArray.SlottedHoleY)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleY, da));
-                    special += Array.SlottedHoleY;
-                    descript += "BoltGroup SlottedHoleY changed from " + da + " to " + Array.SlottedHoleY + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.SlottedHoleY, origValue));
+                    special += boltArray.SlottedHoleY;
+                    descript += "BoltGroup SlottedHoleY changed from " + origValue + " to " + boltArray.SlottedHoleY + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoRotateSlots", ref cp)) {
-                    if (Array.RotateSlots.ToString() != cp) {
+                if (boltArray.GetUserProperty("VelnotoRotateSlots", ref origText)) {
+                    if (boltArray.RotateSlots.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.RotateSlots, cp));
-                        special += Array.RotateSlots;
-                        descript += "BoltGroup RotateSlots changed from " + cp + " to " + Array.RotateSlots + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.RotateSlots, origText));
+                        special += boltArray.RotateSlots;
+                        descript += "BoltGroup RotateSlots changed from " + origText + " to " + boltArray.RotateSlots + "\r\n";
                     }
                 }
             }
             else if (bolts is Tekla.Structures.Model.BoltXYList) {
-                var Array = (Tekla.Structures.Model.BoltXYList)bolts;
-                var da = 0.0;
-                var cp = String.Empty;
-                if (Array.Bolt) {
-                    if (Array.GetUserProperty("VelnotoBoltSize", ref da) && !Equal(da, Array.BoltSize)) {
+                var xyBolts = (Tekla.Structures.Model.BoltXYList)bolts;
+                var origValue = 0.0;
+                var origText = String.Empty;
+                if (xyBolts.Bolt) {
+                    if (xyBolts.GetUserProperty("VelnotoBoltSize", ref origValue) && !Equal(origValue, xyBolts.BoltSize)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltSize, da));
-                        special += Array.BoltSize;
-                        descript += "BoltGroup boltsize changed from " + da + " to " + Array.BoltSize + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.BoltSize, origValue));
+                        special += xyBolts.BoltSize;
+                        descript += "BoltGroup boltsize changed from " + origValue + " to " + xyBolts.BoltSize + "\r\n";
                     }
-                    if (Array.GetUserProperty("VelnotoBoltStandard", ref cp) && Array.BoltStandard != cp) {
+                    if (xyBolts.GetUserProperty("VelnotoBoltStandard", ref origText) && xyBolts.BoltStandard != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltStandard, cp));
-                        special += Array.BoltStandard;
-                        descript += "BoltGroup BoltStandard changed from " + cp + " to " + Array.BoltStandard + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.BoltStandard, origText));
+                        special += xyBolts.BoltStandard;
+                        descript += "BoltGroup BoltStandard changed from " + origText + " to " + xyBolts.BoltStandard + "\r\n";
                     }
                 }
-                int proper = 0;
-                if (Array.GetUserProperty("VelnotoRows", ref proper) && Array.GetBoltDistXCount() != proper) {
+                int origCount = 0;
+                if (xyBolts.GetUserProperty("VelnotoRows", ref origCount) && xyBolts.GetBoltDistXCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistXCount(), proper));
-                    special += Array.GetBoltDistXCount();
-                    descript += "BoltGroup GetBoltDistXCount() changed from " + proper + " to " + Array.GetBoltDistXCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistXCount(), origCount));
+                    special += xyBolts.GetBoltDistXCount();
+                    descript += "BoltGroup GetBoltDistXCount() changed from " + origCount + " to " + xyBolts.GetBoltDistXCount() + "\r\n";
                 }
-                if (Array.GetBoltDistXCount() > 1 && Array.GetUserProperty("VelnotoRowSpacing", ref da) && !Equal(da, Array.GetBoltDistX(0))) {
+                if (xyBolts.GetBoltDistXCount() > 1 && xyBolts.GetUserProperty("VelnotoRowSpacing", ref origValue) && !Equal(origValue, xyBolts.GetBoltDistX(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistX(0), da));
-                    special += Array.GetBoltDistX(0);
-                    descript += "BoltGroup GetBoltDistX(0) changed from " + da + " to " + Array.GetBoltDistX(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistX(0), origValue));
+                    special += xyBolts.GetBoltDistX(0);
+                    descript += "BoltGroup GetBoltDistX(0) changed from " + origValue + " to " + xyBolts.GetBoltDistX(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoColumns", ref proper) && Array.GetBoltDistYCount() != proper) {
+                if (xyBolts.GetUserProperty("VelnotoColumns", ref origCount) && xyBolts.GetBoltDistYCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistYCount(), proper));
-                    special += Array.GetBoltDistYCount();
-                    descript += "BoltGroup GetBoltDistYCount() changed from " + proper + " to " + Array.GetBoltDistYCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistYCount(), origCount));
+                    special += xyBolts.GetBoltDistYCount();
+                    descript += "BoltGroup GetBoltDistYCount() changed from " + origCount + " to " + xyBolts.GetBoltDistYCount() + "\r\n";
                 }
-                if (Array.GetBoltDistYCount() > 1 && Array.GetUserProperty("VelnotoColumnSpacing", ref da) && !Equal(da, Array.GetBoltDistY(0))) {
+                if (xyBolts.GetBoltDistYCount() > 1 && xyBolts.GetUserProperty("VelnotoColumnSpacing", ref origValue) && !Equal(origValue, xyBolts.GetBoltDistY(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistY(0), da));
-                    special += Array.GetBoltDistY(0);
-                    descript += "BoltGroup GetBoltDistY(0) changed from " + da + " to " + Array.GetBoltDistY(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistY(0), origValue));
+                    special += xyBolts.GetBoltDistY(0);
+                    descript += "BoltGroup GetBoltDistY(0) changed from " + origValue + " to " + xyBolts.GetBoltDistY(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoHoleTolerance", ref da) && !Equal(da, Array.Tolerance)) {
+                if (xyBolts.GetUserProperty("VelnotoHoleTolerance", ref origValue) && !Equal(origValue, xyBolts.Tolerance)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.Tolerance, da));
-                    special += Array.Tolerance;
-                    descript += "BoltGroup Tolerance changed from " + da + " to " + Array.Tolerance + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.Tolerance, origValue));
+                    special += xyBolts.Tolerance;
+                    descript += "BoltGroup Tolerance changed from " + origValue + " to " + xyBolts.Tolerance + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleX", ref da) && !Equal(da, Array.SlottedHoleX)) {
+                if (xyBolts.GetUserProperty("VelnotoSlottedHoleX", ref origValue) && !Equal(origValue, xyBolts.SlottedHoleX)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleX, da));
-                    special += Array.SlottedHoleX;
-                    descript += "BoltGroup SlottedHoleX changed from " + da + " to " + Array.SlottedHoleX + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.SlottedHoleX, origValue));
+                    special += xyBolts.SlottedHoleX;
+                    descript += "BoltGroup SlottedHoleX changed from " + origValue + " to " + xyBolts.SlottedHoleX + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleY", ref da) && !Equal(da, Array.SlottedHoleY)) {
+                if (xyBolts.GetUserProperty("VelnotoSlottedHoleY", ref origValue) && !Equal(origValue, xyBolts.SlottedHoleY)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleY, da));
-                    special += Array.SlottedHoleY;
-                    descript += "BoltGroup SlottedHoleY changed from " + da + " to " + Array.SlottedHoleY + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.SlottedHoleY, origValue));
+                    special += xyBolts.SlottedHoleY;
+                    descript += "BoltGroup SlottedHoleY changed from " + origValue + " to " + xyBolts.SlottedHoleY + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoRotateSlots", ref cp)) {
-                    if (Array.RotateSlots.ToString() != cp) {
+                if (xyBolts.GetUserProperty("VelnotoRotateSlots", ref origText)) {
+                    if (xyBolts.RotateSlots.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.RotateSlots, cp));
-                        special += Array.RotateSlots;
-                        descript += "BoltGroup RotateSlots changed from " + cp + " to " + Array.RotateSlots + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.RotateSlots, origText));
+                        special += xyBolts.RotateSlots;
+                        descript += "BoltGroup RotateSlots changed from " + origText + " to " + xyBolts.RotateSlots + "\r\n";
                     }
                 }
             }
