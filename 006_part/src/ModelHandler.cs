@@ -1879,8 +1879,7 @@ namespace TorroVel {
             if (weld.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
                 var de = "false";
                 weld.GetUserProperty("VelnotoAroundWeld", ref de);
-                var dow = weld.AroundWeld;
-                if (dow.ToString().ToUpper() != de.ToUpper()) {
+                if (weld.AroundWeld.ToString().ToUpper() != de.ToUpper()) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, de));
                     special += "WE01";
@@ -1888,8 +1887,7 @@ namespace TorroVel {
                 }
                 var dos = String.Empty;
                 weld.GetUserProperty("VelnotoShape", ref dos);
-                var dew = weld.IntermittentType;
-                if (dew.ToString().ToUpper() != dos.ToUpper()) {
+                if (weld.IntermittentType.ToString().ToUpper() != dos.ToUpper()) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Shape changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IntermittentType, dos));
                     special += weld.IntermittentType;
@@ -1897,8 +1895,7 @@ namespace TorroVel {
                 }
                 var dob = String.Empty;
                 weld.GetUserProperty("VelnotoConnectAs", ref dob);
-                de = weld.ConnectAssemblies.ToString();
-                if (de.ToUpper() != dob.ToUpper()) {
+                if (weld.ConnectAssemblies.ToString().ToUpper() != dob.ToUpper()) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Connect changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ConnectAssemblies, dob));
                     special += weld.ConnectAssemblies.ToString();
@@ -1906,8 +1903,7 @@ namespace TorroVel {
                 }
                 var dib = String.Empty;
                 weld.GetUserProperty("VelnotoPlacement", ref dib);
-                var dus = weld.Placement;
-                if (dus.ToString().ToUpper() != dib.ToUpper()) {
+                if (weld.Placement.ToString().ToUpper() != dib.ToUpper()) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Placement changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Placement, dib));
                     special += weld.Placement;
@@ -1915,8 +1911,7 @@ namespace TorroVel {
                 }
                 var dab = String.Empty;
                 weld.GetUserProperty("VelnotoPreparation", ref dab);
-                var dys = weld.Preparation;
-                if (dys.ToString().ToUpper() != dab.ToUpper()) {
+                if (weld.Preparation.ToString().ToUpper() != dab.ToUpper()) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Preparation changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Preparation, dab));
                     special += weld.Preparation;
@@ -1940,8 +1935,7 @@ namespace TorroVel {
                 }
                 var deww = String.Empty;
                 weld.GetUserProperty("VelnotoTypeAbove", ref deww);
-                var wed = weld.TypeAbove;
-                if (wed.ToString() != deww) {
+                if (weld.TypeAbove.ToString() != deww) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, deww));
                     special += weld.TypeAbove;
@@ -1949,8 +1943,7 @@ namespace TorroVel {
                 }
                 var oi = String.Empty;
                 weld.GetUserProperty("VelnotoTypeBelow", ref oi);
-                wed = weld.TypeBelow;
-                if (wed.ToString() != oi) {
+                if (weld.TypeBelow.ToString() != oi) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, oi));
                     special += weld.TypeBelow;
@@ -1990,8 +1983,7 @@ namespace TorroVel {
                 }
                 var pip = String.Empty;
                 weld.GetUserProperty("VelnotoContourAbove", ref pip);
-                var iip = weld.ContourAbove;
-                if (iip.ToString() != pip) {
+                if (weld.ContourAbove.ToString() != pip) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld VelnotoContourAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourAbove, pip));
                     special += weld.ContourAbove;
@@ -1999,8 +1991,7 @@ namespace TorroVel {
                 }
                 var woo = String.Empty;
                 weld.GetUserProperty("VelnotoContourBelow", ref woo);
-                iip = weld.ContourBelow;
-                if (iip.ToString() != woo) {
+                if (weld.ContourBelow.ToString() != woo) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld VelnotoContourBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourBelow, woo));
                     special += weld.ContourBelow;
@@ -2104,8 +2095,7 @@ namespace TorroVel {
                 }
                 var eCla = String.Empty;
                 weld.GetUserProperty("VelnotoElectClass", ref eCla);
-                var lelc = weld.ElectrodeClassification;
-                if (lelc.ToString() != eCla) {
+                if (weld.ElectrodeClassification.ToString() != eCla) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Electrode Classification changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ElectrodeClassification, eCla));
                     special += weld.ElectrodeClassification;
@@ -2129,8 +2119,7 @@ namespace TorroVel {
                 }
                 var eProc = string.Empty;
                 weld.GetUserProperty("VelnotoElectProc", ref eProc);
-                var wProc = weld.ProcessType;
-                if (wProc.ToString() != eProc) {
+                if (weld.ProcessType.ToString() != eProc) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Electrode Process Type changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ProcessType, eProc));
                     special += weld.ProcessType;
@@ -2186,8 +2175,7 @@ namespace TorroVel {
                 var check = 0.0;
                 var wrong = String.Empty;
                 if (weld.GetUserProperty("VelnotoTypeAbove", ref wrong)) {
-                    var wtf = weld.TypeAbove;
-                    if (wtf.ToString() != wrong) {
+                    if (weld.TypeAbove.ToString() != wrong) {
                         if (logchanges)
                             ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, wrong));
                         special += weld.TypeAbove;
@@ -2231,8 +2219,7 @@ namespace TorroVel {
                     descript += "Weld EffectiveThroatAbove changed from " + check + " to " + weld.EffectiveThroatAbove + "\r\n";
                 }
                 if (weld.GetUserProperty("VelnotoTypeBelow", ref wrong)) {
-                    var wtf = weld.TypeBelow;
-                    if (wtf.ToString() != wrong) {
+                    if (weld.TypeBelow.ToString() != wrong) {
                         if (logchanges)
                             ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, wrong));
                         special += weld.TypeBelow;
