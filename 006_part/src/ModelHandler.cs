@@ -1877,221 +1877,221 @@ namespace TorroVel {
 
             var ver = 0;
             if (weld.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
-                var de = "false";
-                weld.GetUserProperty("VelnotoAroundWeld", ref de);
-                if (weld.AroundWeld.ToString().ToUpper() != de.ToUpper()) {
+                var aroundWeldOrig = "false";
+                weld.GetUserProperty("VelnotoAroundWeld", ref aroundWeldOrig);
+                if (weld.AroundWeld.ToString().ToUpper() != aroundWeldOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, de));
+                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, aroundWeldOrig));
                     special += "WE01";
-                    descript += "Weld AroundWeld changed from " + de + " to " + weld.AroundWeld.ToString() + "\r\n";
+                    descript += "Weld AroundWeld changed from " + aroundWeldOrig + " to " + weld.AroundWeld.ToString() + "\r\n";
                 }
-                var dos = String.Empty;
-                weld.GetUserProperty("VelnotoShape", ref dos);
-                if (weld.IntermittentType.ToString().ToUpper() != dos.ToUpper()) {
+                var shapeOrig = String.Empty;
+                weld.GetUserProperty("VelnotoShape", ref shapeOrig);
+                if (weld.IntermittentType.ToString().ToUpper() != shapeOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Shape changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IntermittentType, dos));
+                        ListenerLog.WriteData(String.Format("Weld Shape changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IntermittentType, shapeOrig));
                     special += weld.IntermittentType;
-                    descript += "Weld Shape changed from " + dos + " to " + weld.IntermittentType + "\r\n";
+                    descript += "Weld Shape changed from " + shapeOrig + " to " + weld.IntermittentType + "\r\n";
                 }
-                var dob = String.Empty;
-                weld.GetUserProperty("VelnotoConnectAs", ref dob);
-                if (weld.ConnectAssemblies.ToString().ToUpper() != dob.ToUpper()) {
+                var connectAsOrig = String.Empty;
+                weld.GetUserProperty("VelnotoConnectAs", ref connectAsOrig);
+                if (weld.ConnectAssemblies.ToString().ToUpper() != connectAsOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Connect changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ConnectAssemblies, dob));
+                        ListenerLog.WriteData(String.Format("Weld Connect changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ConnectAssemblies, connectAsOrig));
                     special += weld.ConnectAssemblies.ToString();
-                    descript += "Weld Connect changed from " + dob + " to " + weld.ConnectAssemblies.ToString() + "\r\n";
+                    descript += "Weld Connect changed from " + connectAsOrig + " to " + weld.ConnectAssemblies.ToString() + "\r\n";
                 }
-                var dib = String.Empty;
-                weld.GetUserProperty("VelnotoPlacement", ref dib);
-                if (weld.Placement.ToString().ToUpper() != dib.ToUpper()) {
+                var placementOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPlacement", ref placementOrig);
+                if (weld.Placement.ToString().ToUpper() != placementOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Placement changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Placement, dib));
+                        ListenerLog.WriteData(String.Format("Weld Placement changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Placement, placementOrig));
                     special += weld.Placement;
-                    descript += "Weld Placement changed from " + dib + " to " + weld.Placement + "\r\n";
+                    descript += "Weld Placement changed from " + placementOrig + " to " + weld.Placement + "\r\n";
                 }
-                var dab = String.Empty;
-                weld.GetUserProperty("VelnotoPreparation", ref dab);
-                if (weld.Preparation.ToString().ToUpper() != dab.ToUpper()) {
+                var preparationOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPreparation", ref preparationOrig);
+                if (weld.Preparation.ToString().ToUpper() != preparationOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Preparation changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Preparation, dab));
+                        ListenerLog.WriteData(String.Format("Weld Preparation changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Preparation, preparationOrig));
                     special += weld.Preparation;
-                    descript += "Weld Preparation changed from " + dab + " to " + weld.Preparation + "\r\n";
+                    descript += "Weld Preparation changed from " + preparationOrig + " to " + weld.Preparation + "\r\n";
                 }
-                var pew = String.Empty;
-                weld.GetUserProperty("VelnotoPrefixAbove", ref pew);
-                if (weld.PrefixAboveLine.ToString() != pew) {
+                var prefixAboveOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPrefixAbove", ref prefixAboveOrig);
+                if (weld.PrefixAboveLine.ToString() != prefixAboveOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PrefixAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixAboveLine, pew));
+                        ListenerLog.WriteData(String.Format("Weld PrefixAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixAboveLine, prefixAboveOrig));
                     special += weld.PrefixAboveLine;
-                    descript += "Weld PrefixAbove changed from " + pew + " to " + weld.PrefixAboveLine + "\r\n";
+                    descript += "Weld PrefixAbove changed from " + prefixAboveOrig + " to " + weld.PrefixAboveLine + "\r\n";
                 }
-                var dewe = String.Empty;
-                weld.GetUserProperty("VelnotoPrefixBelow", ref dewe);
-                if (weld.PrefixBelowLine.ToString() != dewe) {
+                var prefixBelowOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPrefixBelow", ref prefixBelowOrig);
+                if (weld.PrefixBelowLine.ToString() != prefixBelowOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PrefixBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixBelowLine, dewe));
+                        ListenerLog.WriteData(String.Format("Weld PrefixBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixBelowLine, prefixBelowOrig));
                     special += weld.PrefixBelowLine;
-                    descript += "Weld PrefixBelow changed from " + dewe + " to " + weld.PrefixBelowLine + "\r\n";
+                    descript += "Weld PrefixBelow changed from " + prefixBelowOrig + " to " + weld.PrefixBelowLine + "\r\n";
                 }
-                var deww = String.Empty;
-                weld.GetUserProperty("VelnotoTypeAbove", ref deww);
-                if (weld.TypeAbove.ToString() != deww) {
+                var typeAboveOrig = String.Empty;
+                weld.GetUserProperty("VelnotoTypeAbove", ref typeAboveOrig);
+                if (weld.TypeAbove.ToString() != typeAboveOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, deww));
+                        ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, typeAboveOrig));
                     special += weld.TypeAbove;
-                    descript += "Weld TypeAbove changed from " + deww + " to " + weld.TypeAbove + "\r\n";
+                    descript += "Weld TypeAbove changed from " + typeAboveOrig + " to " + weld.TypeAbove + "\r\n";
                 }
-                var oi = String.Empty;
-                weld.GetUserProperty("VelnotoTypeBelow", ref oi);
-                if (weld.TypeBelow.ToString() != oi) {
+                var typeBelowOrig = String.Empty;
+                weld.GetUserProperty("VelnotoTypeBelow", ref typeBelowOrig);
+                if (weld.TypeBelow.ToString() != typeBelowOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, oi));
+                        ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, typeBelowOrig));
                     special += weld.TypeBelow;
-                    descript += "Weld TypeBelow changed from " + oi + " to " + weld.TypeBelow + "\r\n";
+                    descript += "Weld TypeBelow changed from " + typeBelowOrig + " to " + weld.TypeBelow + "\r\n";
                 }
-                var up = 0.0;
-                weld.GetUserProperty("VelnotoSizeAbove", ref up);
-                if (!Equal(up, weld.SizeAbove)) {
+                var sizeAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoSizeAbove", ref sizeAboveOrig);
+                if (!Equal(sizeAboveOrig, weld.SizeAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, up));
+                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, sizeAboveOrig));
                     special += weld.SizeAbove;
-                    descript += "Weld SizeAbove changed from " + up + " to " + weld.SizeAbove + "\r\n";
+                    descript += "Weld SizeAbove changed from " + sizeAboveOrig + " to " + weld.SizeAbove + "\r\n";
                 }
-                var upp = 0.0;
-                weld.GetUserProperty("VelnotoSizeBelow", ref upp);
-                if (!Equal(upp, weld.SizeBelow)) {
+                var sizeBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoSizeBelow", ref sizeBelowOrig);
+                if (!Equal(sizeBelowOrig, weld.SizeBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, upp));
+                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, sizeBelowOrig));
                     special += weld.SizeBelow;
-                    descript += "Weld SizeBelow changed from " + upp + " to " + weld.SizeBelow + "\r\n";
+                    descript += "Weld SizeBelow changed from " + sizeBelowOrig + " to " + weld.SizeBelow + "\r\n";
                 }
-                var ppp = 0.0;
-                weld.GetUserProperty("VelnotoAngleAbove", ref ppp);
-                if (!Equal(ppp, weld.AngleAbove)) {
+                var angleAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoAngleAbove", ref angleAboveOrig);
+                if (!Equal(angleAboveOrig, weld.AngleAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, ppp));
+                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, angleAboveOrig));
                     special += weld.AngleAbove;
-                    descript += "Weld AngleAbove changed from " + ppp + " to " + weld.AngleAbove + "\r\n";
+                    descript += "Weld AngleAbove changed from " + angleAboveOrig + " to " + weld.AngleAbove + "\r\n";
                 }
-                var ppi = 0.0;
-                weld.GetUserProperty("VelnotoAngleBelow", ref ppi);
-                if (!Equal(ppi, weld.AngleBelow)) {
+                var angleBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoAngleBelow", ref angleBelowOrig);
+                if (!Equal(angleBelowOrig, weld.AngleBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, ppi));
+                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, angleBelowOrig));
                     special += weld.AngleBelow;
-                    descript += "Weld AngleBelow changed from " + ppi + " to " + weld.AngleBelow + "\r\n";
+                    descript += "Weld AngleBelow changed from " + angleBelowOrig + " to " + weld.AngleBelow + "\r\n";
                 }
-                var pip = String.Empty;
-                weld.GetUserProperty("VelnotoContourAbove", ref pip);
-                if (weld.ContourAbove.ToString() != pip) {
+                var contourAboveOrig = String.Empty;
+                weld.GetUserProperty("VelnotoContourAbove", ref contourAboveOrig);
+                if (weld.ContourAbove.ToString() != contourAboveOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld VelnotoContourAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourAbove, pip));
+                        ListenerLog.WriteData(String.Format("Weld VelnotoContourAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourAbove, contourAboveOrig));
                     special += weld.ContourAbove;
-                    descript += "Weld VelnotoContourAbove changed from " + pip + " to " + weld.ContourAbove + "\r\n";
+                    descript += "Weld VelnotoContourAbove changed from " + contourAboveOrig + " to " + weld.ContourAbove + "\r\n";
                 }
-                var woo = String.Empty;
-                weld.GetUserProperty("VelnotoContourBelow", ref woo);
-                if (weld.ContourBelow.ToString() != woo) {
+                var contourBelowOrig = String.Empty;
+                weld.GetUserProperty("VelnotoContourBelow", ref contourBelowOrig);
+                if (weld.ContourBelow.ToString() != contourBelowOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld VelnotoContourBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourBelow, woo));
+                        ListenerLog.WriteData(String.Format("Weld VelnotoContourBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourBelow, contourBelowOrig));
                     special += weld.ContourBelow;
-                    descript += "Weld VelnotoContourBelow changed from " + woo + " to " + weld.ContourBelow + "\r\n";
+                    descript += "Weld VelnotoContourBelow changed from " + contourBelowOrig + " to " + weld.ContourBelow + "\r\n";
                 }
-                var pli = 0.0;
-                weld.GetUserProperty("VelnotoRootFaceAbove", ref pli);
-                if (!Equal(pli, weld.RootFaceAbove)) {
+                var rootFaceAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootFaceAbove", ref rootFaceAboveOrig);
+                if (!Equal(rootFaceAboveOrig, weld.RootFaceAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, pli));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, rootFaceAboveOrig));
                     special += weld.RootFaceAbove;
-                    descript += "Weld RootFaceAbove changed from " + pli + " to " + weld.RootFaceAbove + "\r\n";
+                    descript += "Weld RootFaceAbove changed from " + rootFaceAboveOrig + " to " + weld.RootFaceAbove + "\r\n";
                 }
-                var ppli = 0.0;
-                weld.GetUserProperty("VelnotoRootFaceBelow", ref ppli);
-                if (!Equal(ppli, weld.RootFaceBelow)) {
+                var rootFaceBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootFaceBelow", ref rootFaceBelowOrig);
+                if (!Equal(rootFaceBelowOrig, weld.RootFaceBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, ppli));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, rootFaceBelowOrig));
                     special += weld.RootFaceBelow;
-                    descript += "Weld RootFaceBelow changed from " + ppli + " to " + weld.RootFaceBelow + "\r\n";
+                    descript += "Weld RootFaceBelow changed from " + rootFaceBelowOrig + " to " + weld.RootFaceBelow + "\r\n";
                 }
-                var plii = 0.0;
-                weld.GetUserProperty("VelnotoEffThroatAbove", ref plii);
-                if (!Equal(plii, weld.EffectiveThroatAbove)) {
+                var effThroatAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoEffThroatAbove", ref effThroatAboveOrig);
+                if (!Equal(effThroatAboveOrig, weld.EffectiveThroatAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, plii));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, effThroatAboveOrig));
                     special += weld.EffectiveThroatAbove;
-                    descript += "Weld EffectiveThroatAbove changed from " + plii + " to " + weld.EffectiveThroatAbove + "\r\n";
+                    descript += "Weld EffectiveThroatAbove changed from " + effThroatAboveOrig + " to " + weld.EffectiveThroatAbove + "\r\n";
                 }
-                var pliii = 0.0;
-                weld.GetUserProperty("VelnotoEffThroatBelow", ref pliii);
-                if (!Equal(pliii, weld.EffectiveThroatBelow)) {
+                var effThroatBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoEffThroatBelow", ref effThroatBelowOrig);
+                if (!Equal(effThroatBelowOrig, weld.EffectiveThroatBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, pliii));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, effThroatBelowOrig));
                     special += weld.EffectiveThroatBelow;
-                    descript += "Weld EffectiveThroatBelow changed from " + pliii + " to " + weld.EffectiveThroatBelow + "\r\n";
+                    descript += "Weld EffectiveThroatBelow changed from " + effThroatBelowOrig + " to " + weld.EffectiveThroatBelow + "\r\n";
                 }
-                var pliiii = 0.0;
-                weld.GetUserProperty("VelnotoRootSizeAbove", ref pliiii);
-                if (!Equal(pliiii, weld.RootOpeningAbove)) {
+                var rootSizeAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootSizeAbove", ref rootSizeAboveOrig);
+                if (!Equal(rootSizeAboveOrig, weld.RootOpeningAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootSizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, pliiii));
+                        ListenerLog.WriteData(String.Format("Weld RootSizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, rootSizeAboveOrig));
                     special += weld.RootOpeningAbove;
-                    descript += "Weld RootSizeAbove changed from " + pliiii + " to " + weld.RootOpeningAbove + "\r\n";
+                    descript += "Weld RootSizeAbove changed from " + rootSizeAboveOrig + " to " + weld.RootOpeningAbove + "\r\n";
                 }
-                var ppliii = 0.0;
-                weld.GetUserProperty("VelnotoRootSizeBelow", ref ppliii);
-                if (!Equal(ppliii, weld.RootOpeningBelow)) {
+                var rootSizeBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootSizeBelow", ref rootSizeBelowOrig);
+                if (!Equal(rootSizeBelowOrig, weld.RootOpeningBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootSizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, ppliii));
+                        ListenerLog.WriteData(String.Format("Weld RootSizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, rootSizeBelowOrig));
                     special += weld.RootOpeningBelow;
-                    descript += "Weld RootSizeBelow changed from " + ppliii + " to " + weld.RootOpeningBelow + "\r\n";
+                    descript += "Weld RootSizeBelow changed from " + rootSizeBelowOrig + " to " + weld.RootOpeningBelow + "\r\n";
                 }
-                var predat = 0;
-                weld.GetUserProperty("VelnotoIncrAbove", ref predat);
-                if (!Equal(predat, weld.IncrementAmountAbove)) {
+                var incrAboveOrig = 0;
+                weld.GetUserProperty("VelnotoIncrAbove", ref incrAboveOrig);
+                if (!Equal(incrAboveOrig, weld.IncrementAmountAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld IncrementAmountAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountAbove, predat));
+                        ListenerLog.WriteData(String.Format("Weld IncrementAmountAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountAbove, incrAboveOrig));
                     special += weld.IncrementAmountAbove;
-                    descript += "Weld IncrementAmountAbove changed from " + predat + " to " + weld.IncrementAmountAbove + "\r\n";
+                    descript += "Weld IncrementAmountAbove changed from " + incrAboveOrig + " to " + weld.IncrementAmountAbove + "\r\n";
                 }
-                var preda = 0;
-                weld.GetUserProperty("VelnotoIncrBelow", ref preda);
-                if (!Equal(preda, weld.IncrementAmountBelow)) {
+                var incrBelowOrig = 0;
+                weld.GetUserProperty("VelnotoIncrBelow", ref incrBelowOrig);
+                if (!Equal(incrBelowOrig, weld.IncrementAmountBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld IncrementAmountBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountBelow, preda));
+                        ListenerLog.WriteData(String.Format("Weld IncrementAmountBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountBelow, incrBelowOrig));
                     special += weld.IncrementAmountBelow;
-                    descript += "Weld IncrementAmountBelow changed from " + preda + " to " + weld.IncrementAmountBelow + "\r\n";
+                    descript += "Weld IncrementAmountBelow changed from " + incrBelowOrig + " to " + weld.IncrementAmountBelow + "\r\n";
                 }
-                var plan = 0.0;
-                weld.GetUserProperty("VelnotoLengthAbove", ref plan);
-                if (!Equal(plan, weld.LengthAbove)) {
+                var lengthAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoLengthAbove", ref lengthAboveOrig);
+                if (!Equal(lengthAboveOrig, weld.LengthAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, plan));
+                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, lengthAboveOrig));
                     special += weld.LengthAbove;
-                    descript += "Weld LengthAbove changed from " + plan + " to " + weld.LengthAbove + "\r\n";
+                    descript += "Weld LengthAbove changed from " + lengthAboveOrig + " to " + weld.LengthAbove + "\r\n";
                 }
-                var delp = 0.0;
-                weld.GetUserProperty("VelnotoLengthBelow", ref delp);
-                if (!Equal(delp, weld.LengthBelow)) {
+                var lengthBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoLengthBelow", ref lengthBelowOrig);
+                if (!Equal(lengthBelowOrig, weld.LengthBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, delp));
+                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, lengthBelowOrig));
                     special += weld.LengthBelow;
-                    descript += "Weld LengthBelow changed from " + delp + " to " + weld.LengthBelow + "\r\n";
+                    descript += "Weld LengthBelow changed from " + lengthBelowOrig + " to " + weld.LengthBelow + "\r\n";
                 }
-                var pit = 0.0;
-                weld.GetUserProperty("VelnotoPitchAbove", ref pit);
-                if (!Equal(pit, weld.PitchAbove)) {
+                var pitchAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoPitchAbove", ref pitchAboveOrig);
+                if (!Equal(pitchAboveOrig, weld.PitchAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PitchAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchAbove, pit));
+                        ListenerLog.WriteData(String.Format("Weld PitchAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchAbove, pitchAboveOrig));
                     special += weld.PitchAbove;
-                    descript += "Weld PitchAbove changed from " + pit + " to " + weld.PitchAbove + "\r\n";
+                    descript += "Weld PitchAbove changed from " + pitchAboveOrig + " to " + weld.PitchAbove + "\r\n";
                 }
-                var pitto = 0.0;
-                weld.GetUserProperty("VelnotoPitchBelow", ref pitto);
-                if (!Equal(pitto, weld.PitchBelow)) {
+                var pitchBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoPitchBelow", ref pitchBelowOrig);
+                if (!Equal(pitchBelowOrig, weld.PitchBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PitchBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchBelow, pitto));
+                        ListenerLog.WriteData(String.Format("Weld PitchBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchBelow, pitchBelowOrig));
                     special += weld.PitchBelow;
-                    descript += "Weld PitchBelow changed from " + pitto + " to " + weld.PitchBelow + "\r\n";
+                    descript += "Weld PitchBelow changed from " + pitchBelowOrig + " to " + weld.PitchBelow + "\r\n";
                 }
                 var eCla = String.Empty;
                 weld.GetUserProperty("VelnotoElectClass", ref eCla);
@@ -2143,21 +2143,21 @@ namespace TorroVel {
                 int points = 0;
                 foreach (Tekla.Structures.Model.Welding.WeldGeometry override_geometry in geom) {
                     if (override_geometry != null) {
-                        var wayright = 1;
-                        foreach (Tekla.Structures.Model.Polygon pp in override_geometry.Polygons) {
-                            if (pp != null && pp.Points != null && pp.Points.Count > 1) {
-                                resgeom += wayright + pp.Points[0].ToString() + pp.Points[pp.Points.Count - 1].ToString() + pp.Points[pp.Points.Count - 2].ToString();
-                                points += pp.Points.Count;
-                                wayright++;
+                        var polygonNumber = 1;
+                        foreach (Tekla.Structures.Model.Polygon polygon in override_geometry.Polygons) {
+                            if (polygon != null && polygon.Points != null && polygon.Points.Count > 1) {
+                                resgeom += polygonNumber + polygon.Points[0].ToString() + polygon.Points[polygon.Points.Count - 1].ToString() + polygon.Points[polygon.Points.Count - 2].ToString();
+                                points += polygon.Points.Count;
+                                polygonNumber++;
                             }
                         }
                     }
                 }
                 var geomProp = String.Empty;
-                var tGeomance = 0;
+                var totalGeomOrig = 0;
                 weld.GetUserProperty("VelnotoGeom", ref geomProp);
-                weld.GetUserProperty("VelnotoGeomTotal", ref tGeomance);
-                if (points != tGeomance || !resgeom.StartsWith(geomProp.ToString())) {
+                weld.GetUserProperty("VelnotoGeomTotal", ref totalGeomOrig);
+                if (points != totalGeomOrig || !resgeom.StartsWith(geomProp.ToString())) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("weld geometry changed: GUID: {0}", wname));
                     special += points;
@@ -2172,109 +2172,109 @@ namespace TorroVel {
                     descript += result[1];
                 }
 
-                var check = 0.0;
-                var wrong = String.Empty;
-                if (weld.GetUserProperty("VelnotoTypeAbove", ref wrong)) {
-                    if (weld.TypeAbove.ToString() != wrong) {
+                var origValue = 0.0;
+                var origText = String.Empty;
+                if (weld.GetUserProperty("VelnotoTypeAbove", ref origText)) {
+                    if (weld.TypeAbove.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, wrong));
+                            ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, origText));
                         special += weld.TypeAbove;
-                        descript += "Weld TypeAbove changed from " + wrong + " to " + weld.TypeAbove + "\r\n";
+                        descript += "Weld TypeAbove changed from " + origText + " to " + weld.TypeAbove + "\r\n";
                     }
                 }
-                if (weld.GetUserProperty("VelnotoSizeAbove", ref check) && !Equal(check, weld.SizeAbove)) {
+                if (weld.GetUserProperty("VelnotoSizeAbove", ref origValue) && !Equal(origValue, weld.SizeAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, origValue));
                     special += weld.SizeAbove;
-                    descript += "Weld SizeAbove changed from " + check + " to " + weld.SizeAbove + "\r\n";
+                    descript += "Weld SizeAbove changed from " + origValue + " to " + weld.SizeAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoAngleAbove", ref check) && !Equal(check, weld.AngleAbove)) {
+                if (weld.GetUserProperty("VelnotoAngleAbove", ref origValue) && !Equal(origValue, weld.AngleAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, origValue));
                     special += weld.AngleAbove;
-                    descript += "Weld AngleAbove changed from " + check + " to " + weld.AngleAbove + "\r\n";
+                    descript += "Weld AngleAbove changed from " + origValue + " to " + weld.AngleAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoLengthAbove", ref check) && !Equal(check, weld.LengthAbove)) {
+                if (weld.GetUserProperty("VelnotoLengthAbove", ref origValue) && !Equal(origValue, weld.LengthAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, origValue));
                     special += weld.LengthAbove;
-                    descript += "Weld LengthAbove changed from " + check + " to " + weld.LengthAbove + "\r\n";
+                    descript += "Weld LengthAbove changed from " + origValue + " to " + weld.LengthAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootSizeAbove", ref check) && !Equal(check, weld.RootOpeningAbove)) {
+                if (weld.GetUserProperty("VelnotoRootSizeAbove", ref origValue) && !Equal(origValue, weld.RootOpeningAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootOpeningAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld RootOpeningAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, origValue));
                     special += weld.RootOpeningAbove;
-                    descript += "Weld RootOpeningAbove changed from " + check + " to " + weld.RootOpeningAbove + "\r\n";
+                    descript += "Weld RootOpeningAbove changed from " + origValue + " to " + weld.RootOpeningAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootFaceAbove", ref check) && !Equal(check, weld.RootFaceAbove)) {
+                if (weld.GetUserProperty("VelnotoRootFaceAbove", ref origValue) && !Equal(origValue, weld.RootFaceAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, origValue));
                     special += weld.RootFaceAbove;
-                    descript += "Weld RootFaceAbove changed from " + check + " to " + weld.RootFaceAbove + "\r\n";
+                    descript += "Weld RootFaceAbove changed from " + origValue + " to " + weld.RootFaceAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoEffThroatAbove", ref check) && !Equal(check, weld.EffectiveThroatAbove)) {
+                if (weld.GetUserProperty("VelnotoEffThroatAbove", ref origValue) && !Equal(origValue, weld.EffectiveThroatAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, origValue));
                     special += weld.EffectiveThroatAbove;
-                    descript += "Weld EffectiveThroatAbove changed from " + check + " to " + weld.EffectiveThroatAbove + "\r\n";
+                    descript += "Weld EffectiveThroatAbove changed from " + origValue + " to " + weld.EffectiveThroatAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoTypeBelow", ref wrong)) {
-                    if (weld.TypeBelow.ToString() != wrong) {
+                if (weld.GetUserProperty("VelnotoTypeBelow", ref origText)) {
+                    if (weld.TypeBelow.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, wrong));
+                            ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, origText));
                         special += weld.TypeBelow;
-                        descript += "Weld TypeBelow changed from " + wrong + " to " + weld.TypeBelow + "\r\n";
+                        descript += "Weld TypeBelow changed from " + origText + " to " + weld.TypeBelow + "\r\n";
                     }
                 }
-                if (weld.GetUserProperty("VelnotoSizeBelow", ref check) && !Equal(check, weld.SizeBelow)) {
+                if (weld.GetUserProperty("VelnotoSizeBelow", ref origValue) && !Equal(origValue, weld.SizeBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, origValue));
                     special += weld.SizeBelow;
-                    descript += "Weld SizeBelow changed from " + check + " to " + weld.SizeBelow + "\r\n";
+                    descript += "Weld SizeBelow changed from " + origValue + " to " + weld.SizeBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoAngleBelow", ref check) && !Equal(check, weld.AngleBelow)) {
+                if (weld.GetUserProperty("VelnotoAngleBelow", ref origValue) && !Equal(origValue, weld.AngleBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, origValue));
                     special += weld.AngleBelow;
-                    descript += "Weld AngleBelow changed from " + check + " to " + weld.AngleBelow + "\r\n";
+                    descript += "Weld AngleBelow changed from " + origValue + " to " + weld.AngleBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoLengthBelow", ref check) && !Equal(check, weld.LengthBelow)) {
+                if (weld.GetUserProperty("VelnotoLengthBelow", ref origValue) && !Equal(origValue, weld.LengthBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, origValue));
                     special += weld.LengthBelow;
-                    descript += "Weld LengthBelow changed from " + check + " to " + weld.LengthBelow + "\r\n";
+                    descript += "Weld LengthBelow changed from " + origValue + " to " + weld.LengthBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootSizeBelow", ref check) && !Equal(check, weld.RootOpeningBelow)) {
+                if (weld.GetUserProperty("VelnotoRootSizeBelow", ref origValue) && !Equal(origValue, weld.RootOpeningBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootOpeningBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld RootOpeningBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, origValue));
                     special += weld.RootOpeningBelow;
-                    descript += "Weld RootOpeningBelow changed from " + check + " to " + weld.RootOpeningBelow + "\r\n";
+                    descript += "Weld RootOpeningBelow changed from " + origValue + " to " + weld.RootOpeningBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootFaceBelow", ref check) && !Equal(check, weld.RootFaceBelow)) {
+                if (weld.GetUserProperty("VelnotoRootFaceBelow", ref origValue) && !Equal(origValue, weld.RootFaceBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, origValue));
                     special += weld.RootFaceBelow;
-                    descript += "Weld RootFaceBelow changed from " + check + " to " + weld.RootFaceBelow + "\r\n";
+                    descript += "Weld RootFaceBelow changed from " + origValue + " to " + weld.RootFaceBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoEffThroatBelow", ref check) && !Equal(check, weld.EffectiveThroatBelow)) {
+                if (weld.GetUserProperty("VelnotoEffThroatBelow", ref origValue) && !Equal(origValue, weld.EffectiveThroatBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, origValue));
                     special += weld.EffectiveThroatBelow;
-                    descript += "Weld EffectiveThroatBelow changed from " + check + " to " + weld.EffectiveThroatBelow + "\r\n";
+                    descript += "Weld EffectiveThroatBelow changed from " + origValue + " to " + weld.EffectiveThroatBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoAroundWeld", ref wrong)) {
-                    if (wrong == "true" && !weld.AroundWeld) {
+                if (weld.GetUserProperty("VelnotoAroundWeld", ref origText)) {
+                    if (origText == "true" && !weld.AroundWeld) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, wrong));
+                            ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, origText));
                         special += "WE01";
-                        descript += "Weld AroundWeld changed from " + wrong + " to " + weld.AroundWeld + "\r\n";
+                        descript += "Weld AroundWeld changed from " + origText + " to " + weld.AroundWeld + "\r\n";
                     }
                 }
                 else if (weld.AroundWeld) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, wrong));
+                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, origText));
                     special += "WE02";
-                    descript += "Weld AroundWeld changed from " + wrong + " to " + weld.AroundWeld + "\r\n";
+                    descript += "Weld AroundWeld changed from " + origText + " to " + weld.AroundWeld + "\r\n";
                 }
             }
 
