@@ -2612,87 +2612,87 @@ namespace TorroVel {
 
             if (!leaveforces) {
 
-                double dou = Int32.MinValue;
+                double origValue = Int32.MinValue;
                 var pro = String.Format("Velnoto{0}origVShear", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "shear" + side);
                     else
-                        SetUDA(mo, "shear" + side, dou);
+                        SetUDA(mo, "shear" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origHShear", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "shearZ" + side);
                     else
-                        SetUDA(mo, "shearZ" + side, dou);
+                        SetUDA(mo, "shearZ" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origAxialT", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "axial" + side);
                     else
-                        SetUDA(mo, "axial" + side, dou);
+                        SetUDA(mo, "axial" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origAxialC", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "axialcomp" + side);
                     else
-                        SetUDA(mo, "axialcomp" + side, dou);
+                        SetUDA(mo, "axialcomp" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origXXMoment", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "moment" + side);
                     else
-                        SetUDA(mo, "moment" + side, dou);
+                        SetUDA(mo, "moment" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origYYMoment", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "momentY" + side);
                     else
-                        SetUDA(mo, "momentY" + side, dou);
+                        SetUDA(mo, "momentY" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origTorsion", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "torsion" + side);
                     else
-                        SetUDA(mo, "torsion" + side, dou);
+                        SetUDA(mo, "torsion" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origUDL", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    string preva = string.Empty;
-                    mo.GetUserProperty("UDL_CODE_VALUE" + side, ref preva);
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    string udlCode = string.Empty;
+                    mo.GetUserProperty("UDL_CODE_VALUE" + side, ref udlCode);
 
                     double nonBlockingVar = 0.0;
-                    if (double.TryParse(preva, out nonBlockingVar)) {
+                    if (double.TryParse(udlCode, out nonBlockingVar)) {
                         string setto = String.Empty;
-                        if (dou != Int32.MinValue && dou != 0)
-                            setto = dou.ToString();
+                        if (origValue != Int32.MinValue && origValue != 0)
+                            setto = origValue.ToString();
                         SetUDA(mo, String.Format("UDL_CODE_VALUE{0}", side), setto);
                     }
                 }
@@ -2703,13 +2703,13 @@ namespace TorroVel {
             if (!mo.GetUserProperty(String.Format("VelnotoJobId{0}", side), ref dom) || String.IsNullOrEmpty(dom))
                 ClearStringUDA(mo, String.Format("VelnotoJobName{0}", side));
             else {
-                string dos = string.Empty;
-                mo.GetUserProperty(String.Format("VelnotoJobName{0}", side), ref dos);
-                if (String.IsNullOrEmpty(dos)) {
-                    string doc = string.Empty;
-                    mo.GetUserProperty(String.Format("VelnotoPrevJobName{0}", side), ref doc);
-                    if (!String.IsNullOrEmpty(doc)) {
-                        SetUDA(mo, String.Format("VelnotoJobName{0}", side), doc);
+                string jobName = string.Empty;
+                mo.GetUserProperty(String.Format("VelnotoJobName{0}", side), ref jobName);
+                if (String.IsNullOrEmpty(jobName)) {
+                    string prevJobName = string.Empty;
+                    mo.GetUserProperty(String.Format("VelnotoPrevJobName{0}", side), ref prevJobName);
+                    if (!String.IsNullOrEmpty(prevJobName)) {
+                        SetUDA(mo, String.Format("VelnotoJobName{0}", side), prevJobName);
                     }
                 }
             }
@@ -2800,87 +2800,87 @@ namespace TorroVel {
 
             ClearStringUDA(mo, String.Format("CONN_CODE_END{0}", side));
 
-            double dou = Int32.MinValue;
+            double origValue = Int32.MinValue;
             var pro = String.Format("Velnoto{0}origVShear", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "shear" + side);
                 else
-                    SetUDA(mo, "shear" + side, dou);
+                    SetUDA(mo, "shear" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origHShear", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "shearZ" + side);
                 else
-                    SetUDA(mo, "shearZ" + side, dou);
+                    SetUDA(mo, "shearZ" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origAxialT", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "axial" + side);
                 else
-                    SetUDA(mo, "axial" + side, dou);
+                    SetUDA(mo, "axial" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origAxialC", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "axialcomp" + side);
                 else
-                    SetUDA(mo, "axialcomp" + side, dou);
+                    SetUDA(mo, "axialcomp" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origXXMoment", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "moment" + side);
                 else
-                    SetUDA(mo, "moment" + side, dou);
+                    SetUDA(mo, "moment" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origYYMoment", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "momentY" + side);
                 else
-                    SetUDA(mo, "momentY" + side, dou);
+                    SetUDA(mo, "momentY" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origTorsion", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "torsion" + side);
                 else
-                    SetUDA(mo, "torsion" + side, dou);
+                    SetUDA(mo, "torsion" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origUDL", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                string preva = string.Empty;
-                mo.GetUserProperty("UDL_CODE_VALUE" + side, ref preva);
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                string udlCode = string.Empty;
+                mo.GetUserProperty("UDL_CODE_VALUE" + side, ref udlCode);
 
                 double nonBlockingVar = 0.0;
-                if (double.TryParse(preva, out nonBlockingVar)) {
+                if (double.TryParse(udlCode, out nonBlockingVar)) {
                     string setto = String.Empty;
-                    if (dou != Int32.MinValue && dou != 0)
-                        setto = dou.ToString();
+                    if (origValue != Int32.MinValue && origValue != 0)
+                        setto = origValue.ToString();
                     SetUDA(mo, String.Format("UDL_CODE_VALUE{0}", side), setto);
                 }
             }
