@@ -2984,41 +2984,41 @@ namespace TorroVel {
         }
 
         public static void UnStampPosition(Tekla.Structures.Model.ModelObject mo) {
-            var derto = true;
+            var moveBack = true;
             if (mo is Tekla.Structures.Model.Part) {
-                var Notme = mo as Tekla.Structures.Model.Part;
-                var ppoints = String.Empty;
+                var part = mo as Tekla.Structures.Model.Part;
+                var currGuid = String.Empty;
 
-                var avrsc = Notme.GetComponents();
-                if (Notme.GetUserProperty("VelnotoCurrGUID", ref ppoints) && !String.IsNullOrEmpty(ppoints) && ppoints != GetGUID(Notme))
-                    derto = false;
+                var components = part.GetComponents();
+                if (part.GetUserProperty("VelnotoCurrGUID", ref currGuid) && !String.IsNullOrEmpty(currGuid) && currGuid != GetGUID(part))
+                    moveBack = false;
                 else {
-                    foreach (var comp in avrsc) {
+                    foreach (var comp in components) {
                         if (comp is Tekla.Structures.Model.Connection) {
                             var thisComp = comp as Tekla.Structures.Model.Connection;
                             if (thisComp.Name == "VelnotoConnection") {
                                 if (TorroVel.conntoDelete.Where(p => (p as Tekla.Structures.Model.ModelObject).Identifier.Equals(thisComp.Identifier)).Count() > 0) {
-                                    derto = false;
+                                    moveBack = false;
                                     break;
                                 }
 
-                                string XsFieldType = String.Empty;
+                                string connType = String.Empty;
 
-                                thisComp.GetUserProperty("Velnoto1ConnType", ref XsFieldType);
-                                if (!String.IsNullOrEmpty(XsFieldType)) {
-                                    if (XsFieldType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
-                                        if (XsFieldType.ToUpper().Contains("GUSSET")) {
-                                            derto = false;
+                                thisComp.GetUserProperty("Velnoto1ConnType", ref connType);
+                                if (!String.IsNullOrEmpty(connType)) {
+                                    if (connType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
+                                        if (connType.ToUpper().Contains("GUSSET")) {
+                                            moveBack = false;
                                             break;
                                         }
                                     }
                                 }
 
-                                thisComp.GetUserProperty("Velnoto2ConnType", ref XsFieldType);
-                                if (!String.IsNullOrEmpty(XsFieldType)) {
-                                    if (XsFieldType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
-                                        if (XsFieldType.ToUpper().Contains("GUSSET")) {
-                                            derto = false;
+                                thisComp.GetUserProperty("Velnoto2ConnType", ref connType);
+                                if (!String.IsNullOrEmpty(connType)) {
+                                    if (connType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
+                                        if (connType.ToUpper().Contains("GUSSET")) {
+                                            moveBack = false;
                                             break;
                                         }
                                     }
@@ -3029,7 +3029,7 @@ namespace TorroVel {
                 }
             }
 
-            if (derto) {
+            if (moveBack) {
                 var cor = mo.GetCoordinateSystem();
 
                 var onex = 0.0;
@@ -3097,13 +3097,13 @@ namespace TorroVel {
                             Tekla.Structures.Geometry3d.Point start = part.GetCoordinateSystem().Origin;
                             Tekla.Structures.Model.Connection closeComp = null;
                             double distance = 10000000000000;
-                            foreach (Tekla.Structures.Model.ModelObject onn in comps) {
-                                if (onn is Tekla.Structures.Model.Connection) {
-                                    var otherComp = onn as Tekla.Structures.Model.Connection;
+                            foreach (Tekla.Structures.Model.ModelObject comp in comps) {
+                                if (comp is Tekla.Structures.Model.Connection) {
+                                    var otherComp = comp as Tekla.Structures.Model.Connection;
                                     if (otherComp != null) {
-                                        var newd = Tekla.Structures.Geometry3d.Distance.PointToPoint(onn.GetCoordinateSystem().Origin, start);
-                                        if (newd < distance) {
-                                            distance = newd;
+                                        var dist = Tekla.Structures.Geometry3d.Distance.PointToPoint(comp.GetCoordinateSystem().Origin, start);
+                                        if (dist < distance) {
+                                            distance = dist;
                                             closeComp = otherComp;
                                         }
                                     }
@@ -3171,16 +3171,16 @@ namespace TorroVel {
                         part.GetReportProperty("END2_CODE", ref endnum);
                         if (endnum > 0) {
 
-                            Tekla.Structures.Geometry3d.Point start = part.GetCoordinateSystem().Origin + part.GetCoordinateSystem().AxisX;
+                            Tekla.Structures.Geometry3d.Point end = part.GetCoordinateSystem().Origin + part.GetCoordinateSystem().AxisX;
                             Tekla.Structures.Model.Connection closeComp = null;
                             double distance = 10000000000000;
-                            foreach (Tekla.Structures.Model.ModelObject onn in comps) {
-                                if (onn is Tekla.Structures.Model.Connection) {
-                                    var otherComp = onn as Tekla.Structures.Model.Connection;
+                            foreach (Tekla.Structures.Model.ModelObject comp in comps) {
+                                if (comp is Tekla.Structures.Model.Connection) {
+                                    var otherComp = comp as Tekla.Structures.Model.Connection;
                                     if (otherComp != null) {
-                                        var newd = Tekla.Structures.Geometry3d.Distance.PointToPoint(onn.GetCoordinateSystem().Origin, start);
-                                        if (newd < distance) {
-                                            distance = newd;
+                                        var dist = Tekla.Structures.Geometry3d.Distance.PointToPoint(comp.GetCoordinateSystem().Origin, end);
+                                        if (dist < distance) {
+                                            distance = dist;
                                             closeComp = otherComp;
                                         }
                                     }
@@ -3241,26 +3241,26 @@ namespace TorroVel {
                 }
 
 
-                var carto = false;
+                var hasOtherVelnotoConnection = false;
                 foreach (Tekla.Structures.Model.ModelObject comp in comps) {
                     if (comp is Tekla.Structures.Model.Connection) {
                         var thiscompguid = GetGUID(comp);
                         if (thiscompguid != compGuid && thiscompguid != comp2Guid) {
                             var con = comp as Tekla.Structures.Model.Connection;
                             if (con != null && con.Name == "VelnotoConnection") {
-                                carto = true;
+                                hasOtherVelnotoConnection = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (!carto) {
+                if (!hasOtherVelnotoConnection) {
                     ModelHandler.ClearIntUDA(mo, "VelnotoSpandrelUsed");
                     ModelHandler.ClearIntUDA(mo, "VelnotoConcToppUsed");
                 }
 
-                if (compGuid == String.Empty && comp2Guid == String.Empty && !carto)
+                if (compGuid == String.Empty && comp2Guid == String.Empty && !hasOtherVelnotoConnection)
                     UnStampBeam(mo);
             }
         }
