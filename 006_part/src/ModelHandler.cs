@@ -3266,9 +3266,9 @@ namespace TorroVel {
         }
 
         public static int GetSession(Tekla.Structures.Model.ModelObject secbeam, int end) {
-            var doga = 0;
-            secbeam.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Velnoto{0}SessionId", end), ref doga);
-            return doga;
+            var sessionId = 0;
+            secbeam.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Velnoto{0}SessionId", end), ref sessionId);
+            return sessionId;
         }
 
 
@@ -3336,61 +3336,61 @@ namespace TorroVel {
             ClearStringUDA(mo, String.Format("VelnotoNoConnCat{0}", endnum));
             ClearStringUDA(mo, String.Format("Velnoto{0}NoCompGUID", endnum));
 
-            double sh = Int32.MinValue;
+            double value = Int32.MinValue;
             string propname = String.Format("VelnotoNCshear{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("shear{0}", endnum), sh);
+            SetUDA(mo, String.Format("shear{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCshearZ{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("shearZ{0}", endnum), sh);
+            SetUDA(mo, String.Format("shearZ{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCaxialT{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("axial{0}", endnum), sh);
+            SetUDA(mo, String.Format("axial{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCaxialC{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("axialcomp{0}", endnum), sh);
+            SetUDA(mo, String.Format("axialcomp{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCMomentXX{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("moment{0}", endnum), sh);
+            SetUDA(mo, String.Format("moment{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCMomentYY{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("momentY{0}", endnum), sh);
+            SetUDA(mo, String.Format("momentY{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCTorsion{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("torsion{0}", endnum), sh);
+            SetUDA(mo, String.Format("torsion{0}", endnum), value);
         }
 
         public static void getSharedComponents(string compGuid, ref string[] ChildrenComponents) {
