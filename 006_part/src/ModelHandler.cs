@@ -58,8 +58,8 @@ namespace TorroVel {
         }
 
         public void WriteStamps(string message) {
-            var cmm = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}: Commits: last: {1} curr::{2}", message, iLastCommit, iCurrentCommit);
-            ListenerLog.WriteData(cmm);
+            var text = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}: Commits: last: {1} curr::{2}", message, iLastCommit, iCurrentCommit);
+            ListenerLog.WriteData(text);
         }
 
         public bool CheckConnection() {
@@ -87,7 +87,7 @@ namespace TorroVel {
                 if (!System.IO.File.Exists(sEMPath)) {
 
                     // Create a very dummy macro, use a callback to acmd_explode_selected_joints
-                    var emsrc = "namespace Tekla.Technology.Akit.UserScript\r\n" +
+                    var explodeSource = "namespace Tekla.Technology.Akit.UserScript\r\n" +
                                 "{\r\n" +
                                 "    public class Script\r\n" +
                                 "    {\r\n" +
@@ -97,7 +97,7 @@ namespace TorroVel {
                                 "        }\r\n" +
                                 "    }\r\n" +
                                 "}";
-                    System.IO.File.WriteAllText(sEMPath, emsrc);
+                    System.IO.File.WriteAllText(sEMPath, explodeSource);
                 }
                 explodeMacroPath = sEMPath;
 
@@ -106,7 +106,7 @@ namespace TorroVel {
                 if (!System.IO.File.Exists(sUMPath)) {
 
                     // Create a very dummy macro, use a callback to acmd_undo
-                    var umsrc = "namespace Tekla.Technology.Akit.UserScript\r\n" +
+                    var undoSource = "namespace Tekla.Technology.Akit.UserScript\r\n" +
                                 "{\r\n" +
                                 "    public class Script\r\n" +
                                 "    {\r\n" +
@@ -116,7 +116,7 @@ namespace TorroVel {
                                 "        }\r\n" +
                                 "    }\r\n" +
                                 "}";
-                    System.IO.File.WriteAllText(sUMPath, umsrc);
+                    System.IO.File.WriteAllText(sUMPath, undoSource);
                 }
                 undoMacroPath = sUMPath;
 
@@ -124,7 +124,7 @@ namespace TorroVel {
                 if (!System.IO.File.Exists(sRMPath)) {
 
                     // Create a very dummy macro, use a callback to acmd_redo
-                    var umsrc = "namespace Tekla.Technology.Akit.UserScript\r\n" +
+                    var redoSource = "namespace Tekla.Technology.Akit.UserScript\r\n" +
                                 "{\r\n" +
                                 "    public class Script\r\n" +
                                 "    {\r\n" +
@@ -134,7 +134,7 @@ namespace TorroVel {
                                 "        }\r\n" +
                                 "    }\r\n" +
                                 "}";
-                    System.IO.File.WriteAllText(sRMPath, umsrc);
+                    System.IO.File.WriteAllText(sRMPath, redoSource);
                 }
                 redoMacroPath = sRMPath;
             }
@@ -266,13 +266,13 @@ namespace TorroVel {
                 }
 
                 if (checkChildren) {
-                    var Chillin = component.GetChildren();
-                    while (Chillin.MoveNext()) {
+                    var children = component.GetChildren();
+                    while (children.MoveNext()) {
 
-                        if (!(Chillin.Current is Tekla.Structures.Model.ControlPoint))
-                            TorroVel.CheckUserPropsChanged(Chillin.Current, alreadyCheckedComps, logchanges, ref localString, ref partsChecked, false, true);
+                        if (!(children.Current is Tekla.Structures.Model.ControlPoint))
+                            TorroVel.CheckUserPropsChanged(children.Current, alreadyCheckedComps, logchanges, ref localString, ref partsChecked, false, true);
 
-                        partsChecked.Add(GetGUID(Chillin.Current));
+                        partsChecked.Add(GetGUID(children.Current));
                     }
                 }
             }
@@ -292,24 +292,24 @@ namespace TorroVel {
             var current = new Tekla.Structures.Model.TransformationPlane(prim.GetCoordinateSystem());
             wph.SetCurrentTransformationPlane(current);
             try {
-                var Hola = prim.GetSolid(Tekla.Structures.Model.Solid.SolidCreationTypeEnum.HIGH_ACCURACY);
+                var mainSolid = prim.GetSolid(Tekla.Structures.Model.Solid.SolidCreationTypeEnum.HIGH_ACCURACY);
                 var orig = conn.GetCoordinateSystem().Origin;
-                var beamlength = Hola.MaximumPoint.X - Hola.MinimumPoint.X;
-                var ap = conn.GetSecondaryObjects();
+                var beamlength = mainSolid.MaximumPoint.X - mainSolid.MinimumPoint.X;
+                var secondaries = conn.GetSecondaryObjects();
 
-                if (ap != null) {
-                    foreach (Tekla.Structures.Model.ModelObject ph in ap) {
-                        if (ph != null && ph is Tekla.Structures.Model.Beam && ph != null) {
-                            var gooid = String.Empty;
-                            var mometo = 0.0;
-                            if (ph.GetUserProperty("Velnoto1CompGUID", ref gooid) && (GetGUID(conn) == gooid))
-                                ph.GetUserProperty("moment1", ref mometo);
+                if (secondaries != null) {
+                    foreach (Tekla.Structures.Model.ModelObject secondary in secondaries) {
+                        if (secondary != null && secondary is Tekla.Structures.Model.Beam && secondary != null) {
+                            var compGuid = String.Empty;
+                            var moment = 0.0;
+                            if (secondary.GetUserProperty("Velnoto1CompGUID", ref compGuid) && (GetGUID(conn) == compGuid))
+                                secondary.GetUserProperty("moment1", ref moment);
 
-                            if (mometo == 0.0 && ph.GetUserProperty("Velnoto2CompGUID", ref gooid) && (GetGUID(conn) == gooid))
-                                ph.GetUserProperty("moment2", ref mometo);
+                            if (moment == 0.0 && secondary.GetUserProperty("Velnoto2CompGUID", ref compGuid) && (GetGUID(conn) == compGuid))
+                                secondary.GetUserProperty("moment2", ref moment);
 
 
-                            if (Math.Abs(mometo) >= 0.01) {
+                            if (Math.Abs(moment) >= 0.01) {
                                 modif = 508;
                                 break;
                             }
@@ -318,16 +318,16 @@ namespace TorroVel {
                     }
                 }
 
-                foreach (var ph in conn.GetChildren()) {
-                    if (ph is Tekla.Structures.Model.Part) {
-                        var edg = (ph as Tekla.Structures.Model.Part).GetSolid().GetEdgeEnumerator();
+                foreach (var child in conn.GetChildren()) {
+                    if (child is Tekla.Structures.Model.Part) {
+                        var edges = (child as Tekla.Structures.Model.Part).GetSolid().GetEdgeEnumerator();
 
                         var line = new Tekla.Structures.Geometry3d.Line(orig, new Tekla.Structures.Geometry3d.Vector(1.0, 0.0, 0.0));
-                        while (edg.MoveNext()) {
-                            var edge = edg.Current as Tekla.Structures.Solid.Edge;
+                        while (edges.MoveNext()) {
+                            var edge = edges.Current as Tekla.Structures.Solid.Edge;
                             if (edge != null) {
-                                var crn = new Tekla.Structures.Geometry3d.Line(edge.StartPoint, edge.EndPoint);
-                                if (Tekla.Structures.Geometry3d.Parallel.LineToLine(crn, line)) {
+                                var edgeLine = new Tekla.Structures.Geometry3d.Line(edge.StartPoint, edge.EndPoint);
+                                if (Tekla.Structures.Geometry3d.Parallel.LineToLine(edgeLine, line)) {
                                     var p1 = new Tekla.Structures.Geometry3d.Point(edge.EndPoint);
                                     var p0 = new Tekla.Structures.Geometry3d.Point(edge.StartPoint);
                                     if (p0.X > p1.X) {
@@ -465,7 +465,7 @@ namespace TorroVel {
             if (!mo.GetUserProperty("VelnotoOrigin_Z", ref oriz))
                 return false;
 
-            var orpo = new Tekla.Structures.Geometry3d.Point(orix, oriy, oriz);
+            var origin = new Tekla.Structures.Geometry3d.Point(orix, oriy, oriz);
 
             var valx = 0.0;
             var valy = 0.0;
@@ -477,23 +477,23 @@ namespace TorroVel {
             if (!mo.GetUserProperty("VelnotoAxisX_Z", ref valz))
                 return false;
 
-            var orve = new Tekla.Structures.Geometry3d.Vector(valx, valy, valz);
+            var axisX = new Tekla.Structures.Geometry3d.Vector(valx, valy, valz);
 
-            var ModAll = 1.0;
-            mo.GetUserProperty("VelnotoMaxOffset", ref ModAll);
+            var maxOffset = NOT_EQUAL;
+            mo.GetUserProperty("VelnotoMaxOffset", ref maxOffset);
 
-            var axisLine = new Tekla.Structures.Geometry3d.Line(orpo, orve);
+            var axisLine = new Tekla.Structures.Geometry3d.Line(origin, axisX);
 
             // point on axis.x not on original line, global axis not changed. Changed only x.
-            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin, axisLine), 0.0, ModAll))
+            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin, axisLine), 0.0, maxOffset))
                 return false;
 
             // end point on axis.x not on original line, global axis not changed. Changed x.
-            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin + same.AxisX, axisLine), 0.0, ModAll))
+            if (!Equal(Tekla.Structures.Geometry3d.Distance.PointToLine(same.Origin + same.AxisX, axisLine), 0.0, maxOffset))
                 return false;
 
-            startMovedOnBeam = orpo;
-            endMovedOnBeam = orpo + orve;
+            startMovedOnBeam = origin;
+            endMovedOnBeam = origin + axisX;
 
             return true;
         }
@@ -575,10 +575,10 @@ namespace TorroVel {
                     if (childComponent != null) {
                         foreach (ModelOb beam in childComponent.GetSecondaryObjects()) {
                             if (!beam.Identifier.Equals(part.Identifier)) {
-                                string compa = string.Empty;
-                                if (beam.GetUserProperty("Velnoto1CompGUID", ref compa) && compa == childcompGuid)
+                                string beamCompGuid = string.Empty;
+                                if (beam.GetUserProperty("Velnoto1CompGUID", ref beamCompGuid) && beamCompGuid == childcompGuid)
                                     beamsToChange.Add(new Tuple<ModelOb, string>(beam, "1"));
-                                else if (beam.GetUserProperty("Velnoto2CompGUID", ref compa) && compa == childcompGuid)
+                                else if (beam.GetUserProperty("Velnoto2CompGUID", ref beamCompGuid) && beamCompGuid == childcompGuid)
                                     beamsToChange.Add(new Tuple<ModelOb, string>(beam, "2"));
                             }
                         }
@@ -638,10 +638,10 @@ namespace TorroVel {
 
             // check reengineer
             {
-                int reengi = 0;
+                int reengineer = 0;
                 string compGuid = string.Empty;
                 Tekla.Structures.Model.Connection component = null;
-                part.GetUserProperty("VelnotoReengineer" + side, ref reengi);
+                part.GetUserProperty("VelnotoReengineer" + side, ref reengineer);
                 string VelnotoRevised = string.Empty;
                 part.GetUserProperty("Velnoto" + side + "Revised", ref VelnotoRevised);
                 // it will reengineer the connection
@@ -650,16 +650,16 @@ namespace TorroVel {
                     if (component != null) {
                         bool changedReeng = false;
                         Int32 dictId = 0;
-                        if (reengi == 1 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_ERROR) {
+                        if (reengineer == 1 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_ERROR) {
                             changedReeng = true;
                             dictId = 1;
-                            special += "VelnotoReengineer" + reengi + side;
+                            special += "VelnotoReengineer" + reengineer + side;
                             descript += "VelnotoReengineer" + side + " changed from No to Yes\r\n";
                         }
-                        else if (reengi == 0 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK && VelnotoRevised != "True") {
+                        else if (reengineer == 0 && component.Status == Tekla.Structures.ConnectionStatusEnum.STATUS_OK && VelnotoRevised != "True") {
                             changedReeng = true;
                             dictId = Int32.MinValue;
-                            special += "VelnotoReengineer" + reengi + side;
+                            special += "VelnotoReengineer" + reengineer + side;
                             descript += "VelnotoReengineer" + side + " changed from Yes to No\r\n";
                         }
                         // this is the logic about only changing the reeng but not the revised ones
@@ -768,21 +768,21 @@ namespace TorroVel {
             }
 
             var propName = propertyPrefix + "decksupport";
-            var ss = String.Empty;
-            part.GetUserProperty(propName, ref ss);
-            var cc = GetDeckSupport(part, side);
-            if (ss.ToUpper() != cc.ToUpper()) {
-                special += "decksupport" + cc + side;
-                descript += "decksupport" + side + " changed from " + ss + " to " + cc + "\r\n";
+            var storedValue = String.Empty;
+            part.GetUserProperty(propName, ref storedValue);
+            var currentValue = GetDeckSupport(part, side);
+            if (storedValue.ToUpper() != currentValue.ToUpper()) {
+                special += "decksupport" + currentValue + side;
+                descript += "decksupport" + side + " changed from " + storedValue + " to " + currentValue + "\r\n";
             }
 
             propName = propertyPrefix + "topofcolumn";
-            ss = String.Empty;
-            part.GetUserProperty(propName, ref ss);
-            cc = GetTopColumn(part, side);
-            if (ss.ToUpper() != cc.ToUpper()) {
-                special += "topofcolumn" + cc + side;
-                descript += "topofcolumn" + side + " changed from " + ss + " to " + cc + "\r\n";
+            storedValue = String.Empty;
+            part.GetUserProperty(propName, ref storedValue);
+            currentValue = GetTopColumn(part, side);
+            if (storedValue.ToUpper() != currentValue.ToUpper()) {
+                special += "topofcolumn" + currentValue + side;
+                descript += "topofcolumn" + side + " changed from " + storedValue + " to " + currentValue + "\r\n";
             }
 
 
@@ -802,8 +802,8 @@ namespace TorroVel {
             }
 
             if (side1) {
-                int conn = -1;
-                if (part.GetUserProperty(propertyPrefix + "MC", ref conn)) {
+                int momentConn = -1;
+                if (part.GetUserProperty(propertyPrefix + "MC", ref momentConn)) {
                     int startMoConn = -1;
                     if (!part.GetUserProperty("START_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
                         ListenerLog.WriteData(string.Format("ValueChanged: part GUID: {0} START_MOMENT_CONN was Yes, is now No", GetGUID(part)));
@@ -821,18 +821,18 @@ namespace TorroVel {
                 }
             }
             else {
-                int conn = -1;
-                if (part.GetUserProperty(propertyPrefix + "MC", ref conn)) {
-                    int startMoConn = -1;
-                    if (!part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
+                int momentConn = -1;
+                if (part.GetUserProperty(propertyPrefix + "MC", ref momentConn)) {
+                    int endMoConn = -1;
+                    if (!part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) || endMoConn == -1) {
                         ListenerLog.WriteData(string.Format("ValueChanged: part GUID: {0} END_MOMENT_CONN was Yes, is now No", GetGUID(part)));
                         special += "END_MOMENT_CONN20" + side;
                         descript += "END_MOMENT_CONN" + side + " changed from Yes to No\r\n";
                     }
                 }
                 else {
-                    int startMoConn = -1;
-                    if (part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) && startMoConn >= 0) {
+                    int endMoConn = -1;
+                    if (part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) && endMoConn >= 0) {
                         ListenerLog.WriteData(string.Format("ValueChanged: part GUID: {0} END_MOMENT_CONN was No, is now Yes", GetGUID(part)));
                         special += "END_MOMENT_CONN21" + side;
                         descript += "END_MOMENT_CONN" + side + " changed from No to Yes\r\n";
@@ -987,8 +987,8 @@ namespace TorroVel {
                 descript += "torsion1 changed from " + ret[0] + " to " + ret[1] + "\r\n";
             }
 
-            int connType = -1;
-            if (part.GetUserProperty("Velnoto1MC", ref connType)) {
+            int momentConn = -1;
+            if (part.GetUserProperty("Velnoto1MC", ref momentConn)) {
                 int startMoConn = -1;
                 if (!part.GetUserProperty("START_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
                     special += "START_MOMENT_CONN101";
@@ -1025,17 +1025,17 @@ namespace TorroVel {
                 descript += "torsion2 changed from " + ret[0] + " to " + ret[1] + "\r\n";
             }
 
-            connType = -1;
-            if (part.GetUserProperty("Velnoto2MC", ref connType)) {
-                int startMoConn = -1;
-                if (!part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) || startMoConn == -1) {
+            momentConn = -1;
+            if (part.GetUserProperty("Velnoto2MC", ref momentConn)) {
+                int endMoConn = -1;
+                if (!part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) || endMoConn == -1) {
                     special += "END_MOMENT_CONN102";
                     descript += "END_MOMENT_CONN changed from Yes to No\r\n";
                 }
             }
             else {
-                int startMoConn = -1;
-                if (part.GetUserProperty("END_MOMENT_CONN", ref startMoConn) && startMoConn >= 0) {
+                int endMoConn = -1;
+                if (part.GetUserProperty("END_MOMENT_CONN", ref endMoConn) && endMoConn >= 0) {
                     special += "END_MOMENT_CONN112";
                     descript += "END_MOMENT_CONN changed from No to Yes\r\n";
                 }
@@ -1045,8 +1045,8 @@ namespace TorroVel {
         }
 
         private static string checkNames(Tekla.Structures.Model.ModelObject part, string s1, string s2) {
-            var dom = 0.0;
-            if (part.GetUserProperty(s1, ref dom))
+            var value = 0.0;
+            if (part.GetUserProperty(s1, ref value))
                 return s1;
             return s2;
         }
@@ -1091,118 +1091,118 @@ namespace TorroVel {
 
         public string GetEndSkewCut(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom = string.Empty;
+            string endSkewCut = string.Empty;
             var property = String.Format("QEnd_skew_cut{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "SquareToFiller";
+                    endSkewCut = "SquareToFiller";
                 else if (current == 1)
-                    dom = "FollowMainBeforeWeb";
+                    endSkewCut = "FollowMainBeforeWeb";
                 else if (current == 2)
-                    dom = "FollowMain";
+                    endSkewCut = "FollowMain";
                 else
-                    dom = String.Empty;
+                    endSkewCut = String.Empty;
             }
             else
-                dom = String.Empty;
+                endSkewCut = String.Empty;
 
-            return dom;
+            return endSkewCut;
         }
 
         public string GetCopeSkewCut(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom = string.Empty;
+            string copeSkewCut = string.Empty;
             var property = String.Format("QCope_skew_cut{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "SquareToFiller";
+                    copeSkewCut = "SquareToFiller";
                 else if (current == 1)
-                    dom = "FollowMainBeforeWeb";
+                    copeSkewCut = "FollowMainBeforeWeb";
                 else if (current == 2)
-                    dom = "FollowMain";
+                    copeSkewCut = "FollowMain";
                 else
-                    dom = String.Empty;
+                    copeSkewCut = String.Empty;
             }
             else
-                dom = String.Empty;
+                copeSkewCut = String.Empty;
 
-            return dom;
+            return copeSkewCut;
         }
 
         public string GetConnTypePref(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom = string.Empty;
+            string connTypePref = string.Empty;
             var property = String.Format("ConnectionType{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "Shear Plate";
+                    connTypePref = "Shear Plate";
                 else if (current == 1)
-                    dom = "Extended Shear Plate";
+                    connTypePref = "Extended Shear Plate";
                 else if (current == 2)
-                    dom = "Full Depth Shear Plate";
+                    connTypePref = "Full Depth Shear Plate";
                 else if (current == 3)
-                    dom = "Double Angles Bolted Bolted";
+                    connTypePref = "Double Angles Bolted Bolted";
                 else if (current == 4)
-                    dom = "Double Angles Welded Bolted";
+                    connTypePref = "Double Angles Welded Bolted";
                 else if (current == 5)
-                    dom = "Double Angles Bolted Welded";
+                    connTypePref = "Double Angles Bolted Welded";
                 else if (current == 6)
-                    dom = "Single Angle Bolted Bolted";
+                    connTypePref = "Single Angle Bolted Bolted";
                 else if (current == 7)
-                    dom = "Single Angle Welded Bolted";
+                    connTypePref = "Single Angle Welded Bolted";
                 else if (current == 8)
-                    dom = "Single Angle Bolted Welded";
+                    connTypePref = "Single Angle Bolted Welded";
                 else if (current == 9)
-                    dom = "Extended Full Depth Shear Plate";
+                    connTypePref = "Extended Full Depth Shear Plate";
                 else if (current == 10)
-                    dom = "Full Depth Shear Plate with Backside Stiffener";
+                    connTypePref = "Full Depth Shear Plate with Backside Stiffener";
                 else if (current == 11)
-                    dom = "Extended Full Depth Shear Plate with Backside Stiffener";
+                    connTypePref = "Extended Full Depth Shear Plate with Backside Stiffener";
                 else if (current == 12)
-                    dom = "End Plate";
+                    connTypePref = "End Plate";
                 else
-                    dom = String.Empty;
+                    connTypePref = String.Empty;
             }
             else
-                dom = String.Empty;
+                connTypePref = String.Empty;
 
-            return dom;
+            return connTypePref;
         }
 
         public string GetDeckSupport(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom;
+            string deckSupport;
             var property = String.Format("qnectdecksupport{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "both";
+                    deckSupport = "both";
                 else if (current == 1)
-                    dom = "near";
+                    deckSupport = "near";
                 else if (current == 2)
-                    dom = "far";
+                    deckSupport = "far";
                 else
-                    dom = "None";
+                    deckSupport = "None";
             }
             else
-                dom = "None";
+                deckSupport = "None";
 
-            return dom;
+            return deckSupport;
         }
 
         public string GetTopColumn(Tekla.Structures.Model.ModelObject part, String side) {
             var current = -1;
-            string dom;
+            string topColumn;
             var property = String.Format("qnecttopofcolumn{0}", side);
             if (part.GetUserProperty(property, ref current)) {
                 if (current == 0)
-                    dom = "Yes";
+                    topColumn = "Yes";
                 else
-                    dom = "No";
+                    topColumn = "No";
             }
             else
-                dom = "No";
+                topColumn = "No";
 
-            return dom;
+            return topColumn;
         }
 
         public KeyValuePair<bool, string>? GetPreviousPref(Tekla.Structures.Model.ModelObject part, String side) {
@@ -1390,29 +1390,29 @@ namespace TorroVel {
                 descript += pos[1];
             }
 
-            var dob = 0.0;
+            var origValue = 0.0;
             for (int i = 0; i < plate.Contour.ContourPoints.Count; i++) {
 
-                var contpo = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
-                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref dob) && !Equal(dob, contpo.X)) {
+                var contourPoint = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
+                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref origValue) && !Equal(origValue, contourPoint.X)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(plate), contpo.X, dob));
-                    special += contpo.X;
-                    descript += "point X value changed from " + dob + " to " + contpo.X + "\r\n";
+                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(plate), contourPoint.X, origValue));
+                    special += contourPoint.X;
+                    descript += "point X value changed from " + origValue + " to " + contourPoint.X + "\r\n";
                 }
-                dob = 0.0;
-                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref dob) && !Equal(dob, contpo.Y)) {
+                origValue = 0.0;
+                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref origValue) && !Equal(origValue, contourPoint.Y)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(plate), contpo.Y, dob));
-                    special += contpo.Y;
-                    descript += "point Y value changed from " + dob + " to " + contpo.Y + "\r\n";
+                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(plate), contourPoint.Y, origValue));
+                    special += contourPoint.Y;
+                    descript += "point Y value changed from " + origValue + " to " + contourPoint.Y + "\r\n";
                 }
-                dob = 0.0;
-                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref dob) && !Equal(dob, contpo.Z)) {
+                origValue = 0.0;
+                if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref origValue) && !Equal(origValue, contourPoint.Z)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(plate), contpo.Z, dob));
-                    special += contpo.Z;
-                    descript += "point Z value changed from " + dob + " to " + contpo.Z + "\r\n";
+                        ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(plate), contourPoint.Z, origValue));
+                    special += contourPoint.Z;
+                    descript += "point Z value changed from " + origValue + " to " + contourPoint.Z + "\r\n";
                 }
 
 
@@ -1430,7 +1430,7 @@ namespace TorroVel {
                 int ver = 0;
                 if (plate.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
 
-                    var cham = contpo.Chamfer;
+                    var cham = contourPoint.Chamfer;
                     string chamfer = string.Empty;
                     if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CT", i), ref chamfer)) {
                         if (cham == null) {
@@ -1445,33 +1445,33 @@ namespace TorroVel {
                                 descript += "Chamfer changed\r\n";
                             }
                             chamfer = string.Empty;
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CX", i), ref dob) && !Equal(dob, cham.X)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CX", i), ref origValue) && !Equal(origValue, cham.X)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point X changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.X, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point X changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.X, origValue));
                                 special += cham.X;
-                                descript += "chamfer point X value changed from " + dob + " to " + cham.X + "\r\n";
+                                descript += "chamfer point X value changed from " + origValue + " to " + cham.X + "\r\n";
                             }
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CY", i), ref dob) && !Equal(dob, cham.Y)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CY", i), ref origValue) && !Equal(origValue, cham.Y)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Y changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.Y, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Y changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.Y, origValue));
                                 special += cham.Y;
-                                descript += "chamfer point Y value changed from " + dob + " to " + cham.Y + "\r\n";
+                                descript += "chamfer point Y value changed from " + origValue + " to " + cham.Y + "\r\n";
                             }
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ1", i), ref dob) && !Equal(dob, cham.DZ1)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ1", i), ref origValue) && !Equal(origValue, cham.DZ1)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz1 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ1, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz1 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ1, origValue));
                                 special += cham.DZ1;
-                                descript += "chamfer point Dz1 value changed from " + dob + " to " + cham.DZ1 + "\r\n";
+                                descript += "chamfer point Dz1 value changed from " + origValue + " to " + cham.DZ1 + "\r\n";
                             }
-                            dob = 0.0;
-                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ2", i), ref dob) && !Equal(dob, cham.DZ2)) {
+                            origValue = 0.0;
+                            if (plate.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}CZ2", i), ref origValue) && !Equal(origValue, cham.DZ2)) {
                                 if (logchanges)
-                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz2 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ2, dob));
+                                    ListenerLog.WriteData(String.Format("ContourPlate chamfer point Dz2 changed: GUID: {0}, new Value: {1}, old value: {2}", ModelHandler.GetGUID(plate), cham.DZ2, origValue));
                                 special += cham.DZ2;
-                                descript += "chamfer point Dz2 value changed from " + dob + " to " + cham.DZ2 + "\r\n";
+                                descript += "chamfer point Dz2 value changed from " + origValue + " to " + cham.DZ2 + "\r\n";
                             }
                         }
                     }
@@ -1501,194 +1501,194 @@ namespace TorroVel {
             }
             var ver = 0;
             if (bolts.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
-                var dob = "false";
-                bolts.GetUserProperty("VelnotoBoltTrue", ref dob);
-                if (bolts.Bolt.ToString().ToUpper() == dob.ToUpper()) {
+                var boltTrueOrig = "false";
+                bolts.GetUserProperty("VelnotoBoltTrue", ref boltTrueOrig);
+                if (bolts.Bolt.ToString().ToUpper() == boltTrueOrig.ToUpper()) {
                     if (bolts.Bolt) {
-                        var bs = 0.0;
-                        bolts.GetUserProperty("VelnotoBoltSize", ref bs);
-                        if (!Equal(bs, bolts.BoltSize)) {
+                        var boltSizeOrig = 0.0;
+                        bolts.GetUserProperty("VelnotoBoltSize", ref boltSizeOrig);
+                        if (!Equal(boltSizeOrig, bolts.BoltSize)) {
                             if (logchanges)
-                                ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltSize, bs));
+                                ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltSize, boltSizeOrig));
                             special += bolts.BoltSize;
-                            descript += "BoltGroup boltsize changed from " + bs + " to " + bolts.BoltSize + "\r\n";
+                            descript += "BoltGroup boltsize changed from " + boltSizeOrig + " to " + bolts.BoltSize + "\r\n";
                         }
-                        var stdd = String.Empty;
-                        bolts.GetUserProperty("VelnotoBoltStandard", ref stdd);
-                        if (bolts.BoltStandard != stdd) {
+                        var standardOrig = String.Empty;
+                        bolts.GetUserProperty("VelnotoBoltStandard", ref standardOrig);
+                        if (bolts.BoltStandard != standardOrig) {
                             if (logchanges)
-                                ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltStandard, stdd));
+                                ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltStandard, standardOrig));
                             special += bolts.BoltStandard;
-                            descript += "BoltGroup BoltStandard changed from " + stdd + " to " + bolts.BoltStandard + "\r\n";
+                            descript += "BoltGroup BoltStandard changed from " + standardOrig + " to " + bolts.BoltStandard + "\r\n";
                         }
                     }
                 }
                 else {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup bolt changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Bolt, dob));
+                        ListenerLog.WriteData(String.Format("BoltGroup bolt changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Bolt, boltTrueOrig));
                     special += bolts.Bolt.ToString();
-                    descript += "BoltGroup bolt changed from " + dob + " to " + bolts.Bolt.ToString() + "\r\n";
+                    descript += "BoltGroup bolt changed from " + boltTrueOrig + " to " + bolts.Bolt.ToString() + "\r\n";
                 }
-                var doc = 0.0;
-                bolts.GetUserProperty("VelnotoHoleTolerance", ref doc);
-                if (!Equal(doc, bolts.Tolerance)) {
+                var toleranceOrig = 0.0;
+                bolts.GetUserProperty("VelnotoHoleTolerance", ref toleranceOrig);
+                if (!Equal(toleranceOrig, bolts.Tolerance)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Tolerance, doc));
+                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Tolerance, toleranceOrig));
                     special += bolts.Tolerance;
-                    descript += "BoltGroup Tolerance changed from " + doc + " to " + bolts.Tolerance + "\r\n";
+                    descript += "BoltGroup Tolerance changed from " + toleranceOrig + " to " + bolts.Tolerance + "\r\n";
                 }
-                var dod = 0.0;
-                bolts.GetUserProperty("VelnotoSlottedHoleX", ref dod);
-                if (!Equal(dod, bolts.SlottedHoleX)) {
+                var slotXOrig = 0.0;
+                bolts.GetUserProperty("VelnotoSlottedHoleX", ref slotXOrig);
+                if (!Equal(slotXOrig, bolts.SlottedHoleX)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleX, dod));
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleX, slotXOrig));
                     special += bolts.SlottedHoleX;
-                    descript += "BoltGroup SlottedHoleX changed from " + dod + " to " + bolts.SlottedHoleX + "\r\n";
+                    descript += "BoltGroup SlottedHoleX changed from " + slotXOrig + " to " + bolts.SlottedHoleX + "\r\n";
                 }
-                var dos = 0.0;
-                bolts.GetUserProperty("VelnotoSlottedHoleY", ref dos);
-                if (!Equal(dos, bolts.SlottedHoleY)) {
+                var slotYOrig = 0.0;
+                bolts.GetUserProperty("VelnotoSlottedHoleY", ref slotYOrig);
+                if (!Equal(slotYOrig, bolts.SlottedHoleY)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleY, dos));
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.SlottedHoleY, slotYOrig));
                     special += bolts.SlottedHoleY;
-                    descript += "BoltGroup SlottedHoleY changed from " + dos + " to " + bolts.SlottedHoleY + "\r\n";
+                    descript += "BoltGroup SlottedHoleY changed from " + slotYOrig + " to " + bolts.SlottedHoleY + "\r\n";
                 }
-                var yy = String.Empty;
-                bolts.GetUserProperty("VelnotoRotateSlots", ref yy);
-                if (bolts.RotateSlots.ToString() != yy) {
+                var rotateSlotsOrig = String.Empty;
+                bolts.GetUserProperty("VelnotoRotateSlots", ref rotateSlotsOrig);
+                if (bolts.RotateSlots.ToString() != rotateSlotsOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.RotateSlots, yy));
+                        ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.RotateSlots, rotateSlotsOrig));
                     special += bolts.RotateSlots;
-                    descript += "BoltGroup RotateSlots changed from " + yy + " to " + bolts.RotateSlots + "\r\n";
+                    descript += "BoltGroup RotateSlots changed from " + rotateSlotsOrig + " to " + bolts.RotateSlots + "\r\n";
                 }
 
-                var yu = -1;
-                bolts.GetUserProperty("VelnotoType", ref yu);
-                if (Convert.ToInt16(bolts.BoltType) != yu) {
+                var boltTypeOrig = -1;
+                bolts.GetUserProperty("VelnotoType", ref boltTypeOrig);
+                if (Convert.ToInt16(bolts.BoltType) != boltTypeOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup bolt type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltType, yu));
+                        ListenerLog.WriteData(String.Format("BoltGroup bolt type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.BoltType, boltTypeOrig));
                     special += bolts.BoltType;
-                    descript += "BoltGroup bolt type changed from " + (Tekla.Structures.Model.BoltGroup.BoltTypeEnum)yu + " to " + bolts.BoltType + "\r\n";
+                    descript += "BoltGroup bolt type changed from " + (Tekla.Structures.Model.BoltGroup.BoltTypeEnum)boltTypeOrig + " to " + bolts.BoltType + "\r\n";
                 }
-                var ui = -1;
-                bolts.GetUserProperty("VelnotoHoleType", ref ui);
-                if (Convert.ToInt16(bolts.HoleType) != ui) {
+                var holeTypeOrig = -1;
+                bolts.GetUserProperty("VelnotoHoleType", ref holeTypeOrig);
+                if (Convert.ToInt16(bolts.HoleType) != holeTypeOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup bolt hole type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.HoleType, ui));
+                        ListenerLog.WriteData(String.Format("BoltGroup bolt hole type changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.HoleType, holeTypeOrig));
                     special += bolts.HoleType;
-                    descript += "BoltGroup bolt hole type changed from " + (Tekla.Structures.Model.BoltGroup.BoltHoleTypeEnum)ui + " to " + bolts.HoleType + "\r\n";
+                    descript += "BoltGroup bolt hole type changed from " + (Tekla.Structures.Model.BoltGroup.BoltHoleTypeEnum)holeTypeOrig + " to " + bolts.HoleType + "\r\n";
                 }
-                var pi = -1;
-                bolts.GetUserProperty("VelnotoThread", ref pi);
-                if (Convert.ToInt16(bolts.ThreadInMaterial) != pi) {
+                var threadOrig = -1;
+                bolts.GetUserProperty("VelnotoThread", ref threadOrig);
+                if (Convert.ToInt16(bolts.ThreadInMaterial) != threadOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup thread in material changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ThreadInMaterial, pi));
+                        ListenerLog.WriteData(String.Format("BoltGroup thread in material changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ThreadInMaterial, threadOrig));
                     special += bolts.ThreadInMaterial;
-                    descript += "BoltGroup thread in material changed from " + (Tekla.Structures.Model.BoltGroup.BoltThreadInMaterialEnum)pi + " to " + bolts.ThreadInMaterial + "\r\n";
+                    descript += "BoltGroup thread in material changed from " + (Tekla.Structures.Model.BoltGroup.BoltThreadInMaterialEnum)threadOrig + " to " + bolts.ThreadInMaterial + "\r\n";
                 }
-                var wp = "false";
-                bolts.GetUserProperty("VelnotoConnectAs", ref wp);
-                if (bolts.ConnectAssemblies.ToString().ToUpper() != wp.ToUpper()) {
+                var connectAsOrig = "false";
+                bolts.GetUserProperty("VelnotoConnectAs", ref connectAsOrig);
+                if (bolts.ConnectAssemblies.ToString().ToUpper() != connectAsOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Connected changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ConnectAssemblies, wp));
+                        ListenerLog.WriteData(String.Format("BoltGroup Connected changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ConnectAssemblies, connectAsOrig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup Connected changed from " + wp + " to " + bolts.ConnectAssemblies + "\r\n";
+                    descript += "BoltGroup Connected changed from " + connectAsOrig + " to " + bolts.ConnectAssemblies + "\r\n";
                 }
-                var cl = 0.0;
-                bolts.GetUserProperty("VelnotoCutL", ref cl);
-                if (!Equal(cl, bolts.CutLength)) {
+                var cutLengthOrig = 0.0;
+                bolts.GetUserProperty("VelnotoCutL", ref cutLengthOrig);
+                if (!Equal(cutLengthOrig, bolts.CutLength)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Cut Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.CutLength, cl));
+                        ListenerLog.WriteData(String.Format("BoltGroup Cut Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.CutLength, cutLengthOrig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup Cut Length changed from " + cl + " to " + bolts.CutLength + "\r\n";
+                    descript += "BoltGroup Cut Length changed from " + cutLengthOrig + " to " + bolts.CutLength + "\r\n";
                 }
-                var el = 0.0;
-                bolts.GetUserProperty("VelnotoExtraL", ref el);
-                if (!Equal(el, bolts.ExtraLength)) {
+                var extraLengthOrig = 0.0;
+                bolts.GetUserProperty("VelnotoExtraL", ref extraLengthOrig);
+                if (!Equal(extraLengthOrig, bolts.ExtraLength)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Extra Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ExtraLength, el));
+                        ListenerLog.WriteData(String.Format("BoltGroup Extra Length changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.ExtraLength, extraLengthOrig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup Extra Length changed from " + el + " to " + bolts.ExtraLength + "\r\n";
+                    descript += "BoltGroup Extra Length changed from " + extraLengthOrig + " to " + bolts.ExtraLength + "\r\n";
                 }
-                var yo = "false";
-                bolts.GetUserProperty("VelnotoHole1", ref yo);
-                if (bolts.Hole1.ToString().ToUpper() != yo.ToUpper()) {
+                var hole1Orig = "false";
+                bolts.GetUserProperty("VelnotoHole1", ref hole1Orig);
+                if (bolts.Hole1.ToString().ToUpper() != hole1Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole1, yo));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole1, hole1Orig));
                     special += bolts.Hole1;
-                    descript += "BoltGroup hole 1 changed from " + yo + " to " + bolts.Hole1 + "\r\n";
+                    descript += "BoltGroup hole 1 changed from " + hole1Orig + " to " + bolts.Hole1 + "\r\n";
                 }
-                var po = "false";
-                bolts.GetUserProperty("VelnotoHole2", ref po);
-                if (bolts.Hole2.ToString().ToUpper() != po.ToUpper()) {
+                var hole2Orig = "false";
+                bolts.GetUserProperty("VelnotoHole2", ref hole2Orig);
+                if (bolts.Hole2.ToString().ToUpper() != hole2Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole2, po));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole2, hole2Orig));
                     special += bolts.Hole2;
-                    descript += "BoltGroup hole 2 changed from " + po + " to " + bolts.Hole2 + "\r\n";
+                    descript += "BoltGroup hole 2 changed from " + hole2Orig + " to " + bolts.Hole2 + "\r\n";
                 }
-                var pa = "false";
-                bolts.GetUserProperty("VelnotoHole3", ref pa);
-                if (bolts.Hole3.ToString().ToUpper() != pa.ToUpper()) {
+                var hole3Orig = "false";
+                bolts.GetUserProperty("VelnotoHole3", ref hole3Orig);
+                if (bolts.Hole3.ToString().ToUpper() != hole3Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole3, pa));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole3, hole3Orig));
                     special += bolts.Hole3;
-                    descript += "BoltGroup hole 3 changed from " + pa + " to " + bolts.Hole3 + "\r\n";
+                    descript += "BoltGroup hole 3 changed from " + hole3Orig + " to " + bolts.Hole3 + "\r\n";
                 }
-                var pe = "false";
-                bolts.GetUserProperty("VelnotoHole4", ref pe);
-                if (bolts.Hole4.ToString().ToUpper() != pe.ToUpper()) {
+                var hole4Orig = "false";
+                bolts.GetUserProperty("VelnotoHole4", ref hole4Orig);
+                if (bolts.Hole4.ToString().ToUpper() != hole4Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 4 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole4, pe));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 4 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole4, hole4Orig));
                     special += bolts.Hole4;
-                    descript += "BoltGroup hole 4 changed from " + pe + " to " + bolts.Hole4 + "\r\n";
+                    descript += "BoltGroup hole 4 changed from " + hole4Orig + " to " + bolts.Hole4 + "\r\n";
                 }
-                var pp = "false";
-                bolts.GetUserProperty("VelnotoHole5", ref pp);
-                if (bolts.Hole5.ToString().ToUpper() != pp.ToUpper()) {
+                var hole5Orig = "false";
+                bolts.GetUserProperty("VelnotoHole5", ref hole5Orig);
+                if (bolts.Hole5.ToString().ToUpper() != hole5Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup hole 5 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole5, pp));
+                        ListenerLog.WriteData(String.Format("BoltGroup hole 5 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Hole5, hole5Orig));
                     special += bolts.Hole5;
-                    descript += "BoltGroup hole 5 changed from " + pp + " to " + bolts.Hole5 + "\r\n";
+                    descript += "BoltGroup hole 5 changed from " + hole5Orig + " to " + bolts.Hole5 + "\r\n";
                 }
-                var piii = "false";
-                bolts.GetUserProperty("VelnotoNut1", ref piii);
-                if (bolts.Nut1.ToString().ToUpper() != piii.ToUpper()) {
+                var nut1Orig = "false";
+                bolts.GetUserProperty("VelnotoNut1", ref nut1Orig);
+                if (bolts.Nut1.ToString().ToUpper() != nut1Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Nut 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut1, piii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Nut 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut1, nut1Orig));
                     special += bolts.Nut1;
-                    descript += "BoltGroup Nut 1 changed from " + piii + " to " + bolts.Nut1 + "\r\n";
+                    descript += "BoltGroup Nut 1 changed from " + nut1Orig + " to " + bolts.Nut1 + "\r\n";
                 }
-                var piiii = "false";
-                bolts.GetUserProperty("VelnotoNut2", ref piiii);
-                if (bolts.Nut2.ToString().ToUpper() != piiii.ToUpper()) {
+                var nut2Orig = "false";
+                bolts.GetUserProperty("VelnotoNut2", ref nut2Orig);
+                if (bolts.Nut2.ToString().ToUpper() != nut2Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Nut 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut2, piiii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Nut 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Nut2, nut2Orig));
                     special += bolts.Nut2;
-                    descript += "BoltGroup Nut 2 changed from " + piiii + " to " + bolts.Nut2 + "\r\n";
+                    descript += "BoltGroup Nut 2 changed from " + nut2Orig + " to " + bolts.Nut2 + "\r\n";
                 }
-                var piiiii = "false";
-                bolts.GetUserProperty("VelnotoWasher1", ref piiiii);
-                if (bolts.Washer1.ToString().ToUpper() != piiiii.ToUpper()) {
+                var washer1Orig = "false";
+                bolts.GetUserProperty("VelnotoWasher1", ref washer1Orig);
+                if (bolts.Washer1.ToString().ToUpper() != washer1Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Washer 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer1, piiiii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Washer 1 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer1, washer1Orig));
                     special += bolts.Washer1;
-                    descript += "BoltGroup Washer 1 changed from " + piiiii + " to " + bolts.Washer1 + "\r\n";
+                    descript += "BoltGroup Washer 1 changed from " + washer1Orig + " to " + bolts.Washer1 + "\r\n";
                 }
-                var piiiiii = "false";
-                bolts.GetUserProperty("VelnotoWasher2", ref piiiiii);
-                if (bolts.Washer2.ToString().ToUpper() != piiiiii.ToUpper()) {
+                var washer2Orig = "false";
+                bolts.GetUserProperty("VelnotoWasher2", ref washer2Orig);
+                if (bolts.Washer2.ToString().ToUpper() != washer2Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Washer 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer2, piiiiii));
+                        ListenerLog.WriteData(String.Format("BoltGroup Washer 2 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer2, washer2Orig));
                     special += bolts.Washer2;
-                    descript += "BoltGroup Washer 2 changed from " + piiiiii + " to " + bolts.Washer2 + "\r\n";
+                    descript += "BoltGroup Washer 2 changed from " + washer2Orig + " to " + bolts.Washer2 + "\r\n";
                 }
-                var oopi = "false";
-                bolts.GetUserProperty("VelnotoWasher3", ref oopi);
-                if (bolts.Washer3.ToString().ToUpper() != oopi.ToUpper()) {
+                var washer3Orig = "false";
+                bolts.GetUserProperty("VelnotoWasher3", ref washer3Orig);
+                if (bolts.Washer3.ToString().ToUpper() != washer3Orig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Washer 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer3, oopi));
+                        ListenerLog.WriteData(String.Format("BoltGroup Washer 3 changed: GUID: {0}, new value: {1}, old value: {2}", bname, bolts.Washer3, washer3Orig));
                     special += bolts.Washer3;
-                    descript += "BoltGroup Washer 3 changed from " + oopi + " to " + bolts.Washer3 + "\r\n";
+                    descript += "BoltGroup Washer 3 changed from " + washer3Orig + " to " + bolts.Washer3 + "\r\n";
                 }
                 var part = bolts.PartToBoltTo;
 
@@ -1718,142 +1718,142 @@ namespace TorroVel {
 
             }
             else if (bolts is Tekla.Structures.Model.BoltArray) {
-                var Array = (Tekla.Structures.Model.BoltArray)bolts;
-                var da = 0.0;
-                var cp = String.Empty;
-                if (Array.Bolt) {
-                    if (Array.GetUserProperty("VelnotoBoltSize", ref da) && !Equal(da, Array.BoltSize)) {
+                var boltArray = (Tekla.Structures.Model.BoltArray)bolts;
+                var origValue = 0.0;
+                var origText = String.Empty;
+                if (boltArray.Bolt) {
+                    if (boltArray.GetUserProperty("VelnotoBoltSize", ref origValue) && !Equal(origValue, boltArray.BoltSize)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltSize, da));
-                        special += Array.BoltSize;
-                        descript += "BoltGroup boltsize changed from " + da + " to " + Array.BoltSize + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.BoltSize, origValue));
+                        special += boltArray.BoltSize;
+                        descript += "BoltGroup boltsize changed from " + origValue + " to " + boltArray.BoltSize + "\r\n";
                     }
-                    if (Array.GetUserProperty("VelnotoBoltStandard", ref cp) && Array.BoltStandard != cp) {
+                    if (boltArray.GetUserProperty("VelnotoBoltStandard", ref origText) && boltArray.BoltStandard != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltStandard, cp));
-                        special += Array.BoltStandard;
-                        descript += "BoltGroup BoltStandard changed from " + cp + " to " + Array.BoltStandard + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.BoltStandard, origText));
+                        special += boltArray.BoltStandard;
+                        descript += "BoltGroup BoltStandard changed from " + origText + " to " + boltArray.BoltStandard + "\r\n";
                     }
                 }
-                int proper = 0;
-                if (Array.GetUserProperty("VelnotoRows", ref proper) && Array.GetBoltDistXCount() != proper) {
+                int origCount = 0;
+                if (boltArray.GetUserProperty("VelnotoRows", ref origCount) && boltArray.GetBoltDistXCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistXCount(), proper));
-                    special += Array.GetBoltDistXCount();
-                    descript += "BoltGroup GetBoltDistXCount() changed from " + proper + " to " + Array.GetBoltDistXCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistXCount(), origCount));
+                    special += boltArray.GetBoltDistXCount();
+                    descript += "BoltGroup GetBoltDistXCount() changed from " + origCount + " to " + boltArray.GetBoltDistXCount() + "\r\n";
                 }
-                if (Array.GetBoltDistXCount() > 1 && Array.GetUserProperty("VelnotoRowSpacing", ref da) && !Equal(da, Array.GetBoltDistX(0))) {
+                if (boltArray.GetBoltDistXCount() > 1 && boltArray.GetUserProperty("VelnotoRowSpacing", ref origValue) && !Equal(origValue, boltArray.GetBoltDistX(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistX(0), da));
-                    special += Array.GetBoltDistX(0);
-                    descript += "BoltGroup GetBoltDistX(0) changed from " + da + " to " + Array.GetBoltDistX(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistX(0), origValue));
+                    special += boltArray.GetBoltDistX(0);
+                    descript += "BoltGroup GetBoltDistX(0) changed from " + origValue + " to " + boltArray.GetBoltDistX(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoColumns", ref proper) && Array.GetBoltDistYCount() != proper) {
+                if (boltArray.GetUserProperty("VelnotoColumns", ref origCount) && boltArray.GetBoltDistYCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistYCount(), proper));
-                    special += Array.GetBoltDistYCount();
-                    descript += "BoltGroup GetBoltDistYCount() changed from " + proper + " to " + Array.GetBoltDistYCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistYCount(), origCount));
+                    special += boltArray.GetBoltDistYCount();
+                    descript += "BoltGroup GetBoltDistYCount() changed from " + origCount + " to " + boltArray.GetBoltDistYCount() + "\r\n";
                 }
-                if (Array.GetBoltDistYCount() > 1 && Array.GetUserProperty("VelnotoColumnSpacing", ref da) && !Equal(da, Array.GetBoltDistY(0))) {
+                if (boltArray.GetBoltDistYCount() > 1 && boltArray.GetUserProperty("VelnotoColumnSpacing", ref origValue) && !Equal(origValue, boltArray.GetBoltDistY(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistY(0), da));
-                    special += Array.GetBoltDistY(0);
-                    descript += "BoltGroup GetBoltDistY(0) changed from " + da + " to " + Array.GetBoltDistY(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.GetBoltDistY(0), origValue));
+                    special += boltArray.GetBoltDistY(0);
+                    descript += "BoltGroup GetBoltDistY(0) changed from " + origValue + " to " + boltArray.GetBoltDistY(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoHoleTolerance", ref da) && !Equal(da, Array.Tolerance)) {
+                if (boltArray.GetUserProperty("VelnotoHoleTolerance", ref origValue) && !Equal(origValue, boltArray.Tolerance)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.Tolerance, da));
-                    special += Array.Tolerance;
-                    descript += "BoltGroup Tolerance changed from " + da + " to " + Array.Tolerance + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.Tolerance, origValue));
+                    special += boltArray.Tolerance;
+                    descript += "BoltGroup Tolerance changed from " + origValue + " to " + boltArray.Tolerance + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleX", ref da) && !Equal(da, Array.SlottedHoleX)) {
+                if (boltArray.GetUserProperty("VelnotoSlottedHoleX", ref origValue) && !Equal(origValue, boltArray.SlottedHoleX)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleX, da));
-                    special += Array.SlottedHoleX;
-                    descript += "BoltGroup SlottedHoleX changed from " + da + " to " + Array.SlottedHoleX + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.SlottedHoleX, origValue));
+                    special += boltArray.SlottedHoleX;
+                    descript += "BoltGroup SlottedHoleX changed from " + origValue + " to " + boltArray.SlottedHoleX + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleY", ref da) && !Equal(da, Array.SlottedHoleY)) {
+                if (boltArray.GetUserProperty("VelnotoSlottedHoleY", ref origValue) && !Equal(origValue, boltArray.SlottedHoleY)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleY, da));
-                    special += Array.SlottedHoleY;
-                    descript += "BoltGroup SlottedHoleY changed from " + da + " to " + Array.SlottedHoleY + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.SlottedHoleY, origValue));
+                    special += boltArray.SlottedHoleY;
+                    descript += "BoltGroup SlottedHoleY changed from " + origValue + " to " + boltArray.SlottedHoleY + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoRotateSlots", ref cp)) {
-                    if (Array.RotateSlots.ToString() != cp) {
+                if (boltArray.GetUserProperty("VelnotoRotateSlots", ref origText)) {
+                    if (boltArray.RotateSlots.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.RotateSlots, cp));
-                        special += Array.RotateSlots;
-                        descript += "BoltGroup RotateSlots changed from " + cp + " to " + Array.RotateSlots + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, boltArray.RotateSlots, origText));
+                        special += boltArray.RotateSlots;
+                        descript += "BoltGroup RotateSlots changed from " + origText + " to " + boltArray.RotateSlots + "\r\n";
                     }
                 }
             }
             else if (bolts is Tekla.Structures.Model.BoltXYList) {
-                var Array = (Tekla.Structures.Model.BoltXYList)bolts;
-                var da = 0.0;
-                var cp = String.Empty;
-                if (Array.Bolt) {
-                    if (Array.GetUserProperty("VelnotoBoltSize", ref da) && !Equal(da, Array.BoltSize)) {
+                var xyBolts = (Tekla.Structures.Model.BoltXYList)bolts;
+                var origValue = 0.0;
+                var origText = String.Empty;
+                if (xyBolts.Bolt) {
+                    if (xyBolts.GetUserProperty("VelnotoBoltSize", ref origValue) && !Equal(origValue, xyBolts.BoltSize)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltSize, da));
-                        special += Array.BoltSize;
-                        descript += "BoltGroup boltsize changed from " + da + " to " + Array.BoltSize + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup boltsize changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.BoltSize, origValue));
+                        special += xyBolts.BoltSize;
+                        descript += "BoltGroup boltsize changed from " + origValue + " to " + xyBolts.BoltSize + "\r\n";
                     }
-                    if (Array.GetUserProperty("VelnotoBoltStandard", ref cp) && Array.BoltStandard != cp) {
+                    if (xyBolts.GetUserProperty("VelnotoBoltStandard", ref origText) && xyBolts.BoltStandard != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.BoltStandard, cp));
-                        special += Array.BoltStandard;
-                        descript += "BoltGroup BoltStandard changed from " + cp + " to " + Array.BoltStandard + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup BoltStandard changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.BoltStandard, origText));
+                        special += xyBolts.BoltStandard;
+                        descript += "BoltGroup BoltStandard changed from " + origText + " to " + xyBolts.BoltStandard + "\r\n";
                     }
                 }
-                int proper = 0;
-                if (Array.GetUserProperty("VelnotoRows", ref proper) && Array.GetBoltDistXCount() != proper) {
+                int origCount = 0;
+                if (xyBolts.GetUserProperty("VelnotoRows", ref origCount) && xyBolts.GetBoltDistXCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistXCount(), proper));
-                    special += Array.GetBoltDistXCount();
-                    descript += "BoltGroup GetBoltDistXCount() changed from " + proper + " to " + Array.GetBoltDistXCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistXCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistXCount(), origCount));
+                    special += xyBolts.GetBoltDistXCount();
+                    descript += "BoltGroup GetBoltDistXCount() changed from " + origCount + " to " + xyBolts.GetBoltDistXCount() + "\r\n";
                 }
-                if (Array.GetBoltDistXCount() > 1 && Array.GetUserProperty("VelnotoRowSpacing", ref da) && !Equal(da, Array.GetBoltDistX(0))) {
+                if (xyBolts.GetBoltDistXCount() > 1 && xyBolts.GetUserProperty("VelnotoRowSpacing", ref origValue) && !Equal(origValue, xyBolts.GetBoltDistX(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistX(0), da));
-                    special += Array.GetBoltDistX(0);
-                    descript += "BoltGroup GetBoltDistX(0) changed from " + da + " to " + Array.GetBoltDistX(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistX(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistX(0), origValue));
+                    special += xyBolts.GetBoltDistX(0);
+                    descript += "BoltGroup GetBoltDistX(0) changed from " + origValue + " to " + xyBolts.GetBoltDistX(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoColumns", ref proper) && Array.GetBoltDistYCount() != proper) {
+                if (xyBolts.GetUserProperty("VelnotoColumns", ref origCount) && xyBolts.GetBoltDistYCount() != origCount) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistYCount(), proper));
-                    special += Array.GetBoltDistYCount();
-                    descript += "BoltGroup GetBoltDistYCount() changed from " + proper + " to " + Array.GetBoltDistYCount() + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistYCount() changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistYCount(), origCount));
+                    special += xyBolts.GetBoltDistYCount();
+                    descript += "BoltGroup GetBoltDistYCount() changed from " + origCount + " to " + xyBolts.GetBoltDistYCount() + "\r\n";
                 }
-                if (Array.GetBoltDistYCount() > 1 && Array.GetUserProperty("VelnotoColumnSpacing", ref da) && !Equal(da, Array.GetBoltDistY(0))) {
+                if (xyBolts.GetBoltDistYCount() > 1 && xyBolts.GetUserProperty("VelnotoColumnSpacing", ref origValue) && !Equal(origValue, xyBolts.GetBoltDistY(0))) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.GetBoltDistY(0), da));
-                    special += Array.GetBoltDistY(0);
-                    descript += "BoltGroup GetBoltDistY(0) changed from " + da + " to " + Array.GetBoltDistY(0) + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup GetBoltDistY(0) changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.GetBoltDistY(0), origValue));
+                    special += xyBolts.GetBoltDistY(0);
+                    descript += "BoltGroup GetBoltDistY(0) changed from " + origValue + " to " + xyBolts.GetBoltDistY(0) + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoHoleTolerance", ref da) && !Equal(da, Array.Tolerance)) {
+                if (xyBolts.GetUserProperty("VelnotoHoleTolerance", ref origValue) && !Equal(origValue, xyBolts.Tolerance)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.Tolerance, da));
-                    special += Array.Tolerance;
-                    descript += "BoltGroup Tolerance changed from " + da + " to " + Array.Tolerance + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup Tolerance changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.Tolerance, origValue));
+                    special += xyBolts.Tolerance;
+                    descript += "BoltGroup Tolerance changed from " + origValue + " to " + xyBolts.Tolerance + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleX", ref da) && !Equal(da, Array.SlottedHoleX)) {
+                if (xyBolts.GetUserProperty("VelnotoSlottedHoleX", ref origValue) && !Equal(origValue, xyBolts.SlottedHoleX)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleX, da));
-                    special += Array.SlottedHoleX;
-                    descript += "BoltGroup SlottedHoleX changed from " + da + " to " + Array.SlottedHoleX + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleX changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.SlottedHoleX, origValue));
+                    special += xyBolts.SlottedHoleX;
+                    descript += "BoltGroup SlottedHoleX changed from " + origValue + " to " + xyBolts.SlottedHoleX + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoSlottedHoleY", ref da) && !Equal(da, Array.SlottedHoleY)) {
+                if (xyBolts.GetUserProperty("VelnotoSlottedHoleY", ref origValue) && !Equal(origValue, xyBolts.SlottedHoleY)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.SlottedHoleY, da));
-                    special += Array.SlottedHoleY;
-                    descript += "BoltGroup SlottedHoleY changed from " + da + " to " + Array.SlottedHoleY + "\r\n";
+                        ListenerLog.WriteData(String.Format("BoltGroup SlottedHoleY changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.SlottedHoleY, origValue));
+                    special += xyBolts.SlottedHoleY;
+                    descript += "BoltGroup SlottedHoleY changed from " + origValue + " to " + xyBolts.SlottedHoleY + "\r\n";
                 }
-                if (Array.GetUserProperty("VelnotoRotateSlots", ref cp)) {
-                    if (Array.RotateSlots.ToString() != cp) {
+                if (xyBolts.GetUserProperty("VelnotoRotateSlots", ref origText)) {
+                    if (xyBolts.RotateSlots.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, Array.RotateSlots, cp));
-                        special += Array.RotateSlots;
-                        descript += "BoltGroup RotateSlots changed from " + cp + " to " + Array.RotateSlots + "\r\n";
+                            ListenerLog.WriteData(String.Format("BoltGroup RotateSlots changed: GUID: {0}, new value: {1}, old value: {2}", bname, xyBolts.RotateSlots, origText));
+                        special += xyBolts.RotateSlots;
+                        descript += "BoltGroup RotateSlots changed from " + origText + " to " + xyBolts.RotateSlots + "\r\n";
                     }
                 }
             }
@@ -1877,235 +1877,225 @@ namespace TorroVel {
 
             var ver = 0;
             if (weld.GetUserProperty("VelnotoVer", ref ver) && ver >= 1) {
-                var de = "false";
-                weld.GetUserProperty("VelnotoAroundWeld", ref de);
-                var dow = weld.AroundWeld;
-                if (dow.ToString().ToUpper() != de.ToUpper()) {
+                var aroundWeldOrig = "false";
+                weld.GetUserProperty("VelnotoAroundWeld", ref aroundWeldOrig);
+                if (weld.AroundWeld.ToString().ToUpper() != aroundWeldOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, de));
+                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, aroundWeldOrig));
                     special += "WE01";
-                    descript += "Weld AroundWeld changed from " + de + " to " + weld.AroundWeld.ToString() + "\r\n";
+                    descript += "Weld AroundWeld changed from " + aroundWeldOrig + " to " + weld.AroundWeld.ToString() + "\r\n";
                 }
-                var dos = String.Empty;
-                weld.GetUserProperty("VelnotoShape", ref dos);
-                var dew = weld.IntermittentType;
-                if (dew.ToString().ToUpper() != dos.ToUpper()) {
+                var shapeOrig = String.Empty;
+                weld.GetUserProperty("VelnotoShape", ref shapeOrig);
+                if (weld.IntermittentType.ToString().ToUpper() != shapeOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Shape changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IntermittentType, dos));
+                        ListenerLog.WriteData(String.Format("Weld Shape changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IntermittentType, shapeOrig));
                     special += weld.IntermittentType;
-                    descript += "Weld Shape changed from " + dos + " to " + weld.IntermittentType + "\r\n";
+                    descript += "Weld Shape changed from " + shapeOrig + " to " + weld.IntermittentType + "\r\n";
                 }
-                var dob = String.Empty;
-                weld.GetUserProperty("VelnotoConnectAs", ref dob);
-                de = weld.ConnectAssemblies.ToString();
-                if (de.ToUpper() != dob.ToUpper()) {
+                var connectAsOrig = String.Empty;
+                weld.GetUserProperty("VelnotoConnectAs", ref connectAsOrig);
+                if (weld.ConnectAssemblies.ToString().ToUpper() != connectAsOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Connect changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ConnectAssemblies, dob));
+                        ListenerLog.WriteData(String.Format("Weld Connect changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ConnectAssemblies, connectAsOrig));
                     special += weld.ConnectAssemblies.ToString();
-                    descript += "Weld Connect changed from " + dob + " to " + weld.ConnectAssemblies.ToString() + "\r\n";
+                    descript += "Weld Connect changed from " + connectAsOrig + " to " + weld.ConnectAssemblies.ToString() + "\r\n";
                 }
-                var dib = String.Empty;
-                weld.GetUserProperty("VelnotoPlacement", ref dib);
-                var dus = weld.Placement;
-                if (dus.ToString().ToUpper() != dib.ToUpper()) {
+                var placementOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPlacement", ref placementOrig);
+                if (weld.Placement.ToString().ToUpper() != placementOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Placement changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Placement, dib));
+                        ListenerLog.WriteData(String.Format("Weld Placement changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Placement, placementOrig));
                     special += weld.Placement;
-                    descript += "Weld Placement changed from " + dib + " to " + weld.Placement + "\r\n";
+                    descript += "Weld Placement changed from " + placementOrig + " to " + weld.Placement + "\r\n";
                 }
-                var dab = String.Empty;
-                weld.GetUserProperty("VelnotoPreparation", ref dab);
-                var dys = weld.Preparation;
-                if (dys.ToString().ToUpper() != dab.ToUpper()) {
+                var preparationOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPreparation", ref preparationOrig);
+                if (weld.Preparation.ToString().ToUpper() != preparationOrig.ToUpper()) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld Preparation changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Preparation, dab));
+                        ListenerLog.WriteData(String.Format("Weld Preparation changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.Preparation, preparationOrig));
                     special += weld.Preparation;
-                    descript += "Weld Preparation changed from " + dab + " to " + weld.Preparation + "\r\n";
+                    descript += "Weld Preparation changed from " + preparationOrig + " to " + weld.Preparation + "\r\n";
                 }
-                var pew = String.Empty;
-                weld.GetUserProperty("VelnotoPrefixAbove", ref pew);
-                if (weld.PrefixAboveLine.ToString() != pew) {
+                var prefixAboveOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPrefixAbove", ref prefixAboveOrig);
+                if (weld.PrefixAboveLine.ToString() != prefixAboveOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PrefixAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixAboveLine, pew));
+                        ListenerLog.WriteData(String.Format("Weld PrefixAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixAboveLine, prefixAboveOrig));
                     special += weld.PrefixAboveLine;
-                    descript += "Weld PrefixAbove changed from " + pew + " to " + weld.PrefixAboveLine + "\r\n";
+                    descript += "Weld PrefixAbove changed from " + prefixAboveOrig + " to " + weld.PrefixAboveLine + "\r\n";
                 }
-                var dewe = String.Empty;
-                weld.GetUserProperty("VelnotoPrefixBelow", ref dewe);
-                if (weld.PrefixBelowLine.ToString() != dewe) {
+                var prefixBelowOrig = String.Empty;
+                weld.GetUserProperty("VelnotoPrefixBelow", ref prefixBelowOrig);
+                if (weld.PrefixBelowLine.ToString() != prefixBelowOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PrefixBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixBelowLine, dewe));
+                        ListenerLog.WriteData(String.Format("Weld PrefixBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PrefixBelowLine, prefixBelowOrig));
                     special += weld.PrefixBelowLine;
-                    descript += "Weld PrefixBelow changed from " + dewe + " to " + weld.PrefixBelowLine + "\r\n";
+                    descript += "Weld PrefixBelow changed from " + prefixBelowOrig + " to " + weld.PrefixBelowLine + "\r\n";
                 }
-                var deww = String.Empty;
-                weld.GetUserProperty("VelnotoTypeAbove", ref deww);
-                var wed = weld.TypeAbove;
-                if (wed.ToString() != deww) {
+                var typeAboveOrig = String.Empty;
+                weld.GetUserProperty("VelnotoTypeAbove", ref typeAboveOrig);
+                if (weld.TypeAbove.ToString() != typeAboveOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, deww));
+                        ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, typeAboveOrig));
                     special += weld.TypeAbove;
-                    descript += "Weld TypeAbove changed from " + deww + " to " + weld.TypeAbove + "\r\n";
+                    descript += "Weld TypeAbove changed from " + typeAboveOrig + " to " + weld.TypeAbove + "\r\n";
                 }
-                var oi = String.Empty;
-                weld.GetUserProperty("VelnotoTypeBelow", ref oi);
-                wed = weld.TypeBelow;
-                if (wed.ToString() != oi) {
+                var typeBelowOrig = String.Empty;
+                weld.GetUserProperty("VelnotoTypeBelow", ref typeBelowOrig);
+                if (weld.TypeBelow.ToString() != typeBelowOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, oi));
+                        ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, typeBelowOrig));
                     special += weld.TypeBelow;
-                    descript += "Weld TypeBelow changed from " + oi + " to " + weld.TypeBelow + "\r\n";
+                    descript += "Weld TypeBelow changed from " + typeBelowOrig + " to " + weld.TypeBelow + "\r\n";
                 }
-                var up = 0.0;
-                weld.GetUserProperty("VelnotoSizeAbove", ref up);
-                if (!Equal(up, weld.SizeAbove)) {
+                var sizeAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoSizeAbove", ref sizeAboveOrig);
+                if (!Equal(sizeAboveOrig, weld.SizeAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, up));
+                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, sizeAboveOrig));
                     special += weld.SizeAbove;
-                    descript += "Weld SizeAbove changed from " + up + " to " + weld.SizeAbove + "\r\n";
+                    descript += "Weld SizeAbove changed from " + sizeAboveOrig + " to " + weld.SizeAbove + "\r\n";
                 }
-                var upp = 0.0;
-                weld.GetUserProperty("VelnotoSizeBelow", ref upp);
-                if (!Equal(upp, weld.SizeBelow)) {
+                var sizeBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoSizeBelow", ref sizeBelowOrig);
+                if (!Equal(sizeBelowOrig, weld.SizeBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, upp));
+                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, sizeBelowOrig));
                     special += weld.SizeBelow;
-                    descript += "Weld SizeBelow changed from " + upp + " to " + weld.SizeBelow + "\r\n";
+                    descript += "Weld SizeBelow changed from " + sizeBelowOrig + " to " + weld.SizeBelow + "\r\n";
                 }
-                var ppp = 0.0;
-                weld.GetUserProperty("VelnotoAngleAbove", ref ppp);
-                if (!Equal(ppp, weld.AngleAbove)) {
+                var angleAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoAngleAbove", ref angleAboveOrig);
+                if (!Equal(angleAboveOrig, weld.AngleAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, ppp));
+                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, angleAboveOrig));
                     special += weld.AngleAbove;
-                    descript += "Weld AngleAbove changed from " + ppp + " to " + weld.AngleAbove + "\r\n";
+                    descript += "Weld AngleAbove changed from " + angleAboveOrig + " to " + weld.AngleAbove + "\r\n";
                 }
-                var ppi = 0.0;
-                weld.GetUserProperty("VelnotoAngleBelow", ref ppi);
-                if (!Equal(ppi, weld.AngleBelow)) {
+                var angleBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoAngleBelow", ref angleBelowOrig);
+                if (!Equal(angleBelowOrig, weld.AngleBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, ppi));
+                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, angleBelowOrig));
                     special += weld.AngleBelow;
-                    descript += "Weld AngleBelow changed from " + ppi + " to " + weld.AngleBelow + "\r\n";
+                    descript += "Weld AngleBelow changed from " + angleBelowOrig + " to " + weld.AngleBelow + "\r\n";
                 }
-                var pip = String.Empty;
-                weld.GetUserProperty("VelnotoContourAbove", ref pip);
-                var iip = weld.ContourAbove;
-                if (iip.ToString() != pip) {
+                var contourAboveOrig = String.Empty;
+                weld.GetUserProperty("VelnotoContourAbove", ref contourAboveOrig);
+                if (weld.ContourAbove.ToString() != contourAboveOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld VelnotoContourAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourAbove, pip));
+                        ListenerLog.WriteData(String.Format("Weld VelnotoContourAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourAbove, contourAboveOrig));
                     special += weld.ContourAbove;
-                    descript += "Weld VelnotoContourAbove changed from " + pip + " to " + weld.ContourAbove + "\r\n";
+                    descript += "Weld VelnotoContourAbove changed from " + contourAboveOrig + " to " + weld.ContourAbove + "\r\n";
                 }
-                var woo = String.Empty;
-                weld.GetUserProperty("VelnotoContourBelow", ref woo);
-                iip = weld.ContourBelow;
-                if (iip.ToString() != woo) {
+                var contourBelowOrig = String.Empty;
+                weld.GetUserProperty("VelnotoContourBelow", ref contourBelowOrig);
+                if (weld.ContourBelow.ToString() != contourBelowOrig) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld VelnotoContourBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourBelow, woo));
+                        ListenerLog.WriteData(String.Format("Weld VelnotoContourBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ContourBelow, contourBelowOrig));
                     special += weld.ContourBelow;
-                    descript += "Weld VelnotoContourBelow changed from " + woo + " to " + weld.ContourBelow + "\r\n";
+                    descript += "Weld VelnotoContourBelow changed from " + contourBelowOrig + " to " + weld.ContourBelow + "\r\n";
                 }
-                var pli = 0.0;
-                weld.GetUserProperty("VelnotoRootFaceAbove", ref pli);
-                if (!Equal(pli, weld.RootFaceAbove)) {
+                var rootFaceAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootFaceAbove", ref rootFaceAboveOrig);
+                if (!Equal(rootFaceAboveOrig, weld.RootFaceAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, pli));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, rootFaceAboveOrig));
                     special += weld.RootFaceAbove;
-                    descript += "Weld RootFaceAbove changed from " + pli + " to " + weld.RootFaceAbove + "\r\n";
+                    descript += "Weld RootFaceAbove changed from " + rootFaceAboveOrig + " to " + weld.RootFaceAbove + "\r\n";
                 }
-                var ppli = 0.0;
-                weld.GetUserProperty("VelnotoRootFaceBelow", ref ppli);
-                if (!Equal(ppli, weld.RootFaceBelow)) {
+                var rootFaceBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootFaceBelow", ref rootFaceBelowOrig);
+                if (!Equal(rootFaceBelowOrig, weld.RootFaceBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, ppli));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, rootFaceBelowOrig));
                     special += weld.RootFaceBelow;
-                    descript += "Weld RootFaceBelow changed from " + ppli + " to " + weld.RootFaceBelow + "\r\n";
+                    descript += "Weld RootFaceBelow changed from " + rootFaceBelowOrig + " to " + weld.RootFaceBelow + "\r\n";
                 }
-                var plii = 0.0;
-                weld.GetUserProperty("VelnotoEffThroatAbove", ref plii);
-                if (!Equal(plii, weld.EffectiveThroatAbove)) {
+                var effThroatAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoEffThroatAbove", ref effThroatAboveOrig);
+                if (!Equal(effThroatAboveOrig, weld.EffectiveThroatAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, plii));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, effThroatAboveOrig));
                     special += weld.EffectiveThroatAbove;
-                    descript += "Weld EffectiveThroatAbove changed from " + plii + " to " + weld.EffectiveThroatAbove + "\r\n";
+                    descript += "Weld EffectiveThroatAbove changed from " + effThroatAboveOrig + " to " + weld.EffectiveThroatAbove + "\r\n";
                 }
-                var pliii = 0.0;
-                weld.GetUserProperty("VelnotoEffThroatBelow", ref pliii);
-                if (!Equal(pliii, weld.EffectiveThroatBelow)) {
+                var effThroatBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoEffThroatBelow", ref effThroatBelowOrig);
+                if (!Equal(effThroatBelowOrig, weld.EffectiveThroatBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, pliii));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, effThroatBelowOrig));
                     special += weld.EffectiveThroatBelow;
-                    descript += "Weld EffectiveThroatBelow changed from " + pliii + " to " + weld.EffectiveThroatBelow + "\r\n";
+                    descript += "Weld EffectiveThroatBelow changed from " + effThroatBelowOrig + " to " + weld.EffectiveThroatBelow + "\r\n";
                 }
-                var pliiii = 0.0;
-                weld.GetUserProperty("VelnotoRootSizeAbove", ref pliiii);
-                if (!Equal(pliiii, weld.RootOpeningAbove)) {
+                var rootSizeAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootSizeAbove", ref rootSizeAboveOrig);
+                if (!Equal(rootSizeAboveOrig, weld.RootOpeningAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootSizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, pliiii));
+                        ListenerLog.WriteData(String.Format("Weld RootSizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, rootSizeAboveOrig));
                     special += weld.RootOpeningAbove;
-                    descript += "Weld RootSizeAbove changed from " + pliiii + " to " + weld.RootOpeningAbove + "\r\n";
+                    descript += "Weld RootSizeAbove changed from " + rootSizeAboveOrig + " to " + weld.RootOpeningAbove + "\r\n";
                 }
-                var ppliii = 0.0;
-                weld.GetUserProperty("VelnotoRootSizeBelow", ref ppliii);
-                if (!Equal(ppliii, weld.RootOpeningBelow)) {
+                var rootSizeBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoRootSizeBelow", ref rootSizeBelowOrig);
+                if (!Equal(rootSizeBelowOrig, weld.RootOpeningBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootSizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, ppliii));
+                        ListenerLog.WriteData(String.Format("Weld RootSizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, rootSizeBelowOrig));
                     special += weld.RootOpeningBelow;
-                    descript += "Weld RootSizeBelow changed from " + ppliii + " to " + weld.RootOpeningBelow + "\r\n";
+                    descript += "Weld RootSizeBelow changed from " + rootSizeBelowOrig + " to " + weld.RootOpeningBelow + "\r\n";
                 }
-                var predat = 0;
-                weld.GetUserProperty("VelnotoIncrAbove", ref predat);
-                if (!Equal(predat, weld.IncrementAmountAbove)) {
+                var incrAboveOrig = 0;
+                weld.GetUserProperty("VelnotoIncrAbove", ref incrAboveOrig);
+                if (!Equal(incrAboveOrig, weld.IncrementAmountAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld IncrementAmountAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountAbove, predat));
+                        ListenerLog.WriteData(String.Format("Weld IncrementAmountAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountAbove, incrAboveOrig));
                     special += weld.IncrementAmountAbove;
-                    descript += "Weld IncrementAmountAbove changed from " + predat + " to " + weld.IncrementAmountAbove + "\r\n";
+                    descript += "Weld IncrementAmountAbove changed from " + incrAboveOrig + " to " + weld.IncrementAmountAbove + "\r\n";
                 }
-                var preda = 0;
-                weld.GetUserProperty("VelnotoIncrBelow", ref preda);
-                if (!Equal(preda, weld.IncrementAmountBelow)) {
+                var incrBelowOrig = 0;
+                weld.GetUserProperty("VelnotoIncrBelow", ref incrBelowOrig);
+                if (!Equal(incrBelowOrig, weld.IncrementAmountBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld IncrementAmountBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountBelow, preda));
+                        ListenerLog.WriteData(String.Format("Weld IncrementAmountBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.IncrementAmountBelow, incrBelowOrig));
                     special += weld.IncrementAmountBelow;
-                    descript += "Weld IncrementAmountBelow changed from " + preda + " to " + weld.IncrementAmountBelow + "\r\n";
+                    descript += "Weld IncrementAmountBelow changed from " + incrBelowOrig + " to " + weld.IncrementAmountBelow + "\r\n";
                 }
-                var plan = 0.0;
-                weld.GetUserProperty("VelnotoLengthAbove", ref plan);
-                if (!Equal(plan, weld.LengthAbove)) {
+                var lengthAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoLengthAbove", ref lengthAboveOrig);
+                if (!Equal(lengthAboveOrig, weld.LengthAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, plan));
+                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, lengthAboveOrig));
                     special += weld.LengthAbove;
-                    descript += "Weld LengthAbove changed from " + plan + " to " + weld.LengthAbove + "\r\n";
+                    descript += "Weld LengthAbove changed from " + lengthAboveOrig + " to " + weld.LengthAbove + "\r\n";
                 }
-                var delp = 0.0;
-                weld.GetUserProperty("VelnotoLengthBelow", ref delp);
-                if (!Equal(delp, weld.LengthBelow)) {
+                var lengthBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoLengthBelow", ref lengthBelowOrig);
+                if (!Equal(lengthBelowOrig, weld.LengthBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, delp));
+                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, lengthBelowOrig));
                     special += weld.LengthBelow;
-                    descript += "Weld LengthBelow changed from " + delp + " to " + weld.LengthBelow + "\r\n";
+                    descript += "Weld LengthBelow changed from " + lengthBelowOrig + " to " + weld.LengthBelow + "\r\n";
                 }
-                var pit = 0.0;
-                weld.GetUserProperty("VelnotoPitchAbove", ref pit);
-                if (!Equal(pit, weld.PitchAbove)) {
+                var pitchAboveOrig = 0.0;
+                weld.GetUserProperty("VelnotoPitchAbove", ref pitchAboveOrig);
+                if (!Equal(pitchAboveOrig, weld.PitchAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PitchAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchAbove, pit));
+                        ListenerLog.WriteData(String.Format("Weld PitchAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchAbove, pitchAboveOrig));
                     special += weld.PitchAbove;
-                    descript += "Weld PitchAbove changed from " + pit + " to " + weld.PitchAbove + "\r\n";
+                    descript += "Weld PitchAbove changed from " + pitchAboveOrig + " to " + weld.PitchAbove + "\r\n";
                 }
-                var pitto = 0.0;
-                weld.GetUserProperty("VelnotoPitchBelow", ref pitto);
-                if (!Equal(pitto, weld.PitchBelow)) {
+                var pitchBelowOrig = 0.0;
+                weld.GetUserProperty("VelnotoPitchBelow", ref pitchBelowOrig);
+                if (!Equal(pitchBelowOrig, weld.PitchBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld PitchBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchBelow, pitto));
+                        ListenerLog.WriteData(String.Format("Weld PitchBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.PitchBelow, pitchBelowOrig));
                     special += weld.PitchBelow;
-                    descript += "Weld PitchBelow changed from " + pitto + " to " + weld.PitchBelow + "\r\n";
+                    descript += "Weld PitchBelow changed from " + pitchBelowOrig + " to " + weld.PitchBelow + "\r\n";
                 }
                 var eCla = String.Empty;
                 weld.GetUserProperty("VelnotoElectClass", ref eCla);
-                var lelc = weld.ElectrodeClassification;
-                if (lelc.ToString() != eCla) {
+                if (weld.ElectrodeClassification.ToString() != eCla) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Electrode Classification changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ElectrodeClassification, eCla));
                     special += weld.ElectrodeClassification;
@@ -2129,8 +2119,7 @@ namespace TorroVel {
                 }
                 var eProc = string.Empty;
                 weld.GetUserProperty("VelnotoElectProc", ref eProc);
-                var wProc = weld.ProcessType;
-                if (wProc.ToString() != eProc) {
+                if (weld.ProcessType.ToString() != eProc) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("Weld Electrode Process Type changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.ProcessType, eProc));
                     special += weld.ProcessType;
@@ -2154,21 +2143,21 @@ namespace TorroVel {
                 int points = 0;
                 foreach (Tekla.Structures.Model.Welding.WeldGeometry override_geometry in geom) {
                     if (override_geometry != null) {
-                        var wayright = 1;
-                        foreach (Tekla.Structures.Model.Polygon pp in override_geometry.Polygons) {
-                            if (pp != null && pp.Points != null && pp.Points.Count > 1) {
-                                resgeom += wayright + pp.Points[0].ToString() + pp.Points[pp.Points.Count - 1].ToString() + pp.Points[pp.Points.Count - 2].ToString();
-                                points += pp.Points.Count;
-                                wayright++;
+                        var polygonNumber = 1;
+                        foreach (Tekla.Structures.Model.Polygon polygon in override_geometry.Polygons) {
+                            if (polygon != null && polygon.Points != null && polygon.Points.Count > 1) {
+                                resgeom += polygonNumber + polygon.Points[0].ToString() + polygon.Points[polygon.Points.Count - 1].ToString() + polygon.Points[polygon.Points.Count - 2].ToString();
+                                points += polygon.Points.Count;
+                                polygonNumber++;
                             }
                         }
                     }
                 }
                 var geomProp = String.Empty;
-                var tGeomance = 0;
+                var totalGeomOrig = 0;
                 weld.GetUserProperty("VelnotoGeom", ref geomProp);
-                weld.GetUserProperty("VelnotoGeomTotal", ref tGeomance);
-                if (points != tGeomance || !resgeom.StartsWith(geomProp.ToString())) {
+                weld.GetUserProperty("VelnotoGeomTotal", ref totalGeomOrig);
+                if (points != totalGeomOrig || !resgeom.StartsWith(geomProp.ToString())) {
                     if (logchanges)
                         ListenerLog.WriteData(String.Format("weld geometry changed: GUID: {0}", wname));
                     special += points;
@@ -2183,111 +2172,109 @@ namespace TorroVel {
                     descript += result[1];
                 }
 
-                var check = 0.0;
-                var wrong = String.Empty;
-                if (weld.GetUserProperty("VelnotoTypeAbove", ref wrong)) {
-                    var wtf = weld.TypeAbove;
-                    if (wtf.ToString() != wrong) {
+                var origValue = 0.0;
+                var origText = String.Empty;
+                if (weld.GetUserProperty("VelnotoTypeAbove", ref origText)) {
+                    if (weld.TypeAbove.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, wrong));
+                            ListenerLog.WriteData(String.Format("Weld TypeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeAbove, origText));
                         special += weld.TypeAbove;
-                        descript += "Weld TypeAbove changed from " + wrong + " to " + weld.TypeAbove + "\r\n";
+                        descript += "Weld TypeAbove changed from " + origText + " to " + weld.TypeAbove + "\r\n";
                     }
                 }
-                if (weld.GetUserProperty("VelnotoSizeAbove", ref check) && !Equal(check, weld.SizeAbove)) {
+                if (weld.GetUserProperty("VelnotoSizeAbove", ref origValue) && !Equal(origValue, weld.SizeAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld SizeAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeAbove, origValue));
                     special += weld.SizeAbove;
-                    descript += "Weld SizeAbove changed from " + check + " to " + weld.SizeAbove + "\r\n";
+                    descript += "Weld SizeAbove changed from " + origValue + " to " + weld.SizeAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoAngleAbove", ref check) && !Equal(check, weld.AngleAbove)) {
+                if (weld.GetUserProperty("VelnotoAngleAbove", ref origValue) && !Equal(origValue, weld.AngleAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld AngleAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleAbove, origValue));
                     special += weld.AngleAbove;
-                    descript += "Weld AngleAbove changed from " + check + " to " + weld.AngleAbove + "\r\n";
+                    descript += "Weld AngleAbove changed from " + origValue + " to " + weld.AngleAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoLengthAbove", ref check) && !Equal(check, weld.LengthAbove)) {
+                if (weld.GetUserProperty("VelnotoLengthAbove", ref origValue) && !Equal(origValue, weld.LengthAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld LengthAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthAbove, origValue));
                     special += weld.LengthAbove;
-                    descript += "Weld LengthAbove changed from " + check + " to " + weld.LengthAbove + "\r\n";
+                    descript += "Weld LengthAbove changed from " + origValue + " to " + weld.LengthAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootSizeAbove", ref check) && !Equal(check, weld.RootOpeningAbove)) {
+                if (weld.GetUserProperty("VelnotoRootSizeAbove", ref origValue) && !Equal(origValue, weld.RootOpeningAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootOpeningAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld RootOpeningAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningAbove, origValue));
                     special += weld.RootOpeningAbove;
-                    descript += "Weld RootOpeningAbove changed from " + check + " to " + weld.RootOpeningAbove + "\r\n";
+                    descript += "Weld RootOpeningAbove changed from " + origValue + " to " + weld.RootOpeningAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootFaceAbove", ref check) && !Equal(check, weld.RootFaceAbove)) {
+                if (weld.GetUserProperty("VelnotoRootFaceAbove", ref origValue) && !Equal(origValue, weld.RootFaceAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceAbove, origValue));
                     special += weld.RootFaceAbove;
-                    descript += "Weld RootFaceAbove changed from " + check + " to " + weld.RootFaceAbove + "\r\n";
+                    descript += "Weld RootFaceAbove changed from " + origValue + " to " + weld.RootFaceAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoEffThroatAbove", ref check) && !Equal(check, weld.EffectiveThroatAbove)) {
+                if (weld.GetUserProperty("VelnotoEffThroatAbove", ref origValue) && !Equal(origValue, weld.EffectiveThroatAbove)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, check));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatAbove changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatAbove, origValue));
                     special += weld.EffectiveThroatAbove;
-                    descript += "Weld EffectiveThroatAbove changed from " + check + " to " + weld.EffectiveThroatAbove + "\r\n";
+                    descript += "Weld EffectiveThroatAbove changed from " + origValue + " to " + weld.EffectiveThroatAbove + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoTypeBelow", ref wrong)) {
-                    var wtf = weld.TypeBelow;
-                    if (wtf.ToString() != wrong) {
+                if (weld.GetUserProperty("VelnotoTypeBelow", ref origText)) {
+                    if (weld.TypeBelow.ToString() != origText) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, wrong));
+                            ListenerLog.WriteData(String.Format("Weld TypeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.TypeBelow, origText));
                         special += weld.TypeBelow;
-                        descript += "Weld TypeBelow changed from " + wrong + " to " + weld.TypeBelow + "\r\n";
+                        descript += "Weld TypeBelow changed from " + origText + " to " + weld.TypeBelow + "\r\n";
                     }
                 }
-                if (weld.GetUserProperty("VelnotoSizeBelow", ref check) && !Equal(check, weld.SizeBelow)) {
+                if (weld.GetUserProperty("VelnotoSizeBelow", ref origValue) && !Equal(origValue, weld.SizeBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld SizeBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.SizeBelow, origValue));
                     special += weld.SizeBelow;
-                    descript += "Weld SizeBelow changed from " + check + " to " + weld.SizeBelow + "\r\n";
+                    descript += "Weld SizeBelow changed from " + origValue + " to " + weld.SizeBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoAngleBelow", ref check) && !Equal(check, weld.AngleBelow)) {
+                if (weld.GetUserProperty("VelnotoAngleBelow", ref origValue) && !Equal(origValue, weld.AngleBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld AngleBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AngleBelow, origValue));
                     special += weld.AngleBelow;
-                    descript += "Weld AngleBelow changed from " + check + " to " + weld.AngleBelow + "\r\n";
+                    descript += "Weld AngleBelow changed from " + origValue + " to " + weld.AngleBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoLengthBelow", ref check) && !Equal(check, weld.LengthBelow)) {
+                if (weld.GetUserProperty("VelnotoLengthBelow", ref origValue) && !Equal(origValue, weld.LengthBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld LengthBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.LengthBelow, origValue));
                     special += weld.LengthBelow;
-                    descript += "Weld LengthBelow changed from " + check + " to " + weld.LengthBelow + "\r\n";
+                    descript += "Weld LengthBelow changed from " + origValue + " to " + weld.LengthBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootSizeBelow", ref check) && !Equal(check, weld.RootOpeningBelow)) {
+                if (weld.GetUserProperty("VelnotoRootSizeBelow", ref origValue) && !Equal(origValue, weld.RootOpeningBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootOpeningBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld RootOpeningBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootOpeningBelow, origValue));
                     special += weld.RootOpeningBelow;
-                    descript += "Weld RootOpeningBelow changed from " + check + " to " + weld.RootOpeningBelow + "\r\n";
+                    descript += "Weld RootOpeningBelow changed from " + origValue + " to " + weld.RootOpeningBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoRootFaceBelow", ref check) && !Equal(check, weld.RootFaceBelow)) {
+                if (weld.GetUserProperty("VelnotoRootFaceBelow", ref origValue) && !Equal(origValue, weld.RootFaceBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld RootFaceBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.RootFaceBelow, origValue));
                     special += weld.RootFaceBelow;
-                    descript += "Weld RootFaceBelow changed from " + check + " to " + weld.RootFaceBelow + "\r\n";
+                    descript += "Weld RootFaceBelow changed from " + origValue + " to " + weld.RootFaceBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoEffThroatBelow", ref check) && !Equal(check, weld.EffectiveThroatBelow)) {
+                if (weld.GetUserProperty("VelnotoEffThroatBelow", ref origValue) && !Equal(origValue, weld.EffectiveThroatBelow)) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, check));
+                        ListenerLog.WriteData(String.Format("Weld EffectiveThroatBelow changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.EffectiveThroatBelow, origValue));
                     special += weld.EffectiveThroatBelow;
-                    descript += "Weld EffectiveThroatBelow changed from " + check + " to " + weld.EffectiveThroatBelow + "\r\n";
+                    descript += "Weld EffectiveThroatBelow changed from " + origValue + " to " + weld.EffectiveThroatBelow + "\r\n";
                 }
-                if (weld.GetUserProperty("VelnotoAroundWeld", ref wrong)) {
-                    if (wrong == "true" && !weld.AroundWeld) {
+                if (weld.GetUserProperty("VelnotoAroundWeld", ref origText)) {
+                    if (origText == "true" && !weld.AroundWeld) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, wrong));
+                            ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, origText));
                         special += "WE01";
-                        descript += "Weld AroundWeld changed from " + wrong + " to " + weld.AroundWeld + "\r\n";
+                        descript += "Weld AroundWeld changed from " + origText + " to " + weld.AroundWeld + "\r\n";
                     }
                 }
                 else if (weld.AroundWeld) {
                     if (logchanges)
-                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, wrong));
+                        ListenerLog.WriteData(String.Format("Weld AroundWeld changed: GUID: {0}, new value: {1}, old value: {2}", wname, weld.AroundWeld, origText));
                     special += "WE02";
-                    descript += "Weld AroundWeld changed from " + wrong + " to " + weld.AroundWeld + "\r\n";
+                    descript += "Weld AroundWeld changed from " + origText + " to " + weld.AroundWeld + "\r\n";
                 }
             }
 
@@ -2335,31 +2322,31 @@ namespace TorroVel {
 
             if ((boolPart.OperativePart).GetType().Name == "ContourPlate") {
                 var plate = boolPart.OperativePart as Tekla.Structures.Model.ContourPlate;
-                var dob = 0.0;
+                var origValue = 0.0;
                 int chamferCount = 0;
                 for (int i = 0; i < plate.Contour.ContourPoints.Count; i++) {
 
-                    var contpo = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
-                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref dob) && !Equal(dob, contpo.X)) {
+                    var contourPoint = plate.Contour.ContourPoints[i] as Tekla.Structures.Model.ContourPoint;
+                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}X", i), ref origValue) && !Equal(origValue, contourPoint.X)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(boolPart), contpo.X, dob));
+                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new X Value: {1}, old X value: {2}", ModelHandler.GetGUID(boolPart), contourPoint.X, origValue));
                         special += chamferCount.ToString();
-                        special += contpo.X;
-                        descript += "point X value changed from " + dob + " to " + contpo.X + "\r\n";
+                        special += contourPoint.X;
+                        descript += "point X value changed from " + origValue + " to " + contourPoint.X + "\r\n";
                     }
-                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref dob) && !Equal(dob, contpo.Y)) {
+                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Y", i), ref origValue) && !Equal(origValue, contourPoint.Y)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(boolPart), contpo.Y, dob));
+                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Y Value: {1}, old Y value: {2}", ModelHandler.GetGUID(boolPart), contourPoint.Y, origValue));
                         special += chamferCount.ToString();
-                        special += contpo.Y;
-                        descript += "point Y value changed from " + dob + " to " + contpo.Y + "\r\n";
+                        special += contourPoint.Y;
+                        descript += "point Y value changed from " + origValue + " to " + contourPoint.Y + "\r\n";
                     }
-                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref dob) && !Equal(dob, contpo.Z)) {
+                    if (boolPart.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "VelnotoCPoint{0}Z", i), ref origValue) && !Equal(origValue, contourPoint.Z)) {
                         if (logchanges)
-                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(boolPart), contpo.Z, dob));
+                            ListenerLog.WriteData(String.Format("ContourPlate moved: GUID: {0}, new Z Value: {1}, old Z value: {2}", ModelHandler.GetGUID(boolPart), contourPoint.Z, origValue));
                         special += chamferCount.ToString();
-                        special += contpo.Z;
-                        descript += "point Z value changed from " + dob + " to " + contpo.Z + "\r\n";
+                        special += contourPoint.Z;
+                        descript += "point Z value changed from " + origValue + " to " + contourPoint.Z + "\r\n";
                     }
 
                     chamferCount++;
@@ -2368,7 +2355,7 @@ namespace TorroVel {
 
             var children = (boolPart as Tekla.Structures.Model.ModelObject).GetChildren();
 
-            var countway = 0;
+            var childIndex = 0;
 
             foreach (Tekla.Structures.Model.ModelObject mo in children) {
                 var guid = string.Empty;
@@ -2378,12 +2365,12 @@ namespace TorroVel {
                     if (!String.IsNullOrEmpty(re2[0])) {
                         if (logchanges)
                             ListenerLog.WriteData(String.Format("BooleanPart.child moved: GUID: {0}", GetGUID(mo)));
-                        special += countway + re2[0];
+                        special += childIndex + re2[0];
                         descript += "BooleanPart.child moved\r\n" + re2[1];
                     }
                 }
 
-                countway++;
+                childIndex++;
             }
 
             if (!String.IsNullOrEmpty(special))
@@ -2440,11 +2427,11 @@ namespace TorroVel {
             else
                 same = mo.GetCoordinateSystem();
 
-            var olx = -(Double.MaxValue);
-            if (mo.GetUserProperty("VelnotoAxisY_X", ref olx)) {
-                if (!Equal(olx, same.AxisY.X)) {
+            var origValue = -(Double.MaxValue);
+            if (mo.GetUserProperty("VelnotoAxisY_X", ref origValue)) {
+                if (!Equal(origValue, same.AxisY.X)) {
                     special += same.AxisY.X;
-                    description += "VelnotoAxisY_X changed from " + olx + " to " + same.AxisY.X + "\r\n";
+                    description += "VelnotoAxisY_X changed from " + origValue + " to " + same.AxisY.X + "\r\n";
                 }
             }
             else {
@@ -2452,10 +2439,10 @@ namespace TorroVel {
                 description += "VelnotoAxisY_X missing\r\n";
             }
 
-            if (mo.GetUserProperty("VelnotoAxisY_Y", ref olx)) {
-                if (!Equal(olx, same.AxisY.Y)) {
+            if (mo.GetUserProperty("VelnotoAxisY_Y", ref origValue)) {
+                if (!Equal(origValue, same.AxisY.Y)) {
                     special += same.AxisY.Y;
-                    description += "VelnotoAxisY_Y changed from " + olx + " to " + same.AxisY.Y + "\r\n";
+                    description += "VelnotoAxisY_Y changed from " + origValue + " to " + same.AxisY.Y + "\r\n";
                 }
             }
             else {
@@ -2463,10 +2450,10 @@ namespace TorroVel {
                 description += "VelnotoAxisY_Y missing\r\n";
             }
 
-            if (mo.GetUserProperty("VelnotoAxisY_Z", ref olx)) {
-                if (!Equal(olx, same.AxisY.Z)) {
+            if (mo.GetUserProperty("VelnotoAxisY_Z", ref origValue)) {
+                if (!Equal(origValue, same.AxisY.Z)) {
                     special += same.AxisY.Z;
-                    description += "VelnotoAxisY_Z changed from " + olx + " to " + same.AxisY.Z + "\r\n";
+                    description += "VelnotoAxisY_Z changed from " + origValue + " to " + same.AxisY.Z + "\r\n";
                 }
             }
             else {
@@ -2507,33 +2494,33 @@ namespace TorroVel {
             }
             var original = new Tekla.Structures.Geometry3d.Vector(val, val1, val2);
 
-            var boo = 1.0;
-            mo.GetUserProperty("VelnotoMaxOffset", ref boo);
+            var maxOffset = NOT_EQUAL;
+            mo.GetUserProperty("VelnotoMaxOffset", ref maxOffset);
 
-            var gooo = true;
-            if (!Equal(val, same.AxisX.X, boo)) {
+            var check = true;
+            if (!Equal(val, same.AxisX.X, maxOffset)) {
                 special += same.AxisX.X;
                 description += "VelnotoAxisX_X changed from " + val + " to " + same.AxisX.X + "\r\n";
             }
-            if (gooo && !Equal(val1, same.AxisX.Y, boo)) {
+            if (check && !Equal(val1, same.AxisX.Y, maxOffset)) {
                 special += same.AxisX.Y;
                 description += "VelnotoAxisX_Y changed from " + val1 + " to " + same.AxisX.Y + "\r\n";
             }
-            if (gooo && !Equal(val2, same.AxisX.Z, boo)) {
+            if (check && !Equal(val2, same.AxisX.Z, maxOffset)) {
                 special += same.AxisX.Z;
                 description += "VelnotoAxisX_Z changed from " + val2 + " to " + same.AxisX.Z + "\r\n";
             }
 
             if (checkOrigin) {
-                if (gooo && !Equal(or1, same.Origin.X, boo)) {
+                if (check && !Equal(or1, same.Origin.X, maxOffset)) {
                     special += same.Origin.X;
                     description += "VelnotoOrigin_X changed from " + or1 + " to " + same.Origin.X + "\r\n";
                 }
-                if (gooo && !Equal(or2, same.Origin.Y, boo)) {
+                if (check && !Equal(or2, same.Origin.Y, maxOffset)) {
                     special += same.Origin.Y;
                     description += "VelnotoOrigin_Y changed from " + or2 + " to " + same.Origin.Y + "\r\n";
                 }
-                if (gooo && !Equal(or3, same.Origin.Z, boo)) {
+                if (check && !Equal(or3, same.Origin.Z, maxOffset)) {
                     special += same.Origin.Z;
                     description += "VelnotoOrigin_Z changed from " + or3 + " to " + same.Origin.Z + "\r\n";
                 }
@@ -2625,87 +2612,87 @@ namespace TorroVel {
 
             if (!leaveforces) {
 
-                double dou = Int32.MinValue;
+                double origValue = Int32.MinValue;
                 var pro = String.Format("Velnoto{0}origVShear", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "shear" + side);
                     else
-                        SetUDA(mo, "shear" + side, dou);
+                        SetUDA(mo, "shear" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origHShear", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "shearZ" + side);
                     else
-                        SetUDA(mo, "shearZ" + side, dou);
+                        SetUDA(mo, "shearZ" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origAxialT", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "axial" + side);
                     else
-                        SetUDA(mo, "axial" + side, dou);
+                        SetUDA(mo, "axial" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origAxialC", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "axialcomp" + side);
                     else
-                        SetUDA(mo, "axialcomp" + side, dou);
+                        SetUDA(mo, "axialcomp" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origXXMoment", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "moment" + side);
                     else
-                        SetUDA(mo, "moment" + side, dou);
+                        SetUDA(mo, "moment" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origYYMoment", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "momentY" + side);
                     else
-                        SetUDA(mo, "momentY" + side, dou);
+                        SetUDA(mo, "momentY" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origTorsion", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    if (dou == Int32.MinValue || dou == 0)
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    if (origValue == Int32.MinValue || origValue == 0)
                         ClearDoubleUDA(mo, "torsion" + side);
                     else
-                        SetUDA(mo, "torsion" + side, dou);
+                        SetUDA(mo, "torsion" + side, origValue);
                 }
                 ClearDoubleUDA(mo, pro);
 
-                dou = Int32.MinValue;
+                origValue = Int32.MinValue;
                 pro = String.Format("Velnoto{0}origUDL", side);
-                if (mo.GetUserProperty(pro, ref dou)) {
-                    string preva = string.Empty;
-                    mo.GetUserProperty("UDL_CODE_VALUE" + side, ref preva);
+                if (mo.GetUserProperty(pro, ref origValue)) {
+                    string udlCode = string.Empty;
+                    mo.GetUserProperty("UDL_CODE_VALUE" + side, ref udlCode);
 
                     double nonBlockingVar = 0.0;
-                    if (double.TryParse(preva, out nonBlockingVar)) {
+                    if (double.TryParse(udlCode, out nonBlockingVar)) {
                         string setto = String.Empty;
-                        if (dou != Int32.MinValue && dou != 0)
-                            setto = dou.ToString();
+                        if (origValue != Int32.MinValue && origValue != 0)
+                            setto = origValue.ToString();
                         SetUDA(mo, String.Format("UDL_CODE_VALUE{0}", side), setto);
                     }
                 }
@@ -2716,13 +2703,13 @@ namespace TorroVel {
             if (!mo.GetUserProperty(String.Format("VelnotoJobId{0}", side), ref dom) || String.IsNullOrEmpty(dom))
                 ClearStringUDA(mo, String.Format("VelnotoJobName{0}", side));
             else {
-                string dos = string.Empty;
-                mo.GetUserProperty(String.Format("VelnotoJobName{0}", side), ref dos);
-                if (String.IsNullOrEmpty(dos)) {
-                    string doc = string.Empty;
-                    mo.GetUserProperty(String.Format("VelnotoPrevJobName{0}", side), ref doc);
-                    if (!String.IsNullOrEmpty(doc)) {
-                        SetUDA(mo, String.Format("VelnotoJobName{0}", side), doc);
+                string jobName = string.Empty;
+                mo.GetUserProperty(String.Format("VelnotoJobName{0}", side), ref jobName);
+                if (String.IsNullOrEmpty(jobName)) {
+                    string prevJobName = string.Empty;
+                    mo.GetUserProperty(String.Format("VelnotoPrevJobName{0}", side), ref prevJobName);
+                    if (!String.IsNullOrEmpty(prevJobName)) {
+                        SetUDA(mo, String.Format("VelnotoJobName{0}", side), prevJobName);
                     }
                 }
             }
@@ -2813,87 +2800,87 @@ namespace TorroVel {
 
             ClearStringUDA(mo, String.Format("CONN_CODE_END{0}", side));
 
-            double dou = Int32.MinValue;
+            double origValue = Int32.MinValue;
             var pro = String.Format("Velnoto{0}origVShear", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "shear" + side);
                 else
-                    SetUDA(mo, "shear" + side, dou);
+                    SetUDA(mo, "shear" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origHShear", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "shearZ" + side);
                 else
-                    SetUDA(mo, "shearZ" + side, dou);
+                    SetUDA(mo, "shearZ" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origAxialT", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "axial" + side);
                 else
-                    SetUDA(mo, "axial" + side, dou);
+                    SetUDA(mo, "axial" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origAxialC", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "axialcomp" + side);
                 else
-                    SetUDA(mo, "axialcomp" + side, dou);
+                    SetUDA(mo, "axialcomp" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origXXMoment", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "moment" + side);
                 else
-                    SetUDA(mo, "moment" + side, dou);
+                    SetUDA(mo, "moment" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origYYMoment", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "momentY" + side);
                 else
-                    SetUDA(mo, "momentY" + side, dou);
+                    SetUDA(mo, "momentY" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origTorsion", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                if (dou == Int32.MinValue || dou == 0)
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                if (origValue == Int32.MinValue || origValue == 0)
                     ClearDoubleUDA(mo, "torsion" + side);
                 else
-                    SetUDA(mo, "torsion" + side, dou);
+                    SetUDA(mo, "torsion" + side, origValue);
             }
             ClearDoubleUDA(mo, pro);
 
-            dou = Int32.MinValue;
+            origValue = Int32.MinValue;
             pro = String.Format("Velnoto{0}origUDL", side);
-            if (!leaveforces && mo.GetUserProperty(pro, ref dou)) {
-                string preva = string.Empty;
-                mo.GetUserProperty("UDL_CODE_VALUE" + side, ref preva);
+            if (!leaveforces && mo.GetUserProperty(pro, ref origValue)) {
+                string udlCode = string.Empty;
+                mo.GetUserProperty("UDL_CODE_VALUE" + side, ref udlCode);
 
                 double nonBlockingVar = 0.0;
-                if (double.TryParse(preva, out nonBlockingVar)) {
+                if (double.TryParse(udlCode, out nonBlockingVar)) {
                     string setto = String.Empty;
-                    if (dou != Int32.MinValue && dou != 0)
-                        setto = dou.ToString();
+                    if (origValue != Int32.MinValue && origValue != 0)
+                        setto = origValue.ToString();
                     SetUDA(mo, String.Format("UDL_CODE_VALUE{0}", side), setto);
                 }
             }
@@ -2997,41 +2984,41 @@ namespace TorroVel {
         }
 
         public static void UnStampPosition(Tekla.Structures.Model.ModelObject mo) {
-            var derto = true;
+            var moveBack = true;
             if (mo is Tekla.Structures.Model.Part) {
-                var Notme = mo as Tekla.Structures.Model.Part;
-                var ppoints = String.Empty;
+                var part = mo as Tekla.Structures.Model.Part;
+                var currGuid = String.Empty;
 
-                var avrsc = Notme.GetComponents();
-                if (Notme.GetUserProperty("VelnotoCurrGUID", ref ppoints) && !String.IsNullOrEmpty(ppoints) && ppoints != GetGUID(Notme))
-                    derto = false;
+                var components = part.GetComponents();
+                if (part.GetUserProperty("VelnotoCurrGUID", ref currGuid) && !String.IsNullOrEmpty(currGuid) && currGuid != GetGUID(part))
+                    moveBack = false;
                 else {
-                    foreach (var comp in avrsc) {
+                    foreach (var comp in components) {
                         if (comp is Tekla.Structures.Model.Connection) {
                             var thisComp = comp as Tekla.Structures.Model.Connection;
                             if (thisComp.Name == "VelnotoConnection") {
                                 if (TorroVel.conntoDelete.Where(p => (p as Tekla.Structures.Model.ModelObject).Identifier.Equals(thisComp.Identifier)).Count() > 0) {
-                                    derto = false;
+                                    moveBack = false;
                                     break;
                                 }
 
-                                string XsFieldType = String.Empty;
+                                string connType = String.Empty;
 
-                                thisComp.GetUserProperty("Velnoto1ConnType", ref XsFieldType);
-                                if (!String.IsNullOrEmpty(XsFieldType)) {
-                                    if (XsFieldType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
-                                        if (XsFieldType.ToUpper().Contains("GUSSET")) {
-                                            derto = false;
+                                thisComp.GetUserProperty("Velnoto1ConnType", ref connType);
+                                if (!String.IsNullOrEmpty(connType)) {
+                                    if (connType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
+                                        if (connType.ToUpper().Contains("GUSSET")) {
+                                            moveBack = false;
                                             break;
                                         }
                                     }
                                 }
 
-                                thisComp.GetUserProperty("Velnoto2ConnType", ref XsFieldType);
-                                if (!String.IsNullOrEmpty(XsFieldType)) {
-                                    if (XsFieldType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
-                                        if (XsFieldType.ToUpper().Contains("GUSSET")) {
-                                            derto = false;
+                                thisComp.GetUserProperty("Velnoto2ConnType", ref connType);
+                                if (!String.IsNullOrEmpty(connType)) {
+                                    if (connType.StartsWith("Single Angle", true, System.Globalization.CultureInfo.InvariantCulture)) {
+                                        if (connType.ToUpper().Contains("GUSSET")) {
+                                            moveBack = false;
                                             break;
                                         }
                                     }
@@ -3042,7 +3029,7 @@ namespace TorroVel {
                 }
             }
 
-            if (derto) {
+            if (moveBack) {
                 var cor = mo.GetCoordinateSystem();
 
                 var onex = 0.0;
@@ -3110,13 +3097,13 @@ namespace TorroVel {
                             Tekla.Structures.Geometry3d.Point start = part.GetCoordinateSystem().Origin;
                             Tekla.Structures.Model.Connection closeComp = null;
                             double distance = 10000000000000;
-                            foreach (Tekla.Structures.Model.ModelObject onn in comps) {
-                                if (onn is Tekla.Structures.Model.Connection) {
-                                    var otherComp = onn as Tekla.Structures.Model.Connection;
+                            foreach (Tekla.Structures.Model.ModelObject comp in comps) {
+                                if (comp is Tekla.Structures.Model.Connection) {
+                                    var otherComp = comp as Tekla.Structures.Model.Connection;
                                     if (otherComp != null) {
-                                        var newd = Tekla.Structures.Geometry3d.Distance.PointToPoint(onn.GetCoordinateSystem().Origin, start);
-                                        if (newd < distance) {
-                                            distance = newd;
+                                        var dist = Tekla.Structures.Geometry3d.Distance.PointToPoint(comp.GetCoordinateSystem().Origin, start);
+                                        if (dist < distance) {
+                                            distance = dist;
                                             closeComp = otherComp;
                                         }
                                     }
@@ -3184,16 +3171,16 @@ namespace TorroVel {
                         part.GetReportProperty("END2_CODE", ref endnum);
                         if (endnum > 0) {
 
-                            Tekla.Structures.Geometry3d.Point start = part.GetCoordinateSystem().Origin + part.GetCoordinateSystem().AxisX;
+                            Tekla.Structures.Geometry3d.Point end = part.GetCoordinateSystem().Origin + part.GetCoordinateSystem().AxisX;
                             Tekla.Structures.Model.Connection closeComp = null;
                             double distance = 10000000000000;
-                            foreach (Tekla.Structures.Model.ModelObject onn in comps) {
-                                if (onn is Tekla.Structures.Model.Connection) {
-                                    var otherComp = onn as Tekla.Structures.Model.Connection;
+                            foreach (Tekla.Structures.Model.ModelObject comp in comps) {
+                                if (comp is Tekla.Structures.Model.Connection) {
+                                    var otherComp = comp as Tekla.Structures.Model.Connection;
                                     if (otherComp != null) {
-                                        var newd = Tekla.Structures.Geometry3d.Distance.PointToPoint(onn.GetCoordinateSystem().Origin, start);
-                                        if (newd < distance) {
-                                            distance = newd;
+                                        var dist = Tekla.Structures.Geometry3d.Distance.PointToPoint(comp.GetCoordinateSystem().Origin, end);
+                                        if (dist < distance) {
+                                            distance = dist;
                                             closeComp = otherComp;
                                         }
                                     }
@@ -3254,34 +3241,34 @@ namespace TorroVel {
                 }
 
 
-                var carto = false;
+                var hasOtherVelnotoConnection = false;
                 foreach (Tekla.Structures.Model.ModelObject comp in comps) {
                     if (comp is Tekla.Structures.Model.Connection) {
                         var thiscompguid = GetGUID(comp);
                         if (thiscompguid != compGuid && thiscompguid != comp2Guid) {
                             var con = comp as Tekla.Structures.Model.Connection;
                             if (con != null && con.Name == "VelnotoConnection") {
-                                carto = true;
+                                hasOtherVelnotoConnection = true;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (!carto) {
+                if (!hasOtherVelnotoConnection) {
                     ModelHandler.ClearIntUDA(mo, "VelnotoSpandrelUsed");
                     ModelHandler.ClearIntUDA(mo, "VelnotoConcToppUsed");
                 }
 
-                if (compGuid == String.Empty && comp2Guid == String.Empty && !carto)
+                if (compGuid == String.Empty && comp2Guid == String.Empty && !hasOtherVelnotoConnection)
                     UnStampBeam(mo);
             }
         }
 
         public static int GetSession(Tekla.Structures.Model.ModelObject secbeam, int end) {
-            var doga = 0;
-            secbeam.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Velnoto{0}SessionId", end), ref doga);
-            return doga;
+            var sessionId = 0;
+            secbeam.GetUserProperty(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Velnoto{0}SessionId", end), ref sessionId);
+            return sessionId;
         }
 
 
@@ -3349,61 +3336,61 @@ namespace TorroVel {
             ClearStringUDA(mo, String.Format("VelnotoNoConnCat{0}", endnum));
             ClearStringUDA(mo, String.Format("Velnoto{0}NoCompGUID", endnum));
 
-            double sh = Int32.MinValue;
+            double value = Int32.MinValue;
             string propname = String.Format("VelnotoNCshear{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("shear{0}", endnum), sh);
+            SetUDA(mo, String.Format("shear{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCshearZ{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("shearZ{0}", endnum), sh);
+            SetUDA(mo, String.Format("shearZ{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCaxialT{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("axial{0}", endnum), sh);
+            SetUDA(mo, String.Format("axial{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCaxialC{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("axialcomp{0}", endnum), sh);
+            SetUDA(mo, String.Format("axialcomp{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCMomentXX{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("moment{0}", endnum), sh);
+            SetUDA(mo, String.Format("moment{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCMomentYY{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("momentY{0}", endnum), sh);
+            SetUDA(mo, String.Format("momentY{0}", endnum), value);
 
-            sh = Int32.MinValue;
+            value = Int32.MinValue;
             propname = String.Format("VelnotoNCTorsion{0}", endnum);
-            mo.GetUserProperty(propname, ref sh);
-            if (sh == -(double)Int32.MinValue || sh == 0)
-                sh = Int32.MinValue;
+            mo.GetUserProperty(propname, ref value);
+            if (value == -(double)Int32.MinValue || value == 0)
+                value = Int32.MinValue;
             ClearDoubleUDA(mo, propname);
-            SetUDA(mo, String.Format("torsion{0}", endnum), sh);
+            SetUDA(mo, String.Format("torsion{0}", endnum), value);
         }
 
         public static void getSharedComponents(string compGuid, ref string[] ChildrenComponents) {
