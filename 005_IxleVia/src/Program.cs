@@ -76,14 +76,13 @@ namespace IxleVia
                     log.Log(string.Format("Exception thrown while doing upgrade: {0}", e.Message));
                 }
 
-                // SET CONFIG FILE IF WE HAVE ALTERNATIVE CONFIG!
+                // LOG THE ALTERNATIVE CONFIG, SET BEFORE ANY SETTINGS WERE READ
                 if (args.Length == 3)
                 {
                     string alternativeConfig = args[2].Trim();
                     if (File.Exists(alternativeConfig))
                     {
                         log.Log(string.Format("Trying to set config file: {0}", alternativeConfig));
-                        AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", alternativeConfig);
                     }
                 }
 
