@@ -81,7 +81,7 @@ namespace Velnoto {
                 logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: explodeSubMacroPath: {0}", Velnoto.explodeSubMacroPath));
                 if (File.Exists(Velnoto.explodeSubMacroPath))
                 {
-                    logger.Log(string.Format(CultureInfo.InvariantCulture, "SetExplodeSubMacro: Macro found."));
+                    logger.Log("SetExplodeSubMacro: Macro found.");
                 }
                 else
                 {
