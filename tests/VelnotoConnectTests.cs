@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
@@ -260,7 +261,7 @@ namespace Velnoto.Tests
         [Fact]
         public void ASessionWithoutBeamDataOrContourIsStillContinued()
         {
-            Velnoto.Filename = Session(s => System.Text.RegularExpressions.Regex.Replace(s, "\"Beams\": \\{.*?\\}\\},", "", System.Text.RegularExpressions.RegexOptions.Singleline));
+            Velnoto.Filename = Session(s => Regex.Replace(s, "\"Beams\": \\{.*?\\}\\},", "", RegexOptions.Singleline));
             Velnoto.Connect();
             Assert.Null(Component(column, "VelnotoConnection", "7"));
             Assert.NotNull(Component(beam3, "GarleRix", null));
