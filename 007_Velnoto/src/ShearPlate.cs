@@ -1506,7 +1506,7 @@ namespace Velnoto
                 T3DGeometry.Vector moveUp2 = new T3DGeometry.Vector((T3DGeometry.Point)(-1.0 * dPlateRef * connection.fillerBeam.RightVector * dPlateThickness) + (T3DGeometry.Point)moveUp);
                 TSM.Operations.Operation.MoveObject(vl, moveUp2);
                 
-                if (vt != null && lineBottomWeld != null)
+                if (vt != null)
                 {
                     T3DGeometry.GeometricPlane workPlaneMoveDown = new T3DGeometry.GeometricPlane((T3DGeometry.Point)cp3B, connection.fillerBeam.UpVector);
                     T3DGeometry.Vector moveDown = new T3DGeometry.Vector(T3DGeometry.Projection.PointToPlane(lineBottomWeld.Point1, workPlaneMoveDown) - lineBottomWeld.Point1);
