@@ -21,6 +21,10 @@ namespace IxleVia
             //initialize the model strings
             string Mat = BeamPart.Material.MaterialString;
 
+            if (Mat == "A36")
+            {
+                Fy = 36;
+            }
             if (Mat == "A500-GR.B")
             {
                 Fy = 42;
